@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using DatabaseHandler;
+using GarletorUtilities;
+
+namespace TorteBex.Revenue
+{
+    public partial class DailyRevenueVSBudget
+    {
+        private ClosedXML mExcelView;
+        private List<DayEndDetails> mDayEnds; 
+
+
+    }
+}

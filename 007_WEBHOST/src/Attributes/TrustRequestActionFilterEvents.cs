@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+
+namespace WEBHOST.Attributes
+{
+    public class TrustRequestActionFilterEvents
+    {
+        public static bool TrustedUserRequest(HttpRequestMessage pRequest)
+        {
+            try
+            {
+                if (!BelraBex.SdlCache.IsLordaliaDevelopmentPC() || System.Environment.MachineName.ToUpper() == "DEVBOX-PC")
+                {
+                    if (pRequest.Headers.Contains("Origin"))
+                    {
+                        foreach (string v in pRequest.Headers.GetValues("Origin"))
+                        {
+                            SBase.Utils.WriteLog("PATH - " + v, SBase.Utils.LogType.Host);
+                        }
+
+                        string v2 = pRequest.RequestUri.AbsoluteUri;
+                        if (string.IsNullOrEmpty(v2))
+                        {
+                            return false;
+                        }
+
+                        List<string> trustedPaths = new string[] {
+                    "services.portal.example/LordaliaWEB/",
+                    "192.168.0.227/LordaliaWEBDebug/",
+                    "192.168.0.227/LordaliaWEBDemo/",
+                    "remote.portal.example/LordaliaWEBDebug/",
+                    "remote.portal.example/LordaliaWEBDemo/"
+                }.Select(path => path.ToLower()).ToList();
+
+                        return trustedPaths.Contains(v2.ToLower());
+                    }
+
+                    SBase.Utils.WriteLog("No Origin", SBase.Utils.LogType.Host);
+                }
+            }
+            catch (Exception ex)
+            {
+                SBase.Utils.WriteLog("Failed to Check Trusted URL", SBase.Utils.LogType.Host);
+                SBase.Utils.WriteLog(ex, SBase.Utils.LogType.Host);
+            }
+
+            return false;
+        }
+    }
+}

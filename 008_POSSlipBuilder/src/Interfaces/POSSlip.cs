@@ -1,0 +1,8 @@
+namespace POSSlipBuilder.Interfaces
+{
+    public interface POSSlip
+    {
+        void PrintSlip();
+        void GetSlip();
+    }
+}
