@@ -1,10 +1,101 @@
 -- Lordalia's database: only the tables and columns that the code reads or writes (SQL Server, T-SQL).
 
+CREATE TABLE SdVenues (
+	VenueID INT PRIMARY KEY,
+	Name NVARCHAR(100),
+	CompanyRegNumber NVARCHAR(50),
+	VATRegNo NVARCHAR(50),
+	TelBusiness NVARCHAR(50),
+	TelFax NVARCHAR(50),
+	EmailManager NVARCHAR(100),
+	WebSite NVARCHAR(100),
+	InvoiceHeader NVARCHAR(100),
+	ActivateForeignCurrency BIT,
+	CurrencySymbol NVARCHAR(5),
+	DefaultTaxID INT
+);
+
+CREATE TABLE SdlInterfaces (
+	VenueID INT PRIMARY KEY,
+	ESDDeviceID INT
+);
+
+CREATE TABLE SdlTaxes (
+	TaxID INT PRIMARY KEY,
+	Name NVARCHAR(50),
+	Percentage DECIMAL(18,4)
+);
+
+CREATE TABLE SdlCurrencies (
+	CurrencyID INT IDENTITY(1,1) PRIMARY KEY,
+	Symbol NVARCHAR(5),
+	ExchangeRate DECIMAL(18,6),
+	IsAlternative BIT
+);
+
+CREATE TABLE SdlCountries (
+	CountryID INT PRIMARY KEY,
+	Name NVARCHAR(100)
+);
+
+CREATE TABLE SdlLookupTitles (
+	TitleID INT PRIMARY KEY,
+	Name NVARCHAR(50),
+	IsActive BIT
+);
+
+CREATE TABLE SdlPaymentTypes (
+	PaymentTypeID INT PRIMARY KEY,
+	Name NVARCHAR(50),
+	IsActive BIT
+);
+
+CREATE TABLE SdlExpenseTypes (
+	ExpenseTypeID INT PRIMARY KEY,
+	Name NVARCHAR(50)
+);
+
+CREATE TABLE SdlCategories (
+	CategoryID INT PRIMARY KEY,
+	Name NVARCHAR(50)
+);
+
+CREATE TABLE SdUsers (
+	UserID INT PRIMARY KEY,
+	Firstname NVARCHAR(50),
+	Lastname NVARCHAR(50),
+	FloatControl BIT
+);
+
+CREATE TABLE SdActivityLog (
+	ActivityID INT IDENTITY(1,1) PRIMARY KEY,
+	Description NVARCHAR(500),
+	ActivityCategoryID INT,
+	ReferenceID INT,
+	UserID INT,
+	DateCreated DATETIME
+);
+
 CREATE TABLE SdContacts (
 	ContactID INT IDENTITY(1,1) PRIMARY KEY,
+	TitleID INT,
 	Firstname NVARCHAR(100),
 	Lastname NVARCHAR(100),
-	EmailAddress NVARCHAR(200)
+	EmailAddress NVARCHAR(200),
+	TelNumberCell NVARCHAR(50),
+	AddressHomeAddress NVARCHAR(200),
+	AddressHomeCity NVARCHAR(100),
+	AddressHomeProv NVARCHAR(100),
+	AddressHomeCode NVARCHAR(20),
+	AddressHomeCntryID INT
+);
+
+CREATE TABLE SdAccounts (
+	AccountID INT IDENTITY(1,1) PRIMARY KEY,
+	Name NVARCHAR(100),
+	AccountNumber NVARCHAR(50),
+	HasCreditLimit BIT,
+	CreditLimit DECIMAL(18,2)
 );
 
 CREATE TABLE SdlProducts (
@@ -19,4 +110,125 @@ CREATE TABLE SdReservations (
 	ContactID INT,
 	DateArrival DATETIME,
 	DateDepart DATETIME
+);
+
+CREATE TABLE SdInvoices (
+	InvoiceID INT IDENTITY(1,1) PRIMARY KEY,
+	PrintCount INT
+);
+
+CREATE TABLE SdPosTerminals (
+	TerminalID INT PRIMARY KEY,
+	TermNo NVARCHAR(20),
+	TermName NVARCHAR(50),
+	Printer NVARCHAR(100),
+	PrintRaw BIT,
+	FooterInvoice NVARCHAR(500),
+	FooterProForma NVARCHAR(500),
+	ShowGratuityInvoice BIT,
+	ShowGratuityProForma BIT,
+	ShowSignatureInvoice BIT,
+	ShowSignatureProForma BIT
+);
+
+CREATE TABLE SdPosTerminalPrinters (
+	TerminalID INT,
+	CategoryID INT,
+	Printer NVARCHAR(100),
+	Printer2 NVARCHAR(100),
+	CombinedPrint BIT
+);
+
+CREATE TABLE SdPosTabs (
+	PosTabID INT IDENTITY(1,1) PRIMARY KEY,
+	Name NVARCHAR(100),
+	Covers INT,
+	TableTypeID INT,
+	ContactID INT,
+	DocketPrintCount INT,
+	DateCreated DATETIME,
+	OnlineOrderID INT,
+	BuyerRegName NVARCHAR(100),
+	BuyerTPIN NVARCHAR(50),
+	BuyerLPONumber NVARCHAR(50),
+	BuyerTaxAccName NVARCHAR(100),
+	BuyerAddress NVARCHAR(200),
+	CNOrigPosTabID INT,
+	Closed_UserID INT,
+	Closed_Date DATETIME,
+	ExternalAccountID INT,
+	ExternalReservationID INT
+);
+
+CREATE TABLE SdPosReturns (
+	PosTabID INT PRIMARY KEY,
+	OrigInvCode NVARCHAR(50),
+	OrigInvNumber NVARCHAR(50),
+	Reason NVARCHAR(200)
+);
+
+CREATE TABLE SdPosDeliveries (
+	PosTabID INT PRIMARY KEY,
+	ContactID INT,
+	SpecialRequirements NVARCHAR(500)
+);
+
+CREATE TABLE OnlineOrders (
+	OrderID INT PRIMARY KEY,
+	PaymentOption INT
+);
+
+CREATE TABLE SdTransactions (
+	TransactionID INT IDENTITY(1,1) PRIMARY KEY,
+	CategoryID INT,
+	PosTabID INT,
+	InvoiceID INT,
+	ProductID INT,
+	PackageID INT,
+	ExpenseTypeID INT,
+	PaymentTypeID INT,
+	LevyID INT,
+	LevySource_TransactionID INT,
+	Modifier_TransactionID INT,
+	Quantity INT,
+	UnitPrice DECIMAL(18,2),
+	Amount DECIMAL(18,2),
+	Tax1 DECIMAL(18,2),
+	CashChangeAmount DECIMAL(18,2),
+	Comments NVARCHAR(200),
+	POSComment NVARCHAR(500),
+	ProcessMessage NVARCHAR(200),
+	RecipeExclusions NVARCHAR(200),
+	DateCreated DATETIME,
+	IsPOSDouble BIT,
+	TaxLabel NVARCHAR(20),
+	PayoutReason NVARCHAR(200),
+	POSPrinted BIT,
+	POSPlated BIT,
+	IsVoid BIT,
+	CashUpNumber INT,
+	UserID INT,
+	AccountID INT,
+	ReservationID INT,
+	POSReceipt INT
+);
+
+CREATE TABLE SXCashUps (
+	CashUpNumber INT PRIMARY KEY,
+	UserID INT,
+	CashUpDate DATETIME,
+	FloatReceived DECIMAL(18,2),
+	EmployeeCommissions DECIMAL(18,2)
+);
+
+CREATE TABLE SxConsCashup (
+	ConsCashUpNumber INT,
+	CashUpNumber INT
+);
+
+CREATE TABLE SxCashUpPayments (
+	CashUpNumber INT,
+	PaymentTypeID INT,
+	Name NVARCHAR(50),
+	Amount DECIMAL(18,2)
 );

@@ -1,0 +1,8 @@
+namespace BelraBex.Enums
+{
+	public enum ActivityCategory
+	{
+		POS = 1,
+		DebtorManagement = 2
+	}
+}

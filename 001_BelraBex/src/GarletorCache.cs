@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using BelraBex.Structs;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
+using SBase;
+
+namespace BelraBex
+{
+	/// <summary>The cache of the active venue's settings and lists, read from the database when first asked for and again after ResetAll.</summary>
+	public class GarletorCache
+	{
+		private static SdlVenueInfo mActiveVenue;
+		private static SdlInterfaces mInterfaces;
+		private static SdlLookup mLuLookupTitlesActive;
+		private static List<SdlPaymentType> mPaymentTypes;
+		private static List<SdlUser> mUsers;
+		private static List<SdlProduct> mProducts;
+		private static List<TaxInfo> mTaxes;
+
+		/// <summary>The venue whose id the config's VenueID setting names.</summary>
+		public static SdlVenueInfo ActiveVenue
+		{
+			get
+			{
+				if (mActiveVenue == null)
+				{
+					mActiveVenue = SdlVenueInfo.Load(Convert.ToInt32(ConfigurationManager.AppSettings["VenueID"]));
+				}
+				return mActiveVenue;
+			}
+		}
+
+		public static SdlInterfaces Interfaces
+		{
+			get
+			{
+				if (mInterfaces == null)
+				{
+					mInterfaces = SdlInterfaces.Load(ActiveVenue.VenueID);
+				}
+				return mInterfaces;
+			}
+		}
+
+		public static SdlLookup LuLookupTitlesActive
+		{
+			get
+			{
+				if (mLuLookupTitlesActive == null)
+				{
+					mLuLookupTitlesActive = new SdlLookup();
+					foreach (DataRow lRow in GetDataTable(GetDataSet("SELECT TitleID, Name FROM SdlLookupTitles WITH (NOLOCK) WHERE IsActive=" + DatabaseHandler.SQLBoolean(true) + " ORDER BY Name")).Rows)
+					{
+						mLuLookupTitlesActive.list.Add(new SdlLookupElement { ID = Utils.SQLObjectGetId(lRow[0]), name = Utils.SQLObjectGetString(lRow[1]) });
+					}
+				}
+				return mLuLookupTitlesActive;
+			}
+		}
+
+		public static List<SdlPaymentType> PaymentTypes
+		{
+			get
+			{
+				if (mPaymentTypes == null)
+				{
+					mPaymentTypes = GetDataTable(GetDataSet("SELECT PaymentTypeID, Name, IsActive FROM SdlPaymentTypes WITH (NOLOCK) ORDER BY PaymentTypeID")).Rows.Cast<DataRow>()
+						.Select(R => new SdlPaymentType { PaymentTypeID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]), IsActive = SQLObjectGetBoolean(R[2]) }).ToList();
+				}
+				return mPaymentTypes;
+			}
+		}
+
+		public static List<SdlUser> Users
+		{
+			get
+			{
+				if (mUsers == null)
+				{
+					mUsers = GetDataTable(GetDataSet("SELECT UserID, Firstname, Lastname, FloatControl FROM SdUsers WITH (NOLOCK) ORDER BY UserID")).Rows.Cast<DataRow>()
+						.Select(R => new SdlUser { UserID = Utils.SQLObjectGetId(R[0]), FullName = (Utils.SQLObjectGetString(R[1]) + " " + Utils.SQLObjectGetString(R[2])).Trim(), FloatControl = SQLObjectGetBoolean(R[3]) }).ToList();
+				}
+				return mUsers;
+			}
+		}
+
+		public static List<SdlProduct> Products
+		{
+			get
+			{
+				if (mProducts == null)
+				{
+					mProducts = GetDataTable(GetDataSet("SELECT ProductID, Name FROM SdlProducts WITH (NOLOCK) ORDER BY ProductID")).Rows.Cast<DataRow>()
+						.Select(R => new SdlProduct { ProductID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]) }).ToList();
+				}
+				return mProducts;
+			}
+		}
+
+		private static List<TaxInfo> taxes
+		{
+			get
+			{
+				if (mTaxes == null)
+				{
+					mTaxes = GetDataTable(GetDataSet("SELECT TaxID, Name, Percentage FROM SdlTaxes WITH (NOLOCK) ORDER BY TaxID")).Rows.Cast<DataRow>()
+						.Select(R => new TaxInfo { mID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mPercentage = Utils.SQLObjectGetDecimal(R[2]) }).ToList();
+				}
+				return mTaxes;
+			}
+		}
+
+		/// <summary>Drops every cached list; each is read again when next asked for.</summary>
+		public static void ResetAll()
+		{
+			mActiveVenue = null;
+			mInterfaces = null;
+			mLuLookupTitlesActive = null;
+			mPaymentTypes = null;
+			mUsers = null;
+			mProducts = null;
+			mTaxes = null;
+		}
+
+		public static TaxInfo GetTaxInfo(int pTaxID)
+		{
+			return taxes.FirstOrDefault(T => T.mID == pTaxID);
+		}
+
+		/// <summary>The venue's default tax.</summary>
+		public static int GetDefaultTaxID()
+		{
+			return ActiveVenue.DefaultTaxID;
+		}
+
+		public static string GetDefaultTaxName()
+		{
+			return GetTaxInfo(GetDefaultTaxID()).mName ?? "";
+		}
+
+		/// <summary>Runs a SELECT on the database.</summary>
+		public static DataSet GetDataSet(string pSql)
+		{
+			using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+			{
+				lDb.CreateCommand(pSql);
+				return lDb.GetDataSet();
+			}
+		}
+
+		public static DataTable GetDataTable(DataSet pDataSet)
+		{
+			return pDataSet.Tables[0];
+		}
+
+		/// <summary>Cuts the value to pDecimals places without rounding.</summary>
+		public static decimal TruncateDecimals(decimal pValue, int pDecimals)
+		{
+			decimal lFactor = (decimal)Math.Pow(10, pDecimals);
+			return Math.Truncate(pValue * lFactor) / lFactor;
+		}
+
+		public static SdlUser GetUserFromUserID(int pUserID)
+		{
+			return Users.FirstOrDefault(U => U.UserID == pUserID);
+		}
+
+		public static string UserDisplayName(int pUserID)
+		{
+			SdlUser lUser = GetUserFromUserID(pUserID);
+			return lUser == null ? "" : lUser.FullName;
+		}
+
+		/// <summary>Whether the amount is zero in cents.</summary>
+		public static bool IsZero(decimal pValue)
+		{
+			return Math.Round(pValue, 2) == 0;
+		}
+
+		public static Image ResizeImage(Image pImage, int pWidth, int pHeight)
+		{
+			return new Bitmap(pImage, pWidth, pHeight);
+		}
+
+		public static string GetCountryString(int pCountryID)
+		{
+			DataTable lTable = GetDataTable(GetDataSet("SELECT Name FROM SdlCountries WITH (NOLOCK) WHERE CountryID=" + pCountryID.ToString()));
+			return lTable.Rows.Count > 0 ? Utils.SQLObjectGetString(lTable.Rows[0][0]) : "";
+		}
+
+		/// <summary>Whether this machine is one of Lordalia's development machines (the config's LordaliaDevelopmentPC setting).</summary>
+		public static bool IsLordaliaDevelopmentPC()
+		{
+			bool lIsDevelopmentPC;
+			return bool.TryParse(ConfigurationManager.AppSettings["LordaliaDevelopmentPC"], out lIsDevelopmentPC) && lIsDevelopmentPC;
+		}
+
+		internal static bool SQLObjectGetBoolean(object pValue)
+		{
+			return !(pValue == null || pValue is DBNull) && Convert.ToBoolean(pValue);
+		}
+
+		/// <summary>Runs an INSERT, UPDATE or DELETE and returns the rows it changed.</summary>
+		internal static int ExecuteNonQuery(string pSql)
+		{
+			using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+			{
+				lDb.CreateCommand(pSql);
+				return lDb.ExecuteNonQuery();
+			}
+		}
+	}
+
+	/// <summary>The cache under the name the POS code uses.</summary>
+	public class SdlCache : GarletorCache
+	{
+	}
+
+	public class SdlUser
+	{
+		public int UserID { get; set; }
+		public string FullName { get; set; }
+		public bool FloatControl { get; set; }
+	}
+
+	public class SdlProduct
+	{
+		public int ProductID { get; set; }
+		public string Name { get; set; }
+	}
+
+	public class SdlLookup
+	{
+		public List<SdlLookupElement> list = new List<SdlLookupElement>();
+	}
+
+	public class SdlLookupElement
+	{
+		public int ID { get; set; }
+		public string name { get; set; }
+	}
+
+	/// <summary>The venue's interface settings.</summary>
+	public class SdlInterfaces
+	{
+		public int ESDDeviceID { get; set; }
+
+		public static SdlInterfaces Load(int pVenueID)
+		{
+			DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT ESDDeviceID FROM SdlInterfaces WITH (NOLOCK) WHERE VenueID=" + pVenueID.ToString()));
+			return new SdlInterfaces { ESDDeviceID = lTable.Rows.Count > 0 ? Utils.SQLObjectGetId(lTable.Rows[0][0]) : 0 };
+		}
+	}
+}
