@@ -19,8 +19,9 @@ namespace PrintingService.SlipPrinters
 			{
 				int lCharactersOnPage;
 				int lLinesPerPage;
-				args.Graphics.MeasureString(lText, pFont, args.MarginBounds.Size, StringFormat.GenericTypographic, out lCharactersOnPage, out lLinesPerPage);
-				args.Graphics.DrawString(lText, pFont, Brushes.Black, args.MarginBounds, StringFormat.GenericTypographic);
+				RectangleF lBounds = PointUnitPrintController.InPoints(args.MarginBounds);
+				args.Graphics.MeasureString(lText, pFont, lBounds.Size, StringFormat.GenericTypographic, out lCharactersOnPage, out lLinesPerPage);
+				args.Graphics.DrawString(lText, pFont, Brushes.Black, lBounds, StringFormat.GenericTypographic);
 				lText = lText.Substring(Math.Max(1, Math.Min(lCharactersOnPage, lText.Length)));
 				args.HasMorePages = lText.Length > 0;
 			};
@@ -38,7 +39,49 @@ namespace PrintingService.SlipPrinters
 			{
 				throw new InvalidPrinterException(pDocument.PrinterSettings);
 			}
+			pDocument.PrintController = new PointUnitPrintController(pDocument.PrintController);
 			pDocument.Print();
+		}
+	}
+
+	/// <summary>Mono's printing (libgdiplus' PostScript pages) places text in points but lines, images and clipping in the page unit
+	/// (1/100 inch), so a slip drawn in page units comes out with its text out of place and cut. This controller sets each page's
+	/// unit to points, so that everything the document draws lands where it measured it.</summary>
+	public class PointUnitPrintController : PrintController
+	{
+		private readonly PrintController mInner;
+
+		public PointUnitPrintController(PrintController pInner)
+		{
+			mInner = pInner;
+		}
+
+		/// <summary>A rectangle given in 1/100 inch (as the page's bounds are), in points.</summary>
+		public static RectangleF InPoints(Rectangle pBounds)
+		{
+			return new RectangleF(pBounds.X * 0.72f, pBounds.Y * 0.72f, pBounds.Width * 0.72f, pBounds.Height * 0.72f);
+		}
+
+		public override void OnStartPrint(PrintDocument pDocument, PrintEventArgs pArgs)
+		{
+			mInner.OnStartPrint(pDocument, pArgs);
+		}
+
+		public override Graphics OnStartPage(PrintDocument pDocument, PrintPageEventArgs pArgs)
+		{
+			Graphics lGraphics = mInner.OnStartPage(pDocument, pArgs);
+			lGraphics.PageUnit = GraphicsUnit.Point;
+			return lGraphics;
+		}
+
+		public override void OnEndPage(PrintDocument pDocument, PrintPageEventArgs pArgs)
+		{
+			mInner.OnEndPage(pDocument, pArgs);
+		}
+
+		public override void OnEndPrint(PrintDocument pDocument, PrintEventArgs pArgs)
+		{
+			mInner.OnEndPrint(pDocument, pArgs);
 		}
 	}
 

@@ -13,6 +13,7 @@ namespace Lordalia.Tests
 			string lFolder = Path.Combine(Path.GetTempPath(), "lordalia-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(lFolder);
 			AppDomain.CurrentDomain.SetData("DataDirectory", lFolder);
+			BelraBex.GarletorCache.ResetAll();
 			Execute(pInserts);
 		}
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BelraBex;
+using BrameviaTransaction = BelraBex.SdhTransaction;
 
 namespace POSSlipBuilder.Models
 {

@@ -23,7 +23,7 @@ namespace POSSlipBuilder.Unformatted
                 return false;
             }
 
-            if (!pUsingLocalPrinting)
+            if (pUsingLocalPrinting)
             {
                 outPrintText = printText;
             }

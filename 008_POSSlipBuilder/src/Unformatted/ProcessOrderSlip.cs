@@ -190,7 +190,7 @@ namespace POSSlipBuilder.Unformatted
                             tProcessingSlip = AddBlankText() +
                                               DateTime.Now.ToString() +
                                               (tCovers > 0 ? "\nCovers : " + tCovers.ToString() : "") +
-                                              pPrintDetails.TableName +
+                                              "\n" + pPrintDetails.TableName +
                                               "\nOperator : " + tOperator +
                                               tProcessingSlip;
 
@@ -412,7 +412,7 @@ namespace POSSlipBuilder.Unformatted
                             }
                             for (int i = 0; i < pInstalledPrinters.Count; i++)
                             {
-                                if (!(pPrintDetails.UsingLocalPrinting) && !tPrinterCategory.Printer.ToUpper().Contains(pInstalledPrinters[i].ToUpper()))
+                                if (!(pPrintDetails.UsingLocalPrinting) && !tPrinter.ToUpper().Contains(pInstalledPrinters[i].ToUpper()))
                                 {
                                     continue;
                                 }

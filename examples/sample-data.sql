@@ -1,0 +1,31 @@
+-- Sample rows for the examples: a venue, its users, a POS terminal or two, a tab with orders and payments,
+-- a payout, an account with a credit limit and a cash-up (declared amounts signed as the transactions: payments negative).
+-- Load with: mono POSSlipBuilderExample.exe load sample-data.sql
+INSERT INTO SdVenues (VenueID, Name, CompanyRegNumber, VATRegNo, TelBusiness, TelFax, EmailManager, WebSite, InvoiceHeader, ActivateForeignCurrency, CurrencySymbol, DefaultTaxID)
+VALUES (1, 'Lordalia Lodge', '2019/123456/07', '4410012345', '021 555 0100', '021 555 0101', 'manager@lordalia.example', 'www.lordalia.example', 'Tax', 0, 'R', 1);
+INSERT INTO SdlInterfaces (VenueID, ESDDeviceID) VALUES (1, 0);
+INSERT INTO SdlTaxes (TaxID, Name, Percentage) VALUES (1, 'VAT', 15);
+INSERT INTO SdlPaymentTypes (PaymentTypeID, Name, IsActive) VALUES (1, 'Cash', 1), (2, 'Credit Card', 1), (4, 'EFT', 1), (11, 'Voucher', 1), (20, 'Payout', 1);
+INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name) VALUES (5, 'Discount'), (26, 'Gratuity');
+INSERT INTO SdlCategories (CategoryID, Name) VALUES (1, 'Food'), (2, 'Drinks');
+INSERT INTO SdlLookupTitles (TitleID, Name, IsActive) VALUES (1, 'Mr', 1), (2, 'Ms', 1);
+INSERT INTO SdUsers (UserID, Firstname, Lastname, FloatControl) VALUES (5, 'Thandi', 'Mokoena', 1), (6, 'Piet', 'Botha', 0);
+INSERT INTO SdlProducts (Name, Description) VALUES ('Room 101', 'Sea view'), ('Gratuity', ''), ('Steak', '300g sirloin'), ('House Wine', 'Glass'), ('Extra Chips', '');
+INSERT INTO SdPosTerminals (TerminalID, TermNo, TermName, Printer, PrintRaw, FooterInvoice, FooterProForma, ShowGratuityInvoice, ShowGratuityProForma, ShowSignatureInvoice, ShowSignatureProForma)
+VALUES (1, 'T1', 'Bar', 'SlipPrinter', 1, 'Thank you for your visit', 'Pro-forma only', 0, 1, 0, 1), (2, 'T2', 'Restaurant', 'SlipPrinter', 0, 'Thank you for your visit', 'Pro-forma only', 0, 1, 0, 1);
+INSERT INTO SdPosTerminalPrinters (TerminalID, CategoryID, Printer, Printer2, CombinedPrint)
+VALUES (1, 1, 'KitchenPrinter', 'BarPrinter', 0), (1, 2, 'BarPrinter', '< None >', 0), (2, 1, 'KitchenPrinter', '< None >', 0), (2, 2, 'BarPrinter', '< None >', 0);
+INSERT INTO SdPosTabs (Name, Covers, TableTypeID, DocketPrintCount, DateCreated) VALUES ('Table 7', 2, 1, 0, '2026-12-10 18:30:00');
+INSERT INTO SdTransactions (PosTabID, CategoryID, ProductID, Quantity, UnitPrice, Amount, Tax1, Comments, POSComment, DateCreated, UserID, CashUpNumber)
+VALUES (1, 1, 3, 2, 185, 370, 48.26, 'Steak', 'Medium rare', '2026-12-10 18:35:00', 5, 7),
+       (1, 2, 4, 2, 65, 130, 16.96, 'House Wine', '', '2026-12-10 18:36:00', 5, 7);
+INSERT INTO SdTransactions (PosTabID, CategoryID, ProductID, Modifier_TransactionID, Quantity, UnitPrice, Amount, Tax1, Comments, DateCreated, UserID, CashUpNumber)
+VALUES (1, 1, 5, 1, 1, 0, 0, 0, '*Extra Chips', '2026-12-10 18:35:00', 5, 7);
+INSERT INTO SdTransactions (PosTabID, PaymentTypeID, Quantity, UnitPrice, Amount, Comments, DateCreated, UserID, CashUpNumber)
+VALUES (1, 2, 1, -400, -400, 'Credit Card', '2026-12-10 20:00:00', 5, 7);
+INSERT INTO SdTransactions (PaymentTypeID, Quantity, Amount, PayoutReason, DateCreated, UserID, CashUpNumber)
+VALUES (20, 1, 150, 'Fresh fish from the harbour', '2026-12-10 09:15:00', 5, 7);
+INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit) VALUES ('Harbour Tours', 'ACC001', 1, 5000);
+INSERT INTO SdTransactions (AccountID, ProductID, Quantity, Amount, Comments, DateCreated) VALUES (1, 1, 1, 1200, 'Room 101', '2026-12-01 12:00:00');
+INSERT INTO SXCashUps (CashUpNumber, UserID, CashUpDate, FloatReceived, EmployeeCommissions) VALUES (7, 5, GETDATE(), 500, 0);
+INSERT INTO SxCashUpPayments (CashUpNumber, PaymentTypeID, Name, Amount) VALUES (7, 2, NULL, -400), (7, 20, NULL, 150);
