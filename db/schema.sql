@@ -232,3 +232,16 @@ CREATE TABLE SxCashUpPayments (
 	Name NVARCHAR(50),
 	Amount DECIMAL(18,2)
 );
+
+CREATE TABLE SdSlipQueue (
+	SlipQueueID INT IDENTITY(1,1) PRIMARY KEY,
+	PrinterName NVARCHAR(100),
+	SlipName NVARCHAR(50),
+	SlipText NVARCHAR(MAX),
+	PrintRaw BIT,
+	DocketData NVARCHAR(MAX),
+	Printed BIT,
+	FailureReason NVARCHAR(500),
+	DateCreated DATETIME,
+	DatePrinted DATETIME
+);

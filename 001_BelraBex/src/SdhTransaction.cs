@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
 using SBase;
 
 namespace BelraBex
@@ -55,7 +56,30 @@ namespace BelraBex
 			{
 				return false;
 			}
-			DataRow lRow = lTable.Rows[0];
+			fill(lTable.Rows[0]);
+			return true;
+		}
+
+		/// <summary>The transactions that "SELECT ... FROM SdTransactions" + pFromSuffix (hints, WHERE, ORDER BY) picks, at most pMaxRows of them
+		/// (0: all), read through pDatabase or, when it is null, a database of their own.</summary>
+		public List<SdhTransaction> LoadTransactions(string pFromSuffix, int pMaxRows, IDatabase pDatabase)
+		{
+			string lSql = "SELECT " + (pMaxRows > 0 ? "TOP " + pMaxRows.ToString() + " " : "") + mColumns + " FROM SdTransactions" + pFromSuffix;
+			DataSet lDataSet;
+			if (pDatabase == null)
+			{
+				lDataSet = GarletorCache.GetDataSet(lSql);
+			}
+			else
+			{
+				pDatabase.CreateCommand(lSql);
+				lDataSet = pDatabase.GetDataSet();
+			}
+			return GarletorCache.GetDataTable(lDataSet).Rows.Cast<DataRow>().Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.fill(R); return lTran; }).ToList();
+		}
+
+		private void fill(DataRow lRow)
+		{
 			TransactionID = Utils.SQLObjectGetId(lRow[0]);
 			CategoryID = Utils.SQLObjectGetId(lRow[1]);
 			PosTabID = Utils.SQLObjectGetId(lRow[2]);
@@ -80,7 +104,6 @@ namespace BelraBex
 			IsPOSDouble = GarletorCache.SQLObjectGetBoolean(lRow[21]);
 			TaxLabel = Utils.SQLObjectGetString(lRow[22]);
 			PayoutReason = Utils.SQLObjectGetString(lRow[23]);
-			return true;
 		}
 
 		/// <summary>Marks the tab's transactions that were not yet sent to the kitchen (voided ones when pIsVoid) as sent.</summary>

@@ -13,6 +13,7 @@ namespace SqlServerStandIn
 		private static readonly Regex mIsNull = new Regex(@"\bISNULL\s*\(", mOptions);
 		private static readonly Regex mGetDate = new Regex(@"\bGETDATE\s*\(\s*\)", mOptions);
 		private static readonly Regex mIdentity = new Regex(@"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", mOptions);
+		private static readonly Regex mMaxSize = new Regex(@"\b(N?VARCHAR|VARBINARY)\s*\(\s*MAX\s*\)", mOptions);
 		private static readonly Regex mNumberKeyword = new Regex(@"(?<![\w.])(\d+(\.\d+)?)(?=(AND|OR|ORDER|GROUP|UNION|HAVING)\b)", mOptions);
 		private static readonly Regex mUnicodePrefix = new Regex(@"(?<!\w)N$", mOptions);
 		private static readonly Regex mSelectTop = new Regex(@"\bSELECT\s+(DISTINCT\s+)?(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", mOptions);
@@ -56,6 +57,7 @@ namespace SqlServerStandIn
 			lText = mIsNull.Replace(lText, "IFNULL(");
 			lText = mGetDate.Replace(lText, "datetime('now','localtime')");
 			lText = mIdentity.Replace(lText, "INTEGER PRIMARY KEY AUTOINCREMENT");
+			lText = mMaxSize.Replace(lText, "$1");
 			lText = mNumberKeyword.Replace(lText, "$1 ");
 			return pBeforeLiteral ? mUnicodePrefix.Replace(lText, "") : lText;
 		}

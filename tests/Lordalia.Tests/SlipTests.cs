@@ -15,7 +15,7 @@ namespace Lordalia.Tests
 		private static readonly List<string> mInstalled = new List<string> { "KitchenPrinter", "BarPrinter", "SlipPrinter" };
 
 		/// <summary>A venue, a raw terminal (1) and a drawn one (2), and tab 1 "Table 7": 2 steaks (food), 2 wines (drinks), a card payment of 400.</summary>
-		private static void seedPos(params string[] pMore)
+		internal static void seedPos(params string[] pMore)
 		{
 			TestDatabase.Fresh(new[]
 			{
@@ -34,13 +34,13 @@ namespace Lordalia.Tests
 			}.Concat(pMore).ToArray());
 		}
 
-		private static List<SdhTransaction> tabTransactions(int pPosTabID)
+		internal static List<SdhTransaction> tabTransactions(int pPosTabID)
 		{
 			return SdlCache.GetDataTable(SdlCache.GetDataSet("SELECT TransactionID FROM SdTransactions WHERE PosTabID=" + pPosTabID + " ORDER BY TransactionID")).Rows.Cast<DataRow>()
 				.Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.Load(Convert.ToInt32(R[0])); return lTran; }).ToList();
 		}
 
-		private static string[] column(string pSql)
+		internal static string[] column(string pSql)
 		{
 			return SdlCache.GetDataTable(SdlCache.GetDataSet(pSql)).Rows.Cast<DataRow>().Select(R => Convert.ToString(R[0])).ToArray();
 		}
