@@ -1,3 +1,5 @@
+using System;
+using SBase;
 using SdlBase.LordaliaWCF;
 using SdlBase.LordaliaWCF.Enums;
 
@@ -6,6 +8,11 @@ namespace SdlBase
 	/// <summary>The client layer's access to the Lordalia server; here the server's side runs in process, on the database.</summary>
 	public class SdlDB
 	{
+		public enum LogType
+		{
+			Error
+		}
+
 		/// <summary>Whether the client layer has been set up.</summary>
 		public static bool Active { get; set; }
 
@@ -15,6 +22,12 @@ namespace SdlBase
 		public SdlDB(ShAppTypes pAppType)
 		{
 			DBServer = new DBServer();
+		}
+
+		/// <summary>Writes the exception to the log (SBase.Utils' log file).</summary>
+		public static void WriteLog(Exception pException, LogType pLogType)
+		{
+			Utils.WriteLog(pException, (Utils.LogType)Enum.Parse(typeof(Utils.LogType), pLogType.ToString()));
 		}
 	}
 }

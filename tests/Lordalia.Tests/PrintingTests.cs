@@ -22,23 +22,28 @@ namespace Lordalia.Tests
 			return Directory.Exists(Folder) ? Directory.GetFiles(Folder, "*.pdf") : new string[0];
 		}
 
-		/// <summary>Waits for a PDF that was not in pBefore and returns its text.</summary>
-		public static string WaitForNew(string[] pBefore)
+		/// <summary>Waits for pCount PDFs that were not in pBefore and returns their text.</summary>
+		public static string WaitForNew(string[] pBefore, int pCount = 1)
 		{
 			for (int i = 0; i < 120; i++)
 			{
-				string lNew = Existing().Except(pBefore).FirstOrDefault();
-				if (lNew != null)
+				string[] lNew = Existing().Except(pBefore).ToArray();
+				if (lNew.Length >= pCount)
 				{
 					Thread.Sleep(500);
-					Process lProcess = Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + lNew + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
-					string lText = lProcess.StandardOutput.ReadToEnd();
-					lProcess.WaitForExit();
-					return lText;
+					return string.Join("\n", lNew.Select(pdfText));
 				}
 				Thread.Sleep(500);
 			}
-			throw new TimeoutException("No PDF came out of the printer");
+			throw new TimeoutException("Fewer than " + pCount + " PDFs came out of the printers");
+		}
+
+		private static string pdfText(string pFile)
+		{
+			Process lProcess = Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + pFile + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+			string lText = lProcess.StandardOutput.ReadToEnd();
+			lProcess.WaitForExit();
+			return lText;
 		}
 	}
 
