@@ -12,7 +12,7 @@ using SBase;
 namespace BelraBex
 {
 	/// <summary>The cache of the active venue's settings and lists, read from the database when first asked for and again after ResetAll.</summary>
-	public class GarletorCache
+	public partial class GarletorCache
 	{
 		private static SdlVenueInfo mActiveVenue;
 		private static SdlInterfaces mInterfaces;
@@ -221,14 +221,14 @@ namespace BelraBex
 	{
 	}
 
-	public class SdlUser
+	public partial class SdlUser
 	{
 		public int UserID { get; set; }
 		public string FullName { get; set; }
 		public bool FloatControl { get; set; }
 	}
 
-	public class SdlProduct
+	public partial class SdlProduct
 	{
 		public int ProductID { get; set; }
 		public string Name { get; set; }
@@ -239,14 +239,14 @@ namespace BelraBex
 		public List<SdlLookupElement> list = new List<SdlLookupElement>();
 	}
 
-	public class SdlLookupElement
+	public partial class SdlLookupElement
 	{
 		public int ID { get; set; }
 		public string name { get; set; }
 	}
 
 	/// <summary>The venue's interface settings.</summary>
-	public class SdlInterfaces
+	public partial class SdlInterfaces
 	{
 		public int ESDDeviceID { get; set; }
 

@@ -7,7 +7,7 @@ using SBase;
 namespace BelraBex
 {
 	/// <summary>A POS tab (SdPosTabs). TableTypeID 2 is a sale, 3 a take-out, 4 a delivery.</summary>
-	public class SdhPosTab
+	public partial class SdhPosTab
 	{
 		public int PosTabID { get; set; }
 		public string Name { get; set; }

@@ -9,7 +9,7 @@ using SBase;
 namespace BelraBex
 {
 	/// <summary>A transaction (SdTransactions): a charge (product, package, levy), an expense or a payment. Payments are negative, payouts (payment type 20) positive.</summary>
-	public class SdhTransaction
+	public partial class SdhTransaction
 	{
 		private const string mColumns = "TransactionID, CategoryID, PosTabID, InvoiceID, ProductID, PackageID, ExpenseTypeID, PaymentTypeID, LevyID, LevySource_TransactionID, " +
 			"Modifier_TransactionID, Quantity, UnitPrice, Amount, Tax1, CashChangeAmount, Comments, POSComment, ProcessMessage, RecipeExclusions, DateCreated, IsPOSDouble, TaxLabel, PayoutReason";

@@ -7,7 +7,7 @@ using SBase;
 namespace BelraBex
 {
 	/// <summary>A debtor account (SdAccounts).</summary>
-	public class SdlAccount
+	public partial class SdlAccount
 	{
 		public int accountID { get; set; }
 		public string name { get; set; }
@@ -35,7 +35,7 @@ namespace BelraBex
 		}
 	}
 
-	public static class SdhDebtor
+	public static partial class SdhDebtor
 	{
 		/// <summary>The account's balance (its transactions' amounts), aged by their dates into current (under 30 days), 30, 60, 90 and 120 days and more.</summary>
 		public static List<DebtorAgeing> GetDebtorAgeingDebtor(int pAccountID)

@@ -5,7 +5,7 @@ using SBase;
 
 namespace BelraBex
 {
-	public class SdlContact
+	public partial class SdlContact
 	{
 		public int ContactID { get; set; }
 		public int TitleID { get; set; }

@@ -9,7 +9,7 @@ using SBase;
 
 namespace BelraBex
 {
-	public static class SdlUsers
+	public static partial class SdlUsers
 	{
 		/// <summary>"Firstname Lastname" of the user, "" for an unknown id such as -1.</summary>
 		public static string getUserFirstLastName(int pUserID)
@@ -19,7 +19,7 @@ namespace BelraBex
 		}
 	}
 
-	public static class SdlActivityLog
+	public static partial class SdlActivityLog
 	{
 		/// <summary>Adds a row to the activity log.</summary>
 		public static bool AddActivity(string pDescription, ActivityCategory pCategory, int pReferenceID, int pUserID)
@@ -29,7 +29,7 @@ namespace BelraBex
 		}
 	}
 
-	public static class SdlExpenseTypes
+	public static partial class SdlExpenseTypes
 	{
 		public static string GetExpenseTypeName(int pExpenseTypeID)
 		{
@@ -38,7 +38,7 @@ namespace BelraBex
 		}
 	}
 
-	public static class SdhCurrencies
+	public static partial class SdhCurrencies
 	{
 		/// <summary>The amount in the venue's alternative currency (SdlCurrencies.IsAlternative), with that currency's symbol in front when pWithSymbol.</summary>
 		public static string GetAltCurr(decimal pAmount, bool pWithSymbol)

@@ -3,7 +3,7 @@ using SBase;
 
 namespace BelraBex
 {
-	public class SdlVenueInfo
+	public partial class SdlVenueInfo
 	{
 		public int VenueID { get; set; }
 		public string Name { get; set; }
@@ -45,7 +45,7 @@ namespace BelraBex
 		}
 	}
 
-	public class SdlPaymentType
+	public partial class SdlPaymentType
 	{
 		public int PaymentTypeID { get; set; }
 		public string Name { get; set; }

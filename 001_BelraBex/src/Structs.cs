@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace BelraBex.Structs
 {
-	public struct TaxInfo
+	public partial struct TaxInfo
 	{
 		public int mID;
 		public string mName;
@@ -10,7 +10,7 @@ namespace BelraBex.Structs
 	}
 
 	/// <summary>An account's balance aged by the date of its transactions.</summary>
-	public struct DebtorAgeing
+	public partial struct DebtorAgeing
 	{
 		public int accountID;
 		public decimal balance;
