@@ -17,7 +17,19 @@ CREATE TABLE SdVenues (
 
 CREATE TABLE SdlInterfaces (
 	VenueID INT PRIMARY KEY,
-	ESDDeviceID INT
+	ESDDeviceID INT,
+	ThirdPartyServer NVARCHAR(200),
+	KeyCardProvider INT,
+	KeyCardHostName NVARCHAR(100),
+	KeyCardPortNumber INT,
+	KeyCardLicenseCode NVARCHAR(20),
+	KeyCardApplicationName NVARCHAR(50),
+	KeyCardUserGroup NVARCHAR(50),
+	KeyCardUserType NVARCHAR(50),
+	KeyCardDeviceID INT,
+	KeyCardTrackOnly BIT,
+	AllowDuplicateKeyCards BIT,
+	PreventNonZeroCutCard BIT
 );
 
 CREATE TABLE SdlTaxes (

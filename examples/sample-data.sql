@@ -29,3 +29,5 @@ INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit) VALUES
 INSERT INTO SdTransactions (AccountID, ProductID, Quantity, Amount, Comments, DateCreated) VALUES (1, 1, 1, 1200, 'Room 101', '2026-12-01 12:00:00');
 INSERT INTO SXCashUps (CashUpNumber, UserID, CashUpDate, FloatReceived, EmployeeCommissions) VALUES (7, 5, GETDATE(), 500, 0);
 INSERT INTO SxCashUpPayments (CashUpNumber, PaymentTypeID, Name, Amount) VALUES (7, 2, NULL, -400), (7, 20, NULL, 150);
+UPDATE SdlInterfaces SET ThirdPartyServer='http://127.0.0.1:1700', KeyCardProvider=2, KeyCardHostName='127.0.0.1', KeyCardPortNumber=7001, KeyCardLicenseCode='12345678',
+ KeyCardApplicationName='Lordalia', KeyCardUserGroup='Front Desk', KeyCardUserType='Reception', KeyCardDeviceID=3, KeyCardTrackOnly=1, AllowDuplicateKeyCards=1, PreventNonZeroCutCard=0 WHERE VenueID=1;

@@ -35,15 +35,21 @@ namespace BelraBex
 			}
 		}
 
+		/// <summary>The venue's interface settings; set to null, they are read again when next asked for.</summary>
 		public static SdlInterfaces Interfaces
 		{
 			get
 			{
 				if (mInterfaces == null)
 				{
-					mInterfaces = SdlInterfaces.Load(ActiveVenue.VenueID);
+					mInterfaces = new SdlInterfaces();
+					mInterfaces.Load(ActiveVenue.VenueID);
 				}
 				return mInterfaces;
+			}
+			set
+			{
+				mInterfaces = value;
 			}
 		}
 
@@ -245,15 +251,43 @@ namespace BelraBex
 		public string name { get; set; }
 	}
 
-	/// <summary>The venue's interface settings.</summary>
+	/// <summary>The venue's interface settings (SdlInterfaces): the fiscal device and the key-card interface.</summary>
 	public partial class SdlInterfaces
 	{
 		public int ESDDeviceID { get; set; }
+		public string ThirdPartyServer { get; set; }
+		public int KeyCardProvider { get; set; }
+		public string KeyCardHostName { get; set; }
+		public int KeyCardPortNumber { get; set; }
+		public string KeyCardLicenseCode { get; set; }
+		public string KeyCardApplicationName { get; set; }
+		public string KeyCardUserGroup { get; set; }
+		public string KeyCardUserType { get; set; }
+		public int KeyCardDeviceID { get; set; }
+		public bool KeyCardTrackOnly { get; set; }
+		public bool AllowDuplicateKeyCards { get; set; }
+		public bool PreventNonZeroCutCard { get; set; }
 
-		public static SdlInterfaces Load(int pVenueID)
+		/// <summary>Reads the venue's row; with none, the settings stay empty.</summary>
+		public bool Load(int pVenueID)
 		{
-			DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT ESDDeviceID FROM SdlInterfaces WITH (NOLOCK) WHERE VenueID=" + pVenueID.ToString()));
-			return new SdlInterfaces { ESDDeviceID = lTable.Rows.Count > 0 ? Utils.SQLObjectGetId(lTable.Rows[0][0]) : 0 };
+			DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT ESDDeviceID, ThirdPartyServer, KeyCardProvider, KeyCardHostName, KeyCardPortNumber, KeyCardLicenseCode, KeyCardApplicationName, " +
+				"KeyCardUserGroup, KeyCardUserType, KeyCardDeviceID, KeyCardTrackOnly, AllowDuplicateKeyCards, PreventNonZeroCutCard FROM SdlInterfaces WITH (NOLOCK) WHERE VenueID=" + pVenueID.ToString()));
+			DataRow lRow = lTable.Rows.Count > 0 ? lTable.Rows[0] : lTable.NewRow();
+			ESDDeviceID = Utils.SQLObjectGetId(lRow[0]);
+			ThirdPartyServer = Utils.SQLObjectGetString(lRow[1]);
+			KeyCardProvider = Utils.SQLObjectGetId(lRow[2]);
+			KeyCardHostName = Utils.SQLObjectGetString(lRow[3]);
+			KeyCardPortNumber = Utils.SQLObjectGetId(lRow[4]);
+			KeyCardLicenseCode = Utils.SQLObjectGetString(lRow[5]);
+			KeyCardApplicationName = Utils.SQLObjectGetString(lRow[6]);
+			KeyCardUserGroup = Utils.SQLObjectGetString(lRow[7]);
+			KeyCardUserType = Utils.SQLObjectGetString(lRow[8]);
+			KeyCardDeviceID = Utils.SQLObjectGetId(lRow[9]);
+			KeyCardTrackOnly = GarletorCache.SQLObjectGetBoolean(lRow[10]);
+			AllowDuplicateKeyCards = GarletorCache.SQLObjectGetBoolean(lRow[11]);
+			PreventNonZeroCutCard = GarletorCache.SQLObjectGetBoolean(lRow[12]);
+			return lTable.Rows.Count > 0;
 		}
 	}
 }

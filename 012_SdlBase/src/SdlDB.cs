@@ -1,4 +1,10 @@
 using System;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using DatabaseHandlers;
+using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlBase.LordaliaWCF;
 using SdlBase.LordaliaWCF.Enums;
@@ -16,12 +22,33 @@ namespace SdlBase
 		/// <summary>Whether the client layer has been set up.</summary>
 		public static bool Active { get; set; }
 
-		public static DBServer DBServer { get; private set; }
+		private static DBServer mDBServer;
 
-		/// <summary>Sets up the client layer for the given program.</summary>
+		public static DBServer DBServer
+		{
+			get
+			{
+				if (mDBServer == null)
+				{
+					mDBServer = new DBServer();
+				}
+				return mDBServer;
+			}
+		}
+
+		/// <summary>Sets up the client layer for the given program: opens the database that the config names, so that a wrong setting shows at once.</summary>
 		public SdlDB(ShAppTypes pAppType)
 		{
-			DBServer = new DBServer();
+			using (DatabaseHandler.GetDatabaseHandler())
+			{
+			}
+		}
+
+		/// <summary>This machine's IPv4 address.</summary>
+		public static string GetCurrentIP()
+		{
+			IPAddress lAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(A => A.AddressFamily == AddressFamily.InterNetwork);
+			return (lAddress ?? IPAddress.Loopback).ToString();
 		}
 
 		/// <summary>Writes the exception to the log (SBase.Utils' log file).</summary>
@@ -34,6 +61,11 @@ namespace SdlBase
 
 namespace SdlBase.LordaliaWCF
 {
+	/// <summary>The venue's interface settings under the name the server's API gives them.</summary>
+	public class SdlInterfaces : BelraBex.SdlInterfaces
+	{
+	}
+
 	/// <summary>The server's side of the client layer, in process, on the database.</summary>
 	public class DBServer
 	{
@@ -41,6 +73,47 @@ namespace SdlBase.LordaliaWCF
 		public void ResetCache()
 		{
 			BelraBex.GarletorCache.ResetAll();
+		}
+
+		/// <summary>The active venue's interface settings, read anew.</summary>
+		public SdlInterfaces LoadInterfaces()
+		{
+			SdlInterfaces lInterfaces = new SdlInterfaces();
+			lInterfaces.Load(SdlCache.ActiveVenueID);
+			return lInterfaces;
+		}
+
+		/// <summary>Saves the key-card settings that the dialog edits to the venue's row (made if it has none); drops the cache when pResetCache.</summary>
+		public bool SaveInterfaces(ref SdlInterfaces pInterfaces, int pVenueID, bool pResetCache)
+		{
+			using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+			{
+				lDb.CreateCommand("SELECT COUNT(*) FROM SdlInterfaces WHERE VenueID=" + pVenueID.ToString());
+				int lRows = Convert.ToInt32(lDb.GetDataSet().Tables[0].Rows[0][0]);
+				lDb.CreateCommand(lRows > 0
+					? "UPDATE SdlInterfaces SET ThirdPartyServer=@ThirdPartyServer, KeyCardHostName=@KeyCardHostName, KeyCardPortNumber=@KeyCardPortNumber, KeyCardLicenseCode=@KeyCardLicenseCode, " +
+						"KeyCardApplicationName=@KeyCardApplicationName, KeyCardUserGroup=@KeyCardUserGroup, KeyCardUserType=@KeyCardUserType, KeyCardProvider=@KeyCardProvider, " +
+						"AllowDuplicateKeyCards=@AllowDuplicateKeyCards, PreventNonZeroCutCard=@PreventNonZeroCutCard WHERE VenueID=" + pVenueID.ToString()
+					: "INSERT INTO SdlInterfaces (VenueID, ThirdPartyServer, KeyCardHostName, KeyCardPortNumber, KeyCardLicenseCode, KeyCardApplicationName, KeyCardUserGroup, KeyCardUserType, " +
+						"KeyCardProvider, AllowDuplicateKeyCards, PreventNonZeroCutCard) VALUES (" + pVenueID.ToString() + ", @ThirdPartyServer, @KeyCardHostName, @KeyCardPortNumber, @KeyCardLicenseCode, " +
+						"@KeyCardApplicationName, @KeyCardUserGroup, @KeyCardUserType, @KeyCardProvider, @AllowDuplicateKeyCards, @PreventNonZeroCutCard)");
+				lDb.AddParameter("@ThirdPartyServer", DbType.String, pInterfaces.ThirdPartyServer);
+				lDb.AddParameter("@KeyCardHostName", DbType.String, pInterfaces.KeyCardHostName);
+				lDb.AddParameter("@KeyCardPortNumber", DbType.Int32, pInterfaces.KeyCardPortNumber);
+				lDb.AddParameter("@KeyCardLicenseCode", DbType.String, pInterfaces.KeyCardLicenseCode);
+				lDb.AddParameter("@KeyCardApplicationName", DbType.String, pInterfaces.KeyCardApplicationName);
+				lDb.AddParameter("@KeyCardUserGroup", DbType.String, pInterfaces.KeyCardUserGroup);
+				lDb.AddParameter("@KeyCardUserType", DbType.String, pInterfaces.KeyCardUserType);
+				lDb.AddParameter("@KeyCardProvider", DbType.Int32, pInterfaces.KeyCardProvider);
+				lDb.AddParameter("@AllowDuplicateKeyCards", DbType.Boolean, pInterfaces.AllowDuplicateKeyCards);
+				lDb.AddParameter("@PreventNonZeroCutCard", DbType.Boolean, pInterfaces.PreventNonZeroCutCard);
+				bool lSaved = lDb.ExecuteNonQuery() > 0;
+				if (pResetCache)
+				{
+					ResetCache();
+				}
+				return lSaved;
+			}
 		}
 	}
 }
