@@ -257,3 +257,13 @@ CREATE TABLE SdSlipQueue (
 	DateCreated DATETIME,
 	DatePrinted DATETIME
 );
+
+CREATE TABLE SdlPurchaseOrderDetails (
+	DetailID INT IDENTITY(1,1) PRIMARY KEY,
+	OrderNumber NVARCHAR(20),
+	ProductID INT,
+	UnitsOrdered DECIMAL(18,3),
+	PriceIncl DECIMAL(18,2),
+	ExcludeTax BIT,
+	Remarks NVARCHAR(200)
+);

@@ -31,3 +31,5 @@ INSERT INTO SXCashUps (CashUpNumber, UserID, CashUpDate, FloatReceived, Employee
 INSERT INTO SxCashUpPayments (CashUpNumber, PaymentTypeID, Name, Amount) VALUES (7, 2, NULL, -400), (7, 20, NULL, 150);
 UPDATE SdlInterfaces SET ThirdPartyServer='http://127.0.0.1:1700', KeyCardProvider=2, KeyCardHostName='127.0.0.1', KeyCardPortNumber=7001, KeyCardLicenseCode='12345678',
  KeyCardApplicationName='Lordalia', KeyCardUserGroup='Front Desk', KeyCardUserType='Reception', KeyCardDeviceID=3, KeyCardTrackOnly=1, AllowDuplicateKeyCards=1, PreventNonZeroCutCard=0 WHERE VenueID=1;
+INSERT INTO SdlPurchaseOrderDetails (OrderNumber, ProductID, UnitsOrdered, PriceIncl, ExcludeTax, Remarks)
+VALUES ('PO1001', 3, 10, 1150, 0, 'Deliver chilled'), ('PO1001', 4, 24, 690, 0, ''), ('PO1001', 5, 5, 100, 1, '');

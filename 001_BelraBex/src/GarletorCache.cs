@@ -101,8 +101,8 @@ namespace BelraBex
 			{
 				if (mProducts == null)
 				{
-					mProducts = GetDataTable(GetDataSet("SELECT ProductID, Name FROM SdlProducts WITH (NOLOCK) ORDER BY ProductID")).Rows.Cast<DataRow>()
-						.Select(R => new SdlProduct { ProductID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]) }).ToList();
+					mProducts = GetDataTable(GetDataSet("SELECT ProductID, Name, Description FROM SdlProducts WITH (NOLOCK) ORDER BY ProductID")).Rows.Cast<DataRow>()
+						.Select(R => new SdlProduct { ProductID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]), Description = Utils.SQLObjectGetString(R[2]) }).ToList();
 				}
 				return mProducts;
 			}
@@ -238,6 +238,7 @@ namespace BelraBex
 	{
 		public int ProductID { get; set; }
 		public string Name { get; set; }
+		public string Description { get; set; }
 	}
 
 	public class SdlLookup

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 
@@ -26,6 +27,25 @@ namespace SdlBase
 		public static int ActiveVenueID
 		{
 			get { return Convert.ToInt32(ConfigurationManager.AppSettings["VenueID"]); }
+		}
+
+		public static string ActiveVenueCurrencySymbol
+		{
+			get { return ActiveVenue.CurrencySymbol; }
+		}
+
+		/// <summary>The product's name, "" for an unknown one.</summary>
+		public static string GetProductName(int pProductID)
+		{
+			BelraBex.SdlProduct lProduct = Products.FirstOrDefault(P => P.ProductID == pProductID);
+			return lProduct == null ? "" : lProduct.Name;
+		}
+
+		/// <summary>The product's description, "" for an unknown one.</summary>
+		public static string GetProductDescription(int pProductID)
+		{
+			BelraBex.SdlProduct lProduct = Products.FirstOrDefault(P => P.ProductID == pProductID);
+			return lProduct == null ? "" : lProduct.Description;
 		}
 
 		/// <summary>How many characters the column takes: its declared length, or the digits of a whole-number column.</summary>
