@@ -95,7 +95,9 @@ CREATE TABLE SdAccounts (
 	Name NVARCHAR(100),
 	AccountNumber NVARCHAR(50),
 	HasCreditLimit BIT,
-	CreditLimit DECIMAL(18,2)
+	CreditLimit DECIMAL(18,2),
+	AccountTypeID INT,
+	Comments NVARCHAR(500)
 );
 
 CREATE TABLE SdlProducts (
@@ -109,7 +111,11 @@ CREATE TABLE SdReservations (
 	ProductID INT,
 	ContactID INT,
 	DateArrival DATETIME,
-	DateDepart DATETIME
+	DateDepart DATETIME,
+	IsActive BIT,
+	IsConference BIT,
+	Conf_ReservationID INT,
+	Agent_AccountID INT
 );
 
 CREATE TABLE SdInvoices (
@@ -210,7 +216,10 @@ CREATE TABLE SdTransactions (
 	UserID INT,
 	AccountID INT,
 	ReservationID INT,
-	POSReceipt INT
+	POSReceipt INT,
+	Cancel_TransactionID INT,
+	DateEffective DATETIME,
+	VenueID INT
 );
 
 CREATE TABLE SXCashUps (
@@ -245,3 +254,40 @@ CREATE TABLE SdSlipQueue (
 	DateCreated DATETIME,
 	DatePrinted DATETIME
 );
+
+CREATE TABLE SxInvoiceTransaction (
+	TransactionID INT,
+	IsCancelled BIT
+);
+
+CREATE TABLE GarletorAccountTypes (
+	AccountTypeID INT PRIMARY KEY
+);
+
+CREATE TABLE SdlAppSecurities (
+	AppSecurityID INT PRIMARY KEY,
+	Name NVARCHAR(100),
+	Description NVARCHAR(500)
+);
+
+CREATE TABLE SdlLookupPOSRevenue (
+	POSRevenueID INT PRIMARY KEY,
+	Name NVARCHAR(50)
+);
+
+CREATE TABLE SdlGLCodes (
+	ProductID INT,
+	POSRevenueID INT,
+	GLAccount NVARCHAR(50),
+	GLAccountDescription NVARCHAR(100),
+	GLType NVARCHAR(20)
+);
+GO
+
+CREATE VIEW GarletorProducts AS SELECT ProductID, Name, Description FROM SdlProducts;
+GO
+
+CREATE VIEW GarletorExpenseTypes AS SELECT ExpenseTypeID, Name FROM SdlExpenseTypes;
+GO
+
+CREATE VIEW GarletorPaymentTypes AS SELECT PaymentTypeID, Name FROM SdlPaymentTypes;

@@ -125,6 +125,9 @@ namespace BelraBex
 			mUsers = null;
 			mProducts = null;
 			mTaxes = null;
+			mAccounts = null;
+			mAppSecurities = null;
+			mLuLookupPOSRevenueIDs = null;
 		}
 
 		public static TaxInfo GetTaxInfo(int pTaxID)

@@ -35,7 +35,7 @@ namespace BelraBex
 		}
 	}
 
-	public static partial class SdhDebtor
+	public partial class SdhDebtor
 	{
 		/// <summary>The account's balance (its transactions' amounts), aged by their dates into current (under 30 days), 30, 60, 90 and 120 days and more.</summary>
 		public static List<DebtorAgeing> GetDebtorAgeingDebtor(int pAccountID)
@@ -43,31 +43,39 @@ namespace BelraBex
 			DebtorAgeing lAgeing = new DebtorAgeing { accountID = pAccountID };
 			foreach (DataRow lRow in GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT Amount, DateCreated FROM SdTransactions WITH (NOLOCK) WHERE AccountID=" + pAccountID.ToString())).Rows)
 			{
-				decimal lAmount = Utils.SQLObjectGetDecimal(lRow[0]);
-				int lDays = (DateTime.Today - Utils.SQLObjectGetDateTime(lRow[1]).Date).Days;
-				if (lDays >= 120)
-				{
-					lAgeing.days120 += lAmount;
-				}
-				else if (lDays >= 90)
-				{
-					lAgeing.days90 += lAmount;
-				}
-				else if (lDays >= 60)
-				{
-					lAgeing.days60 += lAmount;
-				}
-				else if (lDays >= 30)
-				{
-					lAgeing.days30 += lAmount;
-				}
-				else
-				{
-					lAgeing.current += lAmount;
-				}
-				lAgeing.balance += lAmount;
+				age(ref lAgeing, Utils.SQLObjectGetDecimal(lRow[0]), (DateTime.Today - Utils.SQLObjectGetDateTime(lRow[1]).Date).Days);
 			}
 			return new List<DebtorAgeing> { lAgeing };
+		}
+
+		/// <summary>Adds the amount to the balance and to its bucket by its age in days: current (under 30 days; days7 holds the part of it from 7 days), 30, 60, 90, 120 and more.</summary>
+		private static void age(ref DebtorAgeing pAgeing, decimal pAmount, int pDays)
+		{
+			if (pDays >= 120)
+			{
+				pAgeing.days120 += pAmount;
+			}
+			else if (pDays >= 90)
+			{
+				pAgeing.days90 += pAmount;
+			}
+			else if (pDays >= 60)
+			{
+				pAgeing.days60 += pAmount;
+			}
+			else if (pDays >= 30)
+			{
+				pAgeing.days30 += pAmount;
+			}
+			else
+			{
+				pAgeing.current += pAmount;
+				if (pDays >= 7)
+				{
+					pAgeing.days7 += pAmount;
+				}
+			}
+			pAgeing.balance += pAmount;
 		}
 	}
 }

@@ -16,6 +16,7 @@ namespace SqlServerStandIn
 		private static readonly Regex mMaxSize = new Regex(@"\b(N?VARCHAR|VARBINARY)\s*\(\s*MAX\s*\)", mOptions);
 		private static readonly Regex mNumberKeyword = new Regex(@"(?<![\w.])(\d+(\.\d+)?)(?=(AND|OR|ORDER|GROUP|UNION|HAVING)\b)", mOptions);
 		private static readonly Regex mUnicodePrefix = new Regex(@"(?<!\w)N$", mOptions);
+		private static readonly Regex mBatchEnd = new Regex(@"^[ \t]*GO[ \t]*\r?$", mOptions | RegexOptions.Multiline);
 		private static readonly Regex mSelectTop = new Regex(@"\bSELECT\s+(DISTINCT\s+)?(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", mOptions);
 
 		public static string Translate(string pSql)
@@ -59,6 +60,7 @@ namespace SqlServerStandIn
 			lText = mIdentity.Replace(lText, "INTEGER PRIMARY KEY AUTOINCREMENT");
 			lText = mMaxSize.Replace(lText, "$1");
 			lText = mNumberKeyword.Replace(lText, "$1 ");
+			lText = mBatchEnd.Replace(lText, "");
 			return pBeforeLiteral ? mUnicodePrefix.Replace(lText, "") : lText;
 		}
 

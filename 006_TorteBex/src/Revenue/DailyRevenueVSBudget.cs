@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DatabaseHandler;
+using DatabaseHandlers;
 using GarletorUtilities;
 
 namespace TorteBex.Revenue
