@@ -29,3 +29,24 @@ INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit) VALUES
 INSERT INTO SdTransactions (AccountID, ProductID, Quantity, Amount, Comments, DateCreated) VALUES (1, 1, 1, 1200, 'Room 101', '2026-12-01 12:00:00');
 INSERT INTO SXCashUps (CashUpNumber, UserID, CashUpDate, FloatReceived, EmployeeCommissions) VALUES (7, 5, GETDATE(), 500, 0);
 INSERT INTO SxCashUpPayments (CashUpNumber, PaymentTypeID, Name, Amount) VALUES (7, 2, NULL, -400), (7, 20, NULL, 150);
+-- For the TorteBex reports: account types and comments, reservations with refunds, uninvoiced account transactions, securities, revenue centres and GL codes.
+UPDATE SdAccounts SET AccountTypeID = 2, Comments = 'Pays on the 25th' WHERE AccountID = 1;
+INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit, AccountTypeID) VALUES ('Zulu Travel', 'ACC002', 0, 0, 2), ('Staff Meals', 'EMP001', 0, 0, 7);
+INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name) VALUES (30, 'Refund');
+INSERT INTO SdContacts (TitleID, Firstname, Lastname, EmailAddress) VALUES (1, 'John', 'Smith', 'john@example.com'), (2, 'Ann', 'Lee', 'ann@example.com');
+INSERT INTO SdReservations (ContactID, Agent_AccountID, IsActive, DateArrival, DateDepart)
+VALUES (1, NULL, 0, '2026-11-20 14:00:00', '2026-11-22 10:00:00'), (2, 1, 0, '2026-11-25 14:00:00', '2026-11-27 10:00:00'),
+       (1, NULL, 0, '2026-12-20 14:00:00', '2026-12-23 10:00:00'), (2, NULL, 1, '2026-12-08 14:00:00', '2026-12-11 10:00:00');
+INSERT INTO SdTransactions (ReservationID, PaymentTypeID, ExpenseTypeID, Amount, Comments, DateCreated)
+VALUES (1, 4, NULL, -500, 'Deposit', '2026-11-01 09:00:00'), (1, NULL, 30, 500, 'Refund of deposit', '2026-11-18 09:00:00'),
+       (2, 4, NULL, -300, 'Deposit', '2026-11-02 09:00:00'), (2, NULL, 30, 300, 'Refund of deposit', '2026-11-20 09:00:00'),
+       (3, 4, NULL, -200, 'Deposit', '2026-12-01 09:00:00');
+INSERT INTO SdTransactions (AccountID, Amount, Comments, DateCreated) VALUES (1, 450, 'Conference room', '2026-08-15 12:00:00'), (2, 800, 'Group booking', '2026-10-20 12:00:00');
+INSERT INTO SdTransactions (VenueID, AccountID, ReservationID, ProductID, ExpenseTypeID, PaymentTypeID, Tax1, Amount, Comments, UserID, DateEffective, DateCreated)
+VALUES (1, 1, 4, 1, NULL, NULL, 156.52, 1200, 'Room 101', 5, '2026-12-09 00:00:00', '2026-12-09 11:00:00'),
+       (1, 3, NULL, NULL, 5, NULL, 0, -20, 'Staff discount', 6, '2026-12-09 00:00:00', '2026-12-09 13:00:00'),
+       (1, 2, NULL, NULL, NULL, 4, 0, -300, 'EFT received', 5, '2026-12-10 00:00:00', '2026-12-10 08:00:00');
+INSERT INTO SdlAppSecurities (AppSecurityID, Name, Description) VALUES (1, 'Refunds', 'Process refunds'), (2, 'Cash-up', 'Close a cash-up'), (3, 'Reports', 'Run reports');
+INSERT INTO SdlLookupPOSRevenue (POSRevenueID, Name) VALUES (1, 'Rooms'), (2, 'Restaurant'), (3, 'Bar');
+INSERT INTO SdlGLCodes (ProductID, POSRevenueID, GLAccount, GLAccountDescription, GLType)
+VALUES (1, 1, '04000', 'Room revenue', 'Income'), (3, 2, '4100/01', 'Food sales', 'Income'), (4, 3, '4200', 'Beverage sales', 'Income');
