@@ -131,6 +131,9 @@ namespace BelraBex
 			mUsers = null;
 			mProducts = null;
 			mTaxes = null;
+			mAccounts = null;
+			mAppSecurities = null;
+			mLuLookupPOSRevenueIDs = null;
 		}
 
 		public static TaxInfo GetTaxInfo(int pTaxID)
