@@ -127,12 +127,19 @@ CREATE TABLE SdReservations (
 	IsActive BIT,
 	IsConference BIT,
 	Conf_ReservationID INT,
-	Agent_AccountID INT
+	Agent_AccountID INT,
+	Other_AccountID INT,
+	NoShow BIT,
+	TempStorage BIT,
+	VenueID INT
 );
 
 CREATE TABLE SdInvoices (
 	InvoiceID INT IDENTITY(1,1) PRIMARY KEY,
-	PrintCount INT
+	PrintCount INT,
+	AccountID INT,
+	ReservationID INT,
+	IsCancelled BIT
 );
 
 CREATE TABLE SdPosTerminals (
@@ -231,7 +238,9 @@ CREATE TABLE SdTransactions (
 	POSReceipt INT,
 	Cancel_TransactionID INT,
 	DateEffective DATETIME,
-	VenueID INT
+	VenueID INT,
+	Conf_ReservationID INT,
+	ContactID INT
 );
 
 CREATE TABLE SXCashUps (
@@ -279,7 +288,11 @@ CREATE TABLE SdlPurchaseOrderDetails (
 
 CREATE TABLE SxInvoiceTransaction (
 	TransactionID INT,
-	IsCancelled BIT
+	IsCancelled BIT,
+	InvoiceID INT,
+	Amount DECIMAL(18,2),
+	IsPayment BIT,
+	IsAllocated BIT
 );
 
 CREATE TABLE GarletorAccountTypes (

@@ -54,3 +54,9 @@ INSERT INTO SdlAppSecurities (AppSecurityID, Name, Description) VALUES (1, 'Refu
 INSERT INTO SdlLookupPOSRevenue (POSRevenueID, Name) VALUES (1, 'Rooms'), (2, 'Restaurant'), (3, 'Bar');
 INSERT INTO SdlGLCodes (ProductID, POSRevenueID, GLAccount, GLAccountDescription, GLType)
 VALUES (1, 1, '04000', 'Room revenue', 'Income'), (3, 2, '4100/01', 'Food sales', 'Income'), (4, 3, '4200', 'Beverage sales', 'Income');
+-- For the Excel reports (SuReports): the reservations' flags, one more stay, and retained credits.
+UPDATE SdReservations SET NoShow = 0, TempStorage = 0, VenueID = 1;
+INSERT INTO SdReservations (ContactID, IsActive, NoShow, TempStorage, VenueID, DateArrival, DateDepart) VALUES (2, 1, 0, 0, 1, '2026-12-01 14:00:00', '2026-12-03 10:00:00');
+INSERT INTO SdTransactions (VenueID, ReservationID, PaymentTypeID, Amount, DateCreated) VALUES (1, 5, 1, -800, '2026-12-03 09:00:00');
+INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name) VALUES (13, 'Retained Credit');
+INSERT INTO SdTransactions (ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES (13, 1, NULL, 120, 'Deposit kept', '2026-11-22'), (13, NULL, 2, 300, 'Cancelled group', '2026-11-27');

@@ -61,6 +61,11 @@ namespace TorteBex
 			mSheet.Cell(pRow, pCol).Value = pValue;
 		}
 
+		public void setCellValue(int pRow, int pCol, DateTime pValue)
+		{
+			mSheet.Cell(pRow, pCol).Value = pValue;
+		}
+
 		public void setRowFontSize(int pRow, int pSize)
 		{
 			mSheet.Row(pRow).Style.Font.FontSize = pSize;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Net;
@@ -7,6 +8,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using SdlBase.LordaliaWCF;
+using SdlBase.SemperWCF.Structs;
 using SdlBase.LordaliaWCF.Enums;
 
 namespace SdlBase
@@ -44,6 +46,36 @@ namespace SdlBase
 			}
 		}
 
+		public static string SQLBoolean(bool pValue)
+		{
+			return DatabaseHandler.SQLBoolean(pValue);
+		}
+
+		public static DataTable GetDataSetTable(DataSet pDataSet)
+		{
+			return SdlCache.GetDataTable(pDataSet);
+		}
+
+		public static string SQLGetString(object pValue)
+		{
+			return Utils.SQLObjectGetString(pValue);
+		}
+
+		public static DateTime SQLGetDateTime(object pValue)
+		{
+			return Utils.SQLObjectGetDateTime(pValue);
+		}
+
+		public static decimal SQLGetDecimal(object pValue)
+		{
+			return Utils.SQLObjectGetDecimal(pValue);
+		}
+
+		public static int SQLGetId(object pValue)
+		{
+			return Utils.SQLObjectGetId(pValue);
+		}
+
 		/// <summary>This machine's IPv4 address.</summary>
 		public static string GetCurrentIP()
 		{
@@ -73,6 +105,26 @@ namespace SdlBase.LordaliaWCF
 		public void ResetCache()
 		{
 			BelraBex.GarletorCache.ResetAll();
+		}
+
+		/// <summary>Runs a SELECT on the database of the named connection string ("" for the default one).</summary>
+		public DataSet GetDataSet1(string pSql, string pConnection = "")
+		{
+			return GetDataSet2(pSql, new List<DBParam>(), pConnection);
+		}
+
+		/// <summary>Runs a SELECT with its parameters.</summary>
+		public DataSet GetDataSet2(string pSql, List<DBParam> pParams, string pConnection = "")
+		{
+			using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(pConnection))
+			{
+				lDb.CreateCommand(pSql);
+				foreach (DBParam lParam in pParams)
+				{
+					lDb.AddParameter(lParam.Name, lParam.DBType, lParam.Value);
+				}
+				return lDb.GetDataSet();
+			}
 		}
 
 		/// <summary>The active venue's interface settings, read anew.</summary>
