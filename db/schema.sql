@@ -12,7 +12,37 @@ CREATE TABLE SdVenues (
 	InvoiceHeader NVARCHAR(100),
 	ActivateForeignCurrency BIT,
 	CurrencySymbol NVARCHAR(5),
-	DefaultTaxID INT
+	DefaultTaxID INT,
+	AccountingSystem INT,
+	AccountID INT,
+	PastelCompanyID INT,
+	PastelCreateItemID INT,
+	PastelCreateItemGuid UNIQUEIDENTIFIER,
+	PastelCashSaleID INT,
+	PastelCashSaleGuid UNIQUEIDENTIFIER,
+	PastelSupplierItemID INT,
+	PastelSupplierItemGuid UNIQUEIDENTIFIER,
+	PastelCustomerCatCash INT,
+	PastelCustomerCatGuest INT,
+	PastelCustomerCatCompany INT,
+	PastelGuestControlID INT,
+	PastelDebtorControlAccount NVARCHAR(50),
+	PastelDebtorControlGuid UNIQUEIDENTIFIER,
+	PastelExcludePayments BIT,
+	PastelExludeSuppliersGRVs BIT,
+	PastelZeroTaxItemID INT,
+	PastelAccommodationTaxItemID INT,
+	PastelAccommodationTaxItemCode NVARCHAR(20),
+	PastelSupplierTaxID INT,
+	PastelPayoutSuppAccountID INT,
+	PastelDeliveryID INT,
+	PastelDeliveryGuid UNIQUEIDENTIFIER,
+	PastelDeliveryCode NVARCHAR(50),
+	PastelDeliveryDescription NVARCHAR(100),
+	PastelSupDiscID INT,
+	PastelSupDiscGuid UNIQUEIDENTIFIER,
+	PastelSupDiscCode NVARCHAR(50),
+	PastelSupDiscDescription NVARCHAR(100)
 );
 
 CREATE TABLE SdlInterfaces (
@@ -52,7 +82,8 @@ CREATE TABLE SdlPaymentTypes (
 
 CREATE TABLE SdlExpenseTypes (
 	ExpenseTypeID INT PRIMARY KEY,
-	Name NVARCHAR(50)
+	Name NVARCHAR(50),
+	ShowRefund BIT
 );
 
 CREATE TABLE SdlCategories (
@@ -101,7 +132,8 @@ CREATE TABLE SdAccounts (
 CREATE TABLE SdlProducts (
 	ProductID INT IDENTITY(1,1) PRIMARY KEY,
 	Name NVARCHAR(100),
-	Description NVARCHAR(200)
+	Description NVARCHAR(200),
+	IsAccommodation BIT
 );
 
 CREATE TABLE SdReservations (
@@ -114,7 +146,8 @@ CREATE TABLE SdReservations (
 
 CREATE TABLE SdInvoices (
 	InvoiceID INT IDENTITY(1,1) PRIMARY KEY,
-	PrintCount INT
+	PrintCount INT,
+	Pastel_ExportID INT
 );
 
 CREATE TABLE SdPosTerminals (
@@ -210,7 +243,12 @@ CREATE TABLE SdTransactions (
 	UserID INT,
 	AccountID INT,
 	ReservationID INT,
-	POSReceipt INT
+	POSReceipt INT,
+	Tax1Perc FLOAT,
+	CreditNote_InvoiceID INT,
+	Cancel_TransactionID INT,
+	TaxTypeID INT,
+	Pastel_ExportID INT
 );
 
 CREATE TABLE SXCashUps (
@@ -245,3 +283,92 @@ CREATE TABLE SdSlipQueue (
 	DateCreated DATETIME,
 	DatePrinted DATETIME
 );
+
+CREATE TABLE SxInvoiceTransaction (
+	InvoiceID INT,
+	TransactionID INT,
+	IsCancelled BIT,
+	Pastel_ExportID INT
+);
+
+CREATE TABLE SdlGLCodes (
+	GLAccount NVARCHAR(50),
+	GLAccountDescription NVARCHAR(100),
+	PaymentTypeID INT,
+	ExpenseTypeID INT,
+	ProductID INT,
+	LevyID INT,
+	Purchase_ProductID INT,
+	POSRevenueID INT
+);
+
+-- the links between local entities and the accounting system's ids
+CREATE TABLE SdlPastelMappings (
+	Pastel_InternalID INT,
+	InternalGuid UNIQUEIDENTIFIER,
+	InternalCode NVARCHAR(50),
+	GLAccount NVARCHAR(50),
+	PaymentTypeID INT,
+	ExpenseTypeID INT,
+	ProductID INT,
+	LevyID INT,
+	Purchase_ProductID INT,
+	TaxID INT,
+	AccountID INT,
+	Pastel_Supplier_InternalID INT,
+	OrderNumber NVARCHAR(50),
+	InvoiceID INT,
+	Post_InvoiceID INT,
+	CloseID INT,
+	IsDeposit BIT
+);
+
+CREATE TABLE SdlAccountingExports (
+	AccountingExportID INT PRIMARY KEY,
+	DateExported DATETIME
+);
+
+CREATE TABLE SdlMonthEnds (
+	MonthEndID INT PRIMARY KEY,
+	MonthEndDate DATETIME,
+	DateExported DATETIME,
+	DepStillToAllocate DECIMAL(18,2)
+);
+
+CREATE TABLE SdSalesRecon (
+	SalesReconID INT PRIMARY KEY,
+	SalesReconDate DATETIME,
+	DateExported DATETIME,
+	DepStillToAllocate DECIMAL(18,2)
+);
+
+CREATE TABLE SdlGoodsReceivedHeader (
+	OrderNumber NVARCHAR(50) PRIMARY KEY,
+	SupplierID INT,
+	DateTimeReceived DATETIME,
+	InvoiceNumber NVARCHAR(50),
+	InvoiceAmount DECIMAL(18,2),
+	InvTaxTotal DECIMAL(18,2),
+	InvoiceTaxPerc DECIMAL(18,2),
+	DeliveryCost DECIMAL(18,2),
+	DeliveryCostTaxAmount DECIMAL(18,2),
+	DiscountAmount DECIMAL(18,2),
+	DiscountincTax BIT,
+	Pastel_ExportID INT
+);
+
+CREATE TABLE SdlGoodsReceivedDetail (
+	OrderNumber NVARCHAR(50),
+	ProductID INT,
+	TaxPerc DECIMAL(18,2),
+	UnitPrice DECIMAL(18,2),
+	NumUnitsReceived DECIMAL(18,2),
+	NumUnitsReturned DECIMAL(18,2),
+	Discount DECIMAL(18,2)
+);
+
+-- the names that GarletorAccountingExports.cs gives these tables
+CREATE VIEW GarletorGLCodes AS SELECT * FROM SdlGLCodes;
+CREATE VIEW GarletorPastelMappings AS SELECT * FROM SdlPastelMappings;
+CREATE VIEW GarletorMonthEnds AS SELECT * FROM SdlMonthEnds;
+CREATE VIEW GarletorAccountingExports AS SELECT * FROM SdlAccountingExports;

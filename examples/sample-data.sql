@@ -29,3 +29,21 @@ INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit) VALUES
 INSERT INTO SdTransactions (AccountID, ProductID, Quantity, Amount, Comments, DateCreated) VALUES (1, 1, 1, 1200, 'Room 101', '2026-12-01 12:00:00');
 INSERT INTO SXCashUps (CashUpNumber, UserID, CashUpDate, FloatReceived, EmployeeCommissions) VALUES (7, 5, GETDATE(), 500, 0);
 INSERT INTO SxCashUpPayments (CashUpNumber, PaymentTypeID, Name, Amount) VALUES (7, 2, NULL, -400), (7, 20, NULL, 150);
+-- For the BelraBex example (accounting export 2, a close and post): the venue's accounting settings, the GL codes and their mapping
+-- to the accounting system's items, a credit note on invoice 1 and a GRV of supplier 2.
+UPDATE SdVenues SET AccountingSystem = 0, PastelCompanyID = 1001, PastelDebtorControlAccount = 'DEBCTRL', PastelSupplierTaxID = 1,
+	PastelDeliveryID = 801, PastelDeliveryCode = '5100', PastelDeliveryDescription = 'Delivery', PastelSupDiscID = 802, PastelSupDiscCode = '5200', PastelSupDiscDescription = 'Supplier Discount' WHERE VenueID = 1;
+UPDATE SdlProducts SET IsAccommodation = 1 WHERE ProductID = 1;
+UPDATE SdTransactions SET Tax1Perc = 15 WHERE TransactionID IN (1, 2);
+INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name, ShowRefund) VALUES (24, 'Credit Note', 0);
+INSERT INTO SdInvoices (PrintCount) VALUES (1);
+INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (1, 1, 0);
+INSERT INTO SdTransactions (ExpenseTypeID, CreditNote_InvoiceID, Quantity, Amount, Tax1, Tax1Perc, Comments, DateCreated) VALUES (24, 1, 1, -370, -48.26, 15, 'Credit note on invoice 1', '2026-12-10 21:00:00');
+INSERT INTO SdlGLCodes (GLAccount, GLAccountDescription, ProductID, PaymentTypeID, Purchase_ProductID) VALUES ('1000', 'Food Sales', 3, NULL, NULL), ('1010', 'Beverage Sales', 4, NULL, NULL),
+	('1100', 'Accommodation', 1, NULL, NULL), ('8400', 'Credit Card', NULL, 2, NULL), ('5000', 'Purchases', NULL, NULL, 3);
+INSERT INTO SdlPastelMappings (ProductID, PaymentTypeID, Purchase_ProductID, Pastel_InternalID) VALUES (3, NULL, NULL, 501), (4, NULL, NULL, 502), (1, NULL, NULL, 503), (NULL, 2, NULL, 601), (NULL, NULL, 3, 701);
+INSERT INTO SdlAccountingExports (AccountingExportID, DateExported) VALUES (1, '2026-12-09 23:00:00'), (2, NULL);
+INSERT INTO SdAccounts (Name, AccountNumber) VALUES ('Fresh Fish Co', 'SUP001');
+INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID, DateTimeReceived, InvoiceNumber, DeliveryCost, DeliveryCostTaxAmount, DiscountAmount, DiscountincTax, Pastel_ExportID)
+VALUES ('PO-1001', 2, '2026-12-10 08:00:00', 'INV-77', 115, 15, 0, 0, 2);
+INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, TaxPerc, UnitPrice, NumUnitsReceived, NumUnitsReturned, Discount) VALUES ('PO-1001', 3, 15, 100, 10, 0, 0);

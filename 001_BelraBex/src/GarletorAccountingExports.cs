@@ -14,7 +14,7 @@ using SBase;
 
 namespace BelraBex
 {
-    public partial class GarletorAccountingExports
+    public partial class SdlAccountingExports
     {
         #region SelectFrom
         public static List<PastelMapping> GetMapping(out String pMessage)
@@ -172,7 +172,7 @@ namespace BelraBex
                 lArr.Add(pObjClass);
                 lObj["TaxInvoices"] = lArr;
 
-                lObj["IsRepost"] = mIsPost;
+                lObj["IsRepost"] = mRePost;
 
                 if(!mRePost)
                 {

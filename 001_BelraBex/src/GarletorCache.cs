@@ -125,6 +125,7 @@ namespace BelraBex
 			mUsers = null;
 			mProducts = null;
 			mTaxes = null;
+			resetAccounting();
 		}
 
 		public static TaxInfo GetTaxInfo(int pTaxID)

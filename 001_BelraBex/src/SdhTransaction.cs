@@ -12,7 +12,7 @@ namespace BelraBex
 	public partial class SdhTransaction
 	{
 		private const string mColumns = "TransactionID, CategoryID, PosTabID, InvoiceID, ProductID, PackageID, ExpenseTypeID, PaymentTypeID, LevyID, LevySource_TransactionID, " +
-			"Modifier_TransactionID, Quantity, UnitPrice, Amount, Tax1, CashChangeAmount, Comments, POSComment, ProcessMessage, RecipeExclusions, DateCreated, IsPOSDouble, TaxLabel, PayoutReason";
+			"Modifier_TransactionID, Quantity, UnitPrice, Amount, Tax1, CashChangeAmount, Comments, POSComment, ProcessMessage, RecipeExclusions, DateCreated, IsPOSDouble, TaxLabel, PayoutReason, Tax1Perc";
 
 		public SdhTransaction()
 		{
@@ -104,6 +104,7 @@ namespace BelraBex
 			IsPOSDouble = GarletorCache.SQLObjectGetBoolean(lRow[21]);
 			TaxLabel = Utils.SQLObjectGetString(lRow[22]);
 			PayoutReason = Utils.SQLObjectGetString(lRow[23]);
+			Tax1Perc = Utils.SQLGetDouble(lRow[24]);
 		}
 
 		/// <summary>Marks the tab's transactions that were not yet sent to the kitchen (voided ones when pIsVoid) as sent.</summary>

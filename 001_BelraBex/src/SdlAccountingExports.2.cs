@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SPMS2CRS;
 using Structs;
-using Enums;
+using BelraBex.Enums;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 

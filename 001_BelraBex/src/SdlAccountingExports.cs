@@ -285,7 +285,7 @@ namespace BelraBex
 
                         l_unit["Tax"] = creditNotes[i].TaxAmount;
 
-                        l_unit["TaxPercentageNonDivided"] = Convert.ToDouble(creditNotes[i].TaxPerc) * 100;
+                        l_unit["TaxPercentageNonDivided"] = Convert.ToDouble(creditNotes[i].TaxPerc);
                         l_unit["TaxPercentage"] = Convert.ToDouble(l_unit["TaxPercentageNonDivided"]) / 100;
 
                         l_unit["TaxTypeId"] = getTaxTypeID(taxid, Convert.ToDouble(l_unit["TaxPercentageNonDivided"]));

@@ -27,7 +27,7 @@ namespace BelraBex
 				return null;
 			}
 			DataRow lRow = lTable.Rows[0];
-			return new SdlVenueInfo
+			return loadAccounting(new SdlVenueInfo
 			{
 				VenueID = Utils.SQLObjectGetId(lRow[0]),
 				Name = Utils.SQLObjectGetString(lRow[1]),
@@ -41,7 +41,7 @@ namespace BelraBex
 				ActivateForeignCurrency = GarletorCache.SQLObjectGetBoolean(lRow[9]),
 				CurrencySymbol = Utils.SQLObjectGetString(lRow[10]),
 				DefaultTaxID = Utils.SQLObjectGetId(lRow[11])
-			};
+			});
 		}
 	}
 
