@@ -275,8 +275,8 @@ namespace BelraBex
 
                         int taxid = creditNotes[i].TaxTypeID;
 
-                        l_unit["SelectionId"] = creditNotes[0].Pastel_InternalID;
-                        l_unit["SelectionGuid"] = creditNotes[0].InternalGuid;
+                        l_unit["SelectionId"] = creditNotes[i].Pastel_InternalID;
+                        l_unit["SelectionGuid"] = creditNotes[i].InternalGuid;
                         l_unit["UnitPriceInclusive"] = creditNotes[i].Amount;
                         l_unit["Total"] = l_unit["UnitPriceInclusive"];
 
