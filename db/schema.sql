@@ -12,7 +12,37 @@ CREATE TABLE SdVenues (
 	InvoiceHeader NVARCHAR(100),
 	ActivateForeignCurrency BIT,
 	CurrencySymbol NVARCHAR(5),
-	DefaultTaxID INT
+	DefaultTaxID INT,
+	AccountingSystem INT,
+	AccountID INT,
+	PastelCompanyID INT,
+	PastelCreateItemID INT,
+	PastelCreateItemGuid UNIQUEIDENTIFIER,
+	PastelCashSaleID INT,
+	PastelCashSaleGuid UNIQUEIDENTIFIER,
+	PastelSupplierItemID INT,
+	PastelSupplierItemGuid UNIQUEIDENTIFIER,
+	PastelCustomerCatCash INT,
+	PastelCustomerCatGuest INT,
+	PastelCustomerCatCompany INT,
+	PastelGuestControlID INT,
+	PastelDebtorControlAccount NVARCHAR(50),
+	PastelDebtorControlGuid UNIQUEIDENTIFIER,
+	PastelExcludePayments BIT,
+	PastelExludeSuppliersGRVs BIT,
+	PastelZeroTaxItemID INT,
+	PastelAccommodationTaxItemID INT,
+	PastelAccommodationTaxItemCode NVARCHAR(20),
+	PastelSupplierTaxID INT,
+	PastelPayoutSuppAccountID INT,
+	PastelDeliveryID INT,
+	PastelDeliveryGuid UNIQUEIDENTIFIER,
+	PastelDeliveryCode NVARCHAR(50),
+	PastelDeliveryDescription NVARCHAR(100),
+	PastelSupDiscID INT,
+	PastelSupDiscGuid UNIQUEIDENTIFIER,
+	PastelSupDiscCode NVARCHAR(50),
+	PastelSupDiscDescription NVARCHAR(100)
 );
 
 CREATE TABLE SdlInterfaces (
@@ -64,7 +94,8 @@ CREATE TABLE SdlPaymentTypes (
 
 CREATE TABLE SdlExpenseTypes (
 	ExpenseTypeID INT PRIMARY KEY,
-	Name NVARCHAR(50)
+	Name NVARCHAR(50),
+	ShowRefund BIT
 );
 
 CREATE TABLE SdlCategories (
@@ -115,7 +146,8 @@ CREATE TABLE SdAccounts (
 CREATE TABLE SdlProducts (
 	ProductID INT IDENTITY(1,1) PRIMARY KEY,
 	Name NVARCHAR(100),
-	Description NVARCHAR(200)
+	Description NVARCHAR(200),
+	IsAccommodation BIT
 );
 
 CREATE TABLE SdReservations (
@@ -139,7 +171,8 @@ CREATE TABLE SdInvoices (
 	PrintCount INT,
 	AccountID INT,
 	ReservationID INT,
-	IsCancelled BIT
+	IsCancelled BIT,
+	Pastel_ExportID INT
 );
 
 CREATE TABLE SdPosTerminals (
@@ -240,7 +273,11 @@ CREATE TABLE SdTransactions (
 	DateEffective DATETIME,
 	VenueID INT,
 	Conf_ReservationID INT,
-	ContactID INT
+	ContactID INT,
+	Tax1Perc FLOAT,
+	CreditNote_InvoiceID INT,
+	TaxTypeID INT,
+	Pastel_ExportID INT
 );
 
 CREATE TABLE SXCashUps (
@@ -292,7 +329,8 @@ CREATE TABLE SxInvoiceTransaction (
 	InvoiceID INT,
 	Amount DECIMAL(18,2),
 	IsPayment BIT,
-	IsAllocated BIT
+	IsAllocated BIT,
+	Pastel_ExportID INT
 );
 
 CREATE TABLE GarletorAccountTypes (
@@ -315,8 +353,78 @@ CREATE TABLE SdlGLCodes (
 	POSRevenueID INT,
 	GLAccount NVARCHAR(50),
 	GLAccountDescription NVARCHAR(100),
-	GLType NVARCHAR(20)
+	GLType NVARCHAR(20),
+	PaymentTypeID INT,
+	ExpenseTypeID INT,
+	LevyID INT,
+	Purchase_ProductID INT
 );
+-- the links between local entities and the accounting system's ids
+CREATE TABLE SdlPastelMappings (
+	Pastel_InternalID INT,
+	InternalGuid UNIQUEIDENTIFIER,
+	InternalCode NVARCHAR(50),
+	GLAccount NVARCHAR(50),
+	PaymentTypeID INT,
+	ExpenseTypeID INT,
+	ProductID INT,
+	LevyID INT,
+	Purchase_ProductID INT,
+	TaxID INT,
+	AccountID INT,
+	Pastel_Supplier_InternalID INT,
+	OrderNumber NVARCHAR(50),
+	InvoiceID INT,
+	Post_InvoiceID INT,
+	CloseID INT,
+	IsDeposit BIT
+);
+
+CREATE TABLE SdlAccountingExports (
+	AccountingExportID INT PRIMARY KEY,
+	DateExported DATETIME
+);
+
+CREATE TABLE SdlMonthEnds (
+	MonthEndID INT PRIMARY KEY,
+	MonthEndDate DATETIME,
+	DateExported DATETIME,
+	DepStillToAllocate DECIMAL(18,2)
+);
+
+CREATE TABLE SdSalesRecon (
+	SalesReconID INT PRIMARY KEY,
+	SalesReconDate DATETIME,
+	DateExported DATETIME,
+	DepStillToAllocate DECIMAL(18,2)
+);
+
+CREATE TABLE SdlGoodsReceivedHeader (
+	OrderNumber NVARCHAR(50) PRIMARY KEY,
+	SupplierID INT,
+	DateTimeReceived DATETIME,
+	InvoiceNumber NVARCHAR(50),
+	InvoiceAmount DECIMAL(18,2),
+	InvTaxTotal DECIMAL(18,2),
+	InvoiceTaxPerc DECIMAL(18,2),
+	DeliveryCost DECIMAL(18,2),
+	DeliveryCostTaxAmount DECIMAL(18,2),
+	DiscountAmount DECIMAL(18,2),
+	DiscountincTax BIT,
+	Pastel_ExportID INT
+);
+
+CREATE TABLE SdlGoodsReceivedDetail (
+	OrderNumber NVARCHAR(50),
+	ProductID INT,
+	TaxPerc DECIMAL(18,2),
+	UnitPrice DECIMAL(18,2),
+	NumUnitsReceived DECIMAL(18,2),
+	NumUnitsReturned DECIMAL(18,2),
+	Discount DECIMAL(18,2)
+);
+
+-- the tables' other names (SQL Server wants each CREATE VIEW in its own batch)
 GO
 
 CREATE VIEW GarletorProducts AS SELECT ProductID, Name, Description FROM SdlProducts;
@@ -326,3 +434,15 @@ CREATE VIEW GarletorExpenseTypes AS SELECT ExpenseTypeID, Name FROM SdlExpenseTy
 GO
 
 CREATE VIEW GarletorPaymentTypes AS SELECT PaymentTypeID, Name FROM SdlPaymentTypes;
+GO
+
+CREATE VIEW GarletorGLCodes AS SELECT * FROM SdlGLCodes;
+GO
+
+CREATE VIEW GarletorPastelMappings AS SELECT * FROM SdlPastelMappings;
+GO
+
+CREATE VIEW GarletorMonthEnds AS SELECT * FROM SdlMonthEnds;
+GO
+
+CREATE VIEW GarletorAccountingExports AS SELECT * FROM SdlAccountingExports;

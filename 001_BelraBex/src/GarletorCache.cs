@@ -134,6 +134,7 @@ namespace BelraBex
 			mAccounts = null;
 			mAppSecurities = null;
 			mLuLookupPOSRevenueIDs = null;
+			resetAccounting();
 		}
 
 		public static TaxInfo GetTaxInfo(int pTaxID)

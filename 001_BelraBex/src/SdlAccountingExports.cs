@@ -275,8 +275,8 @@ namespace BelraBex
 
                         int taxid = creditNotes[i].TaxTypeID;
 
-                        l_unit["SelectionId"] = creditNotes[0].Pastel_InternalID;
-                        l_unit["SelectionGuid"] = creditNotes[0].InternalGuid;
+                        l_unit["SelectionId"] = creditNotes[i].Pastel_InternalID;
+                        l_unit["SelectionGuid"] = creditNotes[i].InternalGuid;
                         l_unit["UnitPriceInclusive"] = creditNotes[i].Amount;
                         l_unit["Total"] = l_unit["UnitPriceInclusive"];
 
@@ -285,7 +285,7 @@ namespace BelraBex
 
                         l_unit["Tax"] = creditNotes[i].TaxAmount;
 
-                        l_unit["TaxPercentageNonDivided"] = Convert.ToDouble(creditNotes[i].TaxPerc) * 100;
+                        l_unit["TaxPercentageNonDivided"] = Convert.ToDouble(creditNotes[i].TaxPerc);
                         l_unit["TaxPercentage"] = Convert.ToDouble(l_unit["TaxPercentageNonDivided"]) / 100;
 
                         l_unit["TaxTypeId"] = getTaxTypeID(taxid, Convert.ToDouble(l_unit["TaxPercentageNonDivided"]));
