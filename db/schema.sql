@@ -42,7 +42,8 @@ CREATE TABLE SdVenues (
 	PastelSupDiscID INT,
 	PastelSupDiscGuid UNIQUEIDENTIFIER,
 	PastelSupDiscCode NVARCHAR(50),
-	PastelSupDiscDescription NVARCHAR(100)
+	PastelSupDiscDescription NVARCHAR(100),
+	PastelDepositCode NVARCHAR(50)
 );
 
 CREATE TABLE SdlInterfaces (

@@ -624,7 +624,7 @@ namespace BelraBex
 			{
 				lDb.CreateCommand("SELECT AccountingSystem, AccountID, PastelCompanyID, PastelCreateItemID, PastelCreateItemGuid, PastelGuestControlID, PastelDebtorControlAccount, PastelDebtorControlGuid, " +
 					"PastelExcludePayments, PastelExludeSuppliersGRVs, PastelZeroTaxItemID, PastelSupplierTaxID, PastelDeliveryID, PastelDeliveryGuid, PastelDeliveryCode, PastelDeliveryDescription, " +
-					"PastelSupDiscID, PastelSupDiscGuid, PastelSupDiscCode, PastelSupDiscDescription FROM SdVenues WITH (NOLOCK) WHERE VenueID=" + pVenue.VenueID.ToString());
+					"PastelSupDiscID, PastelSupDiscGuid, PastelSupDiscCode, PastelSupDiscDescription, PastelDepositCode FROM SdVenues WITH (NOLOCK) WHERE VenueID=" + pVenue.VenueID.ToString());
 				using (DbDataReader lRdr = lDb.ExecuteReader())
 				{
 					lRdr.Read();
@@ -648,6 +648,7 @@ namespace BelraBex
 					pVenue.PastelSupDiscGuid = lDb.SQLGetGuid(lRdr, 17);
 					pVenue.PastelSupDiscCode = lDb.SQLGetString(lRdr, 18);
 					pVenue.PastelSupDiscDescription = lDb.SQLGetString(lRdr, 19);
+					pVenue.PastelDepositCode = lDb.SQLGetString(lRdr, 20);
 				}
 			}
 			return pVenue;

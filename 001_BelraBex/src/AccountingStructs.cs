@@ -102,7 +102,8 @@ namespace BelraBex.Enums
 		CreditCardFees = 7,
 		Commission = 8,
 		Comment = 9,
-		Banking = 10
+		Banking = 10,
+		CreditNote = 24
 	}
 
 	public enum TransactionTypes

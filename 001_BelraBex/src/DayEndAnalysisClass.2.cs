@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GarletorVenueInfo = BelraBex.SdlVenueInfo;
 
 namespace BelraBex
 {
@@ -110,7 +111,7 @@ namespace BelraBex
 
                                 getBalances(sales_transactions, out exclinh, out debbal, out inhv, out inhd);
 
-                                if (exclinh != 0 || exclinh != 0 || exclinh != 0)
+                                if (exclinh != 0 || inhv != 0 || inhd != 0)
                                 {
                                     invalue_bal += exclinh;
                                     taxvalue_bal += debbal;
