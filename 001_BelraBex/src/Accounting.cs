@@ -329,38 +329,28 @@ namespace BelraBex
 
 		private static Guid getInternalGuid(int pID, string pFieldName)
 		{
-			Guid lRet = Guid.Empty;
-			try
-			{
-				using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(""))
-				{
-					lDb.CreateCommand("SELECT TOP 1 SdlPastelMappings.InternalGuid FROM SdlPastelMappings WHERE SdlPastelMappings." + pFieldName + " = " + pID.ToString());
-					using (DbDataReader lRdr = lDb.ExecuteReader())
-					{
-						if (lRdr.Read())
-						{
-							lRet = lDb.SQLGetGuid(lRdr, 0);
-						}
-					}
-				}
-			}
-			catch (Exception ex) { Utils.WriteLog(ex, Utils.LogType.Error); }
-			return lRet;
+			return readMapping("InternalGuid", pID, pFieldName, (D, R) => D.SQLGetGuid(R, 0), Guid.Empty);
 		}
 
 		private static string getInternalCode(int pID, string pFieldName)
 		{
-			string lRet = "";
+			return readMapping("InternalCode", pID, pFieldName, (D, R) => D.SQLGetString(R, 0), "");
+		}
+
+		/// <summary>The column of the first SdlPastelMappings row whose pFieldName is pID, as getSageID reads Pastel_InternalID; pDefault when there is none.</summary>
+		private static T readMapping<T>(string pColumn, int pID, string pFieldName, Func<IDatabase, DbDataReader, T> pRead, T pDefault)
+		{
+			T lRet = pDefault;
 			try
 			{
 				using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(""))
 				{
-					lDb.CreateCommand("SELECT TOP 1 SdlPastelMappings.InternalCode FROM SdlPastelMappings WHERE SdlPastelMappings." + pFieldName + " = " + pID.ToString());
+					lDb.CreateCommand("SELECT TOP 1 SdlPastelMappings." + pColumn + " FROM SdlPastelMappings WHERE SdlPastelMappings." + pFieldName + " = " + pID.ToString());
 					using (DbDataReader lRdr = lDb.ExecuteReader())
 					{
 						if (lRdr.Read())
 						{
-							lRet = lDb.SQLGetString(lRdr, 0);
+							lRet = pRead(lDb, lRdr);
 						}
 					}
 				}
@@ -558,21 +548,13 @@ namespace BelraBex
 		/// <summary>Whether the expense type is a refund (SdlExpenseTypes.ShowRefund).</summary>
 		public static bool IsRefund(int pExpenseTypeID)
 		{
-			if (mRefundExpenseTypes == null)
-			{
-				mRefundExpenseTypes = GetDataTable(GetDataSet("SELECT ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true))).Rows.Cast<DataRow>().Select(R => Utils.SQLObjectGetId(R[0])).ToList();
-			}
-			return mRefundExpenseTypes.Contains(pExpenseTypeID);
+			return cachedList(ref mRefundExpenseTypes, "SELECT ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true), R => Utils.SQLObjectGetId(R[0])).Contains(pExpenseTypeID);
 		}
 
 		/// <summary>Whether the product is not accommodation (SdlProducts.IsAccommodation).</summary>
 		public static bool IsNonAccommodation(int pProductID)
 		{
-			if (mAccommodationProducts == null)
-			{
-				mAccommodationProducts = GetDataTable(GetDataSet("SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE IsAccommodation=" + DatabaseHandler.SQLBoolean(true))).Rows.Cast<DataRow>().Select(R => Utils.SQLObjectGetId(R[0])).ToList();
-			}
-			return !mAccommodationProducts.Contains(pProductID);
+			return !cachedList(ref mAccommodationProducts, "SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE IsAccommodation=" + DatabaseHandler.SQLBoolean(true), R => Utils.SQLObjectGetId(R[0])).Contains(pProductID);
 		}
 
 		public static bool ListIsNullOrEmpty<T>(List<T> pList)

@@ -129,29 +129,13 @@ namespace BelraBex
 		/// <summary>Every account (SdAccounts): its id, type and name.</summary>
 		public static List<AccountInfo> Accounts
 		{
-			get
-			{
-				if (mAccounts == null)
-				{
-					mAccounts = GetDataTable(GetDataSet("SELECT AccountID, AccountTypeID, Name FROM SdAccounts WITH (NOLOCK) ORDER BY AccountID")).Rows.Cast<DataRow>()
-						.Select(R => new AccountInfo { mAccountID = Utils.SQLObjectGetId(R[0]), mAccountTypeID = Utils.SQLObjectGetId(R[1]), mName = Utils.SQLObjectGetString(R[2]) }).ToList();
-				}
-				return mAccounts;
-			}
+			get { return cachedList(ref mAccounts, "SELECT AccountID, AccountTypeID, Name FROM SdAccounts WITH (NOLOCK) ORDER BY AccountID", R => new AccountInfo { mAccountID = Utils.SQLObjectGetId(R[0]), mAccountTypeID = Utils.SQLObjectGetId(R[1]), mName = Utils.SQLObjectGetString(R[2]) }); }
 		}
 
 		/// <summary>The securities that an employee can be allowed (SdlAppSecurities).</summary>
 		public static List<AppSecurityInfo> AppSecurities
 		{
-			get
-			{
-				if (mAppSecurities == null)
-				{
-					mAppSecurities = GetDataTable(GetDataSet("SELECT AppSecurityID, Name, Description FROM SdlAppSecurities WITH (NOLOCK) ORDER BY AppSecurityID")).Rows.Cast<DataRow>()
-						.Select(R => new AppSecurityInfo { mAppSecuretyID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mDescription = Utils.SQLObjectGetString(R[2]) }).ToList();
-				}
-				return mAppSecurities;
-			}
+			get { return cachedList(ref mAppSecurities, "SELECT AppSecurityID, Name, Description FROM SdlAppSecurities WITH (NOLOCK) ORDER BY AppSecurityID", R => new AppSecurityInfo { mAppSecuretyID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mDescription = Utils.SQLObjectGetString(R[2]) }); }
 		}
 
 		/// <summary>The POS revenue centres (SdlLookupPOSRevenue).</summary>

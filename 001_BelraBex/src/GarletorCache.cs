@@ -71,54 +71,32 @@ namespace BelraBex
 
 		public static List<SdlPaymentType> PaymentTypes
 		{
-			get
-			{
-				if (mPaymentTypes == null)
-				{
-					mPaymentTypes = GetDataTable(GetDataSet("SELECT PaymentTypeID, Name, IsActive FROM SdlPaymentTypes WITH (NOLOCK) ORDER BY PaymentTypeID")).Rows.Cast<DataRow>()
-						.Select(R => new SdlPaymentType { PaymentTypeID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]), IsActive = SQLObjectGetBoolean(R[2]) }).ToList();
-				}
-				return mPaymentTypes;
-			}
+			get { return cachedList(ref mPaymentTypes, "SELECT PaymentTypeID, Name, IsActive FROM SdlPaymentTypes WITH (NOLOCK) ORDER BY PaymentTypeID", R => new SdlPaymentType { PaymentTypeID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]), IsActive = SQLObjectGetBoolean(R[2]) }); }
 		}
 
 		public static List<SdlUser> Users
 		{
-			get
-			{
-				if (mUsers == null)
-				{
-					mUsers = GetDataTable(GetDataSet("SELECT UserID, Firstname, Lastname, FloatControl FROM SdUsers WITH (NOLOCK) ORDER BY UserID")).Rows.Cast<DataRow>()
-						.Select(R => new SdlUser { UserID = Utils.SQLObjectGetId(R[0]), FullName = (Utils.SQLObjectGetString(R[1]) + " " + Utils.SQLObjectGetString(R[2])).Trim(), FloatControl = SQLObjectGetBoolean(R[3]) }).ToList();
-				}
-				return mUsers;
-			}
+			get { return cachedList(ref mUsers, "SELECT UserID, Firstname, Lastname, FloatControl FROM SdUsers WITH (NOLOCK) ORDER BY UserID", R => new SdlUser { UserID = Utils.SQLObjectGetId(R[0]), FullName = (Utils.SQLObjectGetString(R[1]) + " " + Utils.SQLObjectGetString(R[2])).Trim(), FloatControl = SQLObjectGetBoolean(R[3]) }); }
 		}
 
 		public static List<SdlProduct> Products
 		{
-			get
-			{
-				if (mProducts == null)
-				{
-					mProducts = GetDataTable(GetDataSet("SELECT ProductID, Name, Description FROM SdlProducts WITH (NOLOCK) ORDER BY ProductID")).Rows.Cast<DataRow>()
-						.Select(R => new SdlProduct { ProductID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]), Description = Utils.SQLObjectGetString(R[2]) }).ToList();
-				}
-				return mProducts;
-			}
+			get { return cachedList(ref mProducts, "SELECT ProductID, Name, Description FROM SdlProducts WITH (NOLOCK) ORDER BY ProductID", R => new SdlProduct { ProductID = Utils.SQLObjectGetId(R[0]), Name = Utils.SQLObjectGetString(R[1]), Description = Utils.SQLObjectGetString(R[2]) }); }
 		}
 
 		private static List<TaxInfo> taxes
 		{
-			get
+			get { return cachedList(ref mTaxes, "SELECT TaxID, Name, Percentage FROM SdlTaxes WITH (NOLOCK) ORDER BY TaxID", R => new TaxInfo { mID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mPercentage = Utils.SQLObjectGetDecimal(R[2]) }); }
+		}
+
+		/// <summary>The cached list; read with pSql, an item a row, when it is null.</summary>
+		private static List<T> cachedList<T>(ref List<T> pList, string pSql, Func<DataRow, T> pRead)
+		{
+			if (pList == null)
 			{
-				if (mTaxes == null)
-				{
-					mTaxes = GetDataTable(GetDataSet("SELECT TaxID, Name, Percentage FROM SdlTaxes WITH (NOLOCK) ORDER BY TaxID")).Rows.Cast<DataRow>()
-						.Select(R => new TaxInfo { mID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mPercentage = Utils.SQLObjectGetDecimal(R[2]) }).ToList();
-				}
-				return mTaxes;
+				pList = GetDataTable(GetDataSet(pSql)).Rows.Cast<DataRow>().Select(pRead).ToList();
 			}
+			return pList;
 		}
 
 		/// <summary>Drops every cached list; each is read again when next asked for.</summary>
