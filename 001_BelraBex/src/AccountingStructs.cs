@@ -42,21 +42,27 @@ namespace BelraBex.Structs
 	}
 
 	/// <summary>An export's transactions and balances.</summary>
-	public partial struct AccountingExportStruct
+	public struct AccountingExportStruct
 	{
 		public List<AccountingTransStruct> Transactions;
 		public AccountingBalances Balances;
+		/// <summary>The goods received (supplier invoices) of the export.</summary>
+		public List<GRVInvoiceStruct> GRVInvoices;
 	}
 
-	public partial struct AccountingBalances
+	public struct AccountingBalances
 	{
 		/// <summary>The debtor control account that the lines are booked to.</summary>
 		public string Debtor;
 		public DateTime CloseDate;
+		public decimal OpeningBalance;
+		public decimal ClosingBalance;
+		/// <summary>The close date of the day end before.</summary>
+		public DateTime PrevCloseDate;
 	}
 
 	/// <summary>A transaction of an export with its GL account and tax (TaxPercentage in percent).</summary>
-	public partial struct AccountingTransStruct
+	public struct AccountingTransStruct
 	{
 		public int TransactionID;
 		public int TaxID;
@@ -76,6 +82,12 @@ namespace BelraBex.Structs
 		public bool ExcludeFromOthers;
 		public decimal Amount;
 		public decimal TaxAmount;
+		/// <summary>The reports show the transaction's amounts negated.</summary>
+		public bool AdjustNegativeAmount;
+		/// <summary>On a debtor's account (AR): charged or paid there, or its folio transferred there.</summary>
+		public bool IsDebtor;
+		/// <summary>The day end at which its guest folio was transferred to the debtor's account.</summary>
+		public int TransferReconID;
 	}
 }
 

@@ -3,30 +3,6 @@ using System.Collections.Generic;
 
 namespace BelraBex.Structs
 {
-	public partial struct AccountingExportStruct
-	{
-		/// <summary>The goods received (supplier invoices) of the export.</summary>
-		public List<GRVInvoiceStruct> GRVInvoices;
-	}
-
-	public partial struct AccountingBalances
-	{
-		public decimal OpeningBalance;
-		public decimal ClosingBalance;
-		/// <summary>The close date of the day end before.</summary>
-		public DateTime PrevCloseDate;
-	}
-
-	public partial struct AccountingTransStruct
-	{
-		/// <summary>The reports show the transaction's amounts negated.</summary>
-		public bool AdjustNegativeAmount;
-		/// <summary>On a debtor's account (AR): charged or paid there, or its folio transferred there.</summary>
-		public bool IsDebtor;
-		/// <summary>The day end at which its guest folio was transferred to the debtor's account.</summary>
-		public int TransferReconID;
-	}
-
 	/// <summary>A supplier invoice (GRV) of an export: cost of sales or general expenses (Amount includes TaxAmount), with its delivery fee and discount.</summary>
 	public struct GRVInvoiceStruct
 	{

@@ -181,14 +181,6 @@ namespace BelraBex
 
 namespace BelraBex.Structs
 {
-	public partial struct DebtorAgeing
-	{
-		public decimal days7;
-		public int reservationID;
-		public string debtorName;
-		public string comments;
-	}
-
 	public struct AccountInfo
 	{
 		public int mAccountID;

@@ -10,11 +10,15 @@ namespace BelraBex.Structs
 	}
 
 	/// <summary>An account's balance aged by the date of its transactions.</summary>
-	public partial struct DebtorAgeing
+	public struct DebtorAgeing
 	{
 		public int accountID;
+		public int reservationID;
+		public string debtorName;
+		public string comments;
 		public decimal balance;
 		public decimal current;
+		public decimal days7;
 		public decimal days30;
 		public decimal days60;
 		public decimal days90;
