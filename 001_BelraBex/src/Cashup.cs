@@ -71,7 +71,7 @@ namespace BelraBex
 	public class CashupManagement
 	{
 		/// <summary>A user's cash-up totals, as the cash-up screens show them (amounts as text, payments as positive takings).</summary>
-		public class ManagementUsersData
+		public struct ManagementUsersData
 		{
 			public int CashupNumberID { get; set; }
 			public int UserID { get; set; }

@@ -203,15 +203,15 @@ namespace BelraBex
                                         List<SdhTransaction> products = null;
                                         if (CredNoteTrans[i].ProductID > 0)
                                         {
-                                            products = CredNoteTrans.Where(c => c.ProductID > 0 && c.Tax1Perc == creditNotesInitial[k].TaxPerc).ToList();
+                                            products = CredNoteTrans.Where(c => c.ProductID > 0 && c.Tax1Perc == creditNotesInitial[k].TaxPerc && pMappings.FirstOrDefault(m => m.ExpenseTypeID == 0 && m.PaymentTypeID == 0 && m.ProductID == c.ProductID).GLAccount == tmp[0].GLAccount).ToList();
                                         }
                                         else if (CredNoteTrans[i].LevyID > 0)
                                         {
-                                            products = CredNoteTrans.Where(c => c.LevyID > 0 && c.Tax1Perc == creditNotesInitial[k].TaxPerc).ToList();
+                                            products = CredNoteTrans.Where(c => c.LevyID > 0 && c.Tax1Perc == creditNotesInitial[k].TaxPerc && pMappings.FirstOrDefault(m => m.ExpenseTypeID == 0 && m.PaymentTypeID == 0 && m.LevyID == c.LevyID).GLAccount == tmp[0].GLAccount).ToList();
                                         }
                                         else if (CredNoteTrans[i].ExpenseTypeID > 0)
                                         {
-                                            products = CredNoteTrans.Where(c => c.ExpenseTypeID > 0 && c.Tax1Perc == creditNotesInitial[k].TaxPerc).ToList();
+                                            products = CredNoteTrans.Where(c => c.ExpenseTypeID > 0 && c.Tax1Perc == creditNotesInitial[k].TaxPerc && pMappings.FirstOrDefault(m => m.ExpenseTypeID == c.ExpenseTypeID && m.PaymentTypeID == 0 && m.ProductID == 0 && m.LevyID == 0).GLAccount == tmp[0].GLAccount).ToList();
                                         }
 
                                         if (!SdlCache.ListIsNullOrEmpty(products))

@@ -32,9 +32,11 @@ namespace POSSlipBuilderExample
 			int[] lIds = pArgs.Skip(1).Where(A => Regex.IsMatch(A, @"^-?\d+$")).Select(int.Parse).ToArray();
 			SdhTerminal lTerminal = SdhTerminals.Load(pArgs[0] == "cashup" ? lIds[2] : lIds[1]);
 			string lText;
-			bool lDone;
-			switch (pArgs[0])
+			bool lDone = false;
+			switch (lTerminal == null ? "" : pArgs[0])
 			{
+				case "":
+					break;
 				case "docket":
 					List<SdhTransaction> lTrans = tabTransactions(lIds[0]);
 					string lTable = tabName(lIds[0]);
@@ -54,6 +56,10 @@ namespace POSSlipBuilderExample
 					List<string> lLocal;
 					POSPrintDetails lDetails = orderDetails(lIds[0], lTerminal, lIds[2], pArgs.Contains("void"));
 					List<SlipData> lSlips = ProcessOrderSlip.GetPOSOrderSlips(lDetails, System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().ToList(), out lPrintError, out lNoCombinedPrinter);
+					if (lSlips == null)
+					{
+						break;
+					}
 					lSlips.ForEach(S => Console.WriteLine("[" + S.PrinterName + "]" + S.SlipText));
 					lDone = lTerminal.PrintRaw ? ProcessOrderSlip.PrintOrder(lDetails, out lPrintError, out lNoCombinedPrinter, out lLocal)
 						: new POSSlipBuilder.Formatted.ProcessOrderSlip().PrintOrder(lDetails, out lPrintError, out lNoCombinedPrinter, out lLocal);
@@ -68,7 +74,8 @@ namespace POSSlipBuilderExample
 					SdhTransaction lPayout = new SdhTransaction();
 					lPayout.Load(lIds[0]);
 					lDone = PayoutSlip.PrintPayOut(lPayout, lTerminal, SdlUsers.getUserFirstLastName(lIds[2]), false, out lText);
-					Console.WriteLine(PayoutSlip.GetPayOutSlip(lPayout, lTerminal, SdlUsers.getUserFirstLastName(lIds[2])).SlipText);
+					SlipData lPayoutSlip = PayoutSlip.GetPayOutSlip(lPayout, lTerminal, SdlUsers.getUserFirstLastName(lIds[2]));
+					Console.WriteLine(lPayoutSlip == null ? "" : lPayoutSlip.SlipText);
 					break;
 				case "creditlimit":
 					Console.WriteLine(CreditLimitSlip.GetCreditLimitSlip(lIds[0], lIds[2]));
@@ -77,7 +84,7 @@ namespace POSSlipBuilderExample
 				case "cashup":
 					SlipData lCashUp = CashupSlip.GetCashUpSlip(lIds[0], lIds[1], lTerminal);
 					Console.WriteLine(lCashUp.SlipText);
-					lDone = CashupSlip.PrintCashUp(lTerminal, new List<string> { lCashUp.SlipText });
+					lDone = lCashUp.SlipText.Length > 0 && CashupSlip.PrintCashUp(lTerminal, new List<string> { lCashUp.SlipText });
 					break;
 				default:
 					Console.WriteLine("unknown slip " + pArgs[0]);

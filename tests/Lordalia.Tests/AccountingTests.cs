@@ -88,15 +88,15 @@ namespace Lordalia.Tests
 		{
 			TestDatabase.Fresh(mVenue,
 				"INSERT INTO SdlTaxes (TaxID, Name, Percentage) VALUES (1, 'VAT', 15)",
-				"INSERT INTO SdlProducts (ProductID, Name, IsAccommodation) VALUES (3, 'Steak', 0), (1, 'Room', 1)",
+				"INSERT INTO SdlProducts (ProductID, Name, IsAccommodation) VALUES (3, 'Steak', 0), (4, 'Salad', 0), (1, 'Room', 1)",
 				"INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name, ShowRefund) VALUES (24, 'Credit Note', 0)",
-				"INSERT INTO SdlGLCodes (GLAccount, GLAccountDescription, ProductID) VALUES ('1000', 'Food', 3), ('1100', 'Rooms', 1)",
-				"INSERT INTO SdlPastelMappings (ProductID, Pastel_InternalID) VALUES (3, 501), (1, 503)",
+				"INSERT INTO SdlGLCodes (GLAccount, GLAccountDescription, ProductID) VALUES ('1000', 'Food', 3), ('1010', 'Salads', 4), ('1100', 'Rooms', 1)",
+				"INSERT INTO SdlPastelMappings (ProductID, Pastel_InternalID) VALUES (3, 501), (4, 502), (1, 503)",
 				"INSERT INTO SdlPastelMappings (TaxID, Pastel_InternalID, InternalCode) VALUES (1, 11, 'VAT15')",
 				"INSERT INTO SdlAccountingExports (AccountingExportID) VALUES (2)",
-				"INSERT INTO SdTransactions (TransactionID, ProductID, Amount, Tax1, Tax1Perc) VALUES (1, 3, 230, 30, 15), (2, 1, 50, 0, 0)",
+				"INSERT INTO SdTransactions (TransactionID, ProductID, Amount, Tax1, Tax1Perc) VALUES (1, 3, 230, 30, 15), (2, 1, 50, 0, 0), (4, 4, 115, 15, 15)",
 				"INSERT INTO SdTransactions (TransactionID, ExpenseTypeID, CreditNote_InvoiceID, Amount, Tax1, Tax1Perc) VALUES (3, 24, 8, -230, -30, 15)",
-				"INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (8, 1, 0), (8, 2, 0)");
+				"INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (8, 1, 0), (8, 2, 0), (8, 4, 0)");
 		}
 
 		private static AccountingPostData postData(params AccountingLineItem[] pLines)
@@ -134,7 +134,8 @@ namespace Lordalia.Tests
 
 			JObject lReturn = mServer.Documents("CustomerReturn").Last();
 			Assert.Equal("2", (string)lReturn["Reference"]);
-			Assert.Equal(new[] { "501 230.00 200.00 30.00 0.15 11", "503 50.00 50.00 0.00 0 9" }, lReturn["Lines"].Select(documentLine));
+			// each GL account at a rate returns its own lines only
+			Assert.Equal(new[] { "501 230.00 200.00 30.00 0.15 11", "502 115.00 100.00 15.00 0.15 11", "503 50.00 50.00 0.00 0 9" }, lReturn["Lines"].Select(documentLine));
 			Assert.True(SdlAccountingExports.CheckIsRepost(ReportAccountingType.CloseAndPost, 2));
 
 			// posted again, the export is a repost: its invoice is saved again under its ID, and no credit note is sent

@@ -124,10 +124,10 @@ namespace Lordalia.Tests
 			Assert.All(lVoid, S => Assert.Contains("-- VOID --", S.SlipText));
 			Assert.Equal(new[] { "", "", "" }, column("SELECT POSPrinted FROM SdTransactions ORDER BY TransactionID"));
 
-			// the copy printer is installed, the kitchen's printer is not: the copy still comes out
-			List<SlipData> lCopyOnly = orderSlips(orderDetails(), new List<string> { "BarPrinter" });
-			Assert.Equal(2, lCopyOnly.Count);
-			Assert.Contains(lCopyOnly, S => S.SlipText.Contains("** COPY **") && S.SlipText.Contains("2 X Steak"));
+			// the copy prints only where the category's main printer is installed: without the kitchen's printer, only the bar's slip
+			List<SlipData> lBarOnly = orderSlips(orderDetails(), new List<string> { "BarPrinter" });
+			Assert.Equal(new[] { "BarPrinter" }, lBarOnly.Select(S => S.PrinterName));
+			Assert.DoesNotContain("** COPY **", lBarOnly[0].SlipText);
 
 			SlipData lCombined = orderSlips(orderDetails(pCombinedPrinter: "SlipPrinter"), mInstalled).Last();
 			Assert.Equal("SlipPrinter", lCombined.PrinterName);
@@ -207,6 +207,8 @@ namespace Lordalia.Tests
 			Assert.Contains("Credit Card                      R400.00\nTotal Payments                   R400.00\nBalance                          R100.00", lText);
 			Assert.Contains("Credit Card           -400.00    -400.00\nTotal                 -400.00    -400.00\nDifference               0.00", lText);
 			Assert.EndsWith("-- End of Report --\n", lText);
+			// a cash-up that is not there gives the slip without its body
+			Assert.Equal("", CashupSlip.GetCashUpSlip(99, 5, SdhTerminals.Load(1)).SlipText);
 		}
 
 		[Fact]

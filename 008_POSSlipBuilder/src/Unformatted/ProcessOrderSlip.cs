@@ -412,7 +412,7 @@ namespace POSSlipBuilder.Unformatted
                             }
                             for (int i = 0; i < pInstalledPrinters.Count; i++)
                             {
-                                if (!(pPrintDetails.UsingLocalPrinting) && !tPrinter.ToUpper().Contains(pInstalledPrinters[i].ToUpper()))
+                                if (!(pPrintDetails.UsingLocalPrinting) && !tPrinterCategory.Printer.ToUpper().Contains(pInstalledPrinters[i].ToUpper()))
                                 {
                                     continue;
                                 }
