@@ -41,6 +41,8 @@ namespace WEBHOST
 			lConfig.Routes.MapHttpRoute("GetDocketData", "POSApp/Slips/GetDocketData", new { controller = "WEB", action = "GetPOSDocketData" });
 			lConfig.Routes.MapHttpRoute("UpdatePrinterQueue", "POSApp/Slips/UpdatePrinterQueue", new { controller = "WEB", action = "UpdatePOSPrinterQueue" });
 			lConfig.Routes.MapHttpRoute("Web", "web/{action}", new { controller = "WEB" });
+			// the self-host's default (100 a CPU) leaves Mono's HTTP listener starved of threads after about two minutes
+			lConfig.MaxConcurrentRequests = 4;
 
 			HttpSelfHostServer lServer = new HttpSelfHostServer(lConfig);
 			lServer.OpenAsync().Wait();
