@@ -3,106 +3,106 @@ using System.Collections.Generic;
 
 namespace BelraBex.Structs
 {
-	/// <summary>A supplier invoice (GRV) of an export: cost of sales or general expenses (Amount includes TaxAmount), with its delivery fee and discount.</summary>
-	public struct GRVInvoiceStruct
-	{
-		public string SupplierName;
-		public int ReconID;
-		public bool IsGeneralExpense;
-		public decimal Amount;
-		public decimal TaxAmount;
-		public decimal DeliveryCost;
-		public decimal DiscountAmount;
-	}
+    /// <summary>A supplier invoice (GRV) of an export: cost of sales or general expenses (Amount includes TaxAmount), with its delivery fee and discount.</summary>
+    public struct GRVInvoiceStruct
+    {
+        public string SupplierName;
+        public int ReconID;
+        public bool IsGeneralExpense;
+        public decimal Amount;
+        public decimal TaxAmount;
+        public decimal DeliveryCost;
+        public decimal DiscountAmount;
+    }
 }
 
 namespace BelraBex.Enums
 {
-	public enum PaymentTypes
-	{
-		SalesInvoice = 20
-	}
+    public enum PaymentTypes
+    {
+        SalesInvoice = 20
+    }
 }
 
 namespace BelraBex
 {
-	/// <summary>What a day-end report row stands for: its section or GL account and tax.</summary>
-	public struct TagStruct
-	{
-		public string GLCode;
-		public double TaxPercentage;
-		public int TaxID;
-		public bool ExcludeOthers;
-		public bool IsExpense;
-		public bool IsSalesSection;
-		public bool IsExpenseSection;
-		public bool IsCreditNote;
-		public bool IsDeposit;
-		public bool IsPayment;
-		public bool IsInvoiced;
-		public bool IsPaymentMade;
-		public string SupplierName;
-	}
+    /// <summary>What a day-end report row stands for: its section or GL account and tax.</summary>
+    public struct TagStruct
+    {
+        public string GLCode;
+        public double TaxPercentage;
+        public int TaxID;
+        public bool ExcludeOthers;
+        public bool IsExpense;
+        public bool IsSalesSection;
+        public bool IsExpenseSection;
+        public bool IsCreditNote;
+        public bool IsDeposit;
+        public bool IsPayment;
+        public bool IsInvoiced;
+        public bool IsPaymentMade;
+        public string SupplierName;
+    }
 
-	/// <summary>A row of the accounting summary export report, its amounts formatted.</summary>
-	public class AccountingSummaryExportRow
-	{
-		public string Debtor { get; set; }
-		public string GLCode { get; set; }
-		public string GLDescription { get; set; }
-		public string Folio { get; set; }
-		public string EffectiveDate { get; set; }
-		public string BankDate { get; set; }
-		public string CaptureDate { get; set; }
-		public string ExclTax { get; set; }
-		public string Tax { get; set; }
-		public string InclTax { get; set; }
-		public string TaxPercentage { get; set; }
-		public string TotalCredit { get; set; }
-		public bool FontBold { get; set; }
-		public TagStruct Tag { get; set; }
-	}
+    /// <summary>A row of the accounting summary export report, its amounts formatted.</summary>
+    public class AccountingSummaryExportRow
+    {
+        public string Debtor { get; set; }
+        public string GLCode { get; set; }
+        public string GLDescription { get; set; }
+        public string Folio { get; set; }
+        public string EffectiveDate { get; set; }
+        public string BankDate { get; set; }
+        public string CaptureDate { get; set; }
+        public string ExclTax { get; set; }
+        public string Tax { get; set; }
+        public string InclTax { get; set; }
+        public string TaxPercentage { get; set; }
+        public string TotalCredit { get; set; }
+        public bool FontBold { get; set; }
+        public TagStruct Tag { get; set; }
+    }
 
-	public class AccountingSummaryExportLabel
-	{
-		public string OpenBalanceLabel { get; set; }
-		public string CloseBalanceLabel { get; set; }
-		public string CloseDateLabel { get; set; }
-		public string CloseNoLabel { get; set; }
-	}
+    public class AccountingSummaryExportLabel
+    {
+        public string OpenBalanceLabel { get; set; }
+        public string CloseBalanceLabel { get; set; }
+        public string CloseDateLabel { get; set; }
+        public string CloseNoLabel { get; set; }
+    }
 
-	public class AccountingSummaryExportModel
-	{
-		public AccountingSummaryExportLabel Labels { get; set; }
-		public List<AccountingSummaryExportRow> Rows { get; set; }
-	}
+    public class AccountingSummaryExportModel
+    {
+        public AccountingSummaryExportLabel Labels { get; set; }
+        public List<AccountingSummaryExportRow> Rows { get; set; }
+    }
 
-	/// <summary>A row of the trial balance: a summary row with its debit (negative) and credit.</summary>
-	public class TrailBalanceRow : AccountingSummaryExportRow
-	{
-		public string TrailBalanceDR { get; set; }
-		public string TrailBalanceCR { get; set; }
-	}
+    /// <summary>A row of the trial balance: a summary row with its debit (negative) and credit.</summary>
+    public class TrailBalanceRow : AccountingSummaryExportRow
+    {
+        public string TrailBalanceDR { get; set; }
+        public string TrailBalanceCR { get; set; }
+    }
 
-	public class TrailBalanceLabel
-	{
-		public string Date { get; set; }
-		public string CloseNumber { get; set; }
-	}
+    public class TrailBalanceLabel
+    {
+        public string Date { get; set; }
+        public string CloseNumber { get; set; }
+    }
 
-	public class TrailBalanceModel
-	{
-		public TrailBalanceLabel Labels { get; set; }
-		public List<TrailBalanceRow> Rows { get; set; }
-		public Structs.AccountingExportStruct Reportdata { get; set; }
-		public string ErrorMessage { get; set; }
-	}
+    public class TrailBalanceModel
+    {
+        public TrailBalanceLabel Labels { get; set; }
+        public List<TrailBalanceRow> Rows { get; set; }
+        public Structs.AccountingExportStruct Reportdata { get; set; }
+        public string ErrorMessage { get; set; }
+    }
 
-	public partial class SdlVenueInfo
-	{
-		/// <summary>The account that deposits are booked to, shown on the day-end reports' deposit rows.</summary>
-		public string PastelDepositCode { get; set; }
-	}
+    public partial class SdlVenueInfo
+    {
+        /// <summary>The account that deposits are booked to, shown on the day-end reports' deposit rows.</summary>
+        public string PastelDepositCode { get; set; }
+    }
 }
 
 // The day-end analysis names these namespaces but uses nothing from them.

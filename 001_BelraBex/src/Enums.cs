@@ -1,8 +1,8 @@
 namespace BelraBex.Enums
 {
-	public enum ActivityCategory
-	{
-		POS = 1,
-		DebtorManagement = 2
-	}
+    public enum ActivityCategory
+    {
+        POS = 1,
+        DebtorManagement = 2
+    }
 }

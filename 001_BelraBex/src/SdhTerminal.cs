@@ -6,59 +6,59 @@ using SBase;
 
 namespace BelraBex
 {
-	/// <summary>A POS terminal's settings: its slip printer and the kitchen/bar printers of each category.</summary>
-	public class SdhTerminal
-	{
-		public SdhTerminal()
-		{
-			CategoryStoragePrinterList = new List<CategoryStoragePrinter>();
-		}
+    /// <summary>A POS terminal's settings: its slip printer and the kitchen/bar printers of each category.</summary>
+    public class SdhTerminal
+    {
+        public SdhTerminal()
+        {
+            CategoryStoragePrinterList = new List<CategoryStoragePrinter>();
+        }
 
-		public int TerminalID { get; set; }
-		public string TermNo { get; set; }
-		public string TermName { get; set; }
-		public string Printer { get; set; }
-		/// <summary>Whether the terminal's slips print as plain text rather than drawn.</summary>
-		public bool PrintRaw { get; set; }
-		public string FooterInvoice { get; set; }
-		public string FooterProForma { get; set; }
-		public bool ShowGratuityInvoice { get; set; }
-		public bool ShowGratuityProForma { get; set; }
-		public bool ShowSignatureInvoice { get; set; }
-		public bool ShowSignatureProForma { get; set; }
-		public List<CategoryStoragePrinter> CategoryStoragePrinterList { get; set; }
-	}
+        public int TerminalID { get; set; }
+        public string TermNo { get; set; }
+        public string TermName { get; set; }
+        public string Printer { get; set; }
+        /// <summary>Whether the terminal's slips print as plain text rather than drawn.</summary>
+        public bool PrintRaw { get; set; }
+        public string FooterInvoice { get; set; }
+        public string FooterProForma { get; set; }
+        public bool ShowGratuityInvoice { get; set; }
+        public bool ShowGratuityProForma { get; set; }
+        public bool ShowSignatureInvoice { get; set; }
+        public bool ShowSignatureProForma { get; set; }
+        public List<CategoryStoragePrinter> CategoryStoragePrinterList { get; set; }
+    }
 
-	public static class SdhTerminals
-	{
-		/// <summary>The terminal with its category printers, or null when there is none.</summary>
-		public static SdhTerminal Load(int pTerminalID)
-		{
-			DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT TerminalID, TermNo, TermName, Printer, PrintRaw, FooterInvoice, FooterProForma, ShowGratuityInvoice, ShowGratuityProForma, " +
-				"ShowSignatureInvoice, ShowSignatureProForma FROM SdPosTerminals WITH (NOLOCK) WHERE TerminalID=" + pTerminalID.ToString()));
-			if (lTable.Rows.Count == 0)
-			{
-				return null;
-			}
-			DataRow lRow = lTable.Rows[0];
-			SdhTerminal lTerminal = new SdhTerminal
-			{
-				TerminalID = Utils.SQLObjectGetId(lRow[0]),
-				TermNo = Utils.SQLObjectGetString(lRow[1]),
-				TermName = Utils.SQLObjectGetString(lRow[2]),
-				Printer = Utils.SQLObjectGetString(lRow[3]),
-				PrintRaw = GarletorCache.SQLObjectGetBoolean(lRow[4]),
-				FooterInvoice = Utils.SQLObjectGetString(lRow[5]),
-				FooterProForma = Utils.SQLObjectGetString(lRow[6]),
-				ShowGratuityInvoice = GarletorCache.SQLObjectGetBoolean(lRow[7]),
-				ShowGratuityProForma = GarletorCache.SQLObjectGetBoolean(lRow[8]),
-				ShowSignatureInvoice = GarletorCache.SQLObjectGetBoolean(lRow[9]),
-				ShowSignatureProForma = GarletorCache.SQLObjectGetBoolean(lRow[10])
-			};
-			lTerminal.CategoryStoragePrinterList = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT CategoryID, Printer, Printer2, CombinedPrint FROM SdPosTerminalPrinters WITH (NOLOCK) WHERE TerminalID=" +
-				pTerminalID.ToString() + " ORDER BY CategoryID")).Rows.Cast<DataRow>()
-				.Select(R => new CategoryStoragePrinter { CategoryID = Utils.SQLObjectGetId(R[0]), Printer = Utils.SQLObjectGetString(R[1]), Printer2 = Utils.SQLObjectGetString(R[2]), CombinedPrint = GarletorCache.SQLObjectGetBoolean(R[3]) }).ToList();
-			return lTerminal;
-		}
-	}
+    public static class SdhTerminals
+    {
+        /// <summary>The terminal with its category printers, or null when there is none.</summary>
+        public static SdhTerminal Load(int pTerminalID)
+        {
+            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT TerminalID, TermNo, TermName, Printer, PrintRaw, FooterInvoice, FooterProForma, ShowGratuityInvoice, ShowGratuityProForma, " +
+                "ShowSignatureInvoice, ShowSignatureProForma FROM SdPosTerminals WITH (NOLOCK) WHERE TerminalID=" + pTerminalID.ToString()));
+            if (lTable.Rows.Count == 0)
+            {
+                return null;
+            }
+            DataRow lRow = lTable.Rows[0];
+            SdhTerminal lTerminal = new SdhTerminal
+            {
+                TerminalID = Utils.SQLObjectGetId(lRow[0]),
+                TermNo = Utils.SQLObjectGetString(lRow[1]),
+                TermName = Utils.SQLObjectGetString(lRow[2]),
+                Printer = Utils.SQLObjectGetString(lRow[3]),
+                PrintRaw = GarletorCache.SQLObjectGetBoolean(lRow[4]),
+                FooterInvoice = Utils.SQLObjectGetString(lRow[5]),
+                FooterProForma = Utils.SQLObjectGetString(lRow[6]),
+                ShowGratuityInvoice = GarletorCache.SQLObjectGetBoolean(lRow[7]),
+                ShowGratuityProForma = GarletorCache.SQLObjectGetBoolean(lRow[8]),
+                ShowSignatureInvoice = GarletorCache.SQLObjectGetBoolean(lRow[9]),
+                ShowSignatureProForma = GarletorCache.SQLObjectGetBoolean(lRow[10])
+            };
+            lTerminal.CategoryStoragePrinterList = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT CategoryID, Printer, Printer2, CombinedPrint FROM SdPosTerminalPrinters WITH (NOLOCK) WHERE TerminalID=" +
+                pTerminalID.ToString() + " ORDER BY CategoryID")).Rows.Cast<DataRow>()
+                .Select(R => new CategoryStoragePrinter { CategoryID = Utils.SQLObjectGetId(R[0]), Printer = Utils.SQLObjectGetString(R[1]), Printer2 = Utils.SQLObjectGetString(R[2]), CombinedPrint = GarletorCache.SQLObjectGetBoolean(R[3]) }).ToList();
+            return lTerminal;
+        }
+    }
 }

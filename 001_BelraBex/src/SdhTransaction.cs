@@ -8,128 +8,128 @@ using SBase;
 
 namespace BelraBex
 {
-	/// <summary>A transaction (SdTransactions): a charge (product, package, levy), an expense or a payment. Payments are negative, payouts (payment type 20) positive.</summary>
-	public partial class SdhTransaction
-	{
-		private const string mColumns = "TransactionID, CategoryID, PosTabID, InvoiceID, ProductID, PackageID, ExpenseTypeID, PaymentTypeID, LevyID, LevySource_TransactionID, " +
-			"Modifier_TransactionID, Quantity, UnitPrice, Amount, Tax1, CashChangeAmount, Comments, POSComment, ProcessMessage, RecipeExclusions, DateCreated, IsPOSDouble, TaxLabel, PayoutReason, Tax1Perc";
+    /// <summary>A transaction (SdTransactions): a charge (product, package, levy), an expense or a payment. Payments are negative, payouts (payment type 20) positive.</summary>
+    public partial class SdhTransaction
+    {
+        private const string mColumns = "TransactionID, CategoryID, PosTabID, InvoiceID, ProductID, PackageID, ExpenseTypeID, PaymentTypeID, LevyID, LevySource_TransactionID, " +
+            "Modifier_TransactionID, Quantity, UnitPrice, Amount, Tax1, CashChangeAmount, Comments, POSComment, ProcessMessage, RecipeExclusions, DateCreated, IsPOSDouble, TaxLabel, PayoutReason, Tax1Perc";
 
-		public SdhTransaction()
-		{
-			Comments = "";
-			POSComment = "";
-			ProcessMessage = "";
-			RecipeExclusions = new List<int>();
-		}
+        public SdhTransaction()
+        {
+            Comments = "";
+            POSComment = "";
+            ProcessMessage = "";
+            RecipeExclusions = new List<int>();
+        }
 
-		public int TransactionID { get; set; }
-		public int CategoryID { get; set; }
-		public int PosTabID { get; set; }
-		public int InvoiceID { get; set; }
-		public int ProductID { get; set; }
-		public int PackageID { get; set; }
-		public int ExpenseTypeID { get; set; }
-		public int PaymentTypeID { get; set; }
-		public int LevyID { get; set; }
-		public int LevySource_TransactionID { get; set; }
-		public int Modifier_TransactionID { get; set; }
-		public int Quantity { get; set; }
-		public decimal UnitPrice { get; set; }
-		public decimal Amount { get; set; }
-		public decimal Tax1 { get; set; }
-		public decimal CashChangeAmount { get; set; }
-		public string Comments { get; set; }
-		/// <summary>The POS comments, one a line.</summary>
-		public string POSComment { get; set; }
-		public string ProcessMessage { get; set; }
-		/// <summary>The recipe products left out of this item.</summary>
-		public List<int> RecipeExclusions { get; set; }
-		public DateTime DateCreated { get; set; }
-		public bool IsPOSDouble { get; set; }
-		public string TaxLabel { get; set; }
-		public string PayoutReason { get; set; }
+        public int TransactionID { get; set; }
+        public int CategoryID { get; set; }
+        public int PosTabID { get; set; }
+        public int InvoiceID { get; set; }
+        public int ProductID { get; set; }
+        public int PackageID { get; set; }
+        public int ExpenseTypeID { get; set; }
+        public int PaymentTypeID { get; set; }
+        public int LevyID { get; set; }
+        public int LevySource_TransactionID { get; set; }
+        public int Modifier_TransactionID { get; set; }
+        public int Quantity { get; set; }
+        public decimal UnitPrice { get; set; }
+        public decimal Amount { get; set; }
+        public decimal Tax1 { get; set; }
+        public decimal CashChangeAmount { get; set; }
+        public string Comments { get; set; }
+        /// <summary>The POS comments, one a line.</summary>
+        public string POSComment { get; set; }
+        public string ProcessMessage { get; set; }
+        /// <summary>The recipe products left out of this item.</summary>
+        public List<int> RecipeExclusions { get; set; }
+        public DateTime DateCreated { get; set; }
+        public bool IsPOSDouble { get; set; }
+        public string TaxLabel { get; set; }
+        public string PayoutReason { get; set; }
 
-		public bool Load(int pTransactionID)
-		{
-			DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT " + mColumns + " FROM SdTransactions WITH (NOLOCK) WHERE TransactionID=" + pTransactionID.ToString()));
-			if (lTable.Rows.Count == 0)
-			{
-				return false;
-			}
-			fill(lTable.Rows[0]);
-			return true;
-		}
+        public bool Load(int pTransactionID)
+        {
+            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT " + mColumns + " FROM SdTransactions WITH (NOLOCK) WHERE TransactionID=" + pTransactionID.ToString()));
+            if (lTable.Rows.Count == 0)
+            {
+                return false;
+            }
+            fill(lTable.Rows[0]);
+            return true;
+        }
 
-		/// <summary>The transactions that "SELECT ... FROM SdTransactions" + pFromSuffix (hints, WHERE, ORDER BY) picks, at most pMaxRows of them
-		/// (0: all), read through pDatabase or, when it is null, a database of their own.</summary>
-		public List<SdhTransaction> LoadTransactions(string pFromSuffix, int pMaxRows, IDatabase pDatabase)
-		{
-			string lSql = "SELECT " + (pMaxRows > 0 ? "TOP " + pMaxRows.ToString() + " " : "") + mColumns + " FROM SdTransactions" + pFromSuffix;
-			DataSet lDataSet;
-			if (pDatabase == null)
-			{
-				lDataSet = GarletorCache.GetDataSet(lSql);
-			}
-			else
-			{
-				pDatabase.CreateCommand(lSql);
-				lDataSet = pDatabase.GetDataSet();
-			}
-			return GarletorCache.GetDataTable(lDataSet).Rows.Cast<DataRow>().Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.fill(R); return lTran; }).ToList();
-		}
+        /// <summary>The transactions that "SELECT ... FROM SdTransactions" + pFromSuffix (hints, WHERE, ORDER BY) picks, at most pMaxRows of them
+        /// (0: all), read through pDatabase or, when it is null, a database of their own.</summary>
+        public List<SdhTransaction> LoadTransactions(string pFromSuffix, int pMaxRows, IDatabase pDatabase)
+        {
+            string lSql = "SELECT " + (pMaxRows > 0 ? "TOP " + pMaxRows.ToString() + " " : "") + mColumns + " FROM SdTransactions" + pFromSuffix;
+            DataSet lDataSet;
+            if (pDatabase == null)
+            {
+                lDataSet = GarletorCache.GetDataSet(lSql);
+            }
+            else
+            {
+                pDatabase.CreateCommand(lSql);
+                lDataSet = pDatabase.GetDataSet();
+            }
+            return GarletorCache.GetDataTable(lDataSet).Rows.Cast<DataRow>().Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.fill(R); return lTran; }).ToList();
+        }
 
-		private void fill(DataRow lRow)
-		{
-			TransactionID = Utils.SQLObjectGetId(lRow[0]);
-			CategoryID = Utils.SQLObjectGetId(lRow[1]);
-			PosTabID = Utils.SQLObjectGetId(lRow[2]);
-			InvoiceID = Utils.SQLObjectGetId(lRow[3]);
-			ProductID = Utils.SQLObjectGetId(lRow[4]);
-			PackageID = Utils.SQLObjectGetId(lRow[5]);
-			ExpenseTypeID = Utils.SQLObjectGetId(lRow[6]);
-			PaymentTypeID = Utils.SQLObjectGetId(lRow[7]);
-			LevyID = Utils.SQLObjectGetId(lRow[8]);
-			LevySource_TransactionID = Utils.SQLObjectGetId(lRow[9]);
-			Modifier_TransactionID = Utils.SQLObjectGetId(lRow[10]);
-			Quantity = Utils.SQLObjectGetId(lRow[11]);
-			UnitPrice = Utils.SQLObjectGetDecimal(lRow[12]);
-			Amount = Utils.SQLObjectGetDecimal(lRow[13]);
-			Tax1 = Utils.SQLObjectGetDecimal(lRow[14]);
-			CashChangeAmount = Utils.SQLObjectGetDecimal(lRow[15]);
-			Comments = Utils.SQLObjectGetString(lRow[16]);
-			POSComment = Utils.SQLObjectGetString(lRow[17]);
-			ProcessMessage = Utils.SQLObjectGetString(lRow[18]);
-			RecipeExclusions = Utils.SQLObjectGetString(lRow[19]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(S => Convert.ToInt32(S.Trim())).ToList();
-			DateCreated = Utils.SQLObjectGetDateTime(lRow[20]);
-			IsPOSDouble = GarletorCache.SQLObjectGetBoolean(lRow[21]);
-			TaxLabel = Utils.SQLObjectGetString(lRow[22]);
-			PayoutReason = Utils.SQLObjectGetString(lRow[23]);
-			Tax1Perc = Utils.SQLGetDouble(lRow[24]);
-		}
+        private void fill(DataRow lRow)
+        {
+            TransactionID = Utils.SQLObjectGetId(lRow[0]);
+            CategoryID = Utils.SQLObjectGetId(lRow[1]);
+            PosTabID = Utils.SQLObjectGetId(lRow[2]);
+            InvoiceID = Utils.SQLObjectGetId(lRow[3]);
+            ProductID = Utils.SQLObjectGetId(lRow[4]);
+            PackageID = Utils.SQLObjectGetId(lRow[5]);
+            ExpenseTypeID = Utils.SQLObjectGetId(lRow[6]);
+            PaymentTypeID = Utils.SQLObjectGetId(lRow[7]);
+            LevyID = Utils.SQLObjectGetId(lRow[8]);
+            LevySource_TransactionID = Utils.SQLObjectGetId(lRow[9]);
+            Modifier_TransactionID = Utils.SQLObjectGetId(lRow[10]);
+            Quantity = Utils.SQLObjectGetId(lRow[11]);
+            UnitPrice = Utils.SQLObjectGetDecimal(lRow[12]);
+            Amount = Utils.SQLObjectGetDecimal(lRow[13]);
+            Tax1 = Utils.SQLObjectGetDecimal(lRow[14]);
+            CashChangeAmount = Utils.SQLObjectGetDecimal(lRow[15]);
+            Comments = Utils.SQLObjectGetString(lRow[16]);
+            POSComment = Utils.SQLObjectGetString(lRow[17]);
+            ProcessMessage = Utils.SQLObjectGetString(lRow[18]);
+            RecipeExclusions = Utils.SQLObjectGetString(lRow[19]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(S => Convert.ToInt32(S.Trim())).ToList();
+            DateCreated = Utils.SQLObjectGetDateTime(lRow[20]);
+            IsPOSDouble = GarletorCache.SQLObjectGetBoolean(lRow[21]);
+            TaxLabel = Utils.SQLObjectGetString(lRow[22]);
+            PayoutReason = Utils.SQLObjectGetString(lRow[23]);
+            Tax1Perc = Utils.SQLGetDouble(lRow[24]);
+        }
 
-		/// <summary>Marks the tab's transactions that were not yet sent to the kitchen (voided ones when pIsVoid) as sent.</summary>
-		public static bool UpdatePOSPrinted(int pPosTabID, bool pIsVoid)
-		{
-			return GarletorCache.ExecuteNonQuery("UPDATE SdTransactions SET POSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE PosTabID=" + pPosTabID.ToString() +
-				" AND ISNULL(POSPrinted, 0)=" + DatabaseHandler.SQLBoolean(false) + " AND ISNULL(IsVoid, 0)=" + DatabaseHandler.SQLBoolean(pIsVoid)) > 0;
-		}
+        /// <summary>Marks the tab's transactions that were not yet sent to the kitchen (voided ones when pIsVoid) as sent.</summary>
+        public static bool UpdatePOSPrinted(int pPosTabID, bool pIsVoid)
+        {
+            return GarletorCache.ExecuteNonQuery("UPDATE SdTransactions SET POSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE PosTabID=" + pPosTabID.ToString() +
+                " AND ISNULL(POSPrinted, 0)=" + DatabaseHandler.SQLBoolean(false) + " AND ISNULL(IsVoid, 0)=" + DatabaseHandler.SQLBoolean(pIsVoid)) > 0;
+        }
 
-		/// <summary>Marks the given transactions of the tab as plated (fired).</summary>
-		public static bool updatePOSPlated(int pPosTabID, List<SdhTransaction> pTransToPlate)
-		{
-			if (pTransToPlate == null || pTransToPlate.Count == 0)
-			{
-				return false;
-			}
-			return GarletorCache.ExecuteNonQuery("UPDATE SdTransactions SET POSPlated=" + DatabaseHandler.SQLBoolean(true) + " WHERE PosTabID=" + pPosTabID.ToString() +
-				" AND TransactionID IN (" + string.Join(",", pTransToPlate.Select(T => T.TransactionID.ToString())) + ")") > 0;
-		}
+        /// <summary>Marks the given transactions of the tab as plated (fired).</summary>
+        public static bool updatePOSPlated(int pPosTabID, List<SdhTransaction> pTransToPlate)
+        {
+            if (pTransToPlate == null || pTransToPlate.Count == 0)
+            {
+                return false;
+            }
+            return GarletorCache.ExecuteNonQuery("UPDATE SdTransactions SET POSPlated=" + DatabaseHandler.SQLBoolean(true) + " WHERE PosTabID=" + pPosTabID.ToString() +
+                " AND TransactionID IN (" + string.Join(",", pTransToPlate.Select(T => T.TransactionID.ToString())) + ")") > 0;
+        }
 
-		/// <summary>Whether the transaction is a double portion.</summary>
-		public static bool IsTransPOSDouble(int pTransactionID)
-		{
-			DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT IsPOSDouble FROM SdTransactions WITH (NOLOCK) WHERE TransactionID=" + pTransactionID.ToString()));
-			return lTable.Rows.Count > 0 && GarletorCache.SQLObjectGetBoolean(lTable.Rows[0][0]);
-		}
-	}
+        /// <summary>Whether the transaction is a double portion.</summary>
+        public static bool IsTransPOSDouble(int pTransactionID)
+        {
+            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT IsPOSDouble FROM SdTransactions WITH (NOLOCK) WHERE TransactionID=" + pTransactionID.ToString()));
+            return lTable.Rows.Count > 0 && GarletorCache.SQLObjectGetBoolean(lTable.Rows[0][0]);
+        }
+    }
 }

@@ -1,32 +1,32 @@
 namespace SuhAdelCardInterface
 {
-	/// <summary>The Adel lock systems, by their codes.</summary>
-	public enum Software
-	{
-		Lock3200 = 1,
-		lock3200k = 2,
-		lock4200 = 3,
-		lock4200d = 4,
-		lock5200 = 5,
-		Lock6200 = 6,
-		lock7200 = 7,
-		lock7200d = 8,
-		lock9200 = 9,
-		lock9200t = 10
-	}
+    /// <summary>The Adel lock systems, by their codes.</summary>
+    public enum Software
+    {
+        Lock3200 = 1,
+        lock3200k = 2,
+        lock4200 = 3,
+        lock4200d = 4,
+        lock5200 = 5,
+        Lock6200 = 6,
+        lock7200 = 7,
+        lock7200d = 8,
+        lock9200 = 9,
+        lock9200t = 10
+    }
 
-	/// <summary>The Adel card encoders.</summary>
-	public enum Publisher
-	{
-		manualdistributionMachine = 0,
-		AutomaticPublishingmachine = 1,
-		msr206 = 2
-	}
+    /// <summary>The Adel card encoders.</summary>
+    public enum Publisher
+    {
+        manualdistributionMachine = 0,
+        AutomaticPublishingmachine = 1,
+        msr206 = 2
+    }
 
-	/// <summary>The Adel TM (touch memory) encoders.</summary>
-	public enum TMPublisher
-	{
-		ds9097e = 1,
-		ds9097u = 5
-	}
+    /// <summary>The Adel TM (touch memory) encoders.</summary>
+    public enum TMPublisher
+    {
+        ds9097e = 1,
+        ds9097u = 5
+    }
 }

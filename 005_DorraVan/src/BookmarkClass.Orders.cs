@@ -7,22 +7,22 @@ using SdlBase.SemperWCF.Structs;
 
 namespace DorraVan
 {
-	public partial class BookmarkClass
-	{
-		/// <summary>The order's lines (SdlPurchaseOrderDetails), in their order.</summary>
-		private List<PurchaseOrderDetailsStruct> getProductsList(string pOrderNo)
-		{
-			string lSql = "SELECT ProductID, UnitsOrdered, PriceIncl, ExcludeTax, Remarks FROM SdlPurchaseOrderDetails WITH (NOLOCK) WHERE OrderNumber='" + pOrderNo.Replace("'", "''") + "' ORDER BY DetailID";
-			return SdlCache.GetDataTable(SdlCache.GetDataSet(lSql)).Rows.Cast<DataRow>().Select(R => new PurchaseOrderDetailsStruct
-			{
-				ProductID = Utils.SQLObjectGetId(R[0]),
-				UnitsOrdered = Utils.SQLObjectGetDecimal(R[1]),
-				PriceIncl = Utils.SQLObjectGetDecimal(R[2]),
-				ExcludeTax = !(R[3] is System.DBNull) && System.Convert.ToBoolean(R[3]),
-				Remarks = Utils.SQLObjectGetString(R[4])
-			}).ToList();
-		}
-	}
+    public partial class BookmarkClass
+    {
+        /// <summary>The order's lines (SdlPurchaseOrderDetails), in their order.</summary>
+        private List<PurchaseOrderDetailsStruct> getProductsList(string pOrderNo)
+        {
+            string lSql = "SELECT ProductID, UnitsOrdered, PriceIncl, ExcludeTax, Remarks FROM SdlPurchaseOrderDetails WITH (NOLOCK) WHERE OrderNumber='" + pOrderNo.Replace("'", "''") + "' ORDER BY DetailID";
+            return SdlCache.GetDataTable(SdlCache.GetDataSet(lSql)).Rows.Cast<DataRow>().Select(R => new PurchaseOrderDetailsStruct
+            {
+                ProductID = Utils.SQLObjectGetId(R[0]),
+                UnitsOrdered = Utils.SQLObjectGetDecimal(R[1]),
+                PriceIncl = Utils.SQLObjectGetDecimal(R[2]),
+                ExcludeTax = !(R[3] is System.DBNull) && System.Convert.ToBoolean(R[3]),
+                Remarks = Utils.SQLObjectGetString(R[4])
+            }).ToList();
+        }
+    }
 }
 
 // BookmarkClass names these namespaces of the server's API but uses nothing from them.

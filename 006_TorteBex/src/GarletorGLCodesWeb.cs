@@ -2,18 +2,18 @@ using System.Collections.Generic;
 
 namespace TorteBex
 {
-	/// <summary>The GL code list as the web page sends it.</summary>
-	public class GarletorGLCodesWeb
-	{
-		public class Row
-		{
-			public string Name { get; set; }
-			public int PosRevenueID { get; set; }
-			public string GLAccount { get; set; }
-			public string GLAccountDescription { get; set; }
-			public string GLType { get; set; }
-		}
+    /// <summary>The GL code list as the web page sends it.</summary>
+    public class GarletorGLCodesWeb
+    {
+        public class Row
+        {
+            public string Name { get; set; }
+            public int PosRevenueID { get; set; }
+            public string GLAccount { get; set; }
+            public string GLAccountDescription { get; set; }
+            public string GLType { get; set; }
+        }
 
-		public List<Row> TableData { get; set; } = new List<Row>();
-	}
+        public List<Row> TableData { get; set; } = new List<Row>();
+    }
 }

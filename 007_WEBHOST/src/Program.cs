@@ -8,47 +8,47 @@ using SdlBase.LordaliaWCF.Enums;
 
 namespace WEBHOST
 {
-	/// <summary>The Lordalia server: self-hosts WEBController at the config's BaseAddress (its path is the application path,
-	/// LordaliaServer), until stopped with Ctrl+C or a signal.</summary>
-	public static class Program
-	{
-		public static void Main(string[] pArgs)
-		{
-			string lBaseAddress = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["BaseAddress"];
-			using (HttpSelfHostServer lServer = Start(lBaseAddress))
-			{
-				Console.WriteLine("Lordalia server for " + BelraBex.SdlCache.ActiveVenue.Name + " at " + lBaseAddress + "/web/{action}; Ctrl+C stops it");
-				ManualResetEvent lStop = new ManualResetEvent(false);
-				Console.CancelKeyPress += (sender, args) => { args.Cancel = true; lStop.Set(); };
-				lStop.WaitOne();
-				lServer.CloseAsync().Wait();
-			}
-		}
+    /// <summary>The Lordalia server: self-hosts WEBController at the config's BaseAddress (its path is the application path,
+    /// LordaliaServer), until stopped with Ctrl+C or a signal.</summary>
+    public static class Program
+    {
+        public static void Main(string[] pArgs)
+        {
+            string lBaseAddress = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["BaseAddress"];
+            using (HttpSelfHostServer lServer = Start(lBaseAddress))
+            {
+                Console.WriteLine("Lordalia server for " + BelraBex.SdlCache.ActiveVenue.Name + " at " + lBaseAddress + "/web/{action}; Ctrl+C stops it");
+                ManualResetEvent lStop = new ManualResetEvent(false);
+                Console.CancelKeyPress += (sender, args) => { args.Cancel = true; lStop.Set(); };
+                lStop.WaitOne();
+                lServer.CloseAsync().Wait();
+            }
+        }
 
-		/// <summary>Sets up the database layer and the configured venue's cache, and opens the server with its routes: web/{action}, and the
-		/// print queue's POSApp/Slips names for the actions it calls.</summary>
-		public static HttpSelfHostServer Start(string pBaseAddress)
-		{
-			new SdlDB(ShAppTypes.WEBHOST);
-			SdlDB.Active = true;
-			if (BelraBex.SdlCache.ActiveVenue == null)
-			{
-				throw new ConfigurationErrorsException("The venue " + ConfigurationManager.AppSettings["VenueID"] + " that the config names is not in the database");
-			}
+        /// <summary>Sets up the database layer and the configured venue's cache, and opens the server with its routes: web/{action}, and the
+        /// print queue's POSApp/Slips names for the actions it calls.</summary>
+        public static HttpSelfHostServer Start(string pBaseAddress)
+        {
+            new SdlDB(ShAppTypes.WEBHOST);
+            SdlDB.Active = true;
+            if (BelraBex.SdlCache.ActiveVenue == null)
+            {
+                throw new ConfigurationErrorsException("The venue " + ConfigurationManager.AppSettings["VenueID"] + " that the config names is not in the database");
+            }
 
-			HttpSelfHostConfiguration lConfig = new HttpSelfHostConfiguration(pBaseAddress);
-			lConfig.Routes.MapHttpRoute("GetSlips", "POSApp/Slips/GetSlips", new { controller = "WEB", action = "GetPOSSlips" });
-			lConfig.Routes.MapHttpRoute("GetDocketData", "POSApp/Slips/GetDocketData", new { controller = "WEB", action = "GetPOSDocketData" });
-			lConfig.Routes.MapHttpRoute("UpdatePrinterQueue", "POSApp/Slips/UpdatePrinterQueue", new { controller = "WEB", action = "UpdatePOSPrinterQueue" });
-			lConfig.Routes.MapHttpRoute("Web", "web/{action}", new { controller = "WEB" });
-			// the self-host's default (100 a CPU) leaves Mono's HTTP listener starved of threads after about two minutes
-			lConfig.MaxConcurrentRequests = 4;
+            HttpSelfHostConfiguration lConfig = new HttpSelfHostConfiguration(pBaseAddress);
+            lConfig.Routes.MapHttpRoute("GetSlips", "POSApp/Slips/GetSlips", new { controller = "WEB", action = "GetPOSSlips" });
+            lConfig.Routes.MapHttpRoute("GetDocketData", "POSApp/Slips/GetDocketData", new { controller = "WEB", action = "GetPOSDocketData" });
+            lConfig.Routes.MapHttpRoute("UpdatePrinterQueue", "POSApp/Slips/UpdatePrinterQueue", new { controller = "WEB", action = "UpdatePOSPrinterQueue" });
+            lConfig.Routes.MapHttpRoute("Web", "web/{action}", new { controller = "WEB" });
+            // the self-host's default (100 a CPU) leaves Mono's HTTP listener starved of threads after about two minutes
+            lConfig.MaxConcurrentRequests = 4;
 
-			HttpSelfHostServer lServer = new HttpSelfHostServer(lConfig);
-			lServer.OpenAsync().Wait();
-			return lServer;
-		}
-	}
+            HttpSelfHostServer lServer = new HttpSelfHostServer(lConfig);
+            lServer.OpenAsync().Wait();
+            return lServer;
+        }
+    }
 }
 
 // WEBController names this namespace but uses nothing from it.

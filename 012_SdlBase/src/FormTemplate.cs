@@ -2,8 +2,8 @@ using System.Windows.Forms;
 
 namespace SdlBase
 {
-	/// <summary>The form that Lordalia's dialogs and report forms derive from.</summary>
-	public class FormTemplate : Form
-	{
-	}
+    /// <summary>The form that Lordalia's dialogs and report forms derive from.</summary>
+    public class FormTemplate : Form
+    {
+    }
 }

@@ -13,167 +13,167 @@ using SdlBase.LordaliaWCF.Enums;
 
 namespace SdlBase
 {
-	/// <summary>The client layer's access to the Lordalia server; here the server's side runs in process, on the database.</summary>
-	public class SdlDB
-	{
-		public enum LogType
-		{
-			Error
-		}
+    /// <summary>The client layer's access to the Lordalia server; here the server's side runs in process, on the database.</summary>
+    public class SdlDB
+    {
+        public enum LogType
+        {
+            Error
+        }
 
-		/// <summary>Whether the client layer has been set up.</summary>
-		public static bool Active { get; set; }
+        /// <summary>Whether the client layer has been set up.</summary>
+        public static bool Active { get; set; }
 
-		private static DBServer mDBServer;
+        private static DBServer mDBServer;
 
-		public static DBServer DBServer
-		{
-			get
-			{
-				if (mDBServer == null)
-				{
-					mDBServer = new DBServer();
-				}
-				return mDBServer;
-			}
-		}
+        public static DBServer DBServer
+        {
+            get
+            {
+                if (mDBServer == null)
+                {
+                    mDBServer = new DBServer();
+                }
+                return mDBServer;
+            }
+        }
 
-		/// <summary>Sets up the client layer for the given program: opens the database that the config names, so that a wrong setting shows at once.</summary>
-		public SdlDB(ShAppTypes pAppType)
-		{
-			using (DatabaseHandler.GetDatabaseHandler())
-			{
-			}
-		}
+        /// <summary>Sets up the client layer for the given program: opens the database that the config names, so that a wrong setting shows at once.</summary>
+        public SdlDB(ShAppTypes pAppType)
+        {
+            using (DatabaseHandler.GetDatabaseHandler())
+            {
+            }
+        }
 
-		public static string SQLBoolean(bool pValue)
-		{
-			return DatabaseHandler.SQLBoolean(pValue);
-		}
+        public static string SQLBoolean(bool pValue)
+        {
+            return DatabaseHandler.SQLBoolean(pValue);
+        }
 
-		public static DataTable GetDataSetTable(DataSet pDataSet)
-		{
-			return SdlCache.GetDataTable(pDataSet);
-		}
+        public static DataTable GetDataSetTable(DataSet pDataSet)
+        {
+            return SdlCache.GetDataTable(pDataSet);
+        }
 
-		public static string SQLGetString(object pValue)
-		{
-			return Utils.SQLObjectGetString(pValue);
-		}
+        public static string SQLGetString(object pValue)
+        {
+            return Utils.SQLObjectGetString(pValue);
+        }
 
-		public static DateTime SQLGetDateTime(object pValue)
-		{
-			return Utils.SQLObjectGetDateTime(pValue);
-		}
+        public static DateTime SQLGetDateTime(object pValue)
+        {
+            return Utils.SQLObjectGetDateTime(pValue);
+        }
 
-		public static decimal SQLGetDecimal(object pValue)
-		{
-			return Utils.SQLObjectGetDecimal(pValue);
-		}
+        public static decimal SQLGetDecimal(object pValue)
+        {
+            return Utils.SQLObjectGetDecimal(pValue);
+        }
 
-		public static int SQLGetId(object pValue)
-		{
-			return Utils.SQLObjectGetId(pValue);
-		}
+        public static int SQLGetId(object pValue)
+        {
+            return Utils.SQLObjectGetId(pValue);
+        }
 
-		/// <summary>This machine's IPv4 address.</summary>
-		public static string GetCurrentIP()
-		{
-			IPAddress lAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(A => A.AddressFamily == AddressFamily.InterNetwork);
-			return (lAddress ?? IPAddress.Loopback).ToString();
-		}
+        /// <summary>This machine's IPv4 address.</summary>
+        public static string GetCurrentIP()
+        {
+            IPAddress lAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(A => A.AddressFamily == AddressFamily.InterNetwork);
+            return (lAddress ?? IPAddress.Loopback).ToString();
+        }
 
-		/// <summary>Writes the exception to the log (SBase.Utils' log file).</summary>
-		public static void WriteLog(Exception pException, LogType pLogType)
-		{
-			Utils.WriteLog(pException, (Utils.LogType)Enum.Parse(typeof(Utils.LogType), pLogType.ToString()));
-		}
-	}
+        /// <summary>Writes the exception to the log (SBase.Utils' log file).</summary>
+        public static void WriteLog(Exception pException, LogType pLogType)
+        {
+            Utils.WriteLog(pException, (Utils.LogType)Enum.Parse(typeof(Utils.LogType), pLogType.ToString()));
+        }
+    }
 }
 
 namespace SdlBase.LordaliaWCF
 {
-	/// <summary>The venue's interface settings under the name the server's API gives them.</summary>
-	public class SdlInterfaces : BelraBex.SdlInterfaces
-	{
-	}
+    /// <summary>The venue's interface settings under the name the server's API gives them.</summary>
+    public class SdlInterfaces : BelraBex.SdlInterfaces
+    {
+    }
 
-	/// <summary>The server's side of the client layer, in process, on the database.</summary>
-	public class DBServer
-	{
-		/// <summary>Drops the server's cached lists; they are read again from the database when next asked for.</summary>
-		public void ResetCache()
-		{
-			BelraBex.GarletorCache.ResetAll();
-		}
+    /// <summary>The server's side of the client layer, in process, on the database.</summary>
+    public class DBServer
+    {
+        /// <summary>Drops the server's cached lists; they are read again from the database when next asked for.</summary>
+        public void ResetCache()
+        {
+            BelraBex.GarletorCache.ResetAll();
+        }
 
-		/// <summary>Runs a SELECT on the database of the named connection string ("" for the default one).</summary>
-		public DataSet GetDataSet1(string pSql, string pConnection = "")
-		{
-			return GetDataSet2(pSql, new List<DBParam>(), pConnection);
-		}
+        /// <summary>Runs a SELECT on the database of the named connection string ("" for the default one).</summary>
+        public DataSet GetDataSet1(string pSql, string pConnection = "")
+        {
+            return GetDataSet2(pSql, new List<DBParam>(), pConnection);
+        }
 
-		/// <summary>Runs a SELECT with its parameters.</summary>
-		public DataSet GetDataSet2(string pSql, List<DBParam> pParams, string pConnection = "")
-		{
-			using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(pConnection))
-			{
-				lDb.CreateCommand(pSql);
-				foreach (DBParam lParam in pParams)
-				{
-					lDb.AddParameter(lParam.Name, lParam.DBType, lParam.Value);
-				}
-				return lDb.GetDataSet();
-			}
-		}
+        /// <summary>Runs a SELECT with its parameters.</summary>
+        public DataSet GetDataSet2(string pSql, List<DBParam> pParams, string pConnection = "")
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(pConnection))
+            {
+                lDb.CreateCommand(pSql);
+                foreach (DBParam lParam in pParams)
+                {
+                    lDb.AddParameter(lParam.Name, lParam.DBType, lParam.Value);
+                }
+                return lDb.GetDataSet();
+            }
+        }
 
-		/// <summary>The active venue's interface settings, read anew.</summary>
-		public SdlInterfaces LoadInterfaces()
-		{
-			SdlInterfaces lInterfaces = new SdlInterfaces();
-			lInterfaces.Load(SdlCache.ActiveVenueID);
-			return lInterfaces;
-		}
+        /// <summary>The active venue's interface settings, read anew.</summary>
+        public SdlInterfaces LoadInterfaces()
+        {
+            SdlInterfaces lInterfaces = new SdlInterfaces();
+            lInterfaces.Load(SdlCache.ActiveVenueID);
+            return lInterfaces;
+        }
 
-		/// <summary>Saves the key-card settings that the dialog edits to the venue's row (made if it has none); drops the cache when pResetCache.</summary>
-		public bool SaveInterfaces(ref SdlInterfaces pInterfaces, int pVenueID, bool pResetCache)
-		{
-			using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
-			{
-				lDb.CreateCommand("SELECT COUNT(*) FROM SdlInterfaces WHERE VenueID=" + pVenueID.ToString());
-				int lRows = Convert.ToInt32(lDb.GetDataSet().Tables[0].Rows[0][0]);
-				lDb.CreateCommand(lRows > 0
-					? "UPDATE SdlInterfaces SET ThirdPartyServer=@ThirdPartyServer, KeyCardHostName=@KeyCardHostName, KeyCardPortNumber=@KeyCardPortNumber, KeyCardLicenseCode=@KeyCardLicenseCode, " +
-						"KeyCardApplicationName=@KeyCardApplicationName, KeyCardUserGroup=@KeyCardUserGroup, KeyCardUserType=@KeyCardUserType, KeyCardProvider=@KeyCardProvider, " +
-						"AllowDuplicateKeyCards=@AllowDuplicateKeyCards, PreventNonZeroCutCard=@PreventNonZeroCutCard WHERE VenueID=" + pVenueID.ToString()
-					: "INSERT INTO SdlInterfaces (VenueID, ThirdPartyServer, KeyCardHostName, KeyCardPortNumber, KeyCardLicenseCode, KeyCardApplicationName, KeyCardUserGroup, KeyCardUserType, " +
-						"KeyCardProvider, AllowDuplicateKeyCards, PreventNonZeroCutCard) VALUES (" + pVenueID.ToString() + ", @ThirdPartyServer, @KeyCardHostName, @KeyCardPortNumber, @KeyCardLicenseCode, " +
-						"@KeyCardApplicationName, @KeyCardUserGroup, @KeyCardUserType, @KeyCardProvider, @AllowDuplicateKeyCards, @PreventNonZeroCutCard)");
-				lDb.AddParameter("@ThirdPartyServer", DbType.String, pInterfaces.ThirdPartyServer);
-				lDb.AddParameter("@KeyCardHostName", DbType.String, pInterfaces.KeyCardHostName);
-				lDb.AddParameter("@KeyCardPortNumber", DbType.Int32, pInterfaces.KeyCardPortNumber);
-				lDb.AddParameter("@KeyCardLicenseCode", DbType.String, pInterfaces.KeyCardLicenseCode);
-				lDb.AddParameter("@KeyCardApplicationName", DbType.String, pInterfaces.KeyCardApplicationName);
-				lDb.AddParameter("@KeyCardUserGroup", DbType.String, pInterfaces.KeyCardUserGroup);
-				lDb.AddParameter("@KeyCardUserType", DbType.String, pInterfaces.KeyCardUserType);
-				lDb.AddParameter("@KeyCardProvider", DbType.Int32, pInterfaces.KeyCardProvider);
-				lDb.AddParameter("@AllowDuplicateKeyCards", DbType.Boolean, pInterfaces.AllowDuplicateKeyCards);
-				lDb.AddParameter("@PreventNonZeroCutCard", DbType.Boolean, pInterfaces.PreventNonZeroCutCard);
-				bool lSaved = lDb.ExecuteNonQuery() > 0;
-				if (pResetCache)
-				{
-					ResetCache();
-				}
-				return lSaved;
-			}
-		}
-	}
+        /// <summary>Saves the key-card settings that the dialog edits to the venue's row (made if it has none); drops the cache when pResetCache.</summary>
+        public bool SaveInterfaces(ref SdlInterfaces pInterfaces, int pVenueID, bool pResetCache)
+        {
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
+            {
+                lDb.CreateCommand("SELECT COUNT(*) FROM SdlInterfaces WHERE VenueID=" + pVenueID.ToString());
+                int lRows = Convert.ToInt32(lDb.GetDataSet().Tables[0].Rows[0][0]);
+                lDb.CreateCommand(lRows > 0
+                    ? "UPDATE SdlInterfaces SET ThirdPartyServer=@ThirdPartyServer, KeyCardHostName=@KeyCardHostName, KeyCardPortNumber=@KeyCardPortNumber, KeyCardLicenseCode=@KeyCardLicenseCode, " +
+                        "KeyCardApplicationName=@KeyCardApplicationName, KeyCardUserGroup=@KeyCardUserGroup, KeyCardUserType=@KeyCardUserType, KeyCardProvider=@KeyCardProvider, " +
+                        "AllowDuplicateKeyCards=@AllowDuplicateKeyCards, PreventNonZeroCutCard=@PreventNonZeroCutCard WHERE VenueID=" + pVenueID.ToString()
+                    : "INSERT INTO SdlInterfaces (VenueID, ThirdPartyServer, KeyCardHostName, KeyCardPortNumber, KeyCardLicenseCode, KeyCardApplicationName, KeyCardUserGroup, KeyCardUserType, " +
+                        "KeyCardProvider, AllowDuplicateKeyCards, PreventNonZeroCutCard) VALUES (" + pVenueID.ToString() + ", @ThirdPartyServer, @KeyCardHostName, @KeyCardPortNumber, @KeyCardLicenseCode, " +
+                        "@KeyCardApplicationName, @KeyCardUserGroup, @KeyCardUserType, @KeyCardProvider, @AllowDuplicateKeyCards, @PreventNonZeroCutCard)");
+                lDb.AddParameter("@ThirdPartyServer", DbType.String, pInterfaces.ThirdPartyServer);
+                lDb.AddParameter("@KeyCardHostName", DbType.String, pInterfaces.KeyCardHostName);
+                lDb.AddParameter("@KeyCardPortNumber", DbType.Int32, pInterfaces.KeyCardPortNumber);
+                lDb.AddParameter("@KeyCardLicenseCode", DbType.String, pInterfaces.KeyCardLicenseCode);
+                lDb.AddParameter("@KeyCardApplicationName", DbType.String, pInterfaces.KeyCardApplicationName);
+                lDb.AddParameter("@KeyCardUserGroup", DbType.String, pInterfaces.KeyCardUserGroup);
+                lDb.AddParameter("@KeyCardUserType", DbType.String, pInterfaces.KeyCardUserType);
+                lDb.AddParameter("@KeyCardProvider", DbType.Int32, pInterfaces.KeyCardProvider);
+                lDb.AddParameter("@AllowDuplicateKeyCards", DbType.Boolean, pInterfaces.AllowDuplicateKeyCards);
+                lDb.AddParameter("@PreventNonZeroCutCard", DbType.Boolean, pInterfaces.PreventNonZeroCutCard);
+                bool lSaved = lDb.ExecuteNonQuery() > 0;
+                if (pResetCache)
+                {
+                    ResetCache();
+                }
+                return lSaved;
+            }
+        }
+    }
 }
 
 namespace SdlBase.LordaliaWCF.Enums
 {
-	public enum ShAppTypes
-	{
-		WEBHOST
-	}
+    public enum ShAppTypes
+    {
+        WEBHOST
+    }
 }

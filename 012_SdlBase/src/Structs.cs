@@ -3,42 +3,42 @@ using System.Data;
 
 namespace SdlBase.SemperWCF.Structs
 {
-	/// <summary>A line of a purchase order.</summary>
-	public class PurchaseOrderDetailsStruct
-	{
-		public int ProductID { get; set; }
-		public decimal UnitsOrdered { get; set; }
-		public decimal PriceIncl { get; set; }
-		public bool ExcludeTax { get; set; }
-		public string Remarks { get; set; }
-	}
+    /// <summary>A line of a purchase order.</summary>
+    public class PurchaseOrderDetailsStruct
+    {
+        public int ProductID { get; set; }
+        public decimal UnitsOrdered { get; set; }
+        public decimal PriceIncl { get; set; }
+        public bool ExcludeTax { get; set; }
+        public string Remarks { get; set; }
+    }
 
-	/// <summary>A transaction as a document shows it.</summary>
-	public struct sTransDispInfo
-	{
-		public decimal mAmount;
-	}
+    /// <summary>A transaction as a document shows it.</summary>
+    public struct sTransDispInfo
+    {
+        public decimal mAmount;
+    }
 
-	/// <summary>A parameter of a statement: its name, type and value.</summary>
-	public class DBParam
-	{
-		public string Name { get; set; }
-		public DbType DBType { get; set; }
-		public object Value { get; set; }
-	}
+    /// <summary>A parameter of a statement: its name, type and value.</summary>
+    public class DBParam
+    {
+        public string Name { get; set; }
+        public DbType DBType { get; set; }
+        public object Value { get; set; }
+    }
 
-	/// <summary>A guest's stays, as the CRM report lists them.</summary>
-	public class CRMReportData
-	{
-		public string Firstname { get; set; }
-		public string Lastname { get; set; }
-		public string Email { get; set; }
-		public string Bookedby { get; set; }
-		public int RoomNights { get; set; }
-		public string NoOfRes { get; set; }
-		public decimal TotalSpent { get; set; }
-		public DateTime DateArrival { get; set; }
-		public DateTime DateDepart { get; set; }
-		public int ContactID { get; set; }
-	}
+    /// <summary>A guest's stays, as the CRM report lists them.</summary>
+    public class CRMReportData
+    {
+        public string Firstname { get; set; }
+        public string Lastname { get; set; }
+        public string Email { get; set; }
+        public string Bookedby { get; set; }
+        public int RoomNights { get; set; }
+        public string NoOfRes { get; set; }
+        public decimal TotalSpent { get; set; }
+        public DateTime DateArrival { get; set; }
+        public DateTime DateDepart { get; set; }
+        public int ContactID { get; set; }
+    }
 }

@@ -4,113 +4,113 @@ using System.Drawing.Printing;
 
 namespace PrintingService.SlipPrinters
 {
-	/// <summary>What both slip printers share: a document that draws a text page after page, and printing it.</summary>
-	public abstract class TextPrinting
-	{
-		protected static PrintDocument GetTextDocument(string pPrinterName, string pText, Font pFont, string pDocumentName)
-		{
-			string lText = pText ?? "";
-			PrintDocument lDocument = new PrintDocument();
-			lDocument.PrinterSettings.PrinterName = pPrinterName;
-			lDocument.DocumentName = pDocumentName;
-			lDocument.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
-			lDocument.OriginAtMargins = false;
-			lDocument.PrintPage += (sender, args) =>
-			{
-				int lCharactersOnPage;
-				int lLinesPerPage;
-				RectangleF lBounds = PointUnitPrintController.InPoints(args.MarginBounds);
-				args.Graphics.MeasureString(lText, pFont, lBounds.Size, StringFormat.GenericTypographic, out lCharactersOnPage, out lLinesPerPage);
-				args.Graphics.DrawString(lText, pFont, Brushes.Black, lBounds, StringFormat.GenericTypographic);
-				lText = lText.Substring(Math.Max(1, Math.Min(lCharactersOnPage, lText.Length)));
-				args.HasMorePages = lText.Length > 0;
-			};
-			return lDocument;
-		}
+    /// <summary>What both slip printers share: a document that draws a text page after page, and printing it.</summary>
+    public abstract class TextPrinting
+    {
+        protected static PrintDocument GetTextDocument(string pPrinterName, string pText, Font pFont, string pDocumentName)
+        {
+            string lText = pText ?? "";
+            PrintDocument lDocument = new PrintDocument();
+            lDocument.PrinterSettings.PrinterName = pPrinterName;
+            lDocument.DocumentName = pDocumentName;
+            lDocument.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
+            lDocument.OriginAtMargins = false;
+            lDocument.PrintPage += (sender, args) =>
+            {
+                int lCharactersOnPage;
+                int lLinesPerPage;
+                RectangleF lBounds = PointUnitPrintController.InPoints(args.MarginBounds);
+                args.Graphics.MeasureString(lText, pFont, lBounds.Size, StringFormat.GenericTypographic, out lCharactersOnPage, out lLinesPerPage);
+                args.Graphics.DrawString(lText, pFont, Brushes.Black, lBounds, StringFormat.GenericTypographic);
+                lText = lText.Substring(Math.Max(1, Math.Min(lCharactersOnPage, lText.Length)));
+                args.HasMorePages = lText.Length > 0;
+            };
+            return lDocument;
+        }
 
-		/// <summary>Prints the document to its printer; throws when it cannot.</summary>
-		protected static void PrintToPrinter(PrintDocument pDocument)
-		{
-			if (pDocument == null)
-			{
-				throw new ArgumentNullException("pDocument", "There is no document to print");
-			}
-			if (string.IsNullOrEmpty(pDocument.PrinterSettings.PrinterName) || !pDocument.PrinterSettings.IsValid)
-			{
-				throw new InvalidPrinterException(pDocument.PrinterSettings);
-			}
-			pDocument.PrintController = new PointUnitPrintController(pDocument.PrintController);
-			pDocument.Print();
-		}
-	}
+        /// <summary>Prints the document to its printer; throws when it cannot.</summary>
+        protected static void PrintToPrinter(PrintDocument pDocument)
+        {
+            if (pDocument == null)
+            {
+                throw new ArgumentNullException("pDocument", "There is no document to print");
+            }
+            if (string.IsNullOrEmpty(pDocument.PrinterSettings.PrinterName) || !pDocument.PrinterSettings.IsValid)
+            {
+                throw new InvalidPrinterException(pDocument.PrinterSettings);
+            }
+            pDocument.PrintController = new PointUnitPrintController(pDocument.PrintController);
+            pDocument.Print();
+        }
+    }
 
-	/// <summary>Mono's printing (libgdiplus' PostScript pages) places text in points but lines, images and clipping in the page unit
-	/// (1/100 inch), so a slip drawn in page units comes out with its text out of place and cut. This controller sets each page's
-	/// unit to points, so that everything the document draws lands where it measured it.</summary>
-	public class PointUnitPrintController : PrintController
-	{
-		private readonly PrintController mInner;
+    /// <summary>Mono's printing (libgdiplus' PostScript pages) places text in points but lines, images and clipping in the page unit
+    /// (1/100 inch), so a slip drawn in page units comes out with its text out of place and cut. This controller sets each page's
+    /// unit to points, so that everything the document draws lands where it measured it.</summary>
+    public class PointUnitPrintController : PrintController
+    {
+        private readonly PrintController mInner;
 
-		public PointUnitPrintController(PrintController pInner)
-		{
-			mInner = pInner;
-		}
+        public PointUnitPrintController(PrintController pInner)
+        {
+            mInner = pInner;
+        }
 
-		/// <summary>A rectangle given in 1/100 inch (as the page's bounds are), in points.</summary>
-		public static RectangleF InPoints(Rectangle pBounds)
-		{
-			return new RectangleF(pBounds.X * 0.72f, pBounds.Y * 0.72f, pBounds.Width * 0.72f, pBounds.Height * 0.72f);
-		}
+        /// <summary>A rectangle given in 1/100 inch (as the page's bounds are), in points.</summary>
+        public static RectangleF InPoints(Rectangle pBounds)
+        {
+            return new RectangleF(pBounds.X * 0.72f, pBounds.Y * 0.72f, pBounds.Width * 0.72f, pBounds.Height * 0.72f);
+        }
 
-		public override void OnStartPrint(PrintDocument pDocument, PrintEventArgs pArgs)
-		{
-			mInner.OnStartPrint(pDocument, pArgs);
-		}
+        public override void OnStartPrint(PrintDocument pDocument, PrintEventArgs pArgs)
+        {
+            mInner.OnStartPrint(pDocument, pArgs);
+        }
 
-		public override Graphics OnStartPage(PrintDocument pDocument, PrintPageEventArgs pArgs)
-		{
-			Graphics lGraphics = mInner.OnStartPage(pDocument, pArgs);
-			lGraphics.PageUnit = GraphicsUnit.Point;
-			return lGraphics;
-		}
+        public override Graphics OnStartPage(PrintDocument pDocument, PrintPageEventArgs pArgs)
+        {
+            Graphics lGraphics = mInner.OnStartPage(pDocument, pArgs);
+            lGraphics.PageUnit = GraphicsUnit.Point;
+            return lGraphics;
+        }
 
-		public override void OnEndPage(PrintDocument pDocument, PrintPageEventArgs pArgs)
-		{
-			mInner.OnEndPage(pDocument, pArgs);
-		}
+        public override void OnEndPage(PrintDocument pDocument, PrintPageEventArgs pArgs)
+        {
+            mInner.OnEndPage(pDocument, pArgs);
+        }
 
-		public override void OnEndPrint(PrintDocument pDocument, PrintEventArgs pArgs)
-		{
-			mInner.OnEndPrint(pDocument, pArgs);
-		}
-	}
+        public override void OnEndPrint(PrintDocument pDocument, PrintEventArgs pArgs)
+        {
+            mInner.OnEndPrint(pDocument, pArgs);
+        }
+    }
 
-	public class UnformattedPrinting : TextPrinting
-	{
-		/// <summary>Prints the text as it stands, in a fixed-width font.</summary>
-		public void Print(string pPrinterName, string pText)
-		{
-			using (Font lFont = new Font(FontFamily.GenericMonospace, 10))
-			{
-				PrintToPrinter(GetTextDocument(pPrinterName, pText, lFont, "POS Slip"));
-			}
-		}
-	}
+    public class UnformattedPrinting : TextPrinting
+    {
+        /// <summary>Prints the text as it stands, in a fixed-width font.</summary>
+        public void Print(string pPrinterName, string pText)
+        {
+            using (Font lFont = new Font(FontFamily.GenericMonospace, 10))
+            {
+                PrintToPrinter(GetTextDocument(pPrinterName, pText, lFont, "POS Slip"));
+            }
+        }
+    }
 
-	public class FormattedPrinting : TextPrinting
-	{
-		public void Print(PrintDocument pDocument)
-		{
-			PrintToPrinter(pDocument);
-		}
+    public class FormattedPrinting : TextPrinting
+    {
+        public void Print(PrintDocument pDocument)
+        {
+            PrintToPrinter(pDocument);
+        }
 
-		/// <summary>Lays the text out as the formatted slips do (bold monospace, "-- End of Report --") and prints it.</summary>
-		public void Print(string pPrinterName, string pText)
-		{
-			using (Font lFont = new Font(FontFamily.GenericMonospace, 18, FontStyle.Bold, GraphicsUnit.Pixel))
-			{
-				PrintToPrinter(GetTextDocument(pPrinterName, pText + "\n\n\n-- End of Report --", lFont, "POS Slip"));
-			}
-		}
-	}
+        /// <summary>Lays the text out as the formatted slips do (bold monospace, "-- End of Report --") and prints it.</summary>
+        public void Print(string pPrinterName, string pText)
+        {
+            using (Font lFont = new Font(FontFamily.GenericMonospace, 18, FontStyle.Bold, GraphicsUnit.Pixel))
+            {
+                PrintToPrinter(GetTextDocument(pPrinterName, pText + "\n\n\n-- End of Report --", lFont, "POS Slip"));
+            }
+        }
+    }
 }

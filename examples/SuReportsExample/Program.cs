@@ -4,13 +4,13 @@ using SuReports;
 
 namespace SuReportsExample
 {
-	/// <summary>Opens the Excel reports form.</summary>
-	public static class Program
-	{
-		[STAThread]
-		public static void Main()
-		{
-			Application.Run(new SuhExcelForm());
-		}
-	}
+    /// <summary>Opens the Excel reports form.</summary>
+    public static class Program
+    {
+        [STAThread]
+        public static void Main()
+        {
+            Application.Run(new SuhExcelForm());
+        }
+    }
 }

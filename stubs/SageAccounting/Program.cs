@@ -5,18 +5,18 @@ using System.Threading;
 
 namespace SageAccountingStandIn
 {
-	public static class Program
-	{
-		public static void Main(string[] pArgs)
-		{
-			string lBaseAddress = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["BaseAddress"];
-			using (SageAccountingServer lServer = new SageAccountingServer(lBaseAddress) { Log = Console.Out })
-			{
-				Console.WriteLine("Accounting stand-in at " + lServer.BaseAddress + "{Service}/Save and {Service}/Get; Ctrl+C stops it");
-				ManualResetEvent lStop = new ManualResetEvent(false);
-				Console.CancelKeyPress += (sender, args) => { args.Cancel = true; lStop.Set(); };
-				lStop.WaitOne();
-			}
-		}
-	}
+    public static class Program
+    {
+        public static void Main(string[] pArgs)
+        {
+            string lBaseAddress = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["BaseAddress"];
+            using (SageAccountingServer lServer = new SageAccountingServer(lBaseAddress) { Log = Console.Out })
+            {
+                Console.WriteLine("Accounting stand-in at " + lServer.BaseAddress + "{Service}/Save and {Service}/Get; Ctrl+C stops it");
+                ManualResetEvent lStop = new ManualResetEvent(false);
+                Console.CancelKeyPress += (sender, args) => { args.Cancel = true; lStop.Set(); };
+                lStop.WaitOne();
+            }
+        }
+    }
 }

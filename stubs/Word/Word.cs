@@ -8,136 +8,136 @@ using System.Linq;
 
 namespace Microsoft.Office.Interop.Word
 {
-	public enum WdUnits
-	{
-		wdCell = 12
-	}
+    public enum WdUnits
+    {
+        wdCell = 12
+    }
 
-	public enum WdMovementType
-	{
-		wdMove = 0
-	}
+    public enum WdMovementType
+    {
+        wdMove = 0
+    }
 
-	public class Application
-	{
-		/// <summary>The document being filled; the caller opens it (hands it in).</summary>
-		public Document ActiveDocument { get; set; }
+    public class Application
+    {
+        /// <summary>The document being filled; the caller opens it (hands it in).</summary>
+        public Document ActiveDocument { get; set; }
 
-		public Selection Selection
-		{
-			get { return ActiveDocument.Selection; }
-		}
-	}
+        public Selection Selection
+        {
+            get { return ActiveDocument.Selection; }
+        }
+    }
 
-	/// <summary>A document: a table whose rows may hold different numbers of cells, and bookmarks on its cells.</summary>
-	public class Document
-	{
-		public Document(IEnumerable<string[]> pRows)
-		{
-			Rows = pRows.Select(R => R.ToList()).ToList();
-			Bookmarks = new Bookmarks();
-			Selection = new Selection(this);
-		}
+    /// <summary>A document: a table whose rows may hold different numbers of cells, and bookmarks on its cells.</summary>
+    public class Document
+    {
+        public Document(IEnumerable<string[]> pRows)
+        {
+            Rows = pRows.Select(R => R.ToList()).ToList();
+            Bookmarks = new Bookmarks();
+            Selection = new Selection(this);
+        }
 
-		/// <summary>The table's rows and their cells' text.</summary>
-		public List<List<string>> Rows { get; private set; }
+        /// <summary>The table's rows and their cells' text.</summary>
+        public List<List<string>> Rows { get; private set; }
 
-		public Bookmarks Bookmarks { get; private set; }
+        public Bookmarks Bookmarks { get; private set; }
 
-		internal Selection Selection { get; private set; }
-	}
+        internal Selection Selection { get; private set; }
+    }
 
-	public class Bookmarks : IEnumerable
-	{
-		private readonly List<Bookmark> mBookmarks = new List<Bookmark>();
+    public class Bookmarks : IEnumerable
+    {
+        private readonly List<Bookmark> mBookmarks = new List<Bookmark>();
 
-		/// <summary>Marks the cell of the document's table.</summary>
-		public void Add(Document pDocument, string pName, int pRow, int pCell)
-		{
-			mBookmarks.Add(new Bookmark(pDocument, pName, pRow, pCell));
-		}
+        /// <summary>Marks the cell of the document's table.</summary>
+        public void Add(Document pDocument, string pName, int pRow, int pCell)
+        {
+            mBookmarks.Add(new Bookmark(pDocument, pName, pRow, pCell));
+        }
 
-		public IEnumerator GetEnumerator()
-		{
-			return mBookmarks.GetEnumerator();
-		}
-	}
+        public IEnumerator GetEnumerator()
+        {
+            return mBookmarks.GetEnumerator();
+        }
+    }
 
-	public class Bookmark
-	{
-		private readonly Document mDocument;
-		private readonly int mRow;
-		private readonly int mCell;
+    public class Bookmark
+    {
+        private readonly Document mDocument;
+        private readonly int mRow;
+        private readonly int mCell;
 
-		internal Bookmark(Document pDocument, string pName, int pRow, int pCell)
-		{
-			mDocument = pDocument;
-			Name = pName;
-			mRow = pRow;
-			mCell = pCell;
-		}
+        internal Bookmark(Document pDocument, string pName, int pRow, int pCell)
+        {
+            mDocument = pDocument;
+            Name = pName;
+            mRow = pRow;
+            mCell = pCell;
+        }
 
-		public string Name { get; private set; }
+        public string Name { get; private set; }
 
-		public void Select()
-		{
-			mDocument.Selection.Row = mRow;
-			mDocument.Selection.Cell = mCell;
-		}
-	}
+        public void Select()
+        {
+            mDocument.Selection.Row = mRow;
+            mDocument.Selection.Cell = mCell;
+        }
+    }
 
-	/// <summary>Where typing goes: a cell, or a whole row (Cell -1) after rows are inserted, as in Word.</summary>
-	public class Selection
-	{
-		private readonly Document mDocument;
+    /// <summary>Where typing goes: a cell, or a whole row (Cell -1) after rows are inserted, as in Word.</summary>
+    public class Selection
+    {
+        private readonly Document mDocument;
 
-		internal Selection(Document pDocument)
-		{
-			mDocument = pDocument;
-		}
+        internal Selection(Document pDocument)
+        {
+            mDocument = pDocument;
+        }
 
-		internal int Row { get; set; }
+        internal int Row { get; set; }
 
-		internal int Cell { get; set; }
+        internal int Cell { get; set; }
 
-		public void InsertAfter(string pText)
-		{
-			mDocument.Rows[Row][Math.Max(Cell, 0)] += pText;
-		}
+        public void InsertAfter(string pText)
+        {
+            mDocument.Rows[Row][Math.Max(Cell, 0)] += pText;
+        }
 
-		/// <summary>Moves pCount cells on, row after row; from a selected row, the first move goes to its first cell. Returns the cells moved.</summary>
-		public int MoveRight(ref object pUnit, ref object pCount, ref object pExtend)
-		{
-			int lMoved = 0;
-			for (int i = 0; i < Convert.ToInt32(pCount); i++)
-			{
-				if (Cell + 1 < mDocument.Rows[Row].Count)
-				{
-					Cell++;
-				}
-				else if (Row + 1 < mDocument.Rows.Count)
-				{
-					Row++;
-					Cell = 0;
-				}
-				else
-				{
-					break;
-				}
-				lMoved++;
-			}
-			return lMoved;
-		}
+        /// <summary>Moves pCount cells on, row after row; from a selected row, the first move goes to its first cell. Returns the cells moved.</summary>
+        public int MoveRight(ref object pUnit, ref object pCount, ref object pExtend)
+        {
+            int lMoved = 0;
+            for (int i = 0; i < Convert.ToInt32(pCount); i++)
+            {
+                if (Cell + 1 < mDocument.Rows[Row].Count)
+                {
+                    Cell++;
+                }
+                else if (Row + 1 < mDocument.Rows.Count)
+                {
+                    Row++;
+                    Cell = 0;
+                }
+                else
+                {
+                    break;
+                }
+                lMoved++;
+            }
+            return lMoved;
+        }
 
-		/// <summary>Inserts empty rows, as many cells as the current one, below the current row and selects the first of them.</summary>
-		public void InsertRowsBelow(ref object pNumRows)
-		{
-			for (int i = 0; i < Convert.ToInt32(pNumRows); i++)
-			{
-				mDocument.Rows.Insert(Row + 1, Enumerable.Repeat("", mDocument.Rows[Row].Count).ToList());
-			}
-			Row++;
-			Cell = -1;
-		}
-	}
+        /// <summary>Inserts empty rows, as many cells as the current one, below the current row and selects the first of them.</summary>
+        public void InsertRowsBelow(ref object pNumRows)
+        {
+            for (int i = 0; i < Convert.ToInt32(pNumRows); i++)
+            {
+                mDocument.Rows.Insert(Row + 1, Enumerable.Repeat("", mDocument.Rows[Row].Count).ToList());
+            }
+            Row++;
+            Cell = -1;
+        }
+    }
 }

@@ -12,130 +12,130 @@ using Xunit;
 
 namespace Lordalia.Tests
 {
-	/// <summary>The WEBHOST server, self-hosted on a free loopback port for the tests of a class.</summary>
-	public class WebServer : IDisposable
-	{
-		private readonly HttpSelfHostServer mServer;
-		public readonly string BaseAddress;
+    /// <summary>The WEBHOST server, self-hosted on a free loopback port for the tests of a class.</summary>
+    public class WebServer : IDisposable
+    {
+        private readonly HttpSelfHostServer mServer;
+        public readonly string BaseAddress;
 
-		public WebServer()
-		{
-			TcpListener lListener = new TcpListener(IPAddress.Loopback, 0);
-			lListener.Start();
-			int lPort = ((IPEndPoint)lListener.LocalEndpoint).Port;
-			lListener.Stop();
-			BaseAddress = "http://127.0.0.1:" + lPort + "/LordaliaServer";
-			SlipTests.seedPos();
-			mServer = WEBHOST.Program.Start(BaseAddress);
-		}
+        public WebServer()
+        {
+            TcpListener lListener = new TcpListener(IPAddress.Loopback, 0);
+            lListener.Start();
+            int lPort = ((IPEndPoint)lListener.LocalEndpoint).Port;
+            lListener.Stop();
+            BaseAddress = "http://127.0.0.1:" + lPort + "/LordaliaServer";
+            SlipTests.seedPos();
+            mServer = WEBHOST.Program.Start(BaseAddress);
+        }
 
-		public string Send(HttpMethod pMethod, string pPath, object pBody = null)
-		{
-			using (HttpClient lClient = new HttpClient())
-			{
-				HttpRequestMessage lRequest = new HttpRequestMessage(pMethod, BaseAddress + "/" + pPath);
-				if (pBody != null)
-				{
-					lRequest.Content = new StringContent(JsonConvert.SerializeObject(pBody), Encoding.UTF8, "application/json");
-				}
-				HttpResponseMessage lResponse = lClient.SendAsync(lRequest).Result;
-				string lContent = lResponse.Content.ReadAsStringAsync().Result;
-				Assert.True(lResponse.IsSuccessStatusCode, lContent);
-				return lContent;
-			}
-		}
+        public string Send(HttpMethod pMethod, string pPath, object pBody = null)
+        {
+            using (HttpClient lClient = new HttpClient())
+            {
+                HttpRequestMessage lRequest = new HttpRequestMessage(pMethod, BaseAddress + "/" + pPath);
+                if (pBody != null)
+                {
+                    lRequest.Content = new StringContent(JsonConvert.SerializeObject(pBody), Encoding.UTF8, "application/json");
+                }
+                HttpResponseMessage lResponse = lClient.SendAsync(lRequest).Result;
+                string lContent = lResponse.Content.ReadAsStringAsync().Result;
+                Assert.True(lResponse.IsSuccessStatusCode, lContent);
+                return lContent;
+            }
+        }
 
-		public void Dispose()
-		{
-			mServer.CloseAsync().Wait();
-			mServer.Dispose();
-		}
-	}
+        public void Dispose()
+        {
+            mServer.CloseAsync().Wait();
+            mServer.Dispose();
+        }
+    }
 
-	public class WebHostTests : IClassFixture<WebServer>
-	{
-		private readonly WebServer mServer;
+    public class WebHostTests : IClassFixture<WebServer>
+    {
+        private readonly WebServer mServer;
 
-		public WebHostTests(WebServer pServer)
-		{
-			mServer = pServer;
-		}
+        public WebHostTests(WebServer pServer)
+        {
+            mServer = pServer;
+        }
 
-		private string post(string pPath, object pBody)
-		{
-			return mServer.Send(HttpMethod.Post, pPath, pBody);
-		}
+        private string post(string pPath, object pBody)
+        {
+            return mServer.Send(HttpMethod.Post, pPath, pBody);
+        }
 
-		[Fact]
-		public void RawAndDrawnDocketsAreQueuedAndTheDrawnOneIsServedAsData()
-		{
-			SlipTests.seedPos();
-			Assert.Equal("true", post("web/ProcessPOSDocket", new { PosTabID = 1, POSTerminalID = 1, ActiveUserID = 5, TableName = "Table 7" }));
-			Assert.Equal("true", post("web/ProcessPOSDocket", new { PosTabID = 1, POSTerminalID = 2, ActiveUserID = 5, TableName = "Table 7" }));
-			Assert.Equal(new[] { "True" }, SlipTests.column("SELECT PrintRaw FROM SdSlipQueue WHERE SlipText LIKE '%Balance Due                       100.00%'"));
-			Assert.Equal(new[] { "2" }, SlipTests.column("SELECT DocketPrintCount FROM SdPosTabs"));
+        [Fact]
+        public void RawAndDrawnDocketsAreQueuedAndTheDrawnOneIsServedAsData()
+        {
+            SlipTests.seedPos();
+            Assert.Equal("true", post("web/ProcessPOSDocket", new { PosTabID = 1, POSTerminalID = 1, ActiveUserID = 5, TableName = "Table 7" }));
+            Assert.Equal("true", post("web/ProcessPOSDocket", new { PosTabID = 1, POSTerminalID = 2, ActiveUserID = 5, TableName = "Table 7" }));
+            Assert.Equal(new[] { "True" }, SlipTests.column("SELECT PrintRaw FROM SdSlipQueue WHERE SlipText LIKE '%Balance Due                       100.00%'"));
+            Assert.Equal(new[] { "2" }, SlipTests.column("SELECT DocketPrintCount FROM SdPosTabs"));
 
-			List<POSSlipBuilder.Models.DocketConstructionData> lDockets = JsonConvert.DeserializeObject<List<POSSlipBuilder.Models.DocketConstructionData>>(
-				mServer.Send(HttpMethod.Get, "POSApp/Slips/GetDocketData?pVenueID=1"));
-			Assert.Equal(2, lDockets[0].SlipQueueID);
-			Assert.Equal("SlipPrinter", lDockets[0].POSTerminal.Printer);
-			Assert.Equal(100m, lDockets[0].FooterBalDue);
-			Assert.Equal(new[] { "Steak", "House Wine" }, new[] { lDockets[0].PosTrans[0].Name, lDockets[0].PosTrans[1].Name });
-		}
+            List<POSSlipBuilder.Models.DocketConstructionData> lDockets = JsonConvert.DeserializeObject<List<POSSlipBuilder.Models.DocketConstructionData>>(
+                mServer.Send(HttpMethod.Get, "POSApp/Slips/GetDocketData?pVenueID=1"));
+            Assert.Equal(2, lDockets[0].SlipQueueID);
+            Assert.Equal("SlipPrinter", lDockets[0].POSTerminal.Printer);
+            Assert.Equal(100m, lDockets[0].FooterBalDue);
+            Assert.Equal(new[] { "Steak", "House Wine" }, new[] { lDockets[0].PosTrans[0].Name, lDockets[0].PosTrans[1].Name });
+        }
 
-		[Fact]
-		public void APayoutIsQueuedForTheTerminalsPrinter()
-		{
-			SlipTests.seedPos("INSERT INTO SdTransactions (PaymentTypeID, Amount, PayoutReason, DateCreated) VALUES (20, 150, 'Fresh fish', '2026-12-10 09:15:00')");
-			Assert.Equal("true", post("web/ProcessPOSPayoutSlip?pActiveUserID=5&pPOSTerminalID=1", new List<int> { 4 }));
-			Assert.Equal(new[] { "SlipPrinter" }, SlipTests.column("SELECT PrinterName FROM SdSlipQueue WHERE SlipText LIKE '%Payout%150.00%Fresh fish%'"));
-		}
+        [Fact]
+        public void APayoutIsQueuedForTheTerminalsPrinter()
+        {
+            SlipTests.seedPos("INSERT INTO SdTransactions (PaymentTypeID, Amount, PayoutReason, DateCreated) VALUES (20, 150, 'Fresh fish', '2026-12-10 09:15:00')");
+            Assert.Equal("true", post("web/ProcessPOSPayoutSlip?pActiveUserID=5&pPOSTerminalID=1", new List<int> { 4 }));
+            Assert.Equal(new[] { "SlipPrinter" }, SlipTests.column("SELECT PrinterName FROM SdSlipQueue WHERE SlipText LIKE '%Payout%150.00%Fresh fish%'"));
+        }
 
-		[Fact]
-		public void OrdersWithAReturnStoreTheReturnAndQueueEachPrintersSlip()
-		{
-			SlipTests.seedPos();
-			List<SdhTransaction> lTrans = SlipTests.tabTransactions(1);
-			POSPrintDetails lDetails = new POSPrintDetails
-			{
-				PosTerminal = SdhTerminals.Load(1), PosTerminalID = 1, PosTabId = 1, UserId = 5, ActiveUserID = 5, TableName = "Table 7", CombinedPrinter = "< None >", Trans = lTrans,
-				TransactionListViewDetails = new List<PosTransactionListViewDetails>
-				{
-					new PosTransactionListViewDetails { Text = "Steak", TransactionId = 1, Quantity = 2, SubItemsCount = 2 },
-					new PosTransactionListViewDetails { Text = "House Wine", TransactionId = 2, Quantity = 2, SubItemsCount = 2 }
-				},
-				PosProductsPerPrinterList = new List<POSProductsPerPrinter>(),
-				ReturnsStruct = new POSReturnsStruct { PosTabID = 1, OrigInvCode = "C1", OrigInvNumber = "INV-9", Reason = "Cold food" }
-			};
-			Assert.Equal("true", post("web/ProcessPOSOrders", lDetails));
-			Assert.Equal(new[] { "INV-9 Cold food" }, SlipTests.column("SELECT OrigInvNumber + ' ' + Reason FROM SdPosReturns WHERE PosTabID=1"));
-			Assert.Equal(new[] { "KitchenPrinter", "BarPrinter", "BarPrinter" }, SlipTests.column("SELECT PrinterName FROM SdSlipQueue ORDER BY SlipQueueID"));
-		}
+        [Fact]
+        public void OrdersWithAReturnStoreTheReturnAndQueueEachPrintersSlip()
+        {
+            SlipTests.seedPos();
+            List<SdhTransaction> lTrans = SlipTests.tabTransactions(1);
+            POSPrintDetails lDetails = new POSPrintDetails
+            {
+                PosTerminal = SdhTerminals.Load(1), PosTerminalID = 1, PosTabId = 1, UserId = 5, ActiveUserID = 5, TableName = "Table 7", CombinedPrinter = "< None >", Trans = lTrans,
+                TransactionListViewDetails = new List<PosTransactionListViewDetails>
+                {
+                    new PosTransactionListViewDetails { Text = "Steak", TransactionId = 1, Quantity = 2, SubItemsCount = 2 },
+                    new PosTransactionListViewDetails { Text = "House Wine", TransactionId = 2, Quantity = 2, SubItemsCount = 2 }
+                },
+                PosProductsPerPrinterList = new List<POSProductsPerPrinter>(),
+                ReturnsStruct = new POSReturnsStruct { PosTabID = 1, OrigInvCode = "C1", OrigInvNumber = "INV-9", Reason = "Cold food" }
+            };
+            Assert.Equal("true", post("web/ProcessPOSOrders", lDetails));
+            Assert.Equal(new[] { "INV-9 Cold food" }, SlipTests.column("SELECT OrigInvNumber + ' ' + Reason FROM SdPosReturns WHERE PosTabID=1"));
+            Assert.Equal(new[] { "KitchenPrinter", "BarPrinter", "BarPrinter" }, SlipTests.column("SELECT PrinterName FROM SdSlipQueue ORDER BY SlipQueueID"));
+        }
 
-		[Fact]
-		public void ThePrintQueueGetsItsPrintersWaitingSlipsUntilItReportsThem()
-		{
-			SlipTests.seedPos("INSERT INTO SdSlipQueue (PrinterName, SlipText, PrintRaw, Printed) VALUES ('KitchenPrinter', 'soup', 1, 0), ('BarPrinter', 'wine', 0, 0), ('kitchenprinter', 'bread', 0, 0)");
-			List<POSSlipBuilder.Models.SlipData> lSlips = JsonConvert.DeserializeObject<List<POSSlipBuilder.Models.SlipData>>(
-				post("POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter" }));
-			Assert.Equal(new[] { "1 soup True", "3 bread False" }, lSlips.ConvertAll(S => S.SlipQueueID + " " + S.SlipText + " " + S.PrintRaw));
+        [Fact]
+        public void ThePrintQueueGetsItsPrintersWaitingSlipsUntilItReportsThem()
+        {
+            SlipTests.seedPos("INSERT INTO SdSlipQueue (PrinterName, SlipText, PrintRaw, Printed) VALUES ('KitchenPrinter', 'soup', 1, 0), ('BarPrinter', 'wine', 0, 0), ('kitchenprinter', 'bread', 0, 0)");
+            List<POSSlipBuilder.Models.SlipData> lSlips = JsonConvert.DeserializeObject<List<POSSlipBuilder.Models.SlipData>>(
+                post("POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter" }));
+            Assert.Equal(new[] { "1 soup True", "3 bread False" }, lSlips.ConvertAll(S => S.SlipQueueID + " " + S.SlipText + " " + S.PrintRaw));
 
-			Assert.Equal("true", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 1, Printed = true, FailureReason = "" }));
-			Assert.Equal("true", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 3, Printed = false, FailureReason = "Paper out" }));
-			Assert.Equal("false", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 99, Printed = true }));
-			Assert.Equal(new[] { "1 ", "0 Paper out" }, SlipTests.column("SELECT Printed + ' ' + ISNULL(FailureReason, '') FROM SdSlipQueue WHERE SlipQueueID IN (1, 3)"));
-			Assert.Equal("[]", post("POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter" }));
-		}
+            Assert.Equal("true", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 1, Printed = true, FailureReason = "" }));
+            Assert.Equal("true", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 3, Printed = false, FailureReason = "Paper out" }));
+            Assert.Equal("false", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 99, Printed = true }));
+            Assert.Equal(new[] { "1 ", "0 Paper out" }, SlipTests.column("SELECT Printed + ' ' + ISNULL(FailureReason, '') FROM SdSlipQueue WHERE SlipQueueID IN (1, 3)"));
+            Assert.Equal("[]", post("POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter" }));
+        }
 
-		[Fact]
-		public void EachRequestDropsTheCachedLists()
-		{
-			SlipTests.seedPos();
-			Assert.Equal(3, SdlCache.PaymentTypes.Count);
-			TestDatabase.Execute("INSERT INTO SdlPaymentTypes (PaymentTypeID, Name, IsActive) VALUES (11, 'Voucher', 1)");
-			Assert.Equal(3, SdlCache.PaymentTypes.Count);
-			mServer.Send(HttpMethod.Get, "POSApp/Slips/GetDocketData?pVenueID=1");
-			Assert.Equal(4, SdlCache.PaymentTypes.Count);
-		}
-	}
+        [Fact]
+        public void EachRequestDropsTheCachedLists()
+        {
+            SlipTests.seedPos();
+            Assert.Equal(3, SdlCache.PaymentTypes.Count);
+            TestDatabase.Execute("INSERT INTO SdlPaymentTypes (PaymentTypeID, Name, IsActive) VALUES (11, 'Voucher', 1)");
+            Assert.Equal(3, SdlCache.PaymentTypes.Count);
+            mServer.Send(HttpMethod.Get, "POSApp/Slips/GetDocketData?pVenueID=1");
+            Assert.Equal(4, SdlCache.PaymentTypes.Count);
+        }
+    }
 }

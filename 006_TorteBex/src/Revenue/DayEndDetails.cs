@@ -1,9 +1,9 @@
 namespace TorteBex.Revenue
 {
-	/// <summary>A day's end figures, for DailyRevenueVSBudget, whose report is not in the code.</summary>
-	public class DayEndDetails
-	{
-	}
+    /// <summary>A day's end figures, for DailyRevenueVSBudget, whose report is not in the code.</summary>
+    public class DayEndDetails
+    {
+    }
 }
 
 namespace GarletorUtilities
