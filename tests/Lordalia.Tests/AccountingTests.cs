@@ -12,8 +12,6 @@ using Xunit;
 
 namespace Lordalia.Tests
 {
-    /// <summary>The accounting system's stand-in, for the tests of a class, at the loopback address that the AccountingURL setting names
-    /// (Mono's settings cannot be changed while the tests run).</summary>
     public class AccountingServer : IDisposable
     {
         public SageAccountingServer Server { get; private set; }

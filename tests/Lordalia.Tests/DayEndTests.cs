@@ -24,8 +24,8 @@ namespace Lordalia.Tests
             return new AccountingExportStruct { Transactions = pTrans.ToList(), Balances = new AccountingBalances { Debtor = "DEBCTRL", CloseDate = mClose, PrevCloseDate = mClose.AddDays(-1) } };
         }
 
-        /// <summary>The recon 5 of a day end (and the export of a close and post): sales, a levy, a discount, a credit note, a deposit,
-        /// a payment and a payment made; a sale of recon 4; and the supplier invoices.</summary>
+        // recon 5 of a day end (and the export of a close and post): sales, a levy, a discount, a credit note, a deposit,
+        // a payment and a payment made; a sale of recon 4; and the supplier invoices
         private static AccountingExportStruct summaryData()
         {
             AccountingTransStruct lLevy = tran(5, "2000", 10, 0);
@@ -80,8 +80,8 @@ namespace Lordalia.Tests
             Assert.Equal("Suppliers  ///2494.00", summaryRow(lClose, "Suppliers"));
         }
 
-        /// <summary>The recon 5: folio sales, a sale to a debtor's account, a sale and its reversal, a levy, a discount, a credit note, a card payment,
-        /// a deposit received, a debtor's payment; and of recon 4 a deposit dated today and a folio charge transferred to a debtor's account at recon 5.</summary>
+        // recon 5: folio sales, a sale to a debtor's account, a sale and its reversal, a levy, a discount, a credit note, a card payment,
+        // a deposit received, a debtor's payment; and of recon 4 a deposit dated today and a folio charge transferred to a debtor's account at recon 5
         private static AccountingExportStruct trialData()
         {
             AccountingTransStruct lDebtorSale = tran(5, "1010", 115, 15);

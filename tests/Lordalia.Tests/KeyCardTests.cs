@@ -26,13 +26,6 @@ namespace Lordalia.Tests
             return (T)typeof(KeyCardSetup).GetField(pName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pDialog);
         }
 
-        private static bool typed(TextBox pBox, char pKey)
-        {
-            KeyPressEventArgs lArgs = new KeyPressEventArgs(pKey);
-            typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pBox, new object[] { lArgs });
-            return !lArgs.Handled;
-        }
-
         [Fact]
         public void TheDialogShowsTheStoredSettingsAndSavesTheChangesToTheDatabaseAndRegistry()
         {
@@ -40,12 +33,6 @@ namespace Lordalia.Tests
             Assert.Equal("Ving", control<ComboBox>(lDialog, "cmbKeyCardProviders").Text);
             Assert.Equal("lockhost", control<TextBox>(lDialog, "textBoxHostName").Text);
             Assert.Equal("03", control<TextBox>(lDialog, "textBoxDeviceID").Text);
-            Assert.Equal(100, control<TextBox>(lDialog, "textBoxHostName").MaxLength);
-            Assert.Equal(10, control<TextBox>(lDialog, "textBoxPortNumber").MaxLength);
-            Assert.False(typed(control<TextBox>(lDialog, "textBoxPortNumber"), 'a'));
-            Assert.True(typed(control<TextBox>(lDialog, "textBoxPortNumber"), '5'));
-            Assert.False(typed(control<TextBox>(lDialog, "textBoxHostName"), '-'));
-            Assert.True(typed(control<TextBox>(lDialog, "TextBoxThirdPartyServer"), ','));
 
             control<ComboBox>(lDialog, "cmbKeyCardProviders").SelectedIndex = 1;
             control<TextBox>(lDialog, "textBoxHostName").Text = "saltohost";

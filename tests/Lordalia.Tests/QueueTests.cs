@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using Newtonsoft.Json;
 using POSPrintingQueue;
@@ -46,6 +47,9 @@ namespace Lordalia.Tests
             Assert.Equal(new[] { "1 ", "1 ", "1 " }, lResults.Take(3));
             // the docket for a printer this machine lacks has no document to print
             Assert.StartsWith("0 There is no document to print", lResults[3]);
+            // a reported slip is not served again; an unknown one is not found
+            Assert.Equal("[]", mServer.Send(HttpMethod.Post, "POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter", "BarPrinter" }));
+            Assert.Equal("false", mServer.Send(HttpMethod.Post, "POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 99, Printed = true }));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Lordalia.Tests
     {
         private static readonly List<string> mInstalled = new List<string> { "KitchenPrinter", "BarPrinter", "SlipPrinter" };
 
-        /// <summary>A venue, a raw terminal (1) and a drawn one (2), and tab 1 "Table 7": 2 steaks (food), 2 wines (drinks), a card payment of 400.</summary>
+        // a venue, a raw terminal (1) and a drawn one (2), and tab 1 "Table 7": 2 steaks (food), 2 wines (drinks), a card payment of 400
         internal static void seedPos(params string[] pMore)
         {
             TestDatabase.Fresh(new[]
@@ -50,7 +50,6 @@ namespace Lordalia.Tests
             return DocketSlip.GetDocketSlip(tabTransactions(pPosTabID), SdhTerminals.Load(1), pTableName, false, "Thandi Mokoena", "", -1, 0, -1, pTranDetail, false, -1, 5).SlipText;
         }
 
-        /// <summary>What the POS terminal sends for tab 1's unsent product lines.</summary>
         private static POSPrintDetails orderDetails(bool pIsVoid = false, bool pLocal = false, string pCombinedPrinter = "< None >")
         {
             List<SdhTransaction> lTrans = tabTransactions(1);

@@ -11,7 +11,6 @@ namespace Lordalia.Tests
 {
     public class SuReportsTests
     {
-        /// <summary>Runs the form's Export for the report and returns the saved workbook's sheet, as "a|b|c" a row.</summary>
         private static string[] export(int pReport)
         {
             string lFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");

@@ -2,10 +2,13 @@ using System;
 using System.IO;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
+using Xunit;
+
+// every test points the one config's connection at its own database
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Lordalia.Tests
 {
-    /// <summary>Points the config's connection string at a fresh database file, made from db/schema.sql by the stand-in.</summary>
     public static class TestDatabase
     {
         public static void Fresh(params string[] pInserts)

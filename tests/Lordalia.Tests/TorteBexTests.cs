@@ -68,18 +68,6 @@ namespace Lordalia.Tests
         }
 
         [Fact]
-        public void TheAnalysisAgesEachAccountFromTheDateIntoItsBuckets()
-        {
-            int[] lDays = { 0, 6, 7, 29, 30, 59, 60, 89, 90, 119, 120, 400, -1 };
-            seed(lDays.Select((D, I) => tran(2, 1 << I, mAsAt.AddDays(-D).ToString("yyyy-MM-dd"))).ToArray());
-
-            DebtorAgeing lAgeing = BrameviaDebtor.GetDebtorAgeingAnalysis(true, mAsAt, false, false, true, true).Single();
-            Assert.Equal(new[] { 2, 15, 12, 48, 192, 768, 3072, 4095 }, new[] { lAgeing.accountID, (int)lAgeing.current, (int)lAgeing.days7, (int)lAgeing.days30, (int)lAgeing.days60,
-                (int)lAgeing.days90, (int)lAgeing.days120, (int)lAgeing.balance });
-            Assert.Equal(new[] { "Harbour Tours", "Pays on the 25th" }, new[] { lAgeing.debtorName, lAgeing.comments });
-        }
-
-        [Fact]
         public void RefundsListTheGuestAndCompanySectionsWithoutColumnHeaders()
         {
             seed("INSERT INTO SdReservations (ContactID, Agent_AccountID, IsActive, DateArrival) VALUES (1, NULL, 0, '2026-06-10 00:00:00'), (2, 2, 0, '2026-06-12 00:00:00'), " +

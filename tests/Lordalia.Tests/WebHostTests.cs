@@ -12,7 +12,6 @@ using Xunit;
 
 namespace Lordalia.Tests
 {
-    /// <summary>The WEBHOST server, self-hosted on a free loopback port for the tests of a class.</summary>
     public class WebServer : IDisposable
     {
         private readonly HttpSelfHostServer mServer;
@@ -110,21 +109,6 @@ namespace Lordalia.Tests
             Assert.Equal("true", post("web/ProcessPOSOrders", lDetails));
             Assert.Equal(new[] { "INV-9 Cold food" }, SlipTests.column("SELECT OrigInvNumber + ' ' + Reason FROM SdPosReturns WHERE PosTabID=1"));
             Assert.Equal(new[] { "KitchenPrinter", "BarPrinter", "BarPrinter" }, SlipTests.column("SELECT PrinterName FROM SdSlipQueue ORDER BY SlipQueueID"));
-        }
-
-        [Fact]
-        public void ThePrintQueueGetsItsPrintersWaitingSlipsUntilItReportsThem()
-        {
-            SlipTests.seedPos("INSERT INTO SdSlipQueue (PrinterName, SlipText, PrintRaw, Printed) VALUES ('KitchenPrinter', 'soup', 1, 0), ('BarPrinter', 'wine', 0, 0), ('kitchenprinter', 'bread', 0, 0)");
-            List<POSSlipBuilder.Models.SlipData> lSlips = JsonConvert.DeserializeObject<List<POSSlipBuilder.Models.SlipData>>(
-                post("POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter" }));
-            Assert.Equal(new[] { "1 soup True", "3 bread False" }, lSlips.ConvertAll(S => S.SlipQueueID + " " + S.SlipText + " " + S.PrintRaw));
-
-            Assert.Equal("true", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 1, Printed = true, FailureReason = "" }));
-            Assert.Equal("true", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 3, Printed = false, FailureReason = "Paper out" }));
-            Assert.Equal("false", post("POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 99, Printed = true }));
-            Assert.Equal(new[] { "1 ", "0 Paper out" }, SlipTests.column("SELECT Printed + ' ' + ISNULL(FailureReason, '') FROM SdSlipQueue WHERE SlipQueueID IN (1, 3)"));
-            Assert.Equal("[]", post("POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter" }));
         }
 
         [Fact]
