@@ -16,8 +16,6 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>The accounting exports: the summary totals (GarletorAccountingExports) and their posting to the accounting system's web API,
-    /// at the AccountingURL setting, with the links to its ids in SdlPastelMappings.</summary>
     public partial class SdlAccountingExports : GarletorAccountingExports
     {
         static bool mRePost;
@@ -28,8 +26,6 @@ namespace BelraBex
             return pJson.ToString(Formatting.None);
         }
 
-        /// <summary>Gives each line item the accounting system's tax type of its tax (TaxTypeID, TaxTypeCode), first creating there (when pSave)
-        /// the tax types not mapped yet; pTaxes gets the mapped taxes.</summary>
         static bool setTaxTypeID(ref Structs.AccountingPostData pData, bool pSave, ref JArray pTaxes, ref string pMessage)
         {
             foreach (int lTaxID in pData.LineItems.Where(L => L.TaxID > 0).Select(L => L.TaxID).Distinct().ToList())
@@ -72,7 +68,6 @@ namespace BelraBex
             return Taxes(ref pTaxes, ref pMessage);
         }
 
-        /// <summary>The taxes mapped to the accounting system's tax types.</summary>
         static bool Taxes(ref JArray pTaxes, ref string pMessage)
         {
             pTaxes = new JArray();
@@ -99,8 +94,6 @@ namespace BelraBex
             return true;
         }
 
-        /// <summary>The debtor control customer that the export's documents go to; created in the accounting system, and stored on the venue,
-        /// when the venue has none yet.</summary>
         static bool Debtors(int pExportID, ref List<JObject> pObjList, out string pMessage)
         {
             pMessage = "";
@@ -126,8 +119,6 @@ namespace BelraBex
             return true;
         }
 
-        /// <summary>A customer receipt per payment line, into the bank account that its GL account maps to; each one posted is linked to the
-        /// export (CloseID) and its GL account.</summary>
         static bool PaymentsNew(Structs.AccountingPostData pData, List<PastelMapping> pMappings, ref List<JObject> pObjList, out string pMessage, bool pDoPost = true)
         {
             pMessage = "";
@@ -190,8 +181,6 @@ namespace BelraBex
             return true;
         }
 
-        /// <summary>Creates in the accounting system the suppliers of the period's GRVs that are not mapped yet, and links each
-        /// (AccountID to Pastel_Supplier_InternalID).</summary>
         static bool Suppliers(bool pDoPost, ref List<JObject> pObjList, int pFromExportID, int pToExportID, out string pMessage, Enums.ReportAccountingType pType)
         {
             pMessage = "";
@@ -254,8 +243,6 @@ namespace BelraBex
             return true;
         }
 
-        /// <summary>Creates in the accounting system an item for each GL account of GRV products that is not mapped yet, and links it
-        /// (Purchase_ProductID and GLAccount to Pastel_InternalID); pItems gets the items.</summary>
         static bool Products(ref JArray pItems, ref string pMessage, bool pDoPost)
         {
             try
@@ -300,7 +287,6 @@ namespace BelraBex
             return true;
         }
 
-        /// <summary>Marks the export, month-end or day-end as exported now.</summary>
         static void SavePostingDate(int pExportID, Enums.ReportAccountingType pType)
         {
             try
@@ -321,7 +307,6 @@ namespace BelraBex
             catch (Exception ex) { Utils.WriteLog(ex, Utils.LogType.Accounting); }
         }
 
-        /// <summary>The accounting system's tax type of a line: the venue's zero-rated tax type when the rate is 0, else the one given.</summary>
         static int getTaxTypeID(int pTaxTypeID, double pTaxPercentage)
         {
             return pTaxPercentage == 0 ? GarletorCache.ActiveVenue.PastelZeroTaxItemID : pTaxTypeID;
@@ -337,7 +322,6 @@ namespace BelraBex
             return readMapping("InternalCode", pID, pFieldName, (D, R) => D.SQLGetString(R, 0), "");
         }
 
-        /// <summary>The column of the first SdlPastelMappings row whose pFieldName is pID, as getSageID reads Pastel_InternalID; pDefault when there is none.</summary>
         private static T readMapping<T>(string pColumn, int pID, string pFieldName, Func<IDatabase, DbDataReader, T> pRead, T pDefault)
         {
             T lRet = pDefault;
@@ -359,8 +343,6 @@ namespace BelraBex
             return lRet;
         }
 
-        /// <summary>Posts the document as JSON to the accounting system's web API (the AccountingURL setting, then pServiceMethod, for the
-        /// venue's company). pResponse gets the answer, or the error text when it fails, which is also logged when pLogError.</summary>
         static bool getWebResponse(string pServiceMethod, JObject pBody, ref string pResponse, int pExportID, bool pLogError = true)
         {
             try
@@ -395,7 +377,7 @@ namespace BelraBex
             return false;
         }
 
-        /// <summary>The document as the accounting system takes it: a line with a negative total gets quantity -1 and positive prices.</summary>
+        // a line with a negative total goes as quantity -1 with positive prices
         static JObject fixSageQTYBug(JObject pDoc)
         {
             JObject lDoc = (JObject)pDoc.DeepClone();
@@ -416,8 +398,6 @@ namespace BelraBex
             return new AddLinkStruct { UpdateFieldName = "", Pastel_InternalID = -1, Pastel_Supplier_InternalID = -1, Post_InvoiceID = -1, TaxID = -1, AccountID = -1, Purchase_ProductID = -1, CloseID = -1, PaymentTypeID = -1, ExpenseTypeID = -1 };
         }
 
-        /// <summary>Stores the accounting system's id in the column that UpdateFieldName names, on the SdlPastelMappings row of the local
-        /// entity that the link's set ids name; adds the row when there is none.</summary>
         static bool addLink(AddLinkStruct pLink)
         {
             try
@@ -461,14 +441,12 @@ namespace BelraBex
             return "'" + pValue.Replace("'", "''") + "'";
         }
 
-        /// <summary>The name as a reference that the accounting system takes (at most 100 characters).</summary>
         static string trimName(string pName)
         {
             string lName = pName.Trim();
             return lName.Length > 100 ? lName.Substring(0, 100) : lName;
         }
 
-        /// <summary>A condition (" AND ...") that leaves out the entities already posted: those whose pLocalColumn is linked in pMapColumn.</summary>
         static string exludeUploaded(string pMapColumn, string pLocalColumn)
         {
             return " AND " + pLocalColumn + " NOT IN (SELECT " + pMapColumn + " FROM SdlPastelMappings WHERE " + pMapColumn + " IS NOT NULL AND Pastel_InternalID IS NOT NULL)";
@@ -477,8 +455,6 @@ namespace BelraBex
 
     public partial class GarletorAccountingExports
     {
-        /// <summary>The totals (amount, tax) of the GL account at the tax over the export's transactions other than payments: those of expense
-        /// types when IsExpenseType, else the others; only levies (not returned) when IsLevies; only those not excluded from "others" unless ExcludeOthers.</summary>
         static void getBalances(BalanceStruct pBalanceStruct, out decimal balance, out decimal taxBalance)
         {
             balance = new decimal();
@@ -498,7 +474,6 @@ namespace BelraBex
             }
         }
 
-        /// <summary>The deposits on the GL account: its payments (other than payments made not invoiced) dated after the close date.</summary>
         static void getBalances(BalanceStruct pBalanceStruct, out decimal balance)
         {
             balance = new decimal();
@@ -520,7 +495,6 @@ namespace BelraBex
         private static List<int> mRefundExpenseTypes;
         private static List<int> mAccommodationProducts;
 
-        /// <summary>The venues; set to null to have them, and the active venue, read again.</summary>
         public static List<SdlVenueInfo> Venues
         {
             get
@@ -545,13 +519,11 @@ namespace BelraBex
             mAccommodationProducts = null;
         }
 
-        /// <summary>Whether the expense type is a refund (SdlExpenseTypes.ShowRefund).</summary>
         public static bool IsRefund(int pExpenseTypeID)
         {
             return cachedList(ref mRefundExpenseTypes, "SELECT ExpenseTypeID FROM SdlExpenseTypes WITH (NOLOCK) WHERE ShowRefund=" + DatabaseHandler.SQLBoolean(true), R => Utils.SQLObjectGetId(R[0])).Contains(pExpenseTypeID);
         }
 
-        /// <summary>Whether the product is not accommodation (SdlProducts.IsAccommodation).</summary>
         public static bool IsNonAccommodation(int pProductID)
         {
             return !cachedList(ref mAccommodationProducts, "SELECT ProductID FROM SdlProducts WITH (NOLOCK) WHERE IsAccommodation=" + DatabaseHandler.SQLBoolean(true), R => Utils.SQLObjectGetId(R[0])).Contains(pProductID);
@@ -567,7 +539,6 @@ namespace BelraBex
             return pGuid == Guid.Empty;
         }
 
-        /// <summary>The tax within an amount that includes it, at pTaxPerc percent.</summary>
         public static decimal CalcTax(decimal pAmount, decimal pTaxPerc)
         {
             return Math.Round(pAmount * pTaxPerc / (100 + pTaxPerc), 2, MidpointRounding.AwayFromZero);
@@ -576,9 +547,7 @@ namespace BelraBex
 
     public partial class SdlVenueInfo
     {
-        /// <summary>The accounting system (ConstantsManager) and the venue's ids and settings there.</summary>
         public int AccountingSystem { get; set; }
-        /// <summary>The venue's own account, which is no supplier.</summary>
         public int AccountID { get; set; }
         public int PastelCompanyID { get; set; }
         public int PastelCreateItemID { get; set; }
@@ -589,7 +558,6 @@ namespace BelraBex
         public bool PastelExcludePayments { get; set; }
         public bool PastelExludeSuppliersGRVs { get; set; }
         public int PastelZeroTaxItemID { get; set; }
-        /// <summary>The local tax (SdlTaxes) of supplier invoices.</summary>
         public int PastelSupplierTaxID { get; set; }
         public int PastelDeliveryID { get; set; }
         public Guid PastelDeliveryGuid { get; set; }
@@ -643,10 +611,8 @@ namespace BelraBex
         {
         }
 
-        /// <summary>The tax rate in percent.</summary>
         public double Tax1Perc { get; set; }
 
-        /// <summary>The tax rate in percent (to 2 places) of a tax within an amount that includes it.</summary>
         public static double calcTaxPercentage(decimal pTax, decimal pAmount)
         {
             return Math.Round(Convert.ToDouble(pTax / (pAmount - pTax) * 100), 2);
@@ -655,7 +621,6 @@ namespace BelraBex
 
     public partial class SdlDB
     {
-        /// <summary>The amount with tax at pTaxPerc percent added.</summary>
         public static decimal CalcInclAmounts(decimal pAmount, float pTaxPerc)
         {
             return Math.Round(pAmount * (100 + (decimal)pTaxPerc) / 100, 2, MidpointRounding.AwayFromZero);

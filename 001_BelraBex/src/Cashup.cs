@@ -7,7 +7,6 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>A user's cash-up (SXCashUps) and the transactions booked under its number.</summary>
     public class Cashup
     {
         public class CashUpContentModel
@@ -32,13 +31,11 @@ namespace BelraBex
             public decimal Amount { get; set; }
         }
 
-        /// <summary>The condition that picks a cash-up's transactions, or those of the cash-ups a consolidated cash-up joins.</summary>
         internal static string CashUpFilter(int pCashupNumber, bool pConsolidated)
         {
             return pConsolidated ? "CashUpNumber IN (SELECT CashUpNumber FROM SxConsCashup WITH (NOLOCK) WHERE ConsCashUpNumber=" + pCashupNumber.ToString() + ")" : "CashUpNumber=" + pCashupNumber.ToString();
         }
 
-        /// <summary>Whether a transaction was posted to an account or a room rather than paid at the POS.</summary>
         internal const string mPostedColumn = "(CASE WHEN AccountID IS NOT NULL OR ReservationID IS NOT NULL THEN 1 ELSE 0 END)";
 
         public static DateTime GetCashUpDate(int pCashupNumber, bool pConsolidated)
@@ -47,7 +44,6 @@ namespace BelraBex
             return Utils.SQLObjectGetDateTime(lTable.Rows[0][0]);
         }
 
-        /// <summary>The user's sales in the cash-up, and those of them that were posted, each with its category ("Levies" for levies).</summary>
         public static CashUpContentModel LoadCashUpTransNew(int pUserID, int pCashupNumberID, bool pConsolidated)
         {
             List<CashUpItem> lSales = new List<CashUpItem>();
@@ -70,7 +66,6 @@ namespace BelraBex
 
     public class CashupManagement
     {
-        /// <summary>A user's cash-up totals, as the cash-up screens show them (amounts as text, payments as positive takings).</summary>
         public struct ManagementUsersData
         {
             public int CashupNumberID { get; set; }
@@ -88,14 +83,12 @@ namespace BelraBex
             public string PostedPayments { get; set; }
             public string Grautities { get; set; }
             public string GratuitiesPosted { get; set; }
-            /// <summary>What is left unpaid: the sales, expenses and gratuities neither paid nor posted.</summary>
             public string Balance { get; set; }
             public string EmployeeCommissions { get; set; }
             public string floatReceived { get; set; }
         }
 
-        /// <summary>The totals of each cash-up that the given users made on pDate. Payment types: 1 cash, 2 credit card, 4 transfer,
-        /// 20 payout; 8, 9 and 17 are not takings; the rest are other payments.</summary>
+        // payment types: 1 cash, 2 credit card, 4 transfer, 20 payout; 8, 9 and 17 are not takings; the rest are other payments
         public static List<ManagementUsersData> LoadPerUserCashUp(int pUserID, string pSearch, DateTime pDate, List<int> pUserIDs)
         {
             List<ManagementUsersData> lResult = new List<ManagementUsersData>();
@@ -187,7 +180,6 @@ namespace BelraBex
 
     public static class CashupPayments
     {
-        /// <summary>The amounts the user declared at cash-up (SxCashUpPayments), a row per payment type.</summary>
         public static List<UserCashupPayments> LoadUserCashPayments(int pCashupID, bool pConsolidated)
         {
             string lSql = "SELECT P.PaymentTypeID, ISNULL(PT.Name, P.Name), SUM(P.Amount) FROM SxCashUpPayments P WITH (NOLOCK) LEFT OUTER JOIN SdlPaymentTypes PT WITH (NOLOCK) ON PT.PaymentTypeID=P.PaymentTypeID " +

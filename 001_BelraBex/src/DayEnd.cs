@@ -6,8 +6,6 @@ using BelraBex.Structs;
 
 namespace BelraBex
 {
-    /// <summary>The day-end reports: the accounting summary export (the summary totals of GarletorAccountingExports, as rows) and the trial
-    /// balance with the deposit, guest and AR ledger movements.</summary>
     public partial class DayEndAnalysisClass : GarletorAccountingExports
     {
         static string mSuppliersGLCode = "Suppliers";
@@ -22,8 +20,6 @@ namespace BelraBex
             return dateIsMinValue(pDate);
         }
 
-        /// <summary>The supplier invoices' totals (amount, tax): of general expenses, or of cost of sales with tax (pCOSExcl: without tax), of the
-        /// supplier ("" for all).</summary>
         static void getGRVBalances(bool pGeneralExpenses, AccountingExportStruct pData, ReportAccountingType pType, int pReconID, bool pCOSExcl, string pSupplierName, out decimal pBalance, out decimal pTaxBalance)
         {
             pBalance = decimal.Zero;
@@ -38,7 +34,6 @@ namespace BelraBex
             }
         }
 
-        /// <summary>The supplier invoices' delivery fees or discounts, of the supplier ("" for all).</summary>
         static decimal getGRVBalances(bool pDeliveryFee, bool pDiscount, string pSupplierName, AccountingExportStruct pData, ReportAccountingType pType, int pReconID)
         {
             List<GRVInvoiceStruct> lGRVs = grvInvoices(pSupplierName, pData, pType, pReconID);
@@ -72,14 +67,12 @@ namespace BelraBex
             return pData.Transactions.Where(T => isExpense(T, pData, ReportAccountingType.DayEnd, pReconID) && T.GLCode == pGLCode && T.TaxPercentage == pTaxPerc).ToList();
         }
 
-        /// <summary>The recon's payments on the GL account at the tax: the deposits (dated after the close date) or the others.</summary>
         static List<AccountingTransStruct> getPaymentTransactions(string pGLCode, bool pDeposits, KeyValuePair<int, double> pTax, AccountingExportStruct pData, int pReconID)
         {
             return pData.Transactions.Where(T => T.GLCode == pGLCode && T.TaxID == pTax.Key && T.TaxPercentage == pTax.Value &&
                 CheckPayment(T, pDeposits, pReconID, pData.Balances.CloseDate, pData.Balances.PrevCloseDate)).ToList();
         }
 
-        /// <summary>The transactions' totals (amount, tax), their credits (the positive amounts) and debits (the negative ones).</summary>
         static void getBalances(List<AccountingTransStruct> pTransactions, out decimal pBalance, out decimal pTaxBalance, out decimal pCredit, out decimal pDebit)
         {
             pBalance = pTaxBalance = pCredit = pDebit = decimal.Zero;
@@ -98,15 +91,12 @@ namespace BelraBex
             }
         }
 
-        /// <summary>The totals, credits and debits of the recon's transactions other than payments on the GL account at the tax, of expense types
-        /// when pIsExpenseType, else the others; only those not excluded from "others" unless pExcludeOthers.</summary>
         static void getBalances(string pGLCode, double pTaxPerc, out decimal pBalance, out decimal pTaxBalance, bool pIsExpenseType, bool pExcludeOthers, out decimal pCredit, out decimal pDebit, AccountingExportStruct pData, int pReconID)
         {
             getBalances(pData.Transactions.Where(T => inRecon(T, pReconID) && T.PaymentTypeID <= 0 && T.GLCode == pGLCode && T.TaxPercentage == pTaxPerc &&
                 (pIsExpenseType ? T.ExpenseTypeID > 0 : T.ExpenseTypeID <= 0) && (pExcludeOthers || !T.ExcludeFromOthers)).ToList(), out pBalance, out pTaxBalance, out pCredit, out pDebit);
         }
 
-        /// <summary>A payment of the recon: a deposit (dated after the close date) when pIsDeposit, else one dated up to it.</summary>
         static bool CheckPayment(AccountingTransStruct pTran, bool pIsDeposit, int pReconID, DateTime pCloseDate, DateTime pPrevCloseDate)
         {
             return pTran.PaymentTypeID > 0 && inRecon(pTran, pReconID) && (pTran.EffectiveDate > pCloseDate) == pIsDeposit;
@@ -117,25 +107,21 @@ namespace BelraBex
             return CheckPayment(pTran, true, pReconID, pCloseDate, pPrevCloseDate);
         }
 
-        /// <summary>A deposit of an earlier recon dated in this one's period: it leaves the deposit ledger.</summary>
         static bool TransIsDepositApplied(AccountingTransStruct pTran, int pReconID, DateTime pCloseDate, DateTime pPrevCloseDate)
         {
             return pTran.PaymentTypeID > 0 && pTran.ReconID != pReconID && pTran.EffectiveDate > pPrevCloseDate && pTran.EffectiveDate <= pCloseDate;
         }
 
-        /// <summary>A deposit applied to a debtor's account.</summary>
         static bool IsFromDepositsLedger(AccountingTransStruct pTran, int pReconID, DateTime pPrevCloseDate, DateTime pCloseDate)
         {
             return pTran.IsDebtor && TransIsDepositApplied(pTran, pReconID, pCloseDate, pPrevCloseDate);
         }
 
-        /// <summary>A payment (pIsPayment) or charge of the recon on a debtor's account, or a charge whose folio went to one at the recon.</summary>
         static bool TransIsDebtor(AccountingTransStruct pTran, bool pIsPayment, int pReconID)
         {
             return pTran.IsDebtor && (pTran.PaymentTypeID > 0) == pIsPayment && (inRecon(pTran, pReconID) || pTran.TransferReconID == pReconID);
         }
 
-        /// <summary>A charge of an earlier recon whose guest folio went to a debtor's account at this one.</summary>
         static bool transTransfToDebtorsAR(AccountingTransStruct pTran, int pReconID, DateTime pPrevCloseDate, DateTime pCloseDate)
         {
             return pTran.TransferReconID == pReconID && pTran.ReconID != pReconID;
@@ -151,7 +137,6 @@ namespace BelraBex
             return pTran.ExpenseTypeID > 0 && pTran.PaymentTypeID <= 0;
         }
 
-        /// <summary>On a guest's folio in the recon.</summary>
         static bool TransIsInHouse(AccountingTransStruct pTran, int pReconID, DateTime pPrevCloseDate, DateTime pCloseDate)
         {
             return !pTran.IsDebtor && inRecon(pTran, pReconID);
@@ -163,7 +148,6 @@ namespace BelraBex
         }
     }
 
-    /// <summary>The summary totals with the day-end report's parameters.</summary>
     public partial class GarletorAccountingExports
     {
         protected static bool dateIsMinValue(DateTime pDate)
@@ -203,7 +187,6 @@ namespace BelraBex
                 ReconID = pReconID, AccountingType = pType }, out pBalance, out pTaxBalance);
         }
 
-        /// <summary>The deposits on the GL account.</summary>
         protected static void getBalances(string pGLCode, AccountingExportStruct pData, ReportAccountingType pType, int pReconID, out decimal pBalance, bool pIsDeposit, bool pAllTaxes)
         {
             getBalances(new BalanceStruct { Transactions = pData.Transactions, GLCode = pGLCode, IsDeposit = pIsDeposit, AllTaxes = pAllTaxes, ReconID = pReconID, AccountingType = pType,

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace BelraBex.Structs
 {
-    /// <summary>A supplier invoice (GRV) of an export: cost of sales or general expenses (Amount includes TaxAmount), with its delivery fee and discount.</summary>
     public struct GRVInvoiceStruct
     {
         public string SupplierName;
@@ -26,7 +25,6 @@ namespace BelraBex.Enums
 
 namespace BelraBex
 {
-    /// <summary>What a day-end report row stands for: its section or GL account and tax.</summary>
     public struct TagStruct
     {
         public string GLCode;
@@ -44,7 +42,6 @@ namespace BelraBex
         public string SupplierName;
     }
 
-    /// <summary>A row of the accounting summary export report, its amounts formatted.</summary>
     public class AccountingSummaryExportRow
     {
         public string Debtor { get; set; }
@@ -77,7 +74,6 @@ namespace BelraBex
         public List<AccountingSummaryExportRow> Rows { get; set; }
     }
 
-    /// <summary>A row of the trial balance: a summary row with its debit (negative) and credit.</summary>
     public class TrailBalanceRow : AccountingSummaryExportRow
     {
         public string TrailBalanceDR { get; set; }
@@ -100,7 +96,6 @@ namespace BelraBex
 
     public partial class SdlVenueInfo
     {
-        /// <summary>The account that deposits are booked to, shown on the day-end reports' deposit rows.</summary>
         public string PastelDepositCode { get; set; }
     }
 }

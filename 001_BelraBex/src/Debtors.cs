@@ -11,8 +11,7 @@ namespace BelraBex
 {
     public partial class SdhDebtor
     {
-        /// <summary>Every account's balance as at pAsAt (its transactions up to that day), aged by the rule of GetDebtorAgeingDebtor counted back from pAsAt,
-        /// with the account's name and comments. The reports pass the flags as (true, date, false, false, true, true); every debtor here is an account, so they choose nothing.</summary>
+        // the reports pass the flags as (true, date, false, false, true, true); every debtor here is an account, so they choose nothing
         public static List<DebtorAgeing> GetDebtorAgeingAnalysis(bool pAccounts, DateTime pAsAt, bool pGuests, bool pZeroBalances, bool pComments, bool pDays7)
         {
             List<DebtorAgeing> lAgeings = new List<DebtorAgeing>();
@@ -37,28 +36,24 @@ namespace BelraBex
         }
     }
 
-    /// <summary>The debtors under the name the reports use.</summary>
     public class BrameviaDebtor : SdhDebtor
     {
     }
 
     public partial class SdlAccount
     {
-        /// <summary>The AccountTypeIDs of SdAccounts that the code names.</summary>
         public enum accountType
         {
             Debtor = 1,
             Company = 2
         }
 
-        /// <summary>The account's type, from the cache's accounts.</summary>
         public int accountTypeID
         {
             get { return GarletorCache.Accounts.FirstOrDefault(A => A.mAccountID == accountID).mAccountTypeID; }
         }
     }
 
-    /// <summary>The account under the name the reports use.</summary>
     public class GarletorAccount : SdlAccount
     {
         public GarletorAccount(int pAccountID) : base(pAccountID)
@@ -68,7 +63,6 @@ namespace BelraBex
 
     public partial class SdlContact
     {
-        /// <summary>"Title Firstname Lastname" of the contact, leaving out what is empty; "" for an unknown id.</summary>
         public static string GetTitleNameSurname(int pContactID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT SdlLookupTitles.Name, SdContacts.Firstname, SdContacts.Lastname FROM SdContacts WITH (NOLOCK) " +
@@ -77,15 +71,12 @@ namespace BelraBex
         }
     }
 
-    /// <summary>The contact under the name the reports use.</summary>
     public class GarletorContact : SdlContact
     {
     }
 
     public static partial class BrameviaReservation
     {
-        /// <summary>The cancelled (inactive) reservations whose transactions leave a credit to refund, and with pProcessed also those refunded to nil: who pays
-        /// (the agent's account, else the guest) and the balance. pGuest keeps those without an agent; otherwise pCompany or pAccount with pPayBy (not -1) keeps that agent's.</summary>
         public static List<RefundReservations> GetRefundReservations(bool pProcessed, bool pGuest, bool pCompany, bool pAccount, int pPayBy)
         {
             string lSql = "SELECT SdReservations.ReservationID, (case when SdReservations.IsConference = 1 then SdReservations.Conf_ReservationID else -1 end), SdReservations.ContactID, " +
@@ -126,19 +117,16 @@ namespace BelraBex
         private static List<AppSecurityInfo> mAppSecurities;
         private static GarletorLookup mLuLookupPOSRevenueIDs;
 
-        /// <summary>Every account (SdAccounts): its id, type and name.</summary>
         public static List<AccountInfo> Accounts
         {
             get { return cachedList(ref mAccounts, "SELECT AccountID, AccountTypeID, Name FROM SdAccounts WITH (NOLOCK) ORDER BY AccountID", R => new AccountInfo { mAccountID = Utils.SQLObjectGetId(R[0]), mAccountTypeID = Utils.SQLObjectGetId(R[1]), mName = Utils.SQLObjectGetString(R[2]) }); }
         }
 
-        /// <summary>The securities that an employee can be allowed (SdlAppSecurities).</summary>
         public static List<AppSecurityInfo> AppSecurities
         {
             get { return cachedList(ref mAppSecurities, "SELECT AppSecurityID, Name, Description FROM SdlAppSecurities WITH (NOLOCK) ORDER BY AppSecurityID", R => new AppSecurityInfo { mAppSecuretyID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mDescription = Utils.SQLObjectGetString(R[2]) }); }
         }
 
-        /// <summary>The POS revenue centres (SdlLookupPOSRevenue).</summary>
         public static GarletorLookup LuLookupPOSRevenueIDs
         {
             get
@@ -155,13 +143,11 @@ namespace BelraBex
             }
         }
 
-        /// <summary>The account's name, "" for an unknown id.</summary>
         public static string GetAccountName(int pAccountID)
         {
             return Accounts.FirstOrDefault(A => A.mAccountID == pAccountID).mName ?? "";
         }
 
-        /// <summary>The name under which to read a table that all venues share; here one database holds them, so it is the table's own name.</summary>
         public static string GetSharedTableName(string pTableName)
         {
             return pTableName;
@@ -173,7 +159,6 @@ namespace BelraBex
         public List<GarletorLookupElement> list = new List<GarletorLookupElement>();
     }
 
-    /// <summary>The lookup element under the name the reports use.</summary>
     public class GarletorLookupElement : SdlLookupElement
     {
     }
@@ -195,7 +180,6 @@ namespace BelraBex.Structs
         public string mDescription;
     }
 
-    /// <summary>A reservation with a refund: who pays it and the balance.</summary>
     public class RefundReservations
     {
         public int ReservationID { get; set; }

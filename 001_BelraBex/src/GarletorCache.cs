@@ -11,7 +11,6 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>The cache of the active venue's settings and lists, read from the database when first asked for and again after ResetAll.</summary>
     public partial class GarletorCache
     {
         private static SdlVenueInfo mActiveVenue;
@@ -22,7 +21,6 @@ namespace BelraBex
         private static List<SdlProduct> mProducts;
         private static List<TaxInfo> mTaxes;
 
-        /// <summary>The venue whose id the config's VenueID setting names.</summary>
         public static SdlVenueInfo ActiveVenue
         {
             get
@@ -35,7 +33,6 @@ namespace BelraBex
             }
         }
 
-        /// <summary>The venue's interface settings; set to null, they are read again when next asked for.</summary>
         public static SdlInterfaces Interfaces
         {
             get
@@ -89,7 +86,6 @@ namespace BelraBex
             get { return cachedList(ref mTaxes, "SELECT TaxID, Name, Percentage FROM SdlTaxes WITH (NOLOCK) ORDER BY TaxID", R => new TaxInfo { mID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mPercentage = Utils.SQLObjectGetDecimal(R[2]) }); }
         }
 
-        /// <summary>The cached list; read with pSql, an item a row, when it is null.</summary>
         private static List<T> cachedList<T>(ref List<T> pList, string pSql, Func<DataRow, T> pRead)
         {
             if (pList == null)
@@ -99,7 +95,6 @@ namespace BelraBex
             return pList;
         }
 
-        /// <summary>Drops every cached list; each is read again when next asked for.</summary>
         public static void ResetAll()
         {
             mActiveVenue = null;
@@ -120,7 +115,6 @@ namespace BelraBex
             return taxes.FirstOrDefault(T => T.mID == pTaxID);
         }
 
-        /// <summary>The venue's default tax.</summary>
         public static int GetDefaultTaxID()
         {
             return ActiveVenue.DefaultTaxID;
@@ -131,7 +125,6 @@ namespace BelraBex
             return GetTaxInfo(GetDefaultTaxID()).mName ?? "";
         }
 
-        /// <summary>Runs a SELECT on the database.</summary>
         public static DataSet GetDataSet(string pSql)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
@@ -146,7 +139,6 @@ namespace BelraBex
             return pDataSet.Tables[0];
         }
 
-        /// <summary>Cuts the value to pDecimals places without rounding.</summary>
         public static decimal TruncateDecimals(decimal pValue, int pDecimals)
         {
             decimal lFactor = (decimal)Math.Pow(10, pDecimals);
@@ -164,7 +156,6 @@ namespace BelraBex
             return lUser == null ? "" : lUser.FullName;
         }
 
-        /// <summary>Whether the amount is zero in cents.</summary>
         public static bool IsZero(decimal pValue)
         {
             return Math.Round(pValue, 2) == 0;
@@ -181,7 +172,6 @@ namespace BelraBex
             return lTable.Rows.Count > 0 ? Utils.SQLObjectGetString(lTable.Rows[0][0]) : "";
         }
 
-        /// <summary>Whether this machine is one of Lordalia's development machines (the config's LordaliaDevelopmentPC setting).</summary>
         public static bool IsLordaliaDevelopmentPC()
         {
             bool lIsDevelopmentPC;
@@ -193,7 +183,6 @@ namespace BelraBex
             return !(pValue == null || pValue is DBNull) && Convert.ToBoolean(pValue);
         }
 
-        /// <summary>Runs an INSERT, UPDATE or DELETE and returns the rows it changed.</summary>
         internal static int ExecuteNonQuery(string pSql)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
@@ -204,7 +193,6 @@ namespace BelraBex
         }
     }
 
-    /// <summary>The cache under the name the POS code uses.</summary>
     public class SdlCache : GarletorCache
     {
     }
@@ -234,7 +222,6 @@ namespace BelraBex
         public string name { get; set; }
     }
 
-    /// <summary>The venue's interface settings (SdlInterfaces): the fiscal device and the key-card interface.</summary>
     public partial class SdlInterfaces
     {
         public int ESDDeviceID { get; set; }
@@ -251,7 +238,6 @@ namespace BelraBex
         public bool AllowDuplicateKeyCards { get; set; }
         public bool PreventNonZeroCutCard { get; set; }
 
-        /// <summary>Reads the venue's row; with none, the settings stay empty.</summary>
         public bool Load(int pVenueID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT ESDDeviceID, ThirdPartyServer, KeyCardProvider, KeyCardHostName, KeyCardPortNumber, KeyCardLicenseCode, KeyCardApplicationName, " +

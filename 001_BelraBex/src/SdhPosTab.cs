@@ -6,7 +6,7 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>A POS tab (SdPosTabs). TableTypeID 2 is a sale, 3 a take-out, 4 a delivery.</summary>
+    // TableTypeID 2 is a sale, 3 a take-out, 4 a delivery
     public partial class SdhPosTab
     {
         public int PosTabID { get; set; }
@@ -22,7 +22,6 @@ namespace BelraBex
         public string BuyerLPONumber { get; set; }
         public string BuyerTaxAccName { get; set; }
         public string BuyerAddress { get; set; }
-        /// <summary>For a credit note, the tab it returns.</summary>
         public int CNOrigPosTabID { get; set; }
 
         public bool Load(int pPosTabID)
@@ -57,7 +56,6 @@ namespace BelraBex
             return lTable.Rows.Count > 0 ? Utils.SQLObjectGetId(lTable.Rows[0][0]) : 0;
         }
 
-        /// <summary>The name a slip shows for the table: a bare table number becomes "Table n".</summary>
         public static string GetPOSTableName(string pTableName)
         {
             string lName = (pTableName ?? "").Trim();
@@ -65,7 +63,6 @@ namespace BelraBex
             return int.TryParse(lName, out lNumber) ? "Table " + lName : lName;
         }
 
-        /// <summary>One line per levy: the levy's name (its transactions' comment) and the sum of its amounts.</summary>
         public static void SummariseLevyTrans(List<SdhTransaction> pTrans, ref List<SdhTransaction> pLevyTrans)
         {
             foreach (var lLevy in pTrans.Where(T => T.LevyID > 0).GroupBy(T => T.LevyID))
@@ -74,7 +71,6 @@ namespace BelraBex
             }
         }
 
-        /// <summary>The tab's return details for the fiscal device ("" where there are none).</summary>
         public static void GetPosReturnDetails(int pPosTabID, out string pOrigInvCode, out string pOrigInvNumber, out string pReason)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT OrigInvCode, OrigInvNumber, Reason FROM SdPosReturns WITH (NOLOCK) WHERE PosTabID=" + pPosTabID.ToString()));
@@ -85,14 +81,12 @@ namespace BelraBex
         }
     }
 
-    /// <summary>The delivery details of a delivery tab.</summary>
     public class PosDelivery
     {
         public int PosTabID { get; set; }
         public int ContactID { get; set; }
         public string SpecialRequirements { get; set; }
 
-        /// <summary>The tab's delivery, or null when it has none.</summary>
         public static PosDelivery Load(int pPosTabID, int pContactID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT PosTabID, ContactID, SpecialRequirements FROM SdPosDeliveries WITH (NOLOCK) WHERE PosTabID=" + pPosTabID.ToString() +
@@ -107,7 +101,6 @@ namespace BelraBex
 
     public class OnlineOrder
     {
-        /// <summary>How an online order is paid (OnlineOrders.PaymentOption); the POS code knows each option under two names.</summary>
         public enum OnlineOrderPaymentOption
         {
             OnlinePayment = 1,
@@ -122,7 +115,6 @@ namespace BelraBex
 
     public static class SdhInvoice
     {
-        /// <summary>Adds one to the invoice's print count, or sets it back to 0.</summary>
         public static bool UpdatePrintCount(int pInvoiceID, bool pResetCount = false)
         {
             if (pInvoiceID <= 0)

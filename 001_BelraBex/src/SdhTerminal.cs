@@ -6,7 +6,6 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>A POS terminal's settings: its slip printer and the kitchen/bar printers of each category.</summary>
     public class SdhTerminal
     {
         public SdhTerminal()
@@ -18,7 +17,6 @@ namespace BelraBex
         public string TermNo { get; set; }
         public string TermName { get; set; }
         public string Printer { get; set; }
-        /// <summary>Whether the terminal's slips print as plain text rather than drawn.</summary>
         public bool PrintRaw { get; set; }
         public string FooterInvoice { get; set; }
         public string FooterProForma { get; set; }
@@ -31,7 +29,6 @@ namespace BelraBex
 
     public static class SdhTerminals
     {
-        /// <summary>The terminal with its category printers, or null when there is none.</summary>
         public static SdhTerminal Load(int pTerminalID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT TerminalID, TermNo, TermName, Printer, PrintRaw, FooterInvoice, FooterProForma, ShowGratuityInvoice, ShowGratuityProForma, " +

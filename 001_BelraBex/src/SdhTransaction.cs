@@ -8,7 +8,7 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>A transaction (SdTransactions): a charge (product, package, levy), an expense or a payment. Payments are negative, payouts (payment type 20) positive.</summary>
+    // payments are negative, payouts (payment type 20) positive
     public partial class SdhTransaction
     {
         private const string mColumns = "TransactionID, CategoryID, PosTabID, InvoiceID, ProductID, PackageID, ExpenseTypeID, PaymentTypeID, LevyID, LevySource_TransactionID, " +
@@ -39,10 +39,8 @@ namespace BelraBex
         public decimal Tax1 { get; set; }
         public decimal CashChangeAmount { get; set; }
         public string Comments { get; set; }
-        /// <summary>The POS comments, one a line.</summary>
         public string POSComment { get; set; }
         public string ProcessMessage { get; set; }
-        /// <summary>The recipe products left out of this item.</summary>
         public List<int> RecipeExclusions { get; set; }
         public DateTime DateCreated { get; set; }
         public bool IsPOSDouble { get; set; }
@@ -60,8 +58,6 @@ namespace BelraBex
             return true;
         }
 
-        /// <summary>The transactions that "SELECT ... FROM SdTransactions" + pFromSuffix (hints, WHERE, ORDER BY) picks, at most pMaxRows of them
-        /// (0: all), read through pDatabase or, when it is null, a database of their own.</summary>
         public List<SdhTransaction> LoadTransactions(string pFromSuffix, int pMaxRows, IDatabase pDatabase)
         {
             string lSql = "SELECT " + (pMaxRows > 0 ? "TOP " + pMaxRows.ToString() + " " : "") + mColumns + " FROM SdTransactions" + pFromSuffix;
@@ -107,14 +103,12 @@ namespace BelraBex
             Tax1Perc = Utils.SQLGetDouble(lRow[24]);
         }
 
-        /// <summary>Marks the tab's transactions that were not yet sent to the kitchen (voided ones when pIsVoid) as sent.</summary>
         public static bool UpdatePOSPrinted(int pPosTabID, bool pIsVoid)
         {
             return GarletorCache.ExecuteNonQuery("UPDATE SdTransactions SET POSPrinted=" + DatabaseHandler.SQLBoolean(true) + " WHERE PosTabID=" + pPosTabID.ToString() +
                 " AND ISNULL(POSPrinted, 0)=" + DatabaseHandler.SQLBoolean(false) + " AND ISNULL(IsVoid, 0)=" + DatabaseHandler.SQLBoolean(pIsVoid)) > 0;
         }
 
-        /// <summary>Marks the given transactions of the tab as plated (fired).</summary>
         public static bool updatePOSPlated(int pPosTabID, List<SdhTransaction> pTransToPlate)
         {
             if (pTransToPlate == null || pTransToPlate.Count == 0)
@@ -125,7 +119,6 @@ namespace BelraBex
                 " AND TransactionID IN (" + string.Join(",", pTransToPlate.Select(T => T.TransactionID.ToString())) + ")") > 0;
         }
 
-        /// <summary>Whether the transaction is a double portion.</summary>
         public static bool IsTransPOSDouble(int pTransactionID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT IsPOSDouble FROM SdTransactions WITH (NOLOCK) WHERE TransactionID=" + pTransactionID.ToString()));

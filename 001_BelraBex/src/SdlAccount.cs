@@ -6,7 +6,6 @@ using SBase;
 
 namespace BelraBex
 {
-    /// <summary>A debtor account (SdAccounts).</summary>
     public partial class SdlAccount
     {
         public int accountID { get; set; }
@@ -19,7 +18,6 @@ namespace BelraBex
         {
         }
 
-        /// <summary>Loads the account; accountID stays 0 when there is none.</summary>
         public SdlAccount(int pAccountID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT AccountID, Name, AccountNumber, HasCreditLimit, CreditLimit FROM SdAccounts WITH (NOLOCK) WHERE AccountID=" + pAccountID.ToString()));
@@ -37,7 +35,6 @@ namespace BelraBex
 
     public partial class SdhDebtor
     {
-        /// <summary>The account's balance (its transactions' amounts), aged by their dates into current (under 30 days), 30, 60, 90 and 120 days and more.</summary>
         public static List<DebtorAgeing> GetDebtorAgeingDebtor(int pAccountID)
         {
             DebtorAgeing lAgeing = new DebtorAgeing { accountID = pAccountID };
@@ -48,7 +45,6 @@ namespace BelraBex
             return new List<DebtorAgeing> { lAgeing };
         }
 
-        /// <summary>Adds the amount to the balance and to its bucket by its age in days: current (under 30 days; days7 holds the part of it from 7 days), 30, 60, 90, 120 and more.</summary>
         private static void age(ref DebtorAgeing pAgeing, decimal pAmount, int pDays)
         {
             if (pDays >= 120)

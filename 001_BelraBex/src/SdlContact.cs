@@ -18,7 +18,6 @@ namespace BelraBex
         public string AddressHomeCode { get; set; }
         public int AddressHomeCntryID { get; set; }
 
-        /// <summary>The contact's row, or null when there is none.</summary>
         public static SdlContact getContact(int pContactID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT ContactID, TitleID, Firstname, Lastname, TelNumberCell, AddressHomeAddress, AddressHomeCity, AddressHomeProv, AddressHomeCode, " +
@@ -43,7 +42,6 @@ namespace BelraBex
             };
         }
 
-        /// <summary>The home address, city, province, country and code, joined by ", ".</summary>
         public string GetFullHomeAddress()
         {
             List<string> lParts = new List<string> { AddressHomeAddress, AddressHomeCity, AddressHomeProv, AddressHomeCntryID > 0 ? GarletorCache.GetCountryString(AddressHomeCntryID) : "", AddressHomeCode };

@@ -11,7 +11,6 @@ namespace BelraBex
 {
     public static partial class SdlUsers
     {
-        /// <summary>"Firstname Lastname" of the user, "" for an unknown id such as -1.</summary>
         public static string getUserFirstLastName(int pUserID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT Firstname, Lastname FROM SdUsers WITH (NOLOCK) WHERE UserID=" + pUserID.ToString()));
@@ -21,7 +20,6 @@ namespace BelraBex
 
     public static partial class SdlActivityLog
     {
-        /// <summary>Adds a row to the activity log.</summary>
         public static bool AddActivity(string pDescription, ActivityCategory pCategory, int pReferenceID, int pUserID)
         {
             return GarletorCache.ExecuteNonQuery("INSERT INTO SdActivityLog (Description, ActivityCategoryID, ReferenceID, UserID, DateCreated) VALUES ('" + pDescription.Replace("'", "''") + "', " +
@@ -40,7 +38,6 @@ namespace BelraBex
 
     public static partial class SdhCurrencies
     {
-        /// <summary>The amount in the venue's alternative currency (SdlCurrencies.IsAlternative), with that currency's symbol in front when pWithSymbol.</summary>
         public static string GetAltCurr(decimal pAmount, bool pWithSymbol)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT Symbol, ExchangeRate FROM SdlCurrencies WITH (NOLOCK) WHERE IsAlternative=1"));
@@ -55,7 +52,6 @@ namespace BelraBex
 
     public static class SdlImage
     {
-        /// <summary>A QR code that a Zapper app scans to pay the bill: the site, the tab and the amount.</summary>
         public static Image GetZapperQRCode(List<SdhTransaction> pTrans, decimal pAmount, long pSiteID)
         {
             string lPayload = pSiteID.ToString() + "|" + (pTrans.Count > 0 ? pTrans[0].PosTabID : 0).ToString() + "|" + pAmount.ToString("0.00");

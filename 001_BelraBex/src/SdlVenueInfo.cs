@@ -18,7 +18,6 @@ namespace BelraBex
         public string CurrencySymbol { get; set; }
         public int DefaultTaxID { get; set; }
 
-        /// <summary>The venue's row, or null when there is none.</summary>
         public static SdlVenueInfo Load(int pVenueID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT VenueID, Name, CompanyRegNumber, VATRegNo, TelBusiness, TelFax, EmailManager, WebSite, InvoiceHeader, ActivateForeignCurrency, CurrencySymbol, DefaultTaxID FROM SdVenues WITH (NOLOCK) WHERE VenueID=" + pVenueID.ToString()));

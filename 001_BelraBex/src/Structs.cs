@@ -9,7 +9,6 @@ namespace BelraBex.Structs
         public decimal mPercentage;
     }
 
-    /// <summary>An account's balance aged by the date of its transactions.</summary>
     public struct DebtorAgeing
     {
         public int accountID;
@@ -25,7 +24,6 @@ namespace BelraBex.Structs
         public decimal days120;
     }
 
-    /// <summary>A category's kitchen/bar printers on a POS terminal ("&lt;None&gt;" or "&lt; None &gt;" for none).</summary>
     public struct CategoryStoragePrinter
     {
         public int CategoryID { get; set; }
@@ -41,7 +39,7 @@ namespace BelraBex.Structs
         public string mComment;
     }
 
-    /// <summary>A line of the POS terminal's order list; TransactionId -2 is a separator or comment line.</summary>
+    // TransactionId -2 is a separator or comment line
     public struct PosTransactionListViewDetails
     {
         public bool IsProcessed { get; set; }
@@ -61,7 +59,6 @@ namespace BelraBex.Structs
         public List<string> POSComments;
     }
 
-    /// <summary>The return (credit note) details of a POS tab, for the fiscal device.</summary>
     public struct POSReturnsStruct
     {
         public int PosTabID { get; set; }
@@ -70,7 +67,6 @@ namespace BelraBex.Structs
         public string Reason { get; set; }
     }
 
-    /// <summary>What a POS terminal sends to have a tab's orders printed.</summary>
     public struct POSPrintDetails
     {
         public SdhTerminal PosTerminal { get; set; }
@@ -89,7 +85,6 @@ namespace BelraBex.Structs
         public POSReturnsStruct ReturnsStruct { get; set; }
     }
 
-    /// <summary>What a POS terminal sends to fire (plate) a table.</summary>
     public class PosPlateDetails
     {
         public SdhTerminal PosTerminal { get; set; }
@@ -99,7 +94,7 @@ namespace BelraBex.Structs
         public List<SdhTransaction> AllTrans { get; set; }
     }
 
-    /// <summary>An amount a user declared at cash-up; negative ids are "Closed to Account", "Closed to Reservation" and "Float Amount".</summary>
+    // negative PaymentTypeIDs are "Closed to Account", "Closed to Reservation" and "Float Amount"
     public class UserCashupPayments
     {
         public int PaymentTypeID { get; set; }

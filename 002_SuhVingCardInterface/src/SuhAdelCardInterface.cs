@@ -1,6 +1,5 @@
 namespace SuhAdelCardInterface
 {
-    /// <summary>The Adel lock systems, by their codes.</summary>
     public enum Software
     {
         Lock3200 = 1,
@@ -15,7 +14,6 @@ namespace SuhAdelCardInterface
         lock9200t = 10
     }
 
-    /// <summary>The Adel card encoders.</summary>
     public enum Publisher
     {
         manualdistributionMachine = 0,
@@ -23,7 +21,6 @@ namespace SuhAdelCardInterface
         msr206 = 2
     }
 
-    /// <summary>The Adel TM (touch memory) encoders.</summary>
     public enum TMPublisher
     {
         ds9097e = 1,

@@ -5,8 +5,6 @@ using SdlBase;
 
 namespace POSPrintingQueue
 {
-    /// <summary>The print queue: every PollSeconds it prints what the server at ServerURL queued for this machine's printers,
-    /// until stopped with Ctrl+C or a signal.</summary>
     public static class Program
     {
         public static void Main(string[] pArgs)

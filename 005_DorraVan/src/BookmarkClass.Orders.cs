@@ -9,7 +9,6 @@ namespace DorraVan
 {
     public partial class BookmarkClass
     {
-        /// <summary>The order's lines (SdlPurchaseOrderDetails), in their order.</summary>
         private List<PurchaseOrderDetailsStruct> getProductsList(string pOrderNo)
         {
             string lSql = "SELECT ProductID, UnitsOrdered, PriceIncl, ExcludeTax, Remarks FROM SdlPurchaseOrderDetails WITH (NOLOCK) WHERE OrderNumber='" + pOrderNo.Replace("'", "''") + "' ORDER BY DetailID";

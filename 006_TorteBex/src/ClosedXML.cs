@@ -8,7 +8,6 @@ using ClosedXML.Excel;
 
 namespace TorteBex
 {
-    /// <summary>A workbook of one worksheet, written cell by cell through the ClosedXML package; ReportConverter.Converter turns it into a Report.</summary>
     public class ClosedXML
     {
         private XLWorkbook mWorkbook;
@@ -26,13 +25,12 @@ namespace TorteBex
             get { return mSheet; }
         }
 
-        /// <summary>The rows that hold column headers.</summary>
         public List<int> ColumnHeaderRows
         {
             get { return mColumnHeaderRows; }
         }
 
-        /// <summary>As Excel takes typed text: a number, or a date as DateTime.ToString("") writes it, is stored as one; other text, or text after a leading ', as text.</summary>
+        // as Excel takes typed text: a number or a date is stored as one, other text (or text after a leading ') as text
         public void setCellValue(int pRow, int pCol, string pValue)
         {
             IXLCell lCell = mSheet.Cell(pRow, pCol);
@@ -101,7 +99,6 @@ namespace TorteBex
             mSheet.Row(pRow).Style.NumberFormat.Format = pFormat;
         }
 
-        /// <summary>Amounts with the active venue's currency symbol.</summary>
         public string getCurrencyFormat()
         {
             return "\"" + GarletorCache.ActiveVenue.CurrencySymbol + "\" #,##0.00";
@@ -117,7 +114,6 @@ namespace TorteBex
             mColumnHeaderRows.Add(pRow);
         }
 
-        /// <summary>Sorts the rows of the block by its pSortCol-th column, their styles with them; a block without rows stays as it is.</summary>
         public void Sort(int pStartRow, int pStartCol, int pEndRow, int pEndCol, int pSortCol, bool pAscending)
         {
             if (pEndRow >= pStartRow)
@@ -131,7 +127,6 @@ namespace TorteBex
             mSheet.PageSetup.PageOrientation = pLandscape ? XLPageOrientation.Landscape : XLPageOrientation.Portrait;
         }
 
-        /// <summary>The workbook as an xlsx file.</summary>
         public byte[] GetAsStreamBytes()
         {
             using (MemoryStream lStream = new MemoryStream())

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace TorteBex
 {
-    /// <summary>The GL code list as the web page sends it.</summary>
     public class GarletorGLCodesWeb
     {
         public class Row

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace TorteBex
 {
-    /// <summary>A report for the viewer: its title, selection criteria, titles and period, and its sections of columns and rows.</summary>
     public class Report
     {
         public enum EntityTypeEnum
@@ -83,7 +82,6 @@ namespace TorteBex
         }
     }
 
-    /// <summary>Makes a Report's sections, columns, rows and cells.</summary>
     public class ReportBuilder
     {
         public enum HorizontalAlignment

@@ -8,8 +8,6 @@ using SdlBase.LordaliaWCF.Enums;
 
 namespace WEBHOST
 {
-    /// <summary>The Lordalia server: self-hosts WEBController at the config's BaseAddress (its path is the application path,
-    /// LordaliaServer), until stopped with Ctrl+C or a signal.</summary>
     public static class Program
     {
         public static void Main(string[] pArgs)
@@ -25,8 +23,6 @@ namespace WEBHOST
             }
         }
 
-        /// <summary>Sets up the database layer and the configured venue's cache, and opens the server with its routes: web/{action}, and the
-        /// print queue's POSApp/Slips names for the actions it calls.</summary>
         public static HttpSelfHostServer Start(string pBaseAddress)
         {
             new SdlDB(ShAppTypes.WEBHOST);

@@ -33,7 +33,6 @@ namespace SBase
             WriteLog(pException.ToString(), pLogType);
         }
 
-        /// <summary>Appends the message to the day's log file in the folder that the config's LogFolder names.</summary>
         public static void WriteLog(string pMessage, LogType pLogType)
         {
             try
@@ -59,7 +58,6 @@ namespace SBase
             return bool.TryParse(ConfigurationManager.AppSettings["HostedByLordalia"], out lHosted) && lHosted;
         }
 
-        /// <summary>Counts the rows of pTable that the clause (joins and a WHERE) leaves.</summary>
         public static int CountRows(string pTable, string pClause)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())

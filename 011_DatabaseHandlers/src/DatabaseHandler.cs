@@ -9,16 +9,13 @@ namespace DatabaseHandlers
 {
     public static class DatabaseHandler
     {
-        /// <summary>The connection string that is used when no other is named.</summary>
         public const string DefaultConnectionName = "Lordalia";
 
-        /// <summary>Opens the database of the named connection string in the program's config file.</summary>
         public static IDatabase GetDatabaseHandler(string pConnection = "")
         {
             return new Database(string.IsNullOrEmpty(pConnection) ? DefaultConnectionName : pConnection);
         }
 
-        /// <summary>SQL Server's bit literal.</summary>
         public static string SQLBoolean(bool pValue)
         {
             return pValue ? "1" : "0";

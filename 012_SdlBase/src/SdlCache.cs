@@ -8,10 +8,8 @@ using DatabaseHandlers.DatabaseInterface;
 
 namespace SdlBase
 {
-    /// <summary>The cache under the name the client programs use.</summary>
     public class SdlCache : BelraBex.GarletorCache
     {
-        /// <summary>An item of a combo box: shown by its description.</summary>
         public struct ComboStruct
         {
             public int mID;
@@ -23,7 +21,7 @@ namespace SdlBase
             }
         }
 
-        /// <summary>The venue that the config's VenueID setting names (read from the config alone, so a program without a database has it too).</summary>
+        // read from the config alone, so that a program without a database has it too
         public static int ActiveVenueID
         {
             get { return Convert.ToInt32(ConfigurationManager.AppSettings["VenueID"]); }
@@ -34,21 +32,18 @@ namespace SdlBase
             get { return ActiveVenue.CurrencySymbol; }
         }
 
-        /// <summary>The product's name, "" for an unknown one.</summary>
         public static string GetProductName(int pProductID)
         {
             BelraBex.SdlProduct lProduct = Products.FirstOrDefault(P => P.ProductID == pProductID);
             return lProduct == null ? "" : lProduct.Name;
         }
 
-        /// <summary>The product's description, "" for an unknown one.</summary>
         public static string GetProductDescription(int pProductID)
         {
             BelraBex.SdlProduct lProduct = Products.FirstOrDefault(P => P.ProductID == pProductID);
             return lProduct == null ? "" : lProduct.Description;
         }
 
-        /// <summary>How many characters the column takes: its declared length, or the digits of a whole-number column.</summary>
         public static int UIColumnLength(string pTable, string pColumn)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())

@@ -13,7 +13,6 @@ using SdlBase.LordaliaWCF.Enums;
 
 namespace SdlBase
 {
-    /// <summary>The client layer's access to the Lordalia server; here the server's side runs in process, on the database.</summary>
     public class SdlDB
     {
         public enum LogType
@@ -21,7 +20,6 @@ namespace SdlBase
             Error
         }
 
-        /// <summary>Whether the client layer has been set up.</summary>
         public static bool Active { get; set; }
 
         private static DBServer mDBServer;
@@ -38,7 +36,6 @@ namespace SdlBase
             }
         }
 
-        /// <summary>Sets up the client layer for the given program: opens the database that the config names, so that a wrong setting shows at once.</summary>
         public SdlDB(ShAppTypes pAppType)
         {
             using (DatabaseHandler.GetDatabaseHandler())
@@ -76,14 +73,12 @@ namespace SdlBase
             return Utils.SQLObjectGetId(pValue);
         }
 
-        /// <summary>This machine's IPv4 address.</summary>
         public static string GetCurrentIP()
         {
             IPAddress lAddress = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(A => A.AddressFamily == AddressFamily.InterNetwork);
             return (lAddress ?? IPAddress.Loopback).ToString();
         }
 
-        /// <summary>Writes the exception to the log (SBase.Utils' log file).</summary>
         public static void WriteLog(Exception pException, LogType pLogType)
         {
             Utils.WriteLog(pException, (Utils.LogType)Enum.Parse(typeof(Utils.LogType), pLogType.ToString()));
@@ -93,27 +88,22 @@ namespace SdlBase
 
 namespace SdlBase.LordaliaWCF
 {
-    /// <summary>The venue's interface settings under the name the server's API gives them.</summary>
     public class SdlInterfaces : BelraBex.SdlInterfaces
     {
     }
 
-    /// <summary>The server's side of the client layer, in process, on the database.</summary>
     public class DBServer
     {
-        /// <summary>Drops the server's cached lists; they are read again from the database when next asked for.</summary>
         public void ResetCache()
         {
             BelraBex.GarletorCache.ResetAll();
         }
 
-        /// <summary>Runs a SELECT on the database of the named connection string ("" for the default one).</summary>
         public DataSet GetDataSet1(string pSql, string pConnection = "")
         {
             return GetDataSet2(pSql, new List<DBParam>(), pConnection);
         }
 
-        /// <summary>Runs a SELECT with its parameters.</summary>
         public DataSet GetDataSet2(string pSql, List<DBParam> pParams, string pConnection = "")
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(pConnection))
@@ -127,7 +117,6 @@ namespace SdlBase.LordaliaWCF
             }
         }
 
-        /// <summary>The active venue's interface settings, read anew.</summary>
         public SdlInterfaces LoadInterfaces()
         {
             SdlInterfaces lInterfaces = new SdlInterfaces();
@@ -135,7 +124,6 @@ namespace SdlBase.LordaliaWCF
             return lInterfaces;
         }
 
-        /// <summary>Saves the key-card settings that the dialog edits to the venue's row (made if it has none); drops the cache when pResetCache.</summary>
         public bool SaveInterfaces(ref SdlInterfaces pInterfaces, int pVenueID, bool pResetCache)
         {
             using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())

@@ -3,7 +3,6 @@ using System.Data;
 
 namespace SdlBase.SemperWCF.Structs
 {
-    /// <summary>A line of a purchase order.</summary>
     public class PurchaseOrderDetailsStruct
     {
         public int ProductID { get; set; }
@@ -13,13 +12,11 @@ namespace SdlBase.SemperWCF.Structs
         public string Remarks { get; set; }
     }
 
-    /// <summary>A transaction as a document shows it.</summary>
     public struct sTransDispInfo
     {
         public decimal mAmount;
     }
 
-    /// <summary>A parameter of a statement: its name, type and value.</summary>
     public class DBParam
     {
         public string Name { get; set; }
@@ -27,7 +24,6 @@ namespace SdlBase.SemperWCF.Structs
         public object Value { get; set; }
     }
 
-    /// <summary>A guest's stays, as the CRM report lists them.</summary>
     public class CRMReportData
     {
         public string Firstname { get; set; }

@@ -3,11 +3,9 @@ using System.Windows.Forms;
 
 namespace SdlBase
 {
-    /// <summary>Limits what a text box takes.</summary>
     public static class SulValidateText
     {
-        /// <summary>Limits the text box to pMaxLength characters (0: no limit) and to the characters of pAllowedChars: a comma-separated list
-        /// of ranges ("a-z") and single characters (a lone "-" is the minus). A comma, the list's separator, is allowed when pAllowComma.</summary>
+        // pAllowedChars: ranges ("a-z") and single characters separated by commas (a lone "-" is the minus); 0 for pMaxLength: no limit
         public static void initialise(TextBox pTextBox, int pMaxLength, string pAllowedChars, bool pAllowComma)
         {
             if (pMaxLength > 0)

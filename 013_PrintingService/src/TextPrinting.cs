@@ -4,7 +4,6 @@ using System.Drawing.Printing;
 
 namespace PrintingService.SlipPrinters
 {
-    /// <summary>What both slip printers share: a document that draws a text page after page, and printing it.</summary>
     public abstract class TextPrinting
     {
         protected static PrintDocument GetTextDocument(string pPrinterName, string pText, Font pFont, string pDocumentName)
@@ -28,7 +27,6 @@ namespace PrintingService.SlipPrinters
             return lDocument;
         }
 
-        /// <summary>Prints the document to its printer; throws when it cannot.</summary>
         protected static void PrintToPrinter(PrintDocument pDocument)
         {
             if (pDocument == null)
@@ -44,9 +42,8 @@ namespace PrintingService.SlipPrinters
         }
     }
 
-    /// <summary>Mono's printing (libgdiplus' PostScript pages) places text in points but lines, images and clipping in the page unit
-    /// (1/100 inch), so a slip drawn in page units comes out with its text out of place and cut. This controller sets each page's
-    /// unit to points, so that everything the document draws lands where it measured it.</summary>
+    // Mono's printing (libgdiplus' PostScript pages) places text in points but lines, images and clipping in the page unit
+    // (1/100 inch), so a slip drawn in page units comes out with its text out of place and cut: every page is drawn in points.
     public class PointUnitPrintController : PrintController
     {
         private readonly PrintController mInner;
@@ -56,7 +53,6 @@ namespace PrintingService.SlipPrinters
             mInner = pInner;
         }
 
-        /// <summary>A rectangle given in 1/100 inch (as the page's bounds are), in points.</summary>
         public static RectangleF InPoints(Rectangle pBounds)
         {
             return new RectangleF(pBounds.X * 0.72f, pBounds.Y * 0.72f, pBounds.Width * 0.72f, pBounds.Height * 0.72f);
@@ -87,7 +83,6 @@ namespace PrintingService.SlipPrinters
 
     public class UnformattedPrinting : TextPrinting
     {
-        /// <summary>Prints the text as it stands, in a fixed-width font.</summary>
         public void Print(string pPrinterName, string pText)
         {
             using (Font lFont = new Font(FontFamily.GenericMonospace, 10))
@@ -104,7 +99,6 @@ namespace PrintingService.SlipPrinters
             PrintToPrinter(pDocument);
         }
 
-        /// <summary>Lays the text out as the formatted slips do (bold monospace, "-- End of Report --") and prints it.</summary>
         public void Print(string pPrinterName, string pText)
         {
             using (Font lFont = new Font(FontFamily.GenericMonospace, 18, FontStyle.Bold, GraphicsUnit.Pixel))

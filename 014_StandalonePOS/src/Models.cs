@@ -2,7 +2,6 @@ using StandalonePOS.Slips.Interfaces;
 
 namespace StandalonePOS.Slips.Interfaces
 {
-    /// <summary>A docket to build: the tab, the terminal, the user and the options the docket builders take.</summary>
     public interface IDocket
     {
         int PosTabID { get; }
@@ -22,7 +21,6 @@ namespace StandalonePOS.Slips.Interfaces
 
 namespace StandalonePOS.Slips.Models
 {
-    /// <summary>What a POS terminal posts to have a tab's docket printed.</summary>
     public class DocketModel : IDocket
     {
         public DocketModel()
@@ -46,7 +44,6 @@ namespace StandalonePOS.Slips.Models
         public int SupervisorID { get; set; }
     }
 
-    /// <summary>What the print queue reports for a slip: printed, or failed and why.</summary>
     public class UpdateQueueModel
     {
         public int QueueID { get; set; }

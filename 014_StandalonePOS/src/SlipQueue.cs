@@ -12,8 +12,6 @@ using StandalonePOS.Slips.Models;
 
 namespace StandalonePOS.Slips
 {
-    /// <summary>The server's print queue (SdSlipQueue): text slips, and formatted dockets stored as their JSON, until the print queue
-    /// program reports each printed or failed.</summary>
     public static class SlipQueue
     {
         internal static bool Add(SlipData pSlip, bool pPrintRaw)
@@ -46,7 +44,6 @@ namespace StandalonePOS.Slips
                 " AND FailureReason IS NULL AND DocketData IS " + (pDockets ? "NOT NULL" : "NULL") + " ORDER BY SlipQueueID"));
         }
 
-        /// <summary>The waiting text slips for the given printers.</summary>
         public static List<SlipData> GetSlipsToPrint(List<string> pInstalledPrinters)
         {
             return waiting("PrinterName, SlipName, SlipText, PrintRaw", false).Rows.Cast<DataRow>()
@@ -55,7 +52,6 @@ namespace StandalonePOS.Slips
                 .ToList();
         }
 
-        /// <summary>The waiting formatted dockets.</summary>
         public static List<DocketConstructionData> GetFormattedDocketSlipsToPrint()
         {
             List<DocketConstructionData> lDockets = new List<DocketConstructionData>();
@@ -68,7 +64,6 @@ namespace StandalonePOS.Slips
             return lDockets;
         }
 
-        /// <summary>Marks each slip printed, or failed with its reason; true when every one was found.</summary>
         public static bool UpdatePOSPrinterQueue(List<UpdateQueueModel> pUpdates)
         {
             bool lAllFound = true;

@@ -11,7 +11,6 @@ namespace StandalonePOS.Slips
 {
     public static class Docket
     {
-        /// <summary>Builds the tab's docket, as text for a terminal that prints raw and as the drawn docket's data otherwise, and queues it.</summary>
         public static bool Process(IDocket pDocket)
         {
             List<SdhTransaction> lTrans = new SdhTransaction().LoadTransactions(" WITH (NOLOCK) WHERE PosTabID=" + pDocket.PosTabID.ToString() + " ORDER BY TransactionID", 0, null);
@@ -48,7 +47,6 @@ namespace StandalonePOS.Slips
 
     public static class Payout
     {
-        /// <summary>Queues a payout slip for each transaction, to the terminal's printer.</summary>
         public static bool Process(List<int> pTransactionsIDs, int pActiveUserID, int pPOSTerminalID)
         {
             SdhTerminal lTerminal = SdhTerminals.Load(pPOSTerminalID);
@@ -70,8 +68,6 @@ namespace StandalonePOS.Slips
 
     public static class Order
     {
-        /// <summary>Builds the kitchen and bar slips of the orders and queues each for its printer. The printers are the terminal's
-        /// category and combined printers; the print queue program prints those it has.</summary>
         public static bool Process(POSPrintDetails pPrintDetails)
         {
             List<string> lPrinters = pPrintDetails.PosTerminal.CategoryStoragePrinterList.SelectMany(C => new[] { C.Printer, C.Printer2 })
@@ -96,7 +92,6 @@ namespace StandalonePOS
 {
     public static class Transactions
     {
-        /// <summary>Stores the tab's return details (original invoice and reason) that its dockets print; nothing when there is no return.</summary>
         public static bool DoPOSReturns(POSReturnsStruct pReturns, int pActiveUserID, int pPosTerminalID)
         {
             if (pReturns.PosTabID <= 0)

@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 
 namespace BelraBexExample
 {
-    /// <summary>Totals an export's transactions (a JSON file) into its summary lines and posts them to the accounting system at the
-    /// config's AccountingURL; or (dayend) shows its day-end reports, the accounting summary export and the trial balance.</summary>
     public static class Program
     {
         public static int Main(string[] pArgs)

@@ -6,10 +6,8 @@ using Microsoft.Office.Interop.Word;
 
 namespace DorraVanExample
 {
-    /// <summary>Fills a purchase-order document's details table for an order number, and shows the table.</summary>
     public static class Program
     {
-        /// <summary>The purchase-order template: a details row (the "Details" bookmark), a blank row, and the totals.</summary>
         public static Document PurchaseOrderTemplate()
         {
             Document lDocument = new Document(new List<string[]>

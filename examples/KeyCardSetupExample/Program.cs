@@ -4,7 +4,6 @@ using SuhVingCardInterface;
 
 namespace KeyCardSetupExample
 {
-    /// <summary>Opens the key-card interface dialog on the configured venue's settings.</summary>
     public static class Program
     {
         [STAThread]

@@ -13,7 +13,6 @@ using POSSlipBuilder.Unformatted;
 
 namespace POSSlipBuilderExample
 {
-    /// <summary>Builds a chosen slip from ids in the database, shows its text and prints it to the terminal's printer.</summary>
     public static class Program
     {
         public static int Main(string[] pArgs)
@@ -119,7 +118,6 @@ namespace POSSlipBuilderExample
             return lTab.Name;
         }
 
-        /// <summary>What the POS terminal sends for the tab's orders: its lines, modifiers (comments starting with *) under their items.</summary>
         private static POSPrintDetails orderDetails(int pPosTabID, SdhTerminal pTerminal, int pUserID, bool pIsVoid)
         {
             List<SdhTransaction> lTrans = tabTransactions(pPosTabID);

@@ -4,7 +4,6 @@ using SuReports;
 
 namespace SuReportsExample
 {
-    /// <summary>Opens the Excel reports form.</summary>
     public static class Program
     {
         [STAThread]

@@ -12,7 +12,6 @@ using TorteBex.Patron_and_Employee_Accounts;
 
 namespace TorteBexExample
 {
-    /// <summary>Runs a report chosen by name on the database and shows it, or writes the GL codes workbook to a file.</summary>
     public static class Program
     {
         public static int Main(string[] pArgs)
@@ -73,7 +72,6 @@ namespace TorteBexExample
             }
         }
 
-        /// <summary>The GL code list that the web page would send: each code with its product's name.</summary>
         private static GarletorGLCodesWeb glCodes()
         {
             GarletorGLCodesWeb lCodes = new GarletorGLCodesWeb();

@@ -19,12 +19,10 @@ namespace SageAccountingStandIn
         private readonly Dictionary<string, List<JObject>> mDocuments = new Dictionary<string, List<JObject>>();
         private int mLastID;
 
-        /// <summary>Where each saved document is written, when set.</summary>
         public TextWriter Log { get; set; }
 
         public string BaseAddress { get; private set; }
 
-        /// <summary>Listens at the base address (e.g. http://127.0.0.1:8090/api/2.0.0/) until disposed.</summary>
         public SageAccountingServer(string pBaseAddress)
         {
             BaseAddress = pBaseAddress.TrimEnd('/') + "/";
@@ -33,7 +31,6 @@ namespace SageAccountingStandIn
             new Thread(serve) { IsBackground = true }.Start();
         }
 
-        /// <summary>The documents saved to the service (e.g. "TaxInvoice").</summary>
         public List<JObject> Documents(string pService)
         {
             lock (mDocuments)

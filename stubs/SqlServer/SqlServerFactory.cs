@@ -38,8 +38,6 @@ namespace SqlServerStandIn
     {
     }
 
-    /// <summary>Connection string: "Data Source=file" (|DataDirectory| and relative paths allowed) and optionally "Schema=file"
-    /// (default schema.sql beside the program), the T-SQL that makes a new database.</summary>
     public class SqlServerConnection : DbConnection
     {
         private readonly SqliteConnection mInner = new SqliteConnection();

@@ -64,7 +64,6 @@ namespace SqlServerStandIn
             return pBeforeLiteral ? mUnicodePrefix.Replace(lText, "") : lText;
         }
 
-        /// <summary>Returns the index just after the string literal that starts at pStart ('' inside it is a quote).</summary>
         private static int skipLiteral(string pSql, int pStart)
         {
             int i = pStart + 1;
@@ -84,7 +83,7 @@ namespace SqlServerStandIn
             return pSql.Length;
         }
 
-        /// <summary>A + beside a string literal (or beside ISNULL(x,'')) joins strings: SQLite's || does that.</summary>
+        // a + beside a string literal (or beside ISNULL(x,'')) joins strings: SQLite's || does that
         private static string rewriteConcat(string pSql)
         {
             StringBuilder lResult = new StringBuilder();
@@ -121,7 +120,6 @@ namespace SqlServerStandIn
             return lText.StartsWith("'") || lText.StartsWith("N'");
         }
 
-        /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT (its closing bracket or the statement's end).</summary>
         private static string rewriteTop(string pSql)
         {
             string lSql = pSql;

@@ -20,7 +20,6 @@ namespace Microsoft.Office.Interop.Word
 
     public class Application
     {
-        /// <summary>The document being filled; the caller opens it (hands it in).</summary>
         public Document ActiveDocument { get; set; }
 
         public Selection Selection
@@ -29,7 +28,6 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    /// <summary>A document: a table whose rows may hold different numbers of cells, and bookmarks on its cells.</summary>
     public class Document
     {
         public Document(IEnumerable<string[]> pRows)
@@ -39,7 +37,6 @@ namespace Microsoft.Office.Interop.Word
             Selection = new Selection(this);
         }
 
-        /// <summary>The table's rows and their cells' text.</summary>
         public List<List<string>> Rows { get; private set; }
 
         public Bookmarks Bookmarks { get; private set; }
@@ -51,7 +48,6 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly List<Bookmark> mBookmarks = new List<Bookmark>();
 
-        /// <summary>Marks the cell of the document's table.</summary>
         public void Add(Document pDocument, string pName, int pRow, int pCell)
         {
             mBookmarks.Add(new Bookmark(pDocument, pName, pRow, pCell));
@@ -86,7 +82,7 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    /// <summary>Where typing goes: a cell, or a whole row (Cell -1) after rows are inserted, as in Word.</summary>
+    // Cell -1: a whole row is selected (after rows are inserted), as in Word
     public class Selection
     {
         private readonly Document mDocument;
@@ -105,7 +101,7 @@ namespace Microsoft.Office.Interop.Word
             mDocument.Rows[Row][Math.Max(Cell, 0)] += pText;
         }
 
-        /// <summary>Moves pCount cells on, row after row; from a selected row, the first move goes to its first cell. Returns the cells moved.</summary>
+        // from a selected row, the first move goes to its first cell
         public int MoveRight(ref object pUnit, ref object pCount, ref object pExtend)
         {
             int lMoved = 0;
@@ -129,7 +125,6 @@ namespace Microsoft.Office.Interop.Word
             return lMoved;
         }
 
-        /// <summary>Inserts empty rows, as many cells as the current one, below the current row and selects the first of them.</summary>
         public void InsertRowsBelow(ref object pNumRows)
         {
             for (int i = 0; i < Convert.ToInt32(pNumRows); i++)

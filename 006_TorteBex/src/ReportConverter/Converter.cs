@@ -8,8 +8,7 @@ namespace TorteBex.ReportConverter
 {
     public static class Converter
     {
-        /// <summary>The sheet as a Report. Each column-header row starts a section and gives its columns; the other rows that hold a value are the rows of the section
-        /// above them (rows before the first header row, or all of them when there is none, make a section without columns). A cell's text is its value in its number format.</summary>
+        // each column-header row starts a section and gives its columns; the other rows that hold a value are the rows of the section above them
         public static Report ConvertFromExcel(ClosedXML pExcel, string pTitle, List<string> pSelectionCriteria, DateTime pStartDate, DateTime pEndDate)
         {
             IXLWorksheet lSheet = pExcel.Worksheet;
