@@ -491,30 +491,19 @@ namespace BelraBex
 
     public partial class GarletorCache
     {
-        private static List<SdlVenueInfo> mVenues;
         private static List<int> mRefundExpenseTypes;
         private static List<int> mAccommodationProducts;
 
         public static List<SdlVenueInfo> Venues
         {
-            get
-            {
-                if (mVenues == null)
-                {
-                    mVenues = GetDataTable(GetDataSet("SELECT VenueID FROM SdVenues WITH (NOLOCK) ORDER BY VenueID")).Rows.Cast<DataRow>().Select(R => SdlVenueInfo.Load(Utils.SQLObjectGetId(R[0]))).ToList();
-                }
-                return mVenues;
-            }
             set
             {
-                mVenues = value;
                 mActiveVenue = null;
             }
         }
 
         private static void resetAccounting()
         {
-            mVenues = null;
             mRefundExpenseTypes = null;
             mAccommodationProducts = null;
         }
@@ -619,7 +608,7 @@ namespace BelraBex
         }
     }
 
-    public partial class SdlDB
+    public class SdlDB
     {
         public static decimal CalcInclAmounts(decimal pAmount, float pTaxPerc)
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace BelraBex.Structs
 {
-    public partial struct AccountingPostData
+    public struct AccountingPostData
     {
         public int ExportID;
         public DateTime ExportDate;
@@ -11,7 +11,7 @@ namespace BelraBex.Structs
         public List<AccountingLineItem> LineItems;
     }
 
-    public partial struct AccountingLineItem
+    public struct AccountingLineItem
     {
         public string GLCode;
         public string GLDescription;
@@ -188,10 +188,6 @@ namespace BelraBex
 }
 
 // The accounting exports name these namespaces but use nothing from them (an empty namespace of another assembly is not seen).
-namespace Structs
-{
-}
-
 namespace SPMS2CRS
 {
 }

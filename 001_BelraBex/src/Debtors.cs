@@ -75,7 +75,7 @@ namespace BelraBex
     {
     }
 
-    public static partial class BrameviaReservation
+    public static class BrameviaReservation
     {
         public static List<RefundReservations> GetRefundReservations(bool pProcessed, bool pGuest, bool pCompany, bool pAccount, int pPayBy)
         {

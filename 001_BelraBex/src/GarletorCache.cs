@@ -197,14 +197,14 @@ namespace BelraBex
     {
     }
 
-    public partial class SdlUser
+    public class SdlUser
     {
         public int UserID { get; set; }
         public string FullName { get; set; }
         public bool FloatControl { get; set; }
     }
 
-    public partial class SdlProduct
+    public class SdlProduct
     {
         public int ProductID { get; set; }
         public string Name { get; set; }
@@ -216,13 +216,13 @@ namespace BelraBex
         public List<SdlLookupElement> list = new List<SdlLookupElement>();
     }
 
-    public partial class SdlLookupElement
+    public class SdlLookupElement
     {
         public int ID { get; set; }
         public string name { get; set; }
     }
 
-    public partial class SdlInterfaces
+    public class SdlInterfaces
     {
         public int ESDDeviceID { get; set; }
         public string ThirdPartyServer { get; set; }

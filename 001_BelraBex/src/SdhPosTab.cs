@@ -7,7 +7,7 @@ using SBase;
 namespace BelraBex
 {
     // TableTypeID 2 is a sale, 3 a take-out, 4 a delivery
-    public partial class SdhPosTab
+    public class SdhPosTab
     {
         public int PosTabID { get; set; }
         public string Name { get; set; }
@@ -83,19 +83,18 @@ namespace BelraBex
 
     public class PosDelivery
     {
-        public int PosTabID { get; set; }
         public int ContactID { get; set; }
         public string SpecialRequirements { get; set; }
 
         public static PosDelivery Load(int pPosTabID, int pContactID)
         {
-            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT PosTabID, ContactID, SpecialRequirements FROM SdPosDeliveries WITH (NOLOCK) WHERE PosTabID=" + pPosTabID.ToString() +
+            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT ContactID, SpecialRequirements FROM SdPosDeliveries WITH (NOLOCK) WHERE PosTabID=" + pPosTabID.ToString() +
                 (pContactID > 0 ? " AND ContactID=" + pContactID.ToString() : "")));
             if (lTable.Rows.Count == 0)
             {
                 return null;
             }
-            return new PosDelivery { PosTabID = Utils.SQLObjectGetId(lTable.Rows[0][0]), ContactID = Utils.SQLObjectGetId(lTable.Rows[0][1]), SpecialRequirements = Utils.SQLObjectGetString(lTable.Rows[0][2]) };
+            return new PosDelivery { ContactID = Utils.SQLObjectGetId(lTable.Rows[0][0]), SpecialRequirements = Utils.SQLObjectGetString(lTable.Rows[0][1]) };
         }
     }
 

@@ -13,7 +13,6 @@ namespace BelraBex
             CategoryStoragePrinterList = new List<CategoryStoragePrinter>();
         }
 
-        public int TerminalID { get; set; }
         public string TermNo { get; set; }
         public string TermName { get; set; }
         public string Printer { get; set; }
@@ -31,7 +30,7 @@ namespace BelraBex
     {
         public static SdhTerminal Load(int pTerminalID)
         {
-            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT TerminalID, TermNo, TermName, Printer, PrintRaw, FooterInvoice, FooterProForma, ShowGratuityInvoice, ShowGratuityProForma, " +
+            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT TermNo, TermName, Printer, PrintRaw, FooterInvoice, FooterProForma, ShowGratuityInvoice, ShowGratuityProForma, " +
                 "ShowSignatureInvoice, ShowSignatureProForma FROM SdPosTerminals WITH (NOLOCK) WHERE TerminalID=" + pTerminalID.ToString()));
             if (lTable.Rows.Count == 0)
             {
@@ -40,17 +39,16 @@ namespace BelraBex
             DataRow lRow = lTable.Rows[0];
             SdhTerminal lTerminal = new SdhTerminal
             {
-                TerminalID = Utils.SQLObjectGetId(lRow[0]),
-                TermNo = Utils.SQLObjectGetString(lRow[1]),
-                TermName = Utils.SQLObjectGetString(lRow[2]),
-                Printer = Utils.SQLObjectGetString(lRow[3]),
-                PrintRaw = GarletorCache.SQLObjectGetBoolean(lRow[4]),
-                FooterInvoice = Utils.SQLObjectGetString(lRow[5]),
-                FooterProForma = Utils.SQLObjectGetString(lRow[6]),
-                ShowGratuityInvoice = GarletorCache.SQLObjectGetBoolean(lRow[7]),
-                ShowGratuityProForma = GarletorCache.SQLObjectGetBoolean(lRow[8]),
-                ShowSignatureInvoice = GarletorCache.SQLObjectGetBoolean(lRow[9]),
-                ShowSignatureProForma = GarletorCache.SQLObjectGetBoolean(lRow[10])
+                TermNo = Utils.SQLObjectGetString(lRow[0]),
+                TermName = Utils.SQLObjectGetString(lRow[1]),
+                Printer = Utils.SQLObjectGetString(lRow[2]),
+                PrintRaw = GarletorCache.SQLObjectGetBoolean(lRow[3]),
+                FooterInvoice = Utils.SQLObjectGetString(lRow[4]),
+                FooterProForma = Utils.SQLObjectGetString(lRow[5]),
+                ShowGratuityInvoice = GarletorCache.SQLObjectGetBoolean(lRow[6]),
+                ShowGratuityProForma = GarletorCache.SQLObjectGetBoolean(lRow[7]),
+                ShowSignatureInvoice = GarletorCache.SQLObjectGetBoolean(lRow[8]),
+                ShowSignatureProForma = GarletorCache.SQLObjectGetBoolean(lRow[9])
             };
             lTerminal.CategoryStoragePrinterList = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT CategoryID, Printer, Printer2, CombinedPrint FROM SdPosTerminalPrinters WITH (NOLOCK) WHERE TerminalID=" +
                 pTerminalID.ToString() + " ORDER BY CategoryID")).Rows.Cast<DataRow>()

@@ -61,17 +61,7 @@ namespace BelraBex
         public List<SdhTransaction> LoadTransactions(string pFromSuffix, int pMaxRows, IDatabase pDatabase)
         {
             string lSql = "SELECT " + (pMaxRows > 0 ? "TOP " + pMaxRows.ToString() + " " : "") + mColumns + " FROM SdTransactions" + pFromSuffix;
-            DataSet lDataSet;
-            if (pDatabase == null)
-            {
-                lDataSet = GarletorCache.GetDataSet(lSql);
-            }
-            else
-            {
-                pDatabase.CreateCommand(lSql);
-                lDataSet = pDatabase.GetDataSet();
-            }
-            return GarletorCache.GetDataTable(lDataSet).Rows.Cast<DataRow>().Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.fill(R); return lTran; }).ToList();
+            return GarletorCache.GetDataTable(GarletorCache.GetDataSet(lSql)).Rows.Cast<DataRow>().Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.fill(R); return lTran; }).ToList();
         }
 
         private void fill(DataRow lRow)

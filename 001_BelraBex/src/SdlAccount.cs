@@ -14,10 +14,6 @@ namespace BelraBex
         public bool HasCreditLimit { get; set; }
         public decimal CreditLimit { get; set; }
 
-        public SdlAccount()
-        {
-        }
-
         public SdlAccount(int pAccountID)
         {
             DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT AccountID, Name, AccountNumber, HasCreditLimit, CreditLimit FROM SdAccounts WITH (NOLOCK) WHERE AccountID=" + pAccountID.ToString()));

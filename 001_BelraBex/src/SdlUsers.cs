@@ -9,16 +9,15 @@ using SBase;
 
 namespace BelraBex
 {
-    public static partial class SdlUsers
+    public static class SdlUsers
     {
         public static string getUserFirstLastName(int pUserID)
         {
-            DataTable lTable = GarletorCache.GetDataTable(GarletorCache.GetDataSet("SELECT Firstname, Lastname FROM SdUsers WITH (NOLOCK) WHERE UserID=" + pUserID.ToString()));
-            return lTable.Rows.Count > 0 ? (Utils.SQLObjectGetString(lTable.Rows[0][0]) + " " + Utils.SQLObjectGetString(lTable.Rows[0][1])).Trim() : "";
+            return GarletorCache.UserDisplayName(pUserID);
         }
     }
 
-    public static partial class SdlActivityLog
+    public static class SdlActivityLog
     {
         public static bool AddActivity(string pDescription, ActivityCategory pCategory, int pReferenceID, int pUserID)
         {
@@ -27,7 +26,7 @@ namespace BelraBex
         }
     }
 
-    public static partial class SdlExpenseTypes
+    public static class SdlExpenseTypes
     {
         public static string GetExpenseTypeName(int pExpenseTypeID)
         {
@@ -36,7 +35,7 @@ namespace BelraBex
         }
     }
 
-    public static partial class SdhCurrencies
+    public static class SdhCurrencies
     {
         public static string GetAltCurr(decimal pAmount, bool pWithSymbol)
         {

@@ -44,7 +44,7 @@ namespace BelraBex
         }
     }
 
-    public partial class SdlPaymentType
+    public class SdlPaymentType
     {
         public int PaymentTypeID { get; set; }
         public string Name { get; set; }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace BelraBex.Structs
 {
-    public partial struct TaxInfo
+    public struct TaxInfo
     {
         public int mID;
         public string mName;

@@ -7,9 +7,9 @@ namespace POSPrintingQueue
 {
     public static class Program
     {
-        public static void Main(string[] pArgs)
+        public static void Main()
         {
-            string lServerURL = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["ServerURL"];
+            string lServerURL = ConfigurationManager.AppSettings["ServerURL"];
             TimeSpan lInterval = TimeSpan.FromSeconds(Convert.ToDouble(ConfigurationManager.AppSettings["PollSeconds"]));
             QueueManager lQueue = new QueueManager(lServerURL);
             ManualResetEvent lStop = new ManualResetEvent(false);

@@ -9,12 +9,12 @@ namespace TorteBex
     {
         public static DataSet GetDataSet1(string pSql, string pConnection)
         {
-            return SdlDB.DBServer.GetDataSet1(pSql, pConnection);
+            return SdlDB.DBServer.GetDataSet1(pSql);
         }
 
-        public static DataSet GetDataSet2(string pSql, IEnumerable<Structs.DBParam> pParams, string pConnection = "")
+        public static DataSet GetDataSet2(string pSql, IEnumerable<Structs.DBParam> pParams)
         {
-            return SdlDB.DBServer.GetDataSet2(pSql, pParams.Cast<SdlBase.SemperWCF.Structs.DBParam>().ToList(), pConnection);
+            return SdlDB.DBServer.GetDataSet2(pSql, pParams.Cast<SdlBase.SemperWCF.Structs.DBParam>().ToList());
         }
 
         public static DataTable GetDataSetTable(DataSet pDataSet)

@@ -10,9 +10,9 @@ namespace WEBHOST
 {
     public static class Program
     {
-        public static void Main(string[] pArgs)
+        public static void Main()
         {
-            string lBaseAddress = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["BaseAddress"];
+            string lBaseAddress = ConfigurationManager.AppSettings["BaseAddress"];
             using (HttpSelfHostServer lServer = Start(lBaseAddress))
             {
                 Console.WriteLine("Lordalia server for " + BelraBex.SdlCache.ActiveVenue.Name + " at " + lBaseAddress + "/web/{action}; Ctrl+C stops it");
@@ -27,10 +27,6 @@ namespace WEBHOST
         {
             new SdlDB(ShAppTypes.WEBHOST);
             SdlDB.Active = true;
-            if (BelraBex.SdlCache.ActiveVenue == null)
-            {
-                throw new ConfigurationErrorsException("The venue " + ConfigurationManager.AppSettings["VenueID"] + " that the config names is not in the database");
-            }
 
             HttpSelfHostConfiguration lConfig = new HttpSelfHostConfiguration(pBaseAddress);
             lConfig.Routes.MapHttpRoute("GetSlips", "POSApp/Slips/GetSlips", new { controller = "WEB", action = "GetPOSSlips" });

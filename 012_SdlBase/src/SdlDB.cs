@@ -99,14 +99,14 @@ namespace SdlBase.LordaliaWCF
             BelraBex.GarletorCache.ResetAll();
         }
 
-        public DataSet GetDataSet1(string pSql, string pConnection = "")
+        public DataSet GetDataSet1(string pSql)
         {
-            return GetDataSet2(pSql, new List<DBParam>(), pConnection);
+            return GetDataSet2(pSql, new List<DBParam>());
         }
 
-        public DataSet GetDataSet2(string pSql, List<DBParam> pParams, string pConnection = "")
+        public DataSet GetDataSet2(string pSql, List<DBParam> pParams)
         {
-            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler(pConnection))
+            using (IDatabase lDb = DatabaseHandler.GetDatabaseHandler())
             {
                 lDb.CreateCommand(pSql);
                 foreach (DBParam lParam in pParams)
@@ -147,12 +147,7 @@ namespace SdlBase.LordaliaWCF
                 lDb.AddParameter("@KeyCardProvider", DbType.Int32, pInterfaces.KeyCardProvider);
                 lDb.AddParameter("@AllowDuplicateKeyCards", DbType.Boolean, pInterfaces.AllowDuplicateKeyCards);
                 lDb.AddParameter("@PreventNonZeroCutCard", DbType.Boolean, pInterfaces.PreventNonZeroCutCard);
-                bool lSaved = lDb.ExecuteNonQuery() > 0;
-                if (pResetCache)
-                {
-                    ResetCache();
-                }
-                return lSaved;
+                return lDb.ExecuteNonQuery() > 0;
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the web API of Sage Business Cloud Accounting: serves SageAccountingServer at the config's BaseAddress (or the argument).
+// Stand-in for the web API of Sage Business Cloud Accounting: serves SageAccountingServer at the config's BaseAddress.
 using System;
 using System.Configuration;
 using System.Threading;
@@ -7,9 +7,9 @@ namespace SageAccountingStandIn
 {
     public static class Program
     {
-        public static void Main(string[] pArgs)
+        public static void Main()
         {
-            string lBaseAddress = pArgs.Length > 0 ? pArgs[0] : ConfigurationManager.AppSettings["BaseAddress"];
+            string lBaseAddress = ConfigurationManager.AppSettings["BaseAddress"];
             using (SageAccountingServer lServer = new SageAccountingServer(lBaseAddress) { Log = Console.Out })
             {
                 Console.WriteLine("Accounting stand-in at " + lServer.BaseAddress + "{Service}/Save and {Service}/Get; Ctrl+C stops it");

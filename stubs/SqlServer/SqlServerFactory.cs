@@ -18,16 +18,6 @@ namespace SqlServerStandIn
             return new SqlServerConnection();
         }
 
-        public override DbCommand CreateCommand()
-        {
-            return new SqlServerCommand();
-        }
-
-        public override DbParameter CreateParameter()
-        {
-            return new SqliteParameter();
-        }
-
         public override DbDataAdapter CreateDataAdapter()
         {
             return new SqlServerDataAdapter();
@@ -80,7 +70,6 @@ namespace SqlServerStandIn
             DbConnectionStringBuilder lBuilder = new DbConnectionStringBuilder();
             lBuilder.ConnectionString = mConnectionString;
             mFile = expandPath(Convert.ToString(lBuilder["Data Source"]));
-            string lSchema = expandPath(lBuilder.ContainsKey("Schema") ? Convert.ToString(lBuilder["Schema"]) : "schema.sql");
             bool lIsNew = !File.Exists(mFile);
             if (lIsNew)
             {
@@ -91,19 +80,10 @@ namespace SqlServerStandIn
             mInner.Open();
             if (lIsNew)
             {
-                try
+                using (SqliteCommand lCommand = mInner.CreateCommand())
                 {
-                    using (SqliteCommand lCommand = mInner.CreateCommand())
-                    {
-                        lCommand.CommandText = TSqlTranslator.Translate(File.ReadAllText(lSchema));
-                        lCommand.ExecuteNonQuery();
-                    }
-                }
-                catch (Exception)
-                {
-                    mInner.Close();
-                    File.Delete(mFile);
-                    throw;
+                    lCommand.CommandText = TSqlTranslator.Translate(File.ReadAllText(expandPath("schema.sql")));
+                    lCommand.ExecuteNonQuery();
                 }
             }
         }

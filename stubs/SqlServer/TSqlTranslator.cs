@@ -15,9 +15,8 @@ namespace SqlServerStandIn
         private static readonly Regex mIdentity = new Regex(@"\bINT\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?\s+PRIMARY\s+KEY", mOptions);
         private static readonly Regex mMaxSize = new Regex(@"\b(N?VARCHAR|VARBINARY)\s*\(\s*MAX\s*\)", mOptions);
         private static readonly Regex mNumberKeyword = new Regex(@"(?<![\w.])(\d+(\.\d+)?)(?=(AND|OR|ORDER|GROUP|UNION|HAVING)\b)", mOptions);
-        private static readonly Regex mUnicodePrefix = new Regex(@"(?<!\w)N$", mOptions);
         private static readonly Regex mBatchEnd = new Regex(@"^[ \t]*GO[ \t]*\r?$", mOptions | RegexOptions.Multiline);
-        private static readonly Regex mSelectTop = new Regex(@"\bSELECT\s+(DISTINCT\s+)?(TOP\s*(\(\s*(\d+)\s*\)|(\d+)))", mOptions);
+        private static readonly Regex mSelectTop = new Regex(@"\bSELECT\s+(DISTINCT\s+)?(TOP\s+(\d+))", mOptions);
 
         public static string Translate(string pSql)
         {
@@ -35,12 +34,12 @@ namespace SqlServerStandIn
                 if (lComment >= 0 && lComment < lEnd)
                 {
                     // a comment is dropped up to its line's end
-                    lResult.Append(rewritePlain(pSql.Substring(lStart, lComment - lStart), false));
+                    lResult.Append(rewritePlain(pSql.Substring(lStart, lComment - lStart)));
                     int lLineEnd = pSql.IndexOf('\n', lComment);
                     lStart = lLineEnd < 0 ? pSql.Length : lLineEnd;
                     continue;
                 }
-                lResult.Append(rewritePlain(pSql.Substring(lStart, lEnd - lStart), lQuote >= 0));
+                lResult.Append(rewritePlain(pSql.Substring(lStart, lEnd - lStart)));
                 if (lQuote < 0)
                 {
                     break;
@@ -52,7 +51,7 @@ namespace SqlServerStandIn
             return rewriteTop(rewriteConcat(lResult.ToString()));
         }
 
-        private static string rewritePlain(string pText, bool pBeforeLiteral)
+        private static string rewritePlain(string pText)
         {
             string lText = mNoLock.Replace(pText, " ");
             lText = mIsNull.Replace(lText, "IFNULL(");
@@ -60,8 +59,7 @@ namespace SqlServerStandIn
             lText = mIdentity.Replace(lText, "INTEGER PRIMARY KEY AUTOINCREMENT");
             lText = mMaxSize.Replace(lText, "$1");
             lText = mNumberKeyword.Replace(lText, "$1 ");
-            lText = mBatchEnd.Replace(lText, "");
-            return pBeforeLiteral ? mUnicodePrefix.Replace(lText, "") : lText;
+            return mBatchEnd.Replace(lText, "");
         }
 
         private static int skipLiteral(string pSql, int pStart)
@@ -117,7 +115,7 @@ namespace SqlServerStandIn
         private static bool startsWithString(string pSql, int pFrom)
         {
             string lText = pSql.Substring(pFrom).TrimStart();
-            return lText.StartsWith("'") || lText.StartsWith("N'");
+            return lText.StartsWith("'");
         }
 
         private static string rewriteTop(string pSql)
@@ -133,7 +131,7 @@ namespace SqlServerStandIn
                     continue;
                 }
                 Group lTop = lMatch.Groups[2];
-                string lCount = lMatch.Groups[4].Success ? lMatch.Groups[4].Value : lMatch.Groups[5].Value;
+                string lCount = lMatch.Groups[3].Value;
                 lSql = lSql.Remove(lTop.Index, lTop.Length);
                 int lEnd = scopeEnd(lSql, lMatch.Index);
                 lSql = lSql.Substring(0, lEnd).TrimEnd() + " LIMIT " + lCount + lSql.Substring(lEnd);
