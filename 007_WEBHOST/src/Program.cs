@@ -37,7 +37,17 @@ namespace WEBHOST
             lConfig.MaxConcurrentRequests = 4;
 
             HttpSelfHostServer lServer = new HttpSelfHostServer(lConfig);
-            lServer.OpenAsync().Wait();
+            try
+            {
+                lServer.OpenAsync().Wait();
+            }
+            catch (AggregateException)
+            {
+                // Mono's channel listener can lose a race on its first accept and fault the open: close it and open once more
+                lServer.CloseAsync().Wait();
+                lServer = new HttpSelfHostServer(lConfig);
+                lServer.OpenAsync().Wait();
+            }
             return lServer;
         }
     }
