@@ -139,7 +139,7 @@ namespace SuhVingCardInterface
 			loadAdelComboBoxes();
 
 			//display tool tip
-			ToolTip toolTip1 = new ToolTip();
+			ToolTip toolTip1 = new ToolTip(this.components);
 			
 			//set up the delays for the ToolTip
 			toolTip1.AutoPopDelay = 5000;
@@ -353,6 +353,7 @@ namespace SuhVingCardInterface
                         hostName = subkey.GetValue("VingCardID");
                         break;
                     case 3:
+                        hostName = subkey.GetValue("AdelCardID");
                         break;
                     case 4:
                         hostName = subkey.GetValue("MiwaCardID");
@@ -371,6 +372,7 @@ namespace SuhVingCardInterface
                     this.checkBoxTrack3Only.Checked = Convert.ToBoolean(track3Only);
                 else
                     this.checkBoxTrack3Only.Checked = SdlCache.Interfaces.KeyCardTrackOnly;
+                subkey.Close();
             }
             else
                 this.checkBoxTrack3Only.Checked = SdlCache.Interfaces.KeyCardTrackOnly;
@@ -400,6 +402,7 @@ namespace SuhVingCardInterface
                         subkey.SetValue("VingCardTrack3Only", this.checkBoxTrack3Only.Checked);
                         break;
                     case 3:
+                        subkey.SetValue("AdelCardID", this.textBoxDeviceID.Text);
                         break;
                     case 4:
                         subkey.SetValue("MiwaCardID", this.textBoxDeviceID.Text);
@@ -410,6 +413,7 @@ namespace SuhVingCardInterface
                     default:
                         break;
                 }
+                subkey.Close();
             }
 		}
 
@@ -534,6 +538,7 @@ namespace SuhVingCardInterface
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
+			this.components = new System.ComponentModel.Container();
 			this.labelHostName = new System.Windows.Forms.Label();
 			this.textBoxHostName = new System.Windows.Forms.TextBox();
 			this.labelPortNumber = new System.Windows.Forms.Label();

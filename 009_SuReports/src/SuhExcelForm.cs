@@ -318,7 +318,7 @@ namespace SuReports
             mRow++;
             mSQL = "SELECT DateEffective, Comments, (SELECT (ISNULL(FirstName,'') + ' ' + ISNULL(LastName, '')) FROM " + SdlCache.GetSharedTableName("SdContacts") + " (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdContacts") +
                     ".ContactID=SdTransactions.ContactID), Amount FROM SdTransactions  Where ExpenseTypeID = " + 13 +
-                    " AND ContactID IS NOT NULL AND AccountID IS NULL";
+                    " AND ContactID IS NOT NULL AND AccountID IS NULL AND SdTransactions.VenueID = " + SdlCache.ActiveVenueID;
 
             var mAdaptor = SdlDB.DBServer.GetDataSet1(mSQL);
             DataTable mif = SdlDB.GetDataSetTable(mAdaptor);
@@ -370,7 +370,7 @@ namespace SuReports
             mRow++;
             mSQL = "SELECT DateEffective, Comments, (SELECT Name FROM " + SdlCache.GetSharedTableName("SdAccounts") + " WITH (NOLOCK) WHERE " + SdlCache.GetSharedTableName("SdAccounts") +
                     ".AccountID=SdTransactions.AccountID), Amount FROM SdTransactions  Where ExpenseTypeID = " + 13 +
-                    " AND AccountID IS NOT NULL";
+                    " AND AccountID IS NOT NULL AND SdTransactions.VenueID = " + SdlCache.ActiveVenueID;
 
             mAdaptor = SdlDB.DBServer.GetDataSet1(mSQL);
             DataTable mid = SdlDB.GetDataSetTable(mAdaptor);

@@ -60,7 +60,8 @@ namespace Lordalia.Tests
             Assert.Equal("6", control<TextBox>(lDialog, "textBoxDeviceID").Text);
             Assert.Equal("msr206", control<TextBox>(lDialog, "textBoxUserType").Text);
             Assert.Equal("ds9097u", control<TextBox>(lDialog, "textBoxUserGroup").Text);
-            lDialog.Close();
+            control<Button>(lDialog, "buttonSave").PerformClick();
+            Assert.Equal("Lock6200", control<ComboBox>(new KeyCardSetup(), "cmbAdelDevices").Text);
         }
     }
 }

@@ -59,8 +59,8 @@ namespace Lordalia.Tests
             TestDatabase.Fresh("INSERT INTO SdVenues (VenueID, Name) VALUES (1, 'Lordalia Lodge')",
                 "INSERT INTO SdAccounts (Name) VALUES ('Harbour Tours')",
                 "INSERT INTO SdContacts (Firstname, Lastname) VALUES ('Ann', 'Lee')",
-                "INSERT INTO SdTransactions (ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES " +
-                    "(13, 1, NULL, 120, 'Deposit kept', '2026-11-02'), (13, 1, NULL, 30, 'No-show', '2026-11-09'), (13, NULL, 1, 500, 'Cancelled event', '2026-11-15'), (5, 1, NULL, 99, 'Discount', '2026-11-15')");
+                "INSERT INTO SdTransactions (VenueID, ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES (1, 13, 1, NULL, 120, 'Deposit kept', '2026-11-02'), " +
+                    "(1, 13, 1, NULL, 30, 'No-show', '2026-11-09'), (1, 13, NULL, 1, 500, 'Cancelled event', '2026-11-15'), (1, 5, 1, NULL, 99, 'Discount', '2026-11-15'), (2, 13, 1, NULL, 40, 'Venue 2', '2026-11-03'), (2, 13, NULL, 1, 60, 'Venue 2', '2026-11-16')");
             string[] lRows = export(1);
             Assert.Equal("Guest", lRows[0].Split('|')[0]);
             Assert.Equal(new[] { "Deposit kept|Ann Lee|120", "No-show|Ann Lee|30", "|Total|150" }, lRows.Skip(2).Take(3).Select(R => string.Join("|", R.Split('|').Skip(1).Take(3))));

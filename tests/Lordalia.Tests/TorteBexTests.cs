@@ -81,6 +81,10 @@ namespace Lordalia.Tests
             Assert.Equal(new[] { "Guest", "Mr John Smith-1", "Description|Amount", "Refund deposit|R 500.00", "Total|R 500.00", "Total Guests|R 500.00",
                 "Company", "Harbour Tours-2", "Description|Amount", "Refund|R 300.00", "Total|R 300.00", "Total Company|R 300.00", "Grand Total|R 800.00" }, rows(lSection));
             Assert.Equal(ReportBuilder.HorizontalAlignment.right, lSection.Rows[4].Cells[0].Alignment);
+            Assert.Equal(new[] { "Company", "Harbour Tours-2", "Description|Amount", "Refund|R 300.00", "Total|R 300.00", "Total Company|R 300.00", "Grand Total|R 300.00" },
+                rows(new RefundsReport().GetRefundsReport(new DateTime(2026, 6, 1), mAsAt, true, false, false, false, true, false, -1, 30).Sections.Single()));
+            Assert.Equal(new[] { "Company", "Total Company|R 0.00", "Grand Total|R 0.00" },
+                rows(new RefundsReport().GetRefundsReport(new DateTime(2026, 6, 1), mAsAt, true, false, false, true, false, false, -1, 30).Sections.Single()));
 
             Report lUnprocessed = new RefundsReport().GetRefundsReport(DateTime.Today, DateTime.Today, false, true, false, false, false, true, -1, -1);
             Assert.Equal(new[] { "Guest", "Mr John Smith-3", "Description|Amount", "Deposit|-R 200.00", "Total|-R 200.00", "Mr John Smith-5", "Description|Amount", "Deposit|-R 70.00",

@@ -112,6 +112,17 @@ namespace Lordalia.Tests
         }
 
         [Fact]
+        public void ARequestFromATrustedSitesOriginIsTrusted()
+        {
+            HttpRequestMessage lRequest = new HttpRequestMessage(HttpMethod.Post, mServer.BaseAddress + "/web/ProcessPOSDocket");
+            lRequest.Headers.Add("Origin", "https://services.portal.example");
+            Assert.True(WEBHOST.Attributes.TrustRequestActionFilterEvents.TrustedUserRequest(lRequest));
+            lRequest.Headers.Remove("Origin");
+            lRequest.Headers.Add("Origin", "https://elsewhere.example");
+            Assert.False(WEBHOST.Attributes.TrustRequestActionFilterEvents.TrustedUserRequest(lRequest));
+        }
+
+        [Fact]
         public void EachRequestDropsTheCachedLists()
         {
             SlipTests.seedPos();

@@ -244,8 +244,8 @@ namespace TorteBex.Debtors
                             accountName = GarletorCache.GetAccountName(refund.AccountID);
                             account = new GarletorAccount(refund.AccountID);
                             if ((!pProcessed) || !(pCompany || pAccount)
-                                || !((pCompany && account.accountTypeID == (int)GarletorAccount.accountType.Company)
-                                    || (account.accountTypeID == (int)GarletorAccount.accountType.Debtor)
+                                || ((pCompany && account.accountTypeID == (int)GarletorAccount.accountType.Company)
+                                    || (pCompany && account.accountTypeID == (int)GarletorAccount.accountType.Debtor)
                                     || (pAccount && account.accountTypeID != (int)GarletorAccount.accountType.Company
                                         && account.accountTypeID != (int)GarletorAccount.accountType.Debtor)))
                             {

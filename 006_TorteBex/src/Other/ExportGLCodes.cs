@@ -91,6 +91,7 @@ namespace TorteBex.Other
             catch (Exception ex)
             {
                   SBase.Utils.WriteLog(ex, SBase.Utils.LogType.Error);
+                  throw;
             }
         }
 

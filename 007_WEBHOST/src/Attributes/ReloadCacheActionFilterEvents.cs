@@ -19,7 +19,7 @@ namespace WEBHOST.Attributes
                 {
                     if (!BelraBex.SdlCache.IsLordaliaDevelopmentPC() || System.Environment.MachineName.ToUpper() == "DEVBOX-PC")
                     {
-                        string v = pRequest.RequestUri.AbsoluteUri;
+                        string v = pRequest.RequestUri.AbsolutePath;
                         string upper = pRequest.Method.Method.ToUpper();
                         if (!SdlDB.Active)
                         {

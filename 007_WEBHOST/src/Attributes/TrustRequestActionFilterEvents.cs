@@ -20,7 +20,7 @@ namespace WEBHOST.Attributes
                             SBase.Utils.WriteLog("PATH - " + v, SBase.Utils.LogType.Host);
                         }
 
-                        string v2 = pRequest.RequestUri.AbsoluteUri;
+                        string v2 = pRequest.Headers.GetValues("Origin").FirstOrDefault();
                         if (string.IsNullOrEmpty(v2))
                         {
                             return false;
@@ -34,7 +34,8 @@ namespace WEBHOST.Attributes
                     "remote.portal.example/LordaliaWEBDemo/"
                 }.Select(path => path.ToLower()).ToList();
 
-                        return trustedPaths.Contains(v2.ToLower());
+                        string lOriginHost = new Uri(v2).Authority.ToLower();
+                        return trustedPaths.Any(pPath => pPath.StartsWith(lOriginHost + "/"));
                     }
 
                     SBase.Utils.WriteLog("No Origin", SBase.Utils.LogType.Host);
