@@ -61,7 +61,7 @@ INSERT INTO SdTransactions (VenueID, ReservationID, PaymentTypeID, Amount, DateC
 INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name) VALUES (13, 'Retained Credit');
 INSERT INTO SdTransactions (ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES (13, 1, NULL, 120, 'Deposit kept', '2026-11-22'), (13, NULL, 2, 300, 'Cancelled group', '2026-11-27');
 -- For the BelraBex example (accounting export 2, a close and post): the venue's accounting settings, the GL codes and their mapping
--- to the accounting system's items, a credit note on invoice 1 and a GRV of supplier 4 (Fresh Fish Co).
+-- to the accounting system's items, a credit note on invoice 1 and a GRV of supplier 4 (Fresh Fish Co) with a discount before tax.
 UPDATE SdVenues SET AccountingSystem = 0, PastelCompanyID = 1001, PastelDebtorControlAccount = 'DEBCTRL', PastelSupplierTaxID = 1,
 	PastelDeliveryID = 801, PastelDeliveryCode = '5100', PastelDeliveryDescription = 'Delivery', PastelSupDiscID = 802, PastelSupDiscCode = '5200', PastelSupDiscDescription = 'Supplier Discount' WHERE VenueID = 1;
 UPDATE SdlProducts SET IsAccommodation = 1 WHERE ProductID = 1;
@@ -75,6 +75,6 @@ INSERT INTO SdlGLCodes (GLAccount, GLAccountDescription, ProductID, PaymentTypeI
 INSERT INTO SdlPastelMappings (ProductID, PaymentTypeID, Purchase_ProductID, Pastel_InternalID) VALUES (3, NULL, NULL, 501), (4, NULL, NULL, 502), (1, NULL, NULL, 503), (NULL, 2, NULL, 601), (NULL, NULL, 3, 701);
 INSERT INTO SdlAccountingExports (AccountingExportID, DateExported) VALUES (1, '2026-12-09 23:00:00'), (2, NULL);
 INSERT INTO SdAccounts (Name, AccountNumber) VALUES ('Fresh Fish Co', 'SUP001');
-INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID, DateTimeReceived, InvoiceNumber, DeliveryCost, DeliveryCostTaxAmount, DiscountAmount, DiscountincTax, Pastel_ExportID)
-VALUES ('PO-1001', 4, '2026-12-10 08:00:00', 'INV-77', 115, 15, 0, 0, 2);
+INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID, DateTimeReceived, InvoiceNumber, InvoiceTaxPerc, DeliveryCost, DeliveryCostTaxAmount, DiscountAmount, DiscountincTax, Pastel_ExportID)
+VALUES ('PO-1001', 4, '2026-12-10 08:00:00', 'INV-77', 15, 115, 15, 20, 0, 2);
 INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, TaxPerc, UnitPrice, NumUnitsReceived, NumUnitsReturned, Discount) VALUES ('PO-1001', 3, 15, 100, 10, 0, 0);

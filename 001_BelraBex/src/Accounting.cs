@@ -364,7 +364,10 @@ namespace BelraBex
             }
             catch (WebException ex)
             {
-                pResponse = ex.Response == null ? ex.Message : new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                using (WebResponse lAnswer = ex.Response)
+                {
+                    pResponse = lAnswer == null ? ex.Message : new StreamReader(lAnswer.GetResponseStream()).ReadToEnd();
+                }
             }
             catch (Exception ex)
             {

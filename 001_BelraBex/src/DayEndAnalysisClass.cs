@@ -865,7 +865,7 @@ namespace BelraBex
                                         getPaymentBalances(ReportData.Transactions[i].GLCode, new KeyValuePair<int, double>(0, 0), out tCredit, out tCreditVAT, true, false, false, ReportData, AccountingType, pReconID);
                                         if (tCredit != decimal.Zero)
                                         {
-                                            if (ReportData.Transactions[i].AdjustNegativeAmount)
+                                            if ((AccountingType == ReportAccountingType.CloseAndPost) && (ReportData.Transactions[i].AdjustNegativeAmount))
                                                 tCredit *= (decimal)(-1);
 
                                             tTotalExcl += tCredit;

@@ -432,6 +432,7 @@ namespace BelraBex
                                             AmountExl = Amount - taxBalance,
                                             TaxAmount = taxBalance,
                                             TaxPerc = Taxes[J].Value,
+                                            TaxID = Taxes[J].Key,
                                             IsPaymentMade = true,
                                             IsPayment = true
                                         });
@@ -491,6 +492,7 @@ namespace BelraBex
                                                 AmountExl = Amount - taxBalance,
                                                 TaxAmount = taxBalance,
                                                 TaxPerc = Taxes[J].Value,
+                                                TaxID = Taxes[J].Key,
                                                 IsPaymentMade = true,
                                                 IsPayment = true
                                             });
@@ -825,7 +827,8 @@ namespace BelraBex
                                 pBalanceStruct.Transactions[I].IsReversal)
                         {
                             if (pLineItem.GLCode == pBalanceStruct.Transactions[I].GLCode &&
-                                pLineItem.TaxPerc == pBalanceStruct.Transactions[I].TaxPercentage)
+                                pLineItem.TaxPerc == pBalanceStruct.Transactions[I].TaxPercentage &&
+                                pLineItem.TaxID == pBalanceStruct.Transactions[I].TaxID)
                             {
                                 CreditNoteTransactions.Add(pBalanceStruct.Transactions[I].TransactionID);
                             }

@@ -371,7 +371,8 @@ namespace BelraBex
                         lLine["TaxPercentage"] = 0.0;
                         lLine["TaxTypeCode"] = ConstantsManager.AccountingTaxType_NONE;
                     }
-                    lLine["TaxTypeCode"] = lData[i].TaxTypeCode;
+                    else
+                        lLine["TaxTypeCode"] = lData[i].TaxTypeCode;
                     lLine["ExpenseTypeID"] = lMapping[0].ExpenseTypeID;
                     lLine["PaymentTypeID"] = lMapping[0].PaymentTypeID;
                     lLine["Code"] = lData[i].GLCode;

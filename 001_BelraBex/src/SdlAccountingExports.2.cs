@@ -252,7 +252,7 @@ namespace BelraBex
                                             lPostLine["TaxPercentageNonDivided"] = lPerc;
                                             lPostLine["TaxPercentage"] = lPerc / 100;
                                             lPostLine["TaxID"] = SdlCache.ActiveVenue.PastelSupplierTaxID;
-                                            lPostLine["TaxTypeId"] = getTaxTypeID(SdlCache.ActiveVenue.PastelSupplierTaxID, Convert.ToDouble(lPostLine["TaxPercentageNonDivided"]));
+                                            lPostLine["TaxTypeId"] = getTaxTypeID(lDb.SQLGetId(lRdr, 8), Convert.ToDouble(lPostLine["TaxPercentageNonDivided"]));
                                             lPostLine["TaxTypeCode"] = getInternalCode(SdlCache.ActiveVenue.PastelSupplierTaxID, "TaxID");
                                         }
                                         ((JArray)lPost["Lines"]).Add(lPostLine);
@@ -263,7 +263,7 @@ namespace BelraBex
                                     {
                                         bool lDiscInclusive = lDb.SQLGetBoolean(lRdr, 19);
                                         decimal lTaxPerc = lDb.SQLGetDecimal(lRdr, 7);
-                                        decimal lTax = SdlCache.CalcTax(lAmt, lTaxPerc);
+                                        decimal lTax = lDiscInclusive ? SdlCache.CalcTax(lAmt, lTaxPerc) : SdlDB.CalcInclAmounts(lAmt, (float)lTaxPerc) - lAmt;
                                         lPostLine = new JObject();
                                         lPostLine["LineType"] = 1;
                                         lPostLine["Description"] = SdlCache.ActiveVenue.PastelSupDiscDescription;
@@ -271,9 +271,9 @@ namespace BelraBex
                                         lPostLine["SelectionId"] = SdlCache.ActiveVenue.PastelSupDiscID;
                                         lPostLine["SelectionGuid"] = SdlCache.ActiveVenue.PastelSupDiscGuid;
                                         lPostLine["GLAccount"] = SdlCache.ActiveVenue.PastelSupDiscCode;
-                                        lPostLine["Total"] = lAmt;
+                                        lPostLine["Total"] = lDiscInclusive ? lAmt : lAmt + lTax;
                                         lPostLine["UnitPriceInclusive"] = lPostLine["Total"];
-                                        lPostLine["Exclusive"] = lDiscInclusive ? lAmt - lTax : SdlDB.CalcInclAmounts(lAmt, (float)lTaxPerc);
+                                        lPostLine["Exclusive"] = lDiscInclusive ? lAmt - lTax : lAmt;
                                         lPostLine["UnitPriceExclusive"] = lPostLine["Exclusive"];
                                         lPostLine["Tax"] = lTax;
                                         lPostLine["TaxID"] = -1;
@@ -282,12 +282,12 @@ namespace BelraBex
                                         lPostLine["TaxTypeId"] = SdlCache.ActiveVenue.PastelZeroTaxItemID;
                                         lPostLine["TaxTypeCode"] = "NONE";
                                         //Do we need tax?
-                                        if (((decimal)lPostLine["Tax"]) > Decimal.Zero)
+                                        if (((decimal)lPostLine["Tax"]) != Decimal.Zero)
                                         {
                                             lPostLine["TaxPercentageNonDivided"] = lTaxPerc;
                                             lPostLine["TaxPercentage"] = lTaxPerc / 100;
                                             lPostLine["TaxID"] = SdlCache.ActiveVenue.PastelSupplierTaxID;
-                                            lPostLine["TaxTypeId"] = getTaxTypeID(SdlCache.ActiveVenue.PastelSupplierTaxID, Convert.ToDouble(lPostLine["TaxPercentageNonDivided"]));
+                                            lPostLine["TaxTypeId"] = getTaxTypeID(lDb.SQLGetId(lRdr, 8), Convert.ToDouble(lPostLine["TaxPercentageNonDivided"]));
                                             lPostLine["TaxTypeCode"] = getInternalCode(SdlCache.ActiveVenue.PastelSupplierTaxID, "TaxID");
                                         }
                                         ((JArray)lPost["Lines"]).Add(lPostLine);

@@ -221,8 +221,10 @@ namespace BelraBex
                                             l_AccItem.TaxAmount = 0;
                                             l_AccItem.TaxID = creditNotesInitial[k].TaxID;
                                             l_AccItem.TaxTypeID = creditNotesInitial[k].TaxTypeID;
+                                            l_AccItem.TaxTypeCode = creditNotesInitial[k].TaxTypeCode;
                                             l_AccItem.GLCode = tmp[0].GLAccount;
                                             l_AccItem.Pastel_InternalID = tmp[0].Pastel_InternalID;
+                                            l_AccItem.InternalGuid = tmp[0].InternalGuid;
                                             l_AccItem.TaxPerc = CredNoteTrans[i].Tax1Perc;
                                             l_AccItem.ExpenseTypeID = tmp[0].ExpenseTypeID;
 
@@ -293,7 +295,7 @@ namespace BelraBex
 
                         l_unit["Code"] = creditNotes[i].GLCode;
                         l_unit["ExpenseTypeID"] = creditNotes[i].ExpenseTypeID;
-                        var match = pMappings.FirstOrDefault(c => c.ExpenseTypeID == creditNotes[i].ExpenseTypeID && c.PaymentTypeID == 0 && c.ProductID == 0 && c.LevyID == 0);
+                        var match = pMappings.FirstOrDefault(c => c.ExpenseTypeID == creditNotes[i].ExpenseTypeID && c.PaymentTypeID == 0 && c.GLAccount == creditNotes[i].GLCode);
                         l_unit["pIsAccom"] = match.ProductID > 0 && !SdlCache.IsNonAccommodation(match.ProductID);
                         l_unit["IsCharge"] = true;
 

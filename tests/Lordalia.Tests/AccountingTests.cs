@@ -94,7 +94,10 @@ namespace Lordalia.Tests
                 "INSERT INTO SdlAccountingExports (AccountingExportID) VALUES (2)",
                 "INSERT INTO SdTransactions (TransactionID, ProductID, Amount, Tax1, Tax1Perc) VALUES (1, 3, 230, 30, 15), (2, 1, 50, 0, 0), (4, 4, 115, 15, 15)",
                 "INSERT INTO SdTransactions (TransactionID, ExpenseTypeID, CreditNote_InvoiceID, Amount, Tax1, Tax1Perc) VALUES (3, 24, 8, -230, -30, 15)",
-                "INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (8, 1, 0), (8, 2, 0), (8, 4, 0)");
+                "INSERT INTO SxInvoiceTransaction (InvoiceID, TransactionID, IsCancelled) VALUES (8, 1, 0), (8, 2, 0), (8, 4, 0)",
+                "UPDATE SdVenues SET PastelExludeSuppliersGRVs = 0, PastelSupplierTaxID = 1",
+                "INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID, InvoiceTaxPerc, DiscountAmount, DiscountincTax, Pastel_ExportID) VALUES ('PO-1', 4, 15, 23, 1, 2), ('PO-2', 4, 15, 20, 0, 2)",
+                "INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, TaxPerc, UnitPrice, NumUnitsReceived) VALUES ('PO-1', 3, 15, 100, 1), ('PO-2', 3, 15, 100, 1)");
         }
 
         private static AccountingPostData postData(params AccountingLineItem[] pLines)
@@ -132,8 +135,11 @@ namespace Lordalia.Tests
 
             JObject lReturn = mServer.Documents("CustomerReturn").Last();
             Assert.Equal("2", (string)lReturn["Reference"]);
-            // each GL account at a rate returns its own lines only
-            Assert.Equal(new[] { "501 230.00 200.00 30.00 0.15 11", "502 115.00 100.00 15.00 0.15 11", "503 50.00 50.00 0.00 0 9" }, lReturn["Lines"].Select(documentLine));
+            // each GL account at a rate returns its own lines only, with its tax code and whether it is accommodation
+            Assert.Equal(new[] { "501 230.00 200.00 30.00 0.15 11 VAT15 False", "502 115.00 100.00 15.00 0.15 11 VAT15 False", "503 50.00 50.00 0.00 0 9 NONE True" },
+                lReturn["Lines"].Select(L => documentLine(L) + " " + L["TaxTypeCode"] + " " + L["pIsAccom"]));
+            // a GRV's discount with tax (PO-1) and before tax (PO-2) is a line of 23 with 3 tax at the invoice's rate
+            Assert.Equal(new[] { "0 -23.00 -20.00 -3.00 0.15 11", "0 -23.00 -20.00 -3.00 0.15 11" }, lPosted["SupplierInvoices"].Select(I => documentLine(I["Lines"].Last())));
             Assert.True(SdlAccountingExports.CheckIsRepost(ReportAccountingType.CloseAndPost, 2));
 
             // posted again, the export is a repost: its invoice is saved again under its ID, and no credit note is sent

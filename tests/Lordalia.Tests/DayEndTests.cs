@@ -31,10 +31,12 @@ namespace Lordalia.Tests
             AccountingTransStruct lLevy = tran(5, "2000", 10, 0);
             lLevy.LevyID = 1;
             lLevy.AdjustNegativeAmount = true;
+            AccountingTransStruct lPaymentMade = tran(5, "8700", 50, 0, 0, 20);
+            lPaymentMade.AdjustNegativeAmount = true;
             AccountingTransStruct lDeposit = tran(5, "8500", -200, 0, 0, 2);
             lDeposit.EffectiveDate = mClose.AddDays(5);
             AccountingExportStruct lData = export(tran(5, "1000", 230, 30), tran(5, "1000", 115, 15), tran(4, "1000", 115, 15), lLevy, tran(5, "4500", -23, -3, 5),
-                tran(5, "1000 (Credit Note)", -115, -15, 24), lDeposit, tran(5, "8400", -300, 0, 0, 2), tran(5, "8700", 50, 0, 0, 20));
+                tran(5, "1000 (Credit Note)", -115, -15, 24), lDeposit, tran(5, "8400", -300, 0, 0, 2), lPaymentMade);
             lData.GRVInvoices = new List<GRVInvoiceStruct>
             {
                 new GRVInvoiceStruct { SupplierName = "Fresh Foods", ReconID = 5, Amount = 1150, TaxAmount = 150, DeliveryCost = 50, DiscountAmount = -20 },
@@ -67,14 +69,14 @@ namespace Lordalia.Tests
                 lDayEnd.Rows.Where(R => !string.IsNullOrEmpty(R.ExclTax + R.Tax + R.TotalCredit)).Select(summaryRow));
             Assert.Equal(new[] { "Sales", "Levies", "Expenses", "C/N", "Payments", "Deposits", "Other Payments", "Payments Made" }, lDayEnd.Rows.Where(R => R.FontBold && R.ExclTax == null && R.TotalCredit == null && R.InclTax == null && !string.IsNullOrEmpty(R.Debtor)).Select(R => R.Debtor));
 
-            // the close and post takes every recon's transactions, negates the levy (AdjustNegativeAmount), and puts the discount and the credit note in Other
+            // the close and post takes every recon's transactions, negates the levy and the payment made (AdjustNegativeAmount), and puts the discount and the credit note in Other
             AccountingSummaryExportModel lClose = DayEndAnalysisClass.AccountingSummaryExportPrintReport(summaryData(), 0, ReportAccountingType.CloseAndPost);
             Assert.Equal("+ DEBCTRL 1000 400.00/60.00/460.00/", summaryRow(lClose, "1000"));
             Assert.Equal("Total  390.00/60.00/450.00/0.00", summaryRow(lClose, "Total Sales"));
             Assert.DoesNotContain(lClose.Rows, R => R.Tag.GLCode == "Total Expenses" || R.Tag.GLCode == "Credit Notes");
             Assert.Equal("Total Revenue  390.00/60.00/450.00/", summaryRow(lClose, "Total Revenue"));
             Assert.Equal("Total Payments  ///-500.00", summaryRow(lClose, "Total Payments"));
-            Assert.Equal("Total  //50.00/", summaryRow(lClose, "Total Payments Made"));
+            Assert.Equal("Total  //-50.00/", summaryRow(lClose, "Total Payments Made"));
             Assert.Equal("Total Other  -120.00/-18.00/-138.00/", summaryRow(lClose, "Total Other"));
             Assert.Equal("Grand Total  //-188.00/", summaryRow(lClose, "Grand Total"));
             Assert.Equal("Suppliers  ///2494.00", summaryRow(lClose, "Suppliers"));
