@@ -21,7 +21,7 @@ namespace PrintingService.SlipPrinters
                 RectangleF lBounds = PointUnitPrintController.InPoints(args.MarginBounds);
                 args.Graphics.MeasureString(lText, pFont, lBounds.Size, StringFormat.GenericTypographic, out lCharactersOnPage, out lLinesPerPage);
                 args.Graphics.DrawString(lText, pFont, Brushes.Black, lBounds, StringFormat.GenericTypographic);
-                lText = lText.Substring(Math.Max(1, Math.Min(lCharactersOnPage, lText.Length)));
+                lText = lText.Substring(Math.Min(Math.Max(1, lCharactersOnPage), lText.Length));
                 args.HasMorePages = lText.Length > 0;
             };
             return lDocument;

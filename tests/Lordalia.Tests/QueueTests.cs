@@ -26,13 +26,13 @@ namespace Lordalia.Tests
         public void OneRunPrintsEachWaitingSlipAndDocketAndReportsEachResult()
         {
             SlipTests.seedPos("INSERT INTO SdPosTerminals (TerminalID, TermNo, TermName, Printer, PrintRaw) VALUES (3, 'T3', 'Patio', 'NoSuchPrinter', 0)",
-                "INSERT INTO SdSlipQueue (PrinterName, SlipText, PrintRaw, Printed) VALUES ('KitchenPrinter', 'RAW KITCHEN SLIP', 1, 0), ('BarPrinter', 'DRAWN BAR SLIP', 0, 0)");
+                "INSERT INTO SdSlipQueue (PrinterName, SlipText, PrintRaw, Printed) VALUES ('KitchenPrinter', 'RAW KITCHEN SLIP', 1, 0), ('BarPrinter', 'DRAWN BAR SLIP', 0, 0), ('SlipPrinter', '', 1, 0)");
             Assert.True(Docket.Process(new DocketModel { PosTabID = 1, POSTerminalID = 2, ActiveUserID = 5, TableName = "Table 7" }));
             Assert.True(Docket.Process(new DocketModel { PosTabID = 1, POSTerminalID = 3, ActiveUserID = 5, TableName = "Table 7" }));
 
             string[] lBefore = PrintedPdfs.Existing();
             new QueueManager(mServer.BaseAddress).PrintSlips().Wait();
-            string lPrinted = PrintedPdfs.WaitForNew(lBefore, 3);
+            string lPrinted = PrintedPdfs.WaitForNew(lBefore, 4);
             Assert.Contains("RAW KITCHEN SLIP", lPrinted);
             Assert.Contains("DRAWN BAR SLIP", lPrinted);
             Assert.Contains("-- End of Report --", lPrinted);
@@ -44,9 +44,10 @@ namespace Lordalia.Tests
                 Thread.Sleep(250);
                 lResults = SlipTests.column("SELECT Printed + ' ' + ISNULL(FailureReason, '') FROM SdSlipQueue ORDER BY SlipQueueID");
             }
-            Assert.Equal(new[] { "1 ", "1 ", "1 " }, lResults.Take(3));
+            // an empty raw slip prints a blank page
+            Assert.Equal(new[] { "1 ", "1 ", "1 ", "1 " }, lResults.Take(4));
             // the docket for a printer this machine lacks has no document to print
-            Assert.StartsWith("0 There is no document to print", lResults[3]);
+            Assert.StartsWith("0 There is no document to print", lResults[4]);
             // a reported slip is not served again; an unknown one is not found
             Assert.Equal("[]", mServer.Send(HttpMethod.Post, "POSApp/Slips/GetSlips?pVenueID=1", new List<string> { "KitchenPrinter", "BarPrinter" }));
             Assert.Equal("false", mServer.Send(HttpMethod.Post, "POSApp/Slips/UpdatePrinterQueue?pVenueID=1", new { QueueID = 99, Printed = true }));
