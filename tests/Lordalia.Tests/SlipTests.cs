@@ -99,6 +99,11 @@ namespace Lordalia.Tests
             Assert.Matches(@"2\s+Steak\s+370\.00", lText);
             Assert.Matches(@"Balance Due\s+R 100\.00", lText);
             Assert.Equal(new[] { "1" }, column("SELECT DocketPrintCount FROM SdPosTabs"));
+            // a site's docket with a balance due carries its QR code, also as the queue's JSON; an empty invoice docket prints nothing
+            POSSlipBuilder.Formatted.DocketSlip lSlip = new POSSlipBuilder.Formatted.DocketSlip();
+            string lJson = Newtonsoft.Json.JsonConvert.SerializeObject(lSlip.GetDocketSlipData(tabTransactions(1), SdhTerminals.Load(2), "Table 7", false, "Thandi Mokoena", "", -1, 4321));
+            Assert.NotNull(Newtonsoft.Json.JsonConvert.DeserializeObject<DocketConstructionData>(lJson).ZapperQRCode);
+            Assert.False(lSlip.PrintDocket(new List<SdhTransaction>(), SdhTerminals.Load(2), "Table 7", false, "Thandi Mokoena", "", -1, 0, 1));
         }
 
         [Fact]

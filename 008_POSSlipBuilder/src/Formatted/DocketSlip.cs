@@ -35,7 +35,7 @@ namespace POSSlipBuilder.Formatted
         #region Public Methods
         public bool PrintDocket(List<SdhTransaction> pTrans, SdhTerminal posTerminal, string tableName, bool showDeleted, string userName, string roomName, int resId, long pSiteID, int pInvoiceID = -1, bool pTranDetail = false, bool pExcludeResSystem = false, int pSupervisorID = -1, int pActiveUserID = -1, bool pPrintToLocal = false)
 		{
-			if (pInvoiceID > 0 && !showDeleted && pTrans[0].PosTabID > 0)
+			if (pInvoiceID > 0 && !showDeleted && pTrans.Count > 0 && pTrans[0].PosTabID > 0)
 			{
 				POSSlipBuilder.Unformatted.DocketSlip.UpdateDocketPrintCount(pTrans[0].PosTabID, true);
 				SdhInvoice.UpdatePrintCount(pInvoiceID, true);
@@ -119,7 +119,7 @@ namespace POSSlipBuilder.Formatted
 
 			if (pSiteID > 0 && lData.FooterBalDue > 0)
 			{
-				BelraBex.SdlImage.GetZapperQRCode(pTrans, lData.FooterBalDue, pSiteID);
+				lData.ZapperQRCode = (byte[])new ImageConverter().ConvertTo(BelraBex.SdlImage.GetZapperQRCode(pTrans, lData.FooterBalDue, pSiteID), typeof(byte[]));
 			}
 
 			lData.PosTrans = posTrans;
@@ -201,7 +201,7 @@ namespace POSSlipBuilder.Formatted
 					g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighSpeed;
 					float y = 0f;
 					int lineSpace = GetNewLineSpace(g);
-					int lBottom = args.MarginBounds.Bottom;
+					int lBottom = (int)PrintingService.SlipPrinters.PointUnitPrintController.InPoints(args.MarginBounds).Bottom;
 
 					if (!printedLines.Header)
 					{
@@ -212,7 +212,7 @@ namespace POSSlipBuilder.Formatted
 						printedLines.Header = true;
 					}
 
-					Font lDetailFont = new Font(mDetailsFont.FontFamily, 10, FontStyle.Regular);
+					Font lDetailFont = mDetailsFont;
 					int columnHeight = (int)MeasureHeight("O", lDetailFont, g);
 					List<Column> columns = new List<Column>();
 					columns.Add(new Column { Header = "QTY", Width = 50, Height = columnHeight, Format = mFormatNear });
@@ -238,7 +238,7 @@ namespace POSSlipBuilder.Formatted
 					if (!printedLines.Columns)
 					{
 						y += columnHeight;
-						g.DrawLine(new Pen(Brushes.Black), new Point(0, (int)y), new Point(mSlipWidth, (int)y));
+						g.DrawLine(Pens.Black, new Point(0, (int)y), new Point(mSlipWidth, (int)y));
 					}
 					printedLines.Columns = true;
 
@@ -379,11 +379,11 @@ namespace POSSlipBuilder.Formatted
 					if (!printedLines.TotalSection.BalanceDue)
 					{
 						y += GetNewLineSpace(g);
-						g.DrawLine(new Pen(Brushes.Black), new Point(0, (int)y), new Point(mSlipWidth, (int)y));
+						g.DrawLine(Pens.Black, new Point(0, (int)y), new Point(mSlipWidth, (int)y));
 						y += GetNewLineSpace(g) / 2;
 						PrintTotal("Balance Due", (pData.FooterBalDue > 0 ? pData.FooterBalDue : 0).ToString(pData.ActiveVenue.CurrencySymbol + " 0.00"), g, ref y, 1);
 						y += GetNewLineSpace(g) / 2;
-						g.DrawLine(new Pen(Brushes.Black), new Point(0, (int)y), new Point(mSlipWidth, (int)y));
+						g.DrawLine(Pens.Black, new Point(0, (int)y), new Point(mSlipWidth, (int)y));
 						printedLines.TotalSection.BalanceDue = true;
 					}
 
@@ -825,10 +825,11 @@ namespace POSSlipBuilder.Formatted
 						{
 							try
 							{
-								Image pQRCode = pData.ZapperQRCode;
+								Image pQRCode = pData.ZapperQRCode != null ? (Image)new ImageConverter().ConvertFrom(pData.ZapperQRCode) : null;
 								if (pQRCode != null)
 								{
 									DrawPosImage(g, pQRCode, ref y);
+									pQRCode.Dispose();
 									y += lineSpace;
 								}
 							}
@@ -854,7 +855,10 @@ namespace POSSlipBuilder.Formatted
 							Image pbmpCompLogo = Image.FromFile(pZapperBanner);
 							if (pbmpCompLogo != null)
 							{
-								DrawPosImage(g, SdlCache.ResizeImage(pbmpCompLogo, 100, 100), ref y);
+								Image lBanner = SdlCache.ResizeImage(pbmpCompLogo, 100, 100);
+								DrawPosImage(g, lBanner, ref y);
+								lBanner.Dispose();
+								pbmpCompLogo.Dispose();
 								y += lineSpace;
 							}
 						}
@@ -1088,6 +1092,8 @@ namespace POSSlipBuilder.Formatted
 			}
 			catch (Exception) { }
 			DrawPosImage(pCanvas, pbmpCompLogo, ref pNextLineStart);
+			if (pbmpCompLogo != null)
+				pbmpCompLogo.Dispose();
 		}
 
 		private void printHeader(Graphics pCanvas, ref float pNextLineStart, DocketConstructionData pData)

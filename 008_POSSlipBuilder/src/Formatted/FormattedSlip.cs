@@ -52,6 +52,7 @@ namespace POSSlipBuilder.Formatted
 
         public void SetFontBold()
         {
+            mFont.Dispose();
             mFont = new Font(FontFamily.GenericMonospace, 18, FontStyle.Bold, GraphicsUnit.Pixel);
         }
 
@@ -114,7 +115,7 @@ namespace POSSlipBuilder.Formatted
             var rectQty = new Rectangle(0, (int) y, mSlipWidth, lStrHeight);
             g.DrawString(pStrName, mFont, Brushes.Black, rectQty, mFormatNear);
 
-            lStrHeight = (int) MeasureHeight(pStrTotal, mFont, g);
+            lStrHeight = Math.Max(lStrHeight, (int) MeasureHeight(pStrTotal, mFont, g));
             rectQty = new Rectangle(0, (int) y, mSlipWidth, lStrHeight);
             g.DrawString(pStrTotal, mFont, Brushes.Black, rectQty, mFormatFar);
 

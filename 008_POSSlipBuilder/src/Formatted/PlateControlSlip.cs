@@ -4,6 +4,7 @@ using System.Drawing.Printing;
 using System.Linq;
 using POSSlipBuilder.Models;
 using BelraBex.Structs;
+using PrintingService.SlipPrinters;
 
 namespace POSSlipBuilder.Formatted
 {
@@ -79,11 +80,11 @@ namespace POSSlipBuilder.Formatted
                     var g = args.Graphics;
                     g.SmoothingMode = mSmoothingMode;
 
-                    g.MeasureString(pPintText, mFont, args.MarginBounds.Size,
+                    g.MeasureString(pPintText, mFont, PointUnitPrintController.InPoints(args.MarginBounds).Size,
                         StringFormat.GenericTypographic,
                         out charactersOnPage, out linesPerPage);
 
-                    g.DrawString(pPintText, mFont, Brushes.Black, args.MarginBounds,
+                    g.DrawString(pPintText, mFont, Brushes.Black, PointUnitPrintController.InPoints(args.MarginBounds),
                         StringFormat.GenericTypographic);
 
                     pPintText = pPintText.Substring(charactersOnPage);

@@ -4,6 +4,7 @@ using System.Drawing.Printing;
 using System.Linq;
 using POSSlipBuilder.Models;
 using BelraBex.Structs;
+using PrintingService.SlipPrinters;
 
 namespace POSSlipBuilder.Formatted
 {
@@ -99,11 +100,11 @@ namespace POSSlipBuilder.Formatted
                     var g = args.Graphics;
                     g.SmoothingMode = mSmoothingMode;
 
-                    g.MeasureString(pSlipData.SlipText, mFont, args.MarginBounds.Size,
+                    g.MeasureString(pSlipData.SlipText, mFont, PointUnitPrintController.InPoints(args.MarginBounds).Size,
                         StringFormat.GenericTypographic,
                         out charactersOnPage, out linesPerPage);
 
-                    g.DrawString(pSlipData.SlipText, mFont, Brushes.Black, args.MarginBounds,
+                    g.DrawString(pSlipData.SlipText, mFont, Brushes.Black, PointUnitPrintController.InPoints(args.MarginBounds),
                         StringFormat.GenericTypographic);
 
                     pSlipData.SlipText = pSlipData.SlipText.Substring(charactersOnPage);

@@ -45,7 +45,7 @@ namespace POSSlipBuilder.Models
         public PosDelivery PosDelivery { get; set; }
         public SdlContact PosDeliveryContact { get; set; }
         public string PosDeliveryContactAddress { get; set; }
-        public Image ZapperQRCode { get; set; }
+        public byte[] ZapperQRCode { get; set; }
         public List<PosTrans> PosTrans { get; set; }
         public TranTotals TranTotals { get; set; }
         public ReturnDetailsStruct ReturnDetails { get; set; }
