@@ -123,10 +123,11 @@ namespace Lordalia.Tests
             Assert.All(lVoid, S => Assert.Contains("-- VOID --", S.SlipText));
             Assert.Equal(new[] { "", "", "" }, column("SELECT POSPrinted FROM SdTransactions ORDER BY TransactionID"));
 
-            // the copy prints only where the category's main printer is installed: without the kitchen's printer, only the bar's slip
+            // without the kitchen's printer the bar's slip holds only the drinks, and the food's copy still goes to its copy printer
             List<SlipData> lBarOnly = orderSlips(orderDetails(), new List<string> { "BarPrinter" });
-            Assert.Equal(new[] { "BarPrinter" }, lBarOnly.Select(S => S.PrinterName));
-            Assert.DoesNotContain("** COPY **", lBarOnly[0].SlipText);
+            Assert.Equal(new[] { "BarPrinter", "BarPrinter" }, lBarOnly.Select(S => S.PrinterName));
+            Assert.DoesNotContain("Steak", lBarOnly[0].SlipText);
+            Assert.Contains("** COPY **", lBarOnly[1].SlipText);
 
             SlipData lCombined = orderSlips(orderDetails(pCombinedPrinter: "SlipPrinter"), mInstalled).Last();
             Assert.Equal("SlipPrinter", lCombined.PrinterName);
@@ -168,6 +169,18 @@ namespace Lordalia.Tests
             Assert.Contains("Table 7\nCovers : 2\nOperator : Thandi Mokoena\n\n**** FIRE TABLE ****\n\n2 X Steak\nMedium rare", lSlips[0].SlipText);
             Assert.StartsWith("**COPY**", lSlips[1].SlipText);
             Assert.Equal(new[] { "True", "", "" }, column("SELECT POSPlated FROM SdTransactions ORDER BY TransactionID"));
+
+            // both categories on one printer and one copy printer: each slip holds both; then the food's printers are not installed: no food on the drinks' slips
+            lPlate.TransToPlate = lTrans.Where(T => T.ProductID > 0).ToList();
+            lPlate.PosTerminal.CategoryStoragePrinterList = new List<CategoryStoragePrinter> { new CategoryStoragePrinter { CategoryID = 1, Printer = "KitchenPrinter", Printer2 = "BarPrinter" }, new CategoryStoragePrinter { CategoryID = 2, Printer = "KitchenPrinter", Printer2 = "BarPrinter" } };
+            lSlips = PlateControlSlip.GetPlateNowSlips(lPlate, mInstalled, out lError);
+            Assert.Equal(new[] { "KitchenPrinter", "BarPrinter" }, lSlips.Select(S => S.PrinterName));
+            Assert.All(lSlips, S => Assert.Contains("2 X Steak", S.SlipText));
+            Assert.All(lSlips, S => Assert.Contains("2 X House Wine", S.SlipText));
+            lPlate.PosTerminal.CategoryStoragePrinterList[0] = new CategoryStoragePrinter { CategoryID = 1, Printer = "OldKitchen", Printer2 = "OldBar" };
+            lSlips = PlateControlSlip.GetPlateNowSlips(lPlate, mInstalled, out lError);
+            Assert.Equal(new[] { "KitchenPrinter", "BarPrinter" }, lSlips.Select(S => S.PrinterName));
+            Assert.All(lSlips, S => Assert.DoesNotContain("Steak", S.SlipText));
         }
 
         [Fact]
@@ -184,8 +197,8 @@ namespace Lordalia.Tests
         [Fact]
         public void ACreditLimitSlipPrintsTheAvailableCreditAndIsLogged()
         {
-            seedPos("INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit) VALUES ('Harbour Tours', 'ACC1', 1, 5000)",
-                "INSERT INTO SdTransactions (AccountID, Amount, DateCreated) VALUES (1, 1200, '2026-12-01 12:00:00')");
+            seedPos("INSERT INTO SdAccounts (Name, AccountNumber, HasCreditLimit, CreditLimit) VALUES ('Harbour Tours', 'ACC1', 1, 5000), ('Zulu Travel', 'ACC2', 0, 0)",
+                "INSERT INTO SdTransactions (AccountID, Amount, DateCreated) VALUES (1, 1200, '2026-12-01 12:00:00'), (2, 800, '2026-12-01 12:00:00')");
             string[] lBefore = PrintedPdfs.Existing();
             string lText;
             Assert.True(CreditLimitSlip.PrintCreditLimitSlip(1, 1, 5, false, out lText));
@@ -193,6 +206,8 @@ namespace Lordalia.Tests
             Assert.Matches(@"Credit Limit :\s+5000\.00", lPrinted);
             Assert.Matches(@"Total Available :\s+3800\.00", lPrinted);
             Assert.Equal(new[] { "User printed credit limit slip for account Harbour Tours" }, column("SELECT Description FROM SdActivityLog"));
+            // no credit limit: nothing to take the balance from
+            Assert.Contains("Balance :  800.00\nTotal Available : n/a", CreditLimitSlip.GetCreditLimitSlip(2, 5));
         }
 
         [Fact]
@@ -206,6 +221,9 @@ namespace Lordalia.Tests
             Assert.Contains("Credit Card                      R400.00\nTotal Payments                   R400.00\nBalance                          R100.00", lText);
             Assert.Contains("Credit Card           -400.00    -400.00\nTotal                 -400.00    -400.00\nDifference               0.00", lText);
             Assert.EndsWith("-- End of Report --\n", lText);
+            // a package has no category: it counts in the total, with no category line of its own
+            TestDatabase.Execute("INSERT INTO SdTransactions (PackageID, Quantity, UnitPrice, Amount, DateCreated, UserID, CashUpNumber) VALUES (1, 1, 50, 50, '2026-12-10 18:40:00', 5, 7)");
+            Assert.Contains("- Drinks                         R130.00\nTotal Sales                      R550.00", CashupSlip.GetCashUpSlip(7, 5, SdhTerminals.Load(1)).SlipText);
             // a cash-up that is not there gives the slip without its body
             Assert.Equal("", CashupSlip.GetCashUpSlip(99, 5, SdhTerminals.Load(1)).SlipText);
         }
@@ -227,6 +245,9 @@ namespace Lordalia.Tests
             Assert.Contains("12 Beach Road", lDelivery);
             Assert.Contains("Payment : Card On Delivery", lDelivery);
             Assert.Contains("Ring twice", lDelivery);
+            TestDatabase.Execute("UPDATE SdlLookupTitles SET IsActive=0");
+            SdlCache.ResetAll();
+            Assert.Contains("\n             Sipho Dlamini ", rawDocket(2, "Delivery 3"));
 
             TestDatabase.Execute("UPDATE SdlInterfaces SET ESDDeviceID=2");
             SdlCache.ResetAll();
@@ -240,8 +261,12 @@ namespace Lordalia.Tests
         [Fact]
         public void LinesOfTheSameItemAndPriceAreSummarised()
         {
-            seedPos("INSERT INTO SdTransactions (PosTabID, CategoryID, ProductID, Quantity, UnitPrice, Amount, Comments, DateCreated) VALUES (1, 2, 4, 1, 65, 65, 'House Wine', '2026-12-10 18:50:00')");
-            Assert.Contains("3   House Wine           65.00    195.00", rawDocket(1, "Table 7"));
+            seedPos("INSERT INTO SdTransactions (PosTabID, CategoryID, ProductID, Quantity, UnitPrice, Amount, Comments, DateCreated) VALUES (1, 2, 4, 1, 65, 65, 'House Wine', '2026-12-10 18:50:00')",
+                "INSERT INTO SdTransactions (PosTabID, PackageID, Quantity, UnitPrice, Amount, Comments, DateCreated) VALUES (1, 1, 1, 250, 250, 'Sunday Lunch', '2026-12-10 18:55:00')");
+            string lText = rawDocket(1, "Table 7");
+            Assert.Contains("3   House Wine           65.00    195.00", lText);
+            Assert.Contains("1   Sunday Lunch        250.00    250.00", lText);
+            Assert.Contains("Total Charges                     815.00", lText);
             Assert.Contains("1   House Wine           65.00     65.00", rawDocket(1, "Table 7", true));
             Assert.Contains("3 X House Wine", orderSlips(orderDetails(), mInstalled)[1].SlipText);
         }

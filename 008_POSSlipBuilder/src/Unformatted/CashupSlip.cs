@@ -123,7 +123,7 @@ namespace POSSlipBuilder.Unformatted
                         addedList.Add(i.Category);
                     }
                 }
-                else if (!addedList.Contains(i.Category))
+                else if (i.Category == "Levies" && !addedList.Contains(i.Category))
                 {
                     var result = SalesPerCategory.Where(g => g.Key == "Levies").Select(g => g.Value).Single();
                     if (result != decimal.Zero)
@@ -171,7 +171,7 @@ namespace POSSlipBuilder.Unformatted
                         lAddedList.Add("Posted " +i.Category);
                     }
                 }
-                else if (!lAddedList.Contains("Posted " + i.Category))
+                else if (i.Category == "Levies" && !lAddedList.Contains("Posted " + i.Category))
                 {
                     var result = lPostedSalesPerCategory.Where(g => g.Key == i.Category).Select(g => g.Value).Single();
                     if (result != decimal.Zero)
@@ -348,7 +348,7 @@ namespace POSSlipBuilder.Unformatted
                 }
                 else if (cashHand > 0)
                 {
-                    sCashupSlip.Add(getPOSTotalCashupLine("Over:",  -cashHand));
+                    sCashupSlip.Add(getPOSTotalCashupLine("Over:",  cashHand));
                 }
             }
 

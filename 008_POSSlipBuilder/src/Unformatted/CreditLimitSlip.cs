@@ -84,7 +84,7 @@ namespace POSSlipBuilder.Unformatted
                 }
                 else
                 {
-                    returnVal += balance.ToString(" 0.00");
+                    returnVal += "n/a";
                 }
 
                 SdlActivityLog.AddActivity("User printed credit limit slip for account " + thisAccount.name, ActivityCategory.DebtorManagement, -1, pActiveUserID);
@@ -92,6 +92,7 @@ namespace POSSlipBuilder.Unformatted
             catch (Exception ex)
             {
                 Utils.WriteLog(ex, Utils.LogType.Error);
+                returnVal = string.Empty;
             }
 
             return returnVal;

@@ -36,7 +36,7 @@ namespace POSSlipBuilder.Unformatted
         public static SlipData GetDocketSlip(List<SdhTransaction> pTrans, SdhTerminal posTerminal, string tableName, bool showDeleted, string userName, string roomName, int resId, long pSiteID, int pInvoiceID, bool pTranDetail, bool pExcludeResSystem, int pSupervisorID, int pActiveUserID)
         {
             string sReprintStr = string.Empty;
-            if (pInvoiceID > 0 && showDeleted == false && pTrans[0].PosTabID > 0)
+            if (pInvoiceID > 0 && showDeleted == false && pTrans.Count > 0 && pTrans[0].PosTabID > 0)
             {
                 UpdateDocketPrintCount(pTrans[0].PosTabID, true);
                 SdhInvoice.UpdatePrintCount(pInvoiceID, true);
@@ -197,7 +197,7 @@ namespace POSSlipBuilder.Unformatted
                     SdlContact contact = SdlContact.getContact(posDelivery.ContactID);
                     SdlLookupElement strTitle = SdlCache.LuLookupTitlesActive.list.FirstOrDefault(T => T.ID == contact.TitleID);
                     sReprintStr += "\n";
-                    sReprintStr += CenterText(strTitle.name + " " + (string.IsNullOrEmpty(contact.Firstname) ? "" : contact.Firstname + " ") + contact.Lastname, true);
+                    sReprintStr += CenterText((strTitle == null ? "" : strTitle.name + " ") + (string.IsNullOrEmpty(contact.Firstname) ? "" : contact.Firstname + " ") + contact.Lastname, true);
                     sReprintStr += CenterText(contact.TelNumberCell, true);
                     string[] desiredWrappedContactAddress = contact.GetFullHomeAddress().Split(',');
                     foreach (string contactAddress in desiredWrappedContactAddress)
@@ -312,6 +312,7 @@ namespace POSSlipBuilder.Unformatted
                             foreach (var tran2 in pTrans)
                             {
                                 if ((tran2.ProductID > 0 && tran.ProductID == tran2.ProductID && tran.UnitPrice == tran2.UnitPrice) ||
+                                    (tran2.PackageID > 0 && tran.PackageID == tran2.PackageID && tran.UnitPrice == tran2.UnitPrice) ||
                                     (tran2.ExpenseTypeID > 0 && tran.ExpenseTypeID == tran2.ExpenseTypeID && tran.UnitPrice == tran2.UnitPrice) ||
                                     (tran2.PaymentTypeID > 0 && tran.PaymentTypeID == tran2.PaymentTypeID && tran.UnitPrice == tran2.UnitPrice))
                                 {

@@ -62,10 +62,11 @@ namespace POSSlipBuilder.Unformatted
                         continue;   // no, already printing to this printer, skip it
 
                     lPrinters.Add(terminalCategory.Printer);
+                    lSlipText = String.Empty;
 
 
                     // cool lets print some stuff!
-                    foreach (var lTran in pPosPlateDetails.TransToPlate.Where(T => T.CategoryID == terminalCategory.CategoryID))
+                    foreach (var lTran in pPosPlateDetails.TransToPlate.Where(T => pPosPlateDetails.PosTerminal.CategoryStoragePrinterList.Any(C => C.CategoryID == T.CategoryID && C.Printer == terminalCategory.Printer)))
                     {
                         lTran.Comments = lTran.Comments.Trim();
 
@@ -123,10 +124,11 @@ namespace POSSlipBuilder.Unformatted
                         continue;   // no, already printing to this printer, skip it
 
                     lPrinters.Add(terminalCategory.Printer2);
+                    lSlipText = String.Empty;
 
 
                     // cool lets print some stuff!
-                    foreach (var lTran in pPosPlateDetails.TransToPlate.Where(T => T.CategoryID == terminalCategory.CategoryID))
+                    foreach (var lTran in pPosPlateDetails.TransToPlate.Where(T => pPosPlateDetails.PosTerminal.CategoryStoragePrinterList.Any(C => C.CategoryID == T.CategoryID && C.Printer2 == terminalCategory.Printer2)))
                     {
                         lTran.Comments = lTran.Comments.Trim();
 

@@ -220,6 +220,7 @@ namespace POSSlipBuilder.Unformatted
             catch (Exception ex)
             {
                 Utils.WriteLog(ex, Utils.LogType.FILE);
+                pPrintError = true;
                 return null;
             }
             return tOrderSlips;
@@ -329,6 +330,7 @@ namespace POSSlipBuilder.Unformatted
                     if (!tPrinters.Contains(tPrinter))
                     {
                         tPrintTransactions = false;
+                        tPrintText = string.Empty;
                         tPrinters.Add(tPrinter);
                         for (int j = 0; j < pTransactions.Count; j++)
                         {
@@ -412,7 +414,7 @@ namespace POSSlipBuilder.Unformatted
                             }
                             for (int i = 0; i < pInstalledPrinters.Count; i++)
                             {
-                                if (!(pPrintDetails.UsingLocalPrinting) && !tPrinterCategory.Printer.ToUpper().Contains(pInstalledPrinters[i].ToUpper()))
+                                if (!(pPrintDetails.UsingLocalPrinting) && !tPrinter.ToUpper().Contains(pInstalledPrinters[i].ToUpper()))
                                 {
                                     continue;
                                 }
