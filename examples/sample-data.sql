@@ -59,8 +59,7 @@ UPDATE SdReservations SET NoShow = 0, TempStorage = 0, VenueID = 1;
 INSERT INTO SdReservations (ContactID, IsActive, NoShow, TempStorage, VenueID, DateArrival, DateDepart) VALUES (2, 1, 0, 0, 1, '2026-12-01 14:00:00', '2026-12-03 10:00:00');
 INSERT INTO SdTransactions (VenueID, ReservationID, PaymentTypeID, Amount, DateCreated) VALUES (1, 5, 1, -800, '2026-12-03 09:00:00');
 INSERT INTO SdlExpenseTypes (ExpenseTypeID, Name) VALUES (13, 'Retained Credit');
-INSERT INTO SdTransactions (VenueID, ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES (1, 13, 1, NULL, 120, 'Deposit kept', '2026-11-22'), (1, 13, NULL, 2, 300, 'Cancelled group', '2026-11-27'),
-       (2, 13, 2, NULL, 75, 'Credit at another venue', '2026-11-23');
+INSERT INTO SdTransactions (VenueID, ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES (1, 13, 1, NULL, 120, 'Deposit kept', '2026-11-22'), (1, 13, NULL, 2, 300, 'Cancelled group', '2026-11-27');
 -- For the BelraBex example (accounting export 2, a close and post): the venue's accounting settings, the GL codes and their mapping
 -- to the accounting system's items, a credit note on invoice 1 and a GRV of supplier 4 (Fresh Fish Co) with a discount before tax.
 UPDATE SdVenues SET AccountingSystem = 0, PastelCompanyID = 1001, PastelDebtorControlAccount = 'DEBCTRL', PastelSupplierTaxID = 1,
@@ -79,3 +78,5 @@ INSERT INTO SdAccounts (Name, AccountNumber) VALUES ('Fresh Fish Co', 'SUP001');
 INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID, DateTimeReceived, InvoiceNumber, InvoiceTaxPerc, DeliveryCost, DeliveryCostTaxAmount, DiscountAmount, DiscountincTax, Pastel_ExportID)
 VALUES ('PO-1001', 4, '2026-12-10 08:00:00', 'INV-77', 15, 115, 15, 20, 0, 2);
 INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, TaxPerc, UnitPrice, NumUnitsReceived, NumUnitsReturned, Discount) VALUES ('PO-1001', 3, 15, 100, 10, 0, 0);
+-- A retained credit at another venue, which venue 1's report leaves out (last, so that the transaction ids above stay as the examples name them).
+INSERT INTO SdTransactions (VenueID, ExpenseTypeID, ContactID, AccountID, Amount, Comments, DateEffective) VALUES (2, 13, 2, NULL, 75, 'Credit at another venue', '2026-11-23');
