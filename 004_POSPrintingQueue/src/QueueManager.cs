@@ -127,7 +127,7 @@ namespace POSPrintingQueue
             try
             {
                 var lModel = new UpdateQueueModel() { QueueID = pQueueID, Printed = string.IsNullOrEmpty(pReason), FailureReason = pReason };
-                GetCommunicationWrapper().PostAsync("UpdatePrinterQueue?pVenueID=" + mVenueID.ToString(), lModel);
+                GetCommunicationWrapper().Post<bool>("UpdatePrinterQueue?pVenueID=" + mVenueID.ToString(), lModel);
             }
             catch (Exception ex)
             {

@@ -136,7 +136,7 @@ namespace POSSlipBuilder.Formatted
         {
             if (pImage != null && pImage.Width <= 300)
             {
-                g.DrawImage(pImage, (float) ((mSlipWidth - pImage.Width)/2), y, pImage.Width, pImage.Height);
+                g.DrawImage(pImage, (float) (Math.Max(0, mSlipWidth - pImage.Width)/2), y, pImage.Width, pImage.Height);
                 y = y + pImage.Height;
             }
         }
