@@ -6,7 +6,6 @@ using System.Data;
 using Microsoft.Win32;
 
 using SdlBase;
-using SuhVingCardInterface;
 
 namespace SuhVingCardInterface
 {
@@ -21,9 +20,9 @@ namespace SuhVingCardInterface
 		private System.Windows.Forms.Label labelUserGroup;
 		private System.Windows.Forms.TextBox textBoxDeviceID;
 		private System.Windows.Forms.Label labelVingCardID;
-		private System.Windows.Forms.Label label2;
-		private System.Windows.Forms.Label label3;
-		private System.Windows.Forms.Label label4;
+		private System.Windows.Forms.Label labelLicense;
+		private System.Windows.Forms.Label labelApplication;
+		private System.Windows.Forms.Label labelUserType;
 		private System.Windows.Forms.TextBox textBoxLicense;
 		private System.Windows.Forms.TextBox textBoxApplication;
 		private System.Windows.Forms.TextBox textBoxUserType;
@@ -41,7 +40,7 @@ namespace SuhVingCardInterface
         private System.Windows.Forms.Label labelTerminalID;
         private CheckBox checkBoxPreventNonZeroCutCard;
         private TextBox TextBoxThirdPartyServer;
-        private Label label1;
+        private Label labelThirdPartyServer;
 
 		public KeyCardSetup()
 		{
@@ -177,75 +176,74 @@ namespace SuhVingCardInterface
 
 		private void loadAdelComboBoxes()
 		{
-			int i = 0;
+			int deviceID = 0;
 
 			this.cmbAdelDevices.BeginUpdate();
 			this.cmbAdelDevices.Items.Clear();
 			this.cmbAdelDevices.Text = "";
 
-			i = 0;
-			int.TryParse(this.textBoxDeviceID.Text, out i);
+			int.TryParse(this.textBoxDeviceID.Text, out deviceID);
 
 			SdlCache.ComboStruct item;
 
 			item.mID = 1;
 			item.mDesc = SuhAdelCardInterface.Software.Lock3200.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 2;
 			item.mDesc = SuhAdelCardInterface.Software.lock3200k.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 3;
 			item.mDesc = SuhAdelCardInterface.Software.lock4200.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 4;
 			item.mDesc = SuhAdelCardInterface.Software.lock4200d.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 5;
 			item.mDesc = SuhAdelCardInterface.Software.lock5200.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 6;
 			item.mDesc = SuhAdelCardInterface.Software.Lock6200.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 7;
 			item.mDesc = SuhAdelCardInterface.Software.lock7200.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 8;
 			item.mDesc = SuhAdelCardInterface.Software.lock7200d.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 9;
 			item.mDesc = SuhAdelCardInterface.Software.lock9200.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 			item.mID = 10;
 			item.mDesc = SuhAdelCardInterface.Software.lock9200t.ToString();
 			this.cmbAdelDevices.Items.Add(item);
-			if(i == item.mID)
+			if(deviceID == item.mID)
 				this.cmbAdelDevices.SelectedItem = item;
 
 
@@ -341,33 +339,33 @@ namespace SuhVingCardInterface
 
             if (subkey != null)
             {
-                object hostName = null;
+                object deviceID = null;
                 switch (this.cmbKeyCardProviders.SelectedIndex)
                 {
                     case 0:
                         break;
                     case 1:
-                        hostName = subkey.GetValue("SaltoCardID");
+                        deviceID = subkey.GetValue("SaltoCardID");
                         break;
                     case 2:
-                        hostName = subkey.GetValue("VingCardID");
+                        deviceID = subkey.GetValue("VingCardID");
                         break;
                     case 3:
-                        hostName = subkey.GetValue("AdelCardID");
+                        deviceID = subkey.GetValue("AdelCardID");
                         break;
                     case 4:
-                        hostName = subkey.GetValue("MiwaCardID");
+                        deviceID = subkey.GetValue("MiwaCardID");
                         break;
                     case 5:
-                        hostName = subkey.GetValue("HotelTronixCardID");
+                        deviceID = subkey.GetValue("HotelTronixCardID");
                         break;
                     default:
                         break;
                 }
                 
                 object track3Only = subkey.GetValue("VingCardTrack3Only");
-                if (hostName != null)
-                    this.textBoxDeviceID.Text = hostName.ToString();
+                if (deviceID != null)
+                    this.textBoxDeviceID.Text = deviceID.ToString();
                 if (track3Only != null)
                     this.checkBoxTrack3Only.Checked = Convert.ToBoolean(track3Only);
                 else
@@ -546,9 +544,9 @@ namespace SuhVingCardInterface
 			this.labelUserGroup = new System.Windows.Forms.Label();
 			this.textBoxDeviceID = new System.Windows.Forms.TextBox();
 			this.labelVingCardID = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
-			this.label3 = new System.Windows.Forms.Label();
-			this.label4 = new System.Windows.Forms.Label();
+			this.labelLicense = new System.Windows.Forms.Label();
+			this.labelApplication = new System.Windows.Forms.Label();
+			this.labelUserType = new System.Windows.Forms.Label();
 			this.textBoxLicense = new System.Windows.Forms.TextBox();
 			this.textBoxApplication = new System.Windows.Forms.TextBox();
 			this.textBoxUserType = new System.Windows.Forms.TextBox();
@@ -566,7 +564,7 @@ namespace SuhVingCardInterface
             this.labelTerminalID = new System.Windows.Forms.Label();
             this.checkBoxPreventNonZeroCutCard = new System.Windows.Forms.CheckBox();
             this.TextBoxThirdPartyServer = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.labelThirdPartyServer = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // labelHostName
@@ -626,32 +624,32 @@ namespace SuhVingCardInterface
             this.labelVingCardID.TabIndex = 33;
             this.labelVingCardID.Text = "Device # :";
             // 
-            // label2
+            // labelLicense
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(7, 174);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(78, 13);
-            this.label2.TabIndex = 38;
-            this.label2.Text = "License Code :";
+            this.labelLicense.AutoSize = true;
+            this.labelLicense.Location = new System.Drawing.Point(7, 174);
+            this.labelLicense.Name = "labelLicense";
+            this.labelLicense.Size = new System.Drawing.Size(78, 13);
+            this.labelLicense.TabIndex = 38;
+            this.labelLicense.Text = "License Code :";
             // 
-            // label3
+            // labelApplication
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(7, 200);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(96, 13);
-            this.label3.TabIndex = 39;
-            this.label3.Text = "Application Name :";
+            this.labelApplication.AutoSize = true;
+            this.labelApplication.Location = new System.Drawing.Point(7, 200);
+            this.labelApplication.Name = "labelApplication";
+            this.labelApplication.Size = new System.Drawing.Size(96, 13);
+            this.labelApplication.TabIndex = 39;
+            this.labelApplication.Text = "Application Name :";
             // 
-            // label4
+            // labelUserType
             // 
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(7, 226);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(62, 13);
-            this.label4.TabIndex = 40;
-            this.label4.Text = "User Type :";
+            this.labelUserType.AutoSize = true;
+            this.labelUserType.Location = new System.Drawing.Point(7, 226);
+            this.labelUserType.Name = "labelUserType";
+            this.labelUserType.Size = new System.Drawing.Size(62, 13);
+            this.labelUserType.TabIndex = 40;
+            this.labelUserType.Text = "User Type :";
             // 
             // textBoxLicense
             // 
@@ -807,14 +805,14 @@ namespace SuhVingCardInterface
             this.TextBoxThirdPartyServer.Size = new System.Drawing.Size(166, 20);
             this.TextBoxThirdPartyServer.TabIndex = 219;
             // 
-            // label1
+            // labelThirdPartyServer
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(7, 15);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(89, 13);
-            this.label1.TabIndex = 220;
-            this.label1.Text = "3rd Party Server :";
+            this.labelThirdPartyServer.AutoSize = true;
+            this.labelThirdPartyServer.Location = new System.Drawing.Point(7, 15);
+            this.labelThirdPartyServer.Name = "labelThirdPartyServer";
+            this.labelThirdPartyServer.Size = new System.Drawing.Size(89, 13);
+            this.labelThirdPartyServer.TabIndex = 220;
+            this.labelThirdPartyServer.Text = "3rd Party Server :";
             // 
             // KeyCardSetup
             // 
@@ -822,7 +820,7 @@ namespace SuhVingCardInterface
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(279, 356);
             this.Controls.Add(this.TextBoxThirdPartyServer);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelThirdPartyServer);
             this.Controls.Add(this.checkBoxPreventNonZeroCutCard);
             this.Controls.Add(this.labelTerminalID);
             this.Controls.Add(this.textBoxTerminalID);
@@ -839,9 +837,9 @@ namespace SuhVingCardInterface
             this.Controls.Add(this.textBoxUserType);
             this.Controls.Add(this.textBoxApplication);
             this.Controls.Add(this.textBoxLicense);
-            this.Controls.Add(this.label4);
-            this.Controls.Add(this.label3);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.labelUserType);
+            this.Controls.Add(this.labelApplication);
+            this.Controls.Add(this.labelLicense);
             this.Controls.Add(this.textBoxDeviceID);
             this.Controls.Add(this.labelVingCardID);
             this.Controls.Add(this.labelUserGroup);
