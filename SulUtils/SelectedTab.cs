@@ -1,9 +1,5 @@
-using System.Windows.Forms;
-using Microsoft.Win32;
-
 namespace SulUtils
 {
-#pragma warning disable 0169
 	public enum SelectedTab
 	{
 		General	= 1,
@@ -14,10 +10,4 @@ namespace SulUtils
 		View = 6,
 		Stock = 7
 	}
-#pragma warning restore 0169
-
-	
-
-
-
 }
