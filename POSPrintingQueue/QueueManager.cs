@@ -13,23 +13,23 @@ namespace POSPrintingQueue
 {
     public class QueueManager
     {
-        private string mConnectionString = string.Empty;
+        private string mServerURL = string.Empty;
         private int mVenueID = SdlCache.ActiveVenueID;
 
         public QueueManager(string pAPIUrl) 
         {
             mVenueID = SdlCache.ActiveVenueID;
-            mConnectionString = pAPIUrl;
+            mServerURL = pAPIUrl;
         }
 
         private CommunicationWrapper GetCommunicationWrapper()
         {
-            if (string.IsNullOrEmpty(mConnectionString))
+            if (string.IsNullOrEmpty(mServerURL))
             {
                 throw new ArgumentException("Connection string not set");
             }
 
-            return new CommunicationWrapper(mConnectionString + "/POSApp/Slips/");
+            return new CommunicationWrapper(mServerURL + "/POSApp/Slips/");
         }
 
         public Task PrintSlips()

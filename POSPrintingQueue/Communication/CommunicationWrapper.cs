@@ -131,7 +131,7 @@ namespace POSPrintingQueue.Communication
 
             IRestResponse response = _client.Execute(_request);
 
-            if (Convert.ToInt32(response.StatusCode) == 0)
+            if (response.StatusCode == 0)
             {
                 throw new EntryPointNotFoundException(_UndefinedErrorText);
             }
@@ -194,7 +194,7 @@ namespace POSPrintingQueue.Communication
             _request.Method = Method.GET;
             _request.Timeout = 100000;
 
-            var lResult = _client.ExecuteAsync(_request, (response) =>
+            _client.ExecuteAsync(_request, (response) =>
             {
                 // No response in callback for now
             });
@@ -206,7 +206,7 @@ namespace POSPrintingQueue.Communication
             Parameter parameter = CreateParameter<object>(toPost);
             this._request.AddParameter(parameter);
 
-            var lResult = _client.ExecuteAsync(_request, (response) =>
+            _client.ExecuteAsync(_request, (response) =>
             {
                 // No response in callback for now
             });
@@ -220,7 +220,7 @@ namespace POSPrintingQueue.Communication
             Parameter parameter = CreateParameter<List<object>>(toPost);
             _request.AddParameter(parameter);
 
-            var lResult = _client.ExecuteAsync(_request, (response) =>
+            _client.ExecuteAsync(_request, (response) =>
             {
                 // No response in callback for now
             });
@@ -266,7 +266,7 @@ namespace POSPrintingQueue.Communication
                 {
                     Exception = lNestedException,
                     Type = HttpStatusCode.BadRequest.ToString(),
-                    Code = 400
+                    Code = (int)HttpStatusCode.BadRequest
                 };
             }
             else if (pResponse.IsSuccessful == false || pResponse.StatusCode != HttpStatusCode.OK)
