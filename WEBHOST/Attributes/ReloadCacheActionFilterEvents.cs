@@ -19,19 +19,19 @@ namespace WEBHOST.Attributes
                 {
                     if (!BelraBex.SdlCache.IsLordaliaDevelopmentPC() || System.Environment.MachineName.ToUpper() == "DEVBOX-PC")
                     {
-                        string v = pRequest.RequestUri.AbsolutePath;
-                        string upper = pRequest.Method.Method.ToUpper();
+                        string lPath = pRequest.RequestUri.AbsolutePath;
+                        string lMethod = pRequest.Method.Method.ToUpper();
                         if (!SdlDB.Active)
                         {
                             new SdlBase.SdlDB(ShAppTypes.WEBHOST);
                             SdlDB.Active = true;
                         }
 
-                        if (upper == "POST" || upper == "PUT" || upper == "DELETE")
+                        if (lMethod == "POST" || lMethod == "PUT" || lMethod == "DELETE")
                         {
 
                             // These methods will clear cache by itself
-                            List<string> list = new string[]
+                            List<string> lSelfClearingPaths = new string[]
                             {
                             "/LordaliaServer/web/SaveReservation",
                             "/LordaliaServer/web/SaveReservationTransaction",
@@ -48,7 +48,7 @@ namespace WEBHOST.Attributes
                             "/LordaliaServer/web/ContactSearchSave"
                             }.Select(pPath => pPath.ToLower()).ToList();
 
-                            if (!list.Contains(v.ToLower()))
+                            if (!lSelfClearingPaths.Contains(lPath.ToLower()))
                             {
                                 SdlDB.DBServer.ResetCache();
                             }

@@ -15,13 +15,13 @@ namespace WEBHOST.Attributes
                 {
                     if (pRequest.Headers.Contains("Origin"))
                     {
-                        foreach (string v in pRequest.Headers.GetValues("Origin"))
+                        foreach (string lOriginValue in pRequest.Headers.GetValues("Origin"))
                         {
-                            SBase.Utils.WriteLog("PATH - " + v, SBase.Utils.LogType.Host);
+                            SBase.Utils.WriteLog("PATH - " + lOriginValue, SBase.Utils.LogType.Host);
                         }
 
-                        string v2 = pRequest.Headers.GetValues("Origin").FirstOrDefault();
-                        if (string.IsNullOrEmpty(v2))
+                        string lOrigin = pRequest.Headers.GetValues("Origin").FirstOrDefault();
+                        if (string.IsNullOrEmpty(lOrigin))
                         {
                             return false;
                         }
@@ -34,7 +34,7 @@ namespace WEBHOST.Attributes
                     "remote.portal.example/LordaliaWEBDemo/"
                 }.Select(path => path.ToLower()).ToList();
 
-                        string lOriginHost = new Uri(v2).Authority.ToLower();
+                        string lOriginHost = new Uri(lOrigin).Authority.ToLower();
                         return trustedPaths.Any(pPath => pPath.StartsWith(lOriginHost + "/"));
                     }
 
