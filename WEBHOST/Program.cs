@@ -52,8 +52,3 @@ namespace WEBHOST
         }
     }
 }
-
-// WEBController names this namespace but uses nothing from it.
-namespace SPMS2CRS
-{
-}

@@ -2,7 +2,6 @@ using POSSlipBuilder.Models;
 using SBase;
 using BelraBex;
 using BelraBex.Structs;
-using SPMS2CRS;
 using StandalonePOS;
 using StandalonePOS.Slips.Models;
 using System;
@@ -27,7 +26,7 @@ namespace WEBHOST
         {
             try
             {
-                return Docket.Process((IDocket)pData);
+                return Docket.Process(pData);
             }
             catch (Exception pException)
             {
@@ -84,7 +83,7 @@ namespace WEBHOST
         {
             try
             {
-                return (SlipQueue.GetFormattedDocketSlipsToPrint());
+                return SlipQueue.GetFormattedDocketSlipsToPrint();
             }
             catch (Exception pException)
             {
