@@ -141,11 +141,3 @@ namespace DatabaseHandlers
         }
     }
 }
-
-namespace DatabaseHandlers.Sql
-{
-}
-
-namespace DatabaseHandlers.Platys
-{
-}
