@@ -37,9 +37,9 @@ namespace DorraVan
             {
                 if (eachBookmark.Name == "Details")
                 {
-                    decimal v_TotalAmtExcl = 0;
+                    decimal v_TotalTax = 0;
                     decimal v_TotalAmtIncl = 0;
-                    decimal v_PriceExcl = 0;
+                    decimal v_LineTax = 0;
 
                     pProductDetailsList = getProductsList(pOrderNo);
 
@@ -48,7 +48,7 @@ namespace DorraVan
 
                     foreach (PurchaseOrderDetailsStruct detail in pProductDetailsList)
                     {
-                        v_PriceExcl = detail.ExcludeTax ? 0 : (detail.PriceIncl - (detail.PriceIncl / ((decimal)1.00 + pTaxPercentage / 100)));
+                        v_LineTax = detail.ExcludeTax ? 0 : (detail.PriceIncl - (detail.PriceIncl / ((decimal)1.00 + pTaxPercentage / 100)));
 
                         pWordApp.Selection.InsertAfter(SdlCache.GetProductName(detail.ProductID));
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
@@ -56,7 +56,7 @@ namespace DorraVan
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
                         pWordApp.Selection.InsertAfter(detail.UnitsOrdered.ToString());
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
-                        pWordApp.Selection.InsertAfter(v_PriceExcl.ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
+                        pWordApp.Selection.InsertAfter(v_LineTax.ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
                         pWordApp.Selection.InsertAfter(detail.PriceIncl.ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
 
@@ -73,11 +73,11 @@ namespace DorraVan
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
 
                         v_TotalAmtIncl += detail.PriceIncl;
-                        v_TotalAmtExcl += v_PriceExcl;
+                        v_TotalTax += v_LineTax;
 
                     }
 
-                    v_TotalAmtExcl += (pDeliveryTaxAmount - pDiscountTaxAmount);
+                    v_TotalTax += (pDeliveryTaxAmount - pDiscountTaxAmount);
                     v_TotalAmtIncl += (pDeliveryAmount - pDiscountAmount);
 
 
@@ -85,7 +85,7 @@ namespace DorraVan
                     {
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
                     }
-                    pWordApp.Selection.InsertAfter((v_TotalAmtIncl - v_TotalAmtExcl).ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
+                    pWordApp.Selection.InsertAfter((v_TotalAmtIncl - v_TotalTax).ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
 
 
                     for (int ictr = 0; ictr < 4; ictr++)
@@ -105,7 +105,7 @@ namespace DorraVan
                     {
                         pWordApp.Selection.MoveRight(ref Cell, ref Unit, ref move);
                     }
-                    pWordApp.Selection.InsertAfter(v_TotalAmtExcl.ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
+                    pWordApp.Selection.InsertAfter(v_TotalTax.ToString(SdlCache.ActiveVenueCurrencySymbol + "##,###0.00"));
 
                     for (int ictr = 0; ictr < 4; ictr++)
                     {
