@@ -134,12 +134,11 @@ namespace SuReports
 
                         arrivalDate = SdlDB.SQLGetDateTime(row[6]);
                         departDate = SdlDB.SQLGetDateTime(row[7]);
-                        var NoOfNights = (departDate.Date - arrivalDate.Date).Days;
-                        RoomNights = (int)NoOfNights;
+                        RoomNights = (departDate.Date - arrivalDate.Date).Days;
                         mCRMReportData = new CRMReportData();
                         mCRMReportData.Firstname = SdlDB.SQLGetString(row[0]);
                         mCRMReportData.Lastname = SdlDB.SQLGetString(row[1]);
-                        mCRMReportData.Email = mEmail; ;
+                        mCRMReportData.Email = mEmail;
                         mCRMReportData.Bookedby = SdlDB.SQLGetString(row[3]);
                         mCRMReportData.RoomNights = RoomNights;
                         mCRMReportData.NoOfRes = mCRMReportData.NoOfRes + 1.ToString();
