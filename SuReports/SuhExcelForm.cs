@@ -158,7 +158,7 @@ namespace SuReports
                             mCRMReportList.RemoveAt(i);
                         }
                     }
-                    var visetedfirst = true;
+                    var isFirstRow = true;
                     mCRMReportData = new CRMReportData();
                     var InnerRoomNights = 0;
                     int InnerNoOfRes = 0;
@@ -180,13 +180,13 @@ namespace SuReports
 
 
 
-                        if (visetedfirst == true)
+                        if (isFirstRow == true)
                         {
                             PrevEmail = rowData.Email;
                         }
                         if (PrevEmail.ToUpper() == CurrentEmail.ToUpper())
                         {
-                            if (visetedfirst == true)
+                            if (isFirstRow == true)
                             {
                                 mCRMReportData.Firstname = rowData.Firstname;
                                 mCRMReportData.Lastname = rowData.Lastname;
@@ -196,7 +196,7 @@ namespace SuReports
                                 InnerNoOfRes = InnerNoOfRes + Convert.ToInt32(rowData.NoOfRes);
                                 InnerTotalSpent = InnerTotalSpent + rowData.TotalSpent;
                                 PrevEmail = rowData.Email;
-                                visetedfirst = false;
+                                isFirstRow = false;
                                 if (dupList.Count == 1)
                                 {
                                     mCRMReportData.RoomNights = InnerRoomNights;
@@ -237,7 +237,7 @@ namespace SuReports
 
                             PrevEmail = rowData.Email;
 
-                            visetedfirst = false;
+                            isFirstRow = false;
                         }
                         if (rowData.Equals(lastRow))
                         {
@@ -319,9 +319,9 @@ namespace SuReports
                     ".ContactID=SdTransactions.ContactID), Amount FROM SdTransactions  Where ExpenseTypeID = " + 13 +
                     " AND ContactID IS NOT NULL AND AccountID IS NULL AND SdTransactions.VenueID = " + SdlCache.ActiveVenueID;
 
-            var mAdaptor = SdlDB.DBServer.GetDataSet1(mSQL);
-            DataTable mif = SdlDB.GetDataSetTable(mAdaptor);
-            foreach (DataRow mrow in mif.Rows)
+            var lDataSet = SdlDB.DBServer.GetDataSet1(mSQL);
+            DataTable lIndividualCredits = SdlDB.GetDataSetTable(lDataSet);
+            foreach (DataRow mrow in lIndividualCredits.Rows)
             {
                 mCol = 1;
                 mExcelView.setCellValue(mRow, mCol++, SdlDB.SQLGetDateTime(mrow[0]));
@@ -371,9 +371,9 @@ namespace SuReports
                     ".AccountID=SdTransactions.AccountID), Amount FROM SdTransactions  Where ExpenseTypeID = " + 13 +
                     " AND AccountID IS NOT NULL AND SdTransactions.VenueID = " + SdlCache.ActiveVenueID;
 
-            mAdaptor = SdlDB.DBServer.GetDataSet1(mSQL);
-            DataTable mid = SdlDB.GetDataSetTable(mAdaptor);
-            foreach (DataRow mrow in mid.Rows)
+            lDataSet = SdlDB.DBServer.GetDataSet1(mSQL);
+            DataTable lCompanyCredits = SdlDB.GetDataSetTable(lDataSet);
+            foreach (DataRow mrow in lCompanyCredits.Rows)
             {
                 mCol = 1;
                 mExcelView.setCellValue(mRow, mCol++, SdlDB.SQLGetDateTime(mrow[0]));
