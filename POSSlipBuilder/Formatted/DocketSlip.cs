@@ -205,7 +205,7 @@ namespace POSSlipBuilder.Formatted
 
 					if (!printedLines.Header)
 					{
-						getHeadderImage(g, ref y);
+						getHeaderImage(g, ref y);
 						y += lineSpace;
 						printHeader(g, ref y, pData);
 						y += lineSpace;
@@ -896,7 +896,7 @@ namespace POSSlipBuilder.Formatted
 			List<PosTrans> lPosTransList = new List<PosTrans>();
 			pOutTranTotals = new TranTotals();
 
-			decimal invChg = 0, inv = 0, invTax = 0, invPay = 0, invChange = 0, totGratituity = 0, totDiscount = 0, invPayouts = 0;
+			decimal invChg = 0, inv = 0, invTax = 0, invPay = 0, invChange = 0, totGratuity = 0, totDiscount = 0, invPayouts = 0;
 			List<int> pIDsDone = new List<int>();
 			for (int i = 0; i < pInTran.Count; i++)
 			{
@@ -1060,7 +1060,7 @@ namespace POSSlipBuilder.Formatted
 				}
 				if (T.ProductID == 2 || T.ExpenseTypeID == 26)
 				{
-					totGratituity += lAmount;
+					totGratuity += lAmount;
 				}
 			}
 			pOutTranTotals = new TranTotals {
@@ -1070,7 +1070,7 @@ namespace POSSlipBuilder.Formatted
 				InvPay = invPay,
 				InvPayOuts = invPayouts,
 				InvChange = invChange,
-				Gratuity = totGratituity,
+				Gratuity = totGratuity,
 				Discount = totDiscount,
 				PaymentsDictionary = paymentsDictionary,
 				SummarisedLevyList = lLevyList
@@ -1079,7 +1079,7 @@ namespace POSSlipBuilder.Formatted
 			return lPosTransList;
 		}
 
-		private void getHeadderImage(Graphics pCanvas, ref float pNextLineStart)
+		private void getHeaderImage(Graphics pCanvas, ref float pNextLineStart)
 		{
 			Image pbmpCompLogo = null;
 			try

@@ -51,9 +51,9 @@ namespace POSSlipBuilder.Formatted
             return lToPrint;
         }
 
-        private PrintDocument formatSlip(string pPrinterName, string pPintText)
+        private PrintDocument formatSlip(string pPrinterName, string pPrintText)
         {
-            if (string.IsNullOrEmpty(pPrinterName) || string.IsNullOrEmpty(pPintText))
+            if (string.IsNullOrEmpty(pPrinterName) || string.IsNullOrEmpty(pPrintText))
             {
                 return null;
             }
@@ -62,7 +62,7 @@ namespace POSSlipBuilder.Formatted
             {
                 SetFontBold();
 
-                pPintText += "\n\n\n-- End of Report --";
+                pPrintText += "\n\n\n-- End of Report --";
                 var pd = new PrintDocument();
 
                 pd.PrinterSettings.PrinterName = pPrinterName;
@@ -80,16 +80,16 @@ namespace POSSlipBuilder.Formatted
                     var g = args.Graphics;
                     g.SmoothingMode = mSmoothingMode;
 
-                    g.MeasureString(pPintText, mFont, PointUnitPrintController.InPoints(args.MarginBounds).Size,
+                    g.MeasureString(pPrintText, mFont, PointUnitPrintController.InPoints(args.MarginBounds).Size,
                         StringFormat.GenericTypographic,
                         out charactersOnPage, out linesPerPage);
 
-                    g.DrawString(pPintText, mFont, Brushes.Black, PointUnitPrintController.InPoints(args.MarginBounds),
+                    g.DrawString(pPrintText, mFont, Brushes.Black, PointUnitPrintController.InPoints(args.MarginBounds),
                         StringFormat.GenericTypographic);
 
-                    pPintText = pPintText.Substring(charactersOnPage);
+                    pPrintText = pPrintText.Substring(charactersOnPage);
 
-                    args.HasMorePages = pPintText.Length > 0;
+                    args.HasMorePages = pPrintText.Length > 0;
                 };
 
                 return pd;

@@ -36,7 +36,7 @@ namespace POSSlipBuilder.Formatted
             {
                 foreach (var lSlip in lSlipsToLocalPrint)
                 {
-                    var lPrintUnit = getformatedSlip(lSlip);
+                    var lPrintUnit = getFormattedSlip(lSlip);
                     mPrintingService.Print(lPrintUnit);
                 }
             }
@@ -64,14 +64,14 @@ namespace POSSlipBuilder.Formatted
 
             foreach (var lSlip in lSlips)
             {
-                var lPrintUnit = getformatedSlip(lSlip);
+                var lPrintUnit = getFormattedSlip(lSlip);
 
                 lToPrint.Add(lPrintUnit);
             }
             return lToPrint;
         }
 
-        private PrintDocument getformatedSlip(SlipData pSlipData)
+        private PrintDocument getFormattedSlip(SlipData pSlipData)
         {
             if (string.IsNullOrEmpty(pSlipData.PrinterName) || string.IsNullOrEmpty(pSlipData.SlipText))
             {

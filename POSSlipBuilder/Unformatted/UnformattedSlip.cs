@@ -9,7 +9,7 @@ namespace POSSlipBuilder.Unformatted
     public class UnformattedSlip
     {
         public const String mSeparatorText = "--------------------";
-        public const String mCategorySeperatorStr = "__________________";
+        public const String mCategorySeparatorStr = "__________________";
 
         public static String CleanString(String pString)
         {
@@ -111,13 +111,13 @@ namespace POSSlipBuilder.Unformatted
 
             try
             {
-                bool lMathces = false;
+                bool lMatches = false;
                 int lQuantity = 0;
                 int lTotQuantity = 0;
                 string lQuantifiedItem = "";
                 string lAddedItem = "";
 
-                string[] lTrans = pText.Replace("\n" + mCategorySeperatorStr, "").Replace("\n\n", "|").Split('|');
+                string[] lTrans = pText.Replace("\n" + mCategorySeparatorStr, "").Replace("\n\n", "|").Split('|');
                 var lOutputList = new List<string>();
                 string lSummText = string.Empty;
 
@@ -133,7 +133,7 @@ namespace POSSlipBuilder.Unformatted
                         }
                         else
                         {
-                            lMathces = false;
+                            lMatches = false;
                             lQuantifiedItem = lTran.Trim();
                             String lQuantifiedItemDescription = lQuantifiedItem.Substring(lQuantifiedItem.IndexOf(" X ") + 3);
                             for (int j = 0; j < lOutputList.Count; j++)
@@ -146,7 +146,7 @@ namespace POSSlipBuilder.Unformatted
 
                                 if (lAddedItemDescription == lQuantifiedItemDescription)
                                 {
-                                    lMathces = true;
+                                    lMatches = true;
                                     lQuantity = Convert.ToInt32(lQuantifiedItem.Substring(0, lQuantifiedItem.IndexOf(" X ")));
                                     lTotQuantity = lQuantity;
                                     lQuantity = Convert.ToInt32(lAddedItem.Substring(0, lAddedItem.IndexOf(" X ")));
@@ -156,7 +156,7 @@ namespace POSSlipBuilder.Unformatted
                                 }
                             }
 
-                            if (!lMathces)
+                            if (!lMatches)
                             {
                                 lOutputList.Add(lTran);
                             }
