@@ -849,16 +849,16 @@ namespace POSSlipBuilder.Formatted
 					
 					if (printedLines.QRCode && pData.SiteID > 0 && pData.FooterBalDue > 0 && !printedLines.ZapperBanner)
 					{
-						string pZapperBanner = AppDomain.CurrentDomain.BaseDirectory + "\\ZapperBanner.bmp";
-						if (System.IO.File.Exists(pZapperBanner))
+						string lZapperBannerFile = AppDomain.CurrentDomain.BaseDirectory + "\\ZapperBanner.bmp";
+						if (System.IO.File.Exists(lZapperBannerFile))
 						{
-							Image pbmpCompLogo = Image.FromFile(pZapperBanner);
-							if (pbmpCompLogo != null)
+							Image lBannerImage = Image.FromFile(lZapperBannerFile);
+							if (lBannerImage != null)
 							{
-								Image lBanner = SdlCache.ResizeImage(pbmpCompLogo, 100, 100);
+								Image lBanner = SdlCache.ResizeImage(lBannerImage, 100, 100);
 								DrawPosImage(g, lBanner, ref y);
 								lBanner.Dispose();
-								pbmpCompLogo.Dispose();
+								lBannerImage.Dispose();
 								y += lineSpace;
 							}
 						}

@@ -26,7 +26,7 @@ namespace POSSlipBuilder.Formatted
                 return false;
             }
 
-            var lSlipsToLocalPrint = lSlips.Where(S => !string.IsNullOrEmpty(S.PrinterName)).ToList();
+            var lPrintableSlips = lSlips.Where(S => !string.IsNullOrEmpty(S.PrinterName)).ToList();
             foreach (var lSlip in lSlips.Where(S => string.IsNullOrEmpty(S.PrinterName)).ToList())
             {
                 outSlipsForLocalPrinting.Add(lSlip.SlipText);
@@ -34,7 +34,7 @@ namespace POSSlipBuilder.Formatted
 
             if (!pPrintDetails.PosTerminal.PrintRaw)
             {
-                foreach (var lSlip in lSlipsToLocalPrint)
+                foreach (var lSlip in lPrintableSlips)
                 {
                     var lPrintUnit = getFormattedSlip(lSlip);
                     mPrintingService.Print(lPrintUnit);

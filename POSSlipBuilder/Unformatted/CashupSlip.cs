@@ -84,11 +84,11 @@ namespace POSSlipBuilder.Unformatted
             decimal dCashupTotalPostedGratuities = 0.0M;
             decimal dTotalPayout = 0.0M;
             string sText = "";
-            string sCashupType = "";
+            string sCashupNr = "";
             DateTime dtCashupDate;
             int icashupNr = pData.CashupNumberID;
-            sCashupType = "";
-            sCashupType = icashupNr.ToString();
+            sCashupNr = "";
+            sCashupNr = icashupNr.ToString();
             dtCashupDate = Cashup.GetCashUpDate(icashupNr, pIsConsolidated);
             sText = SdlCache.ActiveVenue.Name + " " + SdlCache.ActiveVenue.VATRegNo;
             sCashupSlip.Add(WrapText(sText, 40));
@@ -100,7 +100,7 @@ namespace POSSlipBuilder.Unformatted
 
             cashUpContent = Cashup.LoadCashUpTransNew(pData.UserID, pData.CashupNumberID, false);
             sCashupSlip.Add(WrapText("ID:" + SdlCache.UserDisplayName(pUserID), 40));
-            sCashupSlip.Add(WrapText("Nr:" + sCashupType, 40));
+            sCashupSlip.Add(WrapText("Nr:" + sCashupNr, 40));
             sCashupSlip.Add(WrapText("Time:" + dtCashupDate.ToString("HH:mm:ss"), 40));
 
             List<string> addedList = new List<string>();
@@ -354,7 +354,7 @@ namespace POSSlipBuilder.Unformatted
 
             if (SdlCache.GetUserFromUserID(pUserID).FloatControl)
             {                       
-                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupType), pIsConsolidated);
+                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupNr), pIsConsolidated);
                 if (payments != null && !pIsConsolidated)
                 {
                     sCashupSlip.Add("\n");
@@ -372,7 +372,7 @@ namespace POSSlipBuilder.Unformatted
                                 {
                                     if (p.PaymentTypeID == paymentType.PaymentTypeID)
                                     {
-                                        pAmountComp = getPaymentAmount(paymentType.PaymentTypeID, Convert.ToInt32(sCashupType), pIsConsolidated);
+                                        pAmountComp = getPaymentAmount(paymentType.PaymentTypeID, Convert.ToInt32(sCashupNr), pIsConsolidated);
                                         if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
                                         {
                                             sCashupSlip.Add(getPOSFloatCashupLine(p.Name,p.Amount.ToString("0.00"), pAmountComp.ToString("0.00")));
@@ -383,7 +383,7 @@ namespace POSSlipBuilder.Unformatted
                             }
                             if (p.PaymentTypeID < 0)
                             {
-                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupType), pIsConsolidated);
+                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
                                 if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
                                 {
                                     sCashupSlip.Add(getPOSFloatCashupLine(p.Name,  p.Amount.ToString("0.00"),
@@ -484,7 +484,7 @@ namespace POSSlipBuilder.Unformatted
                     sCashupSlip.Add(getPOSTotalCashupLine("Total Commission Due", dTotalPayout));
                 }
 
-                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupType), pIsConsolidated);
+                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupNr), pIsConsolidated);
                 if (payments != null)
                 {
                     sCashupSlip.Add("\n");
@@ -503,7 +503,7 @@ namespace POSSlipBuilder.Unformatted
                                     if (p.PaymentTypeID == paymentType.PaymentTypeID)
                                     {
                                         pAmountComp = getPaymentAmount(paymentType.PaymentTypeID,
-                                            Convert.ToInt32(sCashupType), pIsConsolidated);
+                                            Convert.ToInt32(sCashupNr), pIsConsolidated);
                                         if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
                                         {
                                             sCashupSlip.Add(getPOSFloatCashupLine(p.Name, p.Amount.ToString("0.00"),
@@ -515,7 +515,7 @@ namespace POSSlipBuilder.Unformatted
                             }
                             if (p.PaymentTypeID < 0)
                             {
-                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupType), pIsConsolidated);
+                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
                                 if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
                                 {
                                     sCashupSlip.Add(getPOSFloatCashupLine(p.Name, p.Amount.ToString("0.00"),

@@ -195,12 +195,12 @@ namespace POSSlipBuilder.Unformatted
                 if (posTable.TableTypeID == 4 && posDelivery != null)
                 {
                     SdlContact contact = SdlContact.getContact(posDelivery.ContactID);
-                    SdlLookupElement strTitle = SdlCache.LuLookupTitlesActive.list.FirstOrDefault(T => T.ID == contact.TitleID);
+                    SdlLookupElement title = SdlCache.LuLookupTitlesActive.list.FirstOrDefault(T => T.ID == contact.TitleID);
                     sReprintStr += "\n";
-                    sReprintStr += CenterText((strTitle == null ? "" : strTitle.name + " ") + (string.IsNullOrEmpty(contact.Firstname) ? "" : contact.Firstname + " ") + contact.Lastname, true);
+                    sReprintStr += CenterText((title == null ? "" : title.name + " ") + (string.IsNullOrEmpty(contact.Firstname) ? "" : contact.Firstname + " ") + contact.Lastname, true);
                     sReprintStr += CenterText(contact.TelNumberCell, true);
-                    string[] desiredWrappedContactAddress = contact.GetFullHomeAddress().Split(',');
-                    foreach (string contactAddress in desiredWrappedContactAddress)
+                    string[] addressParts = contact.GetFullHomeAddress().Split(',');
+                    foreach (string contactAddress in addressParts)
                     {
                         string[] wrappedContactAddress = WrapText(CleanString(contactAddress.Trim()), 40).Split(new[] {Environment.NewLine}, StringSplitOptions.None);
                         foreach (var contactAddressLine in wrappedContactAddress)
@@ -306,7 +306,7 @@ namespace POSSlipBuilder.Unformatted
                     if (!transIdList.Contains(tran.TransactionID))
                     {
                         int qty = 0;
-                        decimal pricePerUnit = 0, tax1 = 0;
+                        decimal lineAmount = 0, tax1 = 0;
                         if (pTranDetail == false && tran.LevyID <= 0)
                         {
                             foreach (var tran2 in pTrans)
@@ -317,7 +317,7 @@ namespace POSSlipBuilder.Unformatted
                                     (tran2.PaymentTypeID > 0 && tran.PaymentTypeID == tran2.PaymentTypeID && tran.UnitPrice == tran2.UnitPrice))
                                 {
                                     qty += tran2.Quantity;
-                                    pricePerUnit += tran2.Amount;
+                                    lineAmount += tran2.Amount;
                                     tax1 += tran2.Tax1;
                                     transIdList.Add(tran2.TransactionID);
                                 }
@@ -326,7 +326,7 @@ namespace POSSlipBuilder.Unformatted
                         else
                         {
                             qty += tran.Quantity;
-                            pricePerUnit += tran.Amount;
+                            lineAmount += tran.Amount;
                             tax1 += tran.Tax1;
                         }
 
@@ -382,16 +382,16 @@ namespace POSSlipBuilder.Unformatted
 
                             sReprintStr += " ";
 
-                            sReprintStr += pricePerUnit.ToString("0.00").PadLeft(9, ' ');
+                            sReprintStr += lineAmount.ToString("0.00").PadLeft(9, ' ');
                         }
 
                         if (tran.ProductID > 0 || tran.LevyID > 0 || tran.PackageID > 0)
                         {
-                            totalCharges += pricePerUnit;
+                            totalCharges += lineAmount;
                         }
                         else if (tran.ProductID <= 0 && tran.LevyID <= 0 && tran.ExpenseTypeID <= 0 && tran.PaymentTypeID <= 0)
                         {
-                            totalCharges += pricePerUnit;
+                            totalCharges += lineAmount;
                         }
         
                         totalVatCharges += tax1;
@@ -400,29 +400,29 @@ namespace POSSlipBuilder.Unformatted
                         {
                             if (tran.PaymentTypeID == 20)
                             {
-                                totalPayouts += pricePerUnit;
+                                totalPayouts += lineAmount;
                             }
                             else
                             {
                                 if (totalTenders.ContainsKey(tran.PaymentTypeID))
                                 {
-                                    totalTenders[tran.PaymentTypeID] += pricePerUnit;
+                                    totalTenders[tran.PaymentTypeID] += lineAmount;
                                 }
                                 else
                                 {
-                                    totalTenders.Add(tran.PaymentTypeID, pricePerUnit);
+                                    totalTenders.Add(tran.PaymentTypeID, lineAmount);
                                 }
-                                totalPayments += pricePerUnit;
+                                totalPayments += lineAmount;
                             }
                         }
 
                         if (tran.ExpenseTypeID == 5)
                         {
-                            discountAmount += pricePerUnit;
+                            discountAmount += lineAmount;
                         }
                         if (tran.ProductID == 2 || tran.ExpenseTypeID == 26)
                         {
-                            totalGratuities += pricePerUnit;
+                            totalGratuities += lineAmount;
                         }
                     }
                 }
@@ -464,8 +464,8 @@ namespace POSSlipBuilder.Unformatted
                 }
 
                 sReprintStr += "\n\n".PadRight(41, '-');
-                decimal intCalculatedBalDue = (totalDue - Math.Abs(balanceDue));
-                sReprintStr += "\nBalance Due" + string.Empty.PadRight(20) + (intCalculatedBalDue > 0 ? intCalculatedBalDue : 0).ToString(" 0.00").PadLeft(9);
+                decimal calculatedBalDue = (totalDue - Math.Abs(balanceDue));
+                sReprintStr += "\nBalance Due" + string.Empty.PadRight(20) + (calculatedBalDue > 0 ? calculatedBalDue : 0).ToString(" 0.00").PadLeft(9);
                 sReprintStr += "\n".PadRight(41, '-');
 
                 if (totalVatCharges != 0 || levyTrans != null && levyTrans.Count > 0)
@@ -569,7 +569,7 @@ namespace POSSlipBuilder.Unformatted
                     }
                 }
 
-                LogDocketPrint(posTable, intCalculatedBalDue, pActiveUserID, pSupervisorID);
+                LogDocketPrint(posTable, calculatedBalDue, pActiveUserID, pSupervisorID);
                 UpdateDocketPrintCount(posTable.PosTabID);
                 SdhInvoice.UpdatePrintCount(pInvoiceID);
             }

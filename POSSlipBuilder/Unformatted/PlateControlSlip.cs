@@ -12,10 +12,10 @@ namespace POSSlipBuilder.Unformatted
     {
         public static bool PlateNow(PosPlateDetails pPosPlateDetails, out String outPrintError)
         {
-            List<String> IP = PrinterSettings.InstalledPrinters.Cast<String>().ToList();
+            List<String> lInstalledPrinters = PrinterSettings.InstalledPrinters.Cast<String>().ToList();
 
             // get the slips
-            List<SlipData> lSlipDataS = GetPlateNowSlips(pPosPlateDetails, IP, out outPrintError);
+            List<SlipData> lSlipDataS = GetPlateNowSlips(pPosPlateDetails, lInstalledPrinters, out outPrintError);
             if (lSlipDataS == null)
                 return false;
 

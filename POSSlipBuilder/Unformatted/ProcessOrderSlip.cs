@@ -74,15 +74,15 @@ namespace POSSlipBuilder.Unformatted
                 #region Printer 1
 
                 List<PosProcessStruct> tTrans = getPosProcessStruct(pPrintDetails);
-                List<SlipData> _tmpTempSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, true, pInstalledPrinters);
-                tOrderSlips.AddRange(_tmpTempSlips);
+                List<SlipData> tSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, true, pInstalledPrinters);
+                tOrderSlips.AddRange(tSlips);
 
                 #endregion
 
                 #region Printer 2
 
-                _tmpTempSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, false, pInstalledPrinters);
-                tOrderSlips.AddRange(_tmpTempSlips);
+                tSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, false, pInstalledPrinters);
+                tOrderSlips.AddRange(tSlips);
 
                 #endregion
 
@@ -262,8 +262,8 @@ namespace POSSlipBuilder.Unformatted
                     tPosProcessStruct.POSComments = new List<string>();
                     if (!string.IsNullOrEmpty(sdhTransaction.POSComment))
                     {
-                        string[] chArray = sdhTransaction.POSComment.Split('\n');
-                        tPosProcessStruct.POSComments.AddRange(chArray.ToList<string>());
+                        string[] tCommentLines = sdhTransaction.POSComment.Split('\n');
+                        tPosProcessStruct.POSComments.AddRange(tCommentLines.ToList<string>());
                     }
 
                     tTrans.Add(tPosProcessStruct);
