@@ -825,11 +825,11 @@ namespace POSSlipBuilder.Formatted
 						{
 							try
 							{
-								Image pQRCode = pData.ZapperQRCode != null ? (Image)new ImageConverter().ConvertFrom(pData.ZapperQRCode) : null;
-								if (pQRCode != null)
+								Image lQRCode = pData.ZapperQRCode != null ? (Image)new ImageConverter().ConvertFrom(pData.ZapperQRCode) : null;
+								if (lQRCode != null)
 								{
-									DrawPosImage(g, pQRCode, ref y);
-									pQRCode.Dispose();
+									DrawPosImage(g, lQRCode, ref y);
+									lQRCode.Dispose();
 									y += lineSpace;
 								}
 							}
@@ -897,7 +897,7 @@ namespace POSSlipBuilder.Formatted
 			pOutTranTotals = new TranTotals();
 
 			decimal invChg = 0, inv = 0, invTax = 0, invPay = 0, invChange = 0, totGratuity = 0, totDiscount = 0, invPayouts = 0;
-			List<int> pIDsDone = new List<int>();
+			List<int> lIDsDone = new List<int>();
 			for (int i = 0; i < pInTran.Count; i++)
 			{
 				if (pInTran[i].PaymentTypeID > 0 && pInTran[i].CashChangeAmount > 0)
@@ -931,7 +931,7 @@ namespace POSSlipBuilder.Formatted
             }
 			#endregion
 
-			List<SdhTransaction> pSortedInTran = new List<SdhTransaction>();
+			List<SdhTransaction> lSortedInTran = new List<SdhTransaction>();
 			for (int j = 0; j < 5; j++)
 			{
 				foreach (SdhTransaction LTran in pInTran)
@@ -944,42 +944,42 @@ namespace POSSlipBuilder.Formatted
 					{
 						case 0:
 							if ((LTran.ProductID > 0 && LTran.ProductID != 2) || LTran.PackageID > 0)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 						case 1:
 							if (lIsSummarise)
 							{
 								foreach (var LSummarisedLevyTran in lLevyList)
 								{
-									pSortedInTran.Add(LSummarisedLevyTran);
+									lSortedInTran.Add(LSummarisedLevyTran);
 								}
 								lIsSummarise = false;
 							}
 							break;
 						case 2:
 							if (LTran.ExpenseTypeID > 0)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 						case 3:
 							if (LTran.ProductID == 2)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 						case 4:
 							if (LTran.PaymentTypeID > 0)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 					}
 				}
 			}
-			pInTran = pSortedInTran;
+			pInTran = lSortedInTran;
 			Dictionary<int, decimal> paymentsDictionary = new Dictionary<int, decimal>();
 			foreach (SdhTransaction T in pInTran)
 			{
-				if (T.LevyID <= 0 && pIDsDone.Contains(T.TransactionID))
+				if (T.LevyID <= 0 && lIDsDone.Contains(T.TransactionID))
 				{
 					continue;
 				}
-				if (T.LevyID > 0 && pIDsDone.Contains(T.LevyID))
+				if (T.LevyID > 0 && lIDsDone.Contains(T.LevyID))
 				{
 					continue;
 				}
@@ -999,7 +999,7 @@ namespace POSSlipBuilder.Formatted
 							lQty += TT.Quantity;
 							lAmount += TT.Amount;
 							lTax += TT.Tax1;
-							pIDsDone.Add(TT.TransactionID);
+							lIDsDone.Add(TT.TransactionID);
 						}
 					}
 				}
@@ -1081,51 +1081,51 @@ namespace POSSlipBuilder.Formatted
 
 		private void getHeaderImage(Graphics pCanvas, ref float pNextLineStart)
 		{
-			Image pbmpCompLogo = null;
+			Image lCompLogo = null;
 			try
 			{
-				string pPOSLogo = AppDomain.CurrentDomain.BaseDirectory + "\\POSImg.png";
-				if (System.IO.File.Exists(pPOSLogo))
+				string lPOSLogoFile = AppDomain.CurrentDomain.BaseDirectory + "\\POSImg.png";
+				if (System.IO.File.Exists(lPOSLogoFile))
 				{
-					pbmpCompLogo = Image.FromFile(pPOSLogo);
+					lCompLogo = Image.FromFile(lPOSLogoFile);
 				}
 			}
 			catch (Exception) { }
-			DrawPosImage(pCanvas, pbmpCompLogo, ref pNextLineStart);
-			if (pbmpCompLogo != null)
-				pbmpCompLogo.Dispose();
+			DrawPosImage(pCanvas, lCompLogo, ref pNextLineStart);
+			if (lCompLogo != null)
+				lCompLogo.Dispose();
 		}
 
 		private void printHeader(Graphics pCanvas, ref float pNextLineStart, DocketConstructionData pData)
 		{
-			SdlVenueInfo pActiveVenue = pData.ActiveVenue;
-			SdhPosTab pPosTab = pData.PosTab;
+			SdlVenueInfo lActiveVenue = pData.ActiveVenue;
+			SdhPosTab lPosTab = pData.PosTab;
 
-			string lString = pActiveVenue.Name;
+			string lString = lActiveVenue.Name;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			lString = "Reg# : " + pActiveVenue.CompanyRegNumber;
+			lString = "Reg# : " + lActiveVenue.CompanyRegNumber;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			lString = pData.TaxName + "# : " + pActiveVenue.VATRegNo;
+			lString = pData.TaxName + "# : " + lActiveVenue.VATRegNo;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			if (!String.IsNullOrEmpty(pActiveVenue.TelBusiness))
+			if (!String.IsNullOrEmpty(lActiveVenue.TelBusiness))
 			{
-				lString = "Tel : " + pActiveVenue.TelBusiness;
+				lString = "Tel : " + lActiveVenue.TelBusiness;
 				PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 			}
 
-			if (!String.IsNullOrEmpty(pActiveVenue.TelFax))
+			if (!String.IsNullOrEmpty(lActiveVenue.TelFax))
 			{
-				lString = "Fax : " + pActiveVenue.TelFax;
+				lString = "Fax : " + lActiveVenue.TelFax;
 				PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 			}
 
-			lString = "Email : " + pActiveVenue.EmailManager;
+			lString = "Email : " + lActiveVenue.EmailManager;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			lString =  "Website : " + pActiveVenue.WebSite;
+			lString =  "Website : " + lActiveVenue.WebSite;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart, 1);
 
 			lString =  "Date : " + DateTime.Now.ToString("dddd dd MMMM yyyy HH:mm:ss");
@@ -1145,21 +1145,21 @@ namespace POSSlipBuilder.Formatted
 
 			if (pData.InvoiceID <= 0 || (pData.InvoiceID > 0 && pData.ShowDeleted))
 			{
-				if (pPosTab != null && pPosTab.DocketPrintCount > 0)
+				if (lPosTab != null && lPosTab.DocketPrintCount > 0)
 				{
-					PrintLine("REPRINT" + (pPosTab.DocketPrintCount > 1 ? " # " + pPosTab.DocketPrintCount.ToString() : ""), mFormatCenter, pCanvas, ref pNextLineStart);
+					PrintLine("REPRINT" + (lPosTab.DocketPrintCount > 1 ? " # " + lPosTab.DocketPrintCount.ToString() : ""), mFormatCenter, pCanvas, ref pNextLineStart);
 					if (pData.SupervisorID != -1)
 						PrintLine("Supervisor : " + pData.SupervisorName, mFormatNear, pCanvas, ref pNextLineStart);
 				}
 			}
 
-			if (pPosTab.Name.EndsWith("(CN)"))
+			if (lPosTab.Name.EndsWith("(CN)"))
 			{
 				PrintLine("Credit Note", mFormatNear, pCanvas, ref pNextLineStart, 1);
 			}
 			else if (pData.InvoiceID > 0)
 			{
-				PrintLine(pActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart);
+				PrintLine(lActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart);
 				PrintLine("Invoice# : " + pData.InvoiceID.ToString(), mFormatNear, pCanvas, ref pNextLineStart, 1);
 			}
 			else
@@ -1170,7 +1170,7 @@ namespace POSSlipBuilder.Formatted
 				}
 				else
 				{
-					PrintLine(pActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart, 1);
+					PrintLine(lActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart, 1);
 				}
 			}
 
@@ -1190,7 +1190,7 @@ namespace POSSlipBuilder.Formatted
 					pData.TableName = pData.TableName.Substring(0, pData.TableName.LastIndexOf("Covers"));
 				}
 			}
-			else if (pPosTab.TableTypeID == 4)
+			else if (lPosTab.TableTypeID == 4)
 			{
 				pData.TableName = pData.TableName.Replace("Table :", "").Replace("Delivery", "Delivery :").Trim();
 				if (pData.TableName.Contains(","))
@@ -1231,7 +1231,7 @@ namespace POSSlipBuilder.Formatted
 				PrintLine(lString, mFormatNear, pCanvas, ref pNextLineStart);
 			}
 
-			lString = "Opened On : " + pPosTab.DateCreated.ToString("ddd dd/MM/yyyy HH:mm:ss");
+			lString = "Opened On : " + lPosTab.DateCreated.ToString("ddd dd/MM/yyyy HH:mm:ss");
 			PrintLine(lString, mFormatNear, pCanvas, ref pNextLineStart);
 
 			if (!pData.Closed_Date.Equals(DateTime.MinValue))
@@ -1240,7 +1240,7 @@ namespace POSSlipBuilder.Formatted
 				PrintLine(lString, mFormatNear, pCanvas, ref pNextLineStart);
 			}
 
-			if (pPosTab.TableTypeID == 4)
+			if (lPosTab.TableTypeID == 4)
 			{
 				PosDelivery lPosDelivery = pData.PosDelivery;
 				SdlContact lPosContact = pData.PosDeliveryContact;
@@ -1254,7 +1254,7 @@ namespace POSSlipBuilder.Formatted
 				lString = CleanString(pData.PosDeliveryContactAddress);
 				PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-				if (pPosTab.OnlineOrderID > 0)
+				if (lPosTab.OnlineOrderID > 0)
 				{
 					OnlineOrder.OnlineOrderPaymentOption paymentOption = pData.OnlineOrderPaymentOption;
 

@@ -359,8 +359,8 @@ namespace POSSlipBuilder.Unformatted
                 {
                     sCashupSlip.Add("\n");
                     decimal tot = 0;
-                    decimal pTotalComp = 0; ;
-                    decimal pAmountComp;
+                    decimal lTotalComp = 0; ;
+                    decimal lAmountComp;
                     sCashupSlip.Add(getPOSFloatCashupLine("Float Declared", "User Entered", "Computer"));
                     foreach (var p in payments)
                     {
@@ -372,30 +372,30 @@ namespace POSSlipBuilder.Unformatted
                                 {
                                     if (p.PaymentTypeID == paymentType.PaymentTypeID)
                                     {
-                                        pAmountComp = getPaymentAmount(paymentType.PaymentTypeID, Convert.ToInt32(sCashupNr), pIsConsolidated);
-                                        if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                        lAmountComp = getPaymentAmount(paymentType.PaymentTypeID, Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                        if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                         {
-                                            sCashupSlip.Add(getPOSFloatCashupLine(p.Name,p.Amount.ToString("0.00"), pAmountComp.ToString("0.00")));
-                                            pTotalComp += pAmountComp;
+                                            sCashupSlip.Add(getPOSFloatCashupLine(p.Name,p.Amount.ToString("0.00"), lAmountComp.ToString("0.00")));
+                                            lTotalComp += lAmountComp;
                                         }
                                     }
                                 }
                             }
                             if (p.PaymentTypeID < 0)
                             {
-                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
-                                if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                lAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                 {
                                     sCashupSlip.Add(getPOSFloatCashupLine(p.Name,  p.Amount.ToString("0.00"),
-                                        pAmountComp.ToString("0.00")));
-                                    pTotalComp += pAmountComp;
+                                        lAmountComp.ToString("0.00")));
+                                    lTotalComp += lAmountComp;
                                 }
                             }
                             tot += p.Amount;
                         }
                     }
-                    sCashupSlip.Add(getPOSFloatCashupLine("Total",  tot.ToString("0.00"), pTotalComp.ToString("0.00")));
-                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - pTotalComp).ToString("0.00"), ""));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Total",  tot.ToString("0.00"), lTotalComp.ToString("0.00")));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - lTotalComp).ToString("0.00"), ""));
                     sCashupSlip.Add("\n\n");
                 }
             }
@@ -489,8 +489,8 @@ namespace POSSlipBuilder.Unformatted
                 {
                     sCashupSlip.Add("\n");
                     decimal tot = 0;
-                    decimal pTotalComp = 0; ;
-                    decimal pAmountComp;
+                    decimal lTotalComp = 0; ;
+                    decimal lAmountComp;
                     sCashupSlip.Add(getPOSFloatCashupLine("Float Declared", "User Entered", "Computer"));
                     foreach (var p in payments)
                     {
@@ -502,32 +502,32 @@ namespace POSSlipBuilder.Unformatted
                                 {
                                     if (p.PaymentTypeID == paymentType.PaymentTypeID)
                                     {
-                                        pAmountComp = getPaymentAmount(paymentType.PaymentTypeID,
+                                        lAmountComp = getPaymentAmount(paymentType.PaymentTypeID,
                                             Convert.ToInt32(sCashupNr), pIsConsolidated);
-                                        if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                        if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                         {
                                             sCashupSlip.Add(getPOSFloatCashupLine(p.Name, p.Amount.ToString("0.00"),
-                                                pAmountComp.ToString("0.00")));
-                                            pTotalComp += pAmountComp;
+                                                lAmountComp.ToString("0.00")));
+                                            lTotalComp += lAmountComp;
                                         }
                                     }
                                 }
                             }
                             if (p.PaymentTypeID < 0)
                             {
-                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
-                                if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                lAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                 {
                                     sCashupSlip.Add(getPOSFloatCashupLine(p.Name, p.Amount.ToString("0.00"),
-                                        pAmountComp.ToString("0.00")));
-                                    pTotalComp += pAmountComp;
+                                        lAmountComp.ToString("0.00")));
+                                    lTotalComp += lAmountComp;
                                 }
                             }
                             tot += p.Amount;
                         }
                     }
-                    sCashupSlip.Add(getPOSFloatCashupLine("Total", tot.ToString("0.00"), pTotalComp.ToString("0.00")));
-                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - pTotalComp).ToString("0.00"), ""));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Total", tot.ToString("0.00"), lTotalComp.ToString("0.00")));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - lTotalComp).ToString("0.00"), ""));
                 }
 
                 sCashupSlip.Add("\n\n");
