@@ -58,7 +58,6 @@ namespace POSSlipBuilder.Formatted
 			DocketConstructionData lData = new DocketConstructionData();
 			if (pTrans == null || pTrans.Count <= 0)
 			{
-				lData = null;
 				return null;
 			}
 
@@ -109,7 +108,7 @@ namespace POSSlipBuilder.Formatted
 				DefaultTaxName = SdlCache.GetDefaultTaxName()
 			};
 
-			List<SdhTransaction> trans = lData.Transactions.Cast<SdhTransaction>().ToList();
+			List<SdhTransaction> trans = lData.Transactions.ToList();
 			TranTotals totals;
 			List<PosTrans> posTrans = getPosTrans(trans, lData.TranDetail, out totals);
 

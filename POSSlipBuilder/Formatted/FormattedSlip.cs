@@ -72,9 +72,7 @@ namespace POSSlipBuilder.Formatted
 
         public void PrintLine(string pText, StringFormat pFormat, Graphics g, ref float y, int pAddLines = 0, int pPrependLine = 0)
         {
-            var lText = pText;
-
-            var lStrHeight = MeasureHeight(lText, mFont, g);
+            var lStrHeight = MeasureHeight(pText, mFont, g);
             if (pPrependLine > 0)
             {
                 var lNewLine = GetNewLineSpace(g);
@@ -87,7 +85,7 @@ namespace POSSlipBuilder.Formatted
                 Location = new Point(0, (int) y)
             };
 
-            g.DrawString(lText, mFont, Brushes.Black, lRect, pFormat);
+            g.DrawString(pText, mFont, Brushes.Black, lRect, pFormat);
             y = (int) (lRect.Bottom + (pAddLines > 0 ? lStrHeight*pAddLines : 0f));
         }
 

@@ -46,13 +46,8 @@ namespace POSSlipBuilder.Formatted
         private List<SlipData> getPOSOrderSlips(POSPrintDetails pPrintDetails, List<string> pInstalledPrinters,
             out bool pPrintError, out bool pCombinedPrinterNotFound)
         {
-            var lToPrint = Unformatted.ProcessOrderSlip.GetPOSOrderSlips(pPrintDetails, pInstalledPrinters, out pPrintError,
+            return Unformatted.ProcessOrderSlip.GetPOSOrderSlips(pPrintDetails, pInstalledPrinters, out pPrintError,
                 out pCombinedPrinterNotFound);
-            if (lToPrint == null)
-            {
-                return null;
-            }
-            return lToPrint;
         }
 
         public List<PrintDocument> GetPOSOrderSlips(POSPrintDetails pPrintDetails, List<string> pInstalledPrinters,

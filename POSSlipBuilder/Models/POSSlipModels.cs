@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BelraBex;
-using BrameviaTransaction = BelraBex.SdhTransaction;
 
 namespace POSSlipBuilder.Models
 {
@@ -91,6 +90,6 @@ namespace POSSlipBuilder.Models
         public decimal Gratuity;
         public decimal Discount;
         public Dictionary<int, decimal> PaymentsDictionary;
-        public List<BrameviaTransaction> SummarisedLevyList;
+        public List<SdhTransaction> SummarisedLevyList;
     }
 }

@@ -87,7 +87,6 @@ namespace POSSlipBuilder.Unformatted
             string sCashupNr = "";
             DateTime dtCashupDate;
             int icashupNr = pData.CashupNumberID;
-            sCashupNr = "";
             sCashupNr = icashupNr.ToString();
             dtCashupDate = Cashup.GetCashUpDate(icashupNr, pIsConsolidated);
             sText = SdlCache.ActiveVenue.Name + " " + SdlCache.ActiveVenue.VATRegNo;
@@ -216,8 +215,7 @@ namespace POSSlipBuilder.Unformatted
 
             if (Convert.ToDecimal(pData.OtherTotalPayment.Trim()) != decimal.Zero)
             {              
-                List<OtherPayments> otherPayments = new List<OtherPayments>();
-                otherPayments = getAllOtherPayments(icashupNr, pIsConsolidated);
+                List<OtherPayments> otherPayments = getAllOtherPayments(icashupNr, pIsConsolidated);
                 if (otherPayments != null)
                 {
                     foreach (OtherPayments payment in otherPayments)
@@ -359,7 +357,7 @@ namespace POSSlipBuilder.Unformatted
                 {
                     sCashupSlip.Add("\n");
                     decimal tot = 0;
-                    decimal lTotalComp = 0; ;
+                    decimal lTotalComp = 0;
                     decimal lAmountComp;
                     sCashupSlip.Add(getPOSFloatCashupLine("Float Declared", "User Entered", "Computer"));
                     foreach (var p in payments)
@@ -489,7 +487,7 @@ namespace POSSlipBuilder.Unformatted
                 {
                     sCashupSlip.Add("\n");
                     decimal tot = 0;
-                    decimal lTotalComp = 0; ;
+                    decimal lTotalComp = 0;
                     decimal lAmountComp;
                     sCashupSlip.Add(getPOSFloatCashupLine("Float Declared", "User Entered", "Computer"));
                     foreach (var p in payments)
@@ -554,8 +552,8 @@ namespace POSSlipBuilder.Unformatted
                 userPayoutAmount = payments.Sum(p => (p.PaymentTypeID > 0 && p.PaymentTypeID == 20) ?
                              p.Amount : 0);
 
-                computerCashAmount = getPaymentAmount(1, Convert.ToInt32(pCashUpID));
-                computerPayoutAmount = getPaymentAmount(20, Convert.ToInt32(pCashUpID));
+                computerCashAmount = getPaymentAmount(1, pCashUpID);
+                computerPayoutAmount = getPaymentAmount(20, pCashUpID);
             }
 		}
 
@@ -584,7 +582,7 @@ namespace POSSlipBuilder.Unformatted
                 sql = sql + " CashUpNumber = " + pCashupID.ToString();
             }
 
-            sql = sql + " AND PaymentTypeID NOT IN (" + 1.ToString() + "," + 2.ToString() + "," + 17.ToString() + "," + 4.ToString() + "," + 8.ToString() + "," + 9.ToString() + "," + 20.ToString() + ") GROUP BY PaymentTypeID ORDER BY PaymentTypeID";
+            sql = sql + " AND PaymentTypeID NOT IN (1,2,17,4,8,9,20) GROUP BY PaymentTypeID ORDER BY PaymentTypeID";
             using (IDatabase db = DatabaseHandler.GetDatabaseHandler())
             {
                 db.CreateCommand(sql);
@@ -667,7 +665,7 @@ namespace POSSlipBuilder.Unformatted
 					{
 						while (dr.Read())
 						{
-							lIDs.Add(Convert.ToInt32(db.SQLGetId(dr, 0)));
+							lIDs.Add(db.SQLGetId(dr, 0));
 						}
 					}
 				}

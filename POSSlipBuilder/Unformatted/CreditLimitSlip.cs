@@ -57,8 +57,7 @@ namespace POSSlipBuilder.Unformatted
                     return string.Empty;
                 }
 
-                decimal balance;
-                balance = 0;
+                decimal balance = 0;
                 List<BelraBex.Structs.DebtorAgeing> debtorAgelst = BelraBex.SdhDebtor.GetDebtorAgeingDebtor(pAccID);
                 if (debtorAgelst != null && debtorAgelst.Count > 0)
                 {

@@ -23,9 +23,7 @@ namespace POSSlipBuilder.Unformatted
             outSlipsForLocalPrinting = new List<String>();
             List<String> tInstalledPrinters = PrinterSettings.InstalledPrinters.Cast<String>().ToList();
 
-            List<SlipData> tOrderSlips = null;
-
-            tOrderSlips = GetPOSOrderSlips(pPrintDetails, tInstalledPrinters, out pPrintError, out pCombinedPrinterNotFound); 
+            List<SlipData> tOrderSlips = GetPOSOrderSlips(pPrintDetails, tInstalledPrinters, out pPrintError, out pCombinedPrinterNotFound); 
             if (tOrderSlips == null) { return false; }
 
             List<SlipData> _tmpPrintableSlips = tOrderSlips.Where(S => !String.IsNullOrEmpty(S.PrinterName)).ToList();
@@ -263,7 +261,7 @@ namespace POSSlipBuilder.Unformatted
                     if (!string.IsNullOrEmpty(sdhTransaction.POSComment))
                     {
                         string[] tCommentLines = sdhTransaction.POSComment.Split('\n');
-                        tPosProcessStruct.POSComments.AddRange(tCommentLines.ToList<string>());
+                        tPosProcessStruct.POSComments.AddRange(tCommentLines);
                     }
 
                     tTrans.Add(tPosProcessStruct);
@@ -558,8 +556,7 @@ namespace POSSlipBuilder.Unformatted
                         break;
                     foreach (int tempProdID in tempTrans.RecipeExclusions)
                     {
-                        var prodID = tempProdID;
-                        string tempExcludeText = SdlCache.Products.FirstOrDefault(p => p.ProductID == prodID).Name;
+                        string tempExcludeText = SdlCache.Products.FirstOrDefault(p => p.ProductID == tempProdID).Name;
 
                         if (!String.IsNullOrEmpty(tempExcludeText))
                         {

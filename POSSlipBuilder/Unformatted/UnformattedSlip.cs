@@ -101,7 +101,7 @@ namespace POSSlipBuilder.Unformatted
                 }
             }
 
-            return String.Join("\n", lStrList.Select(x => x.ToString()).ToArray()).Trim();
+            return String.Join("\n", lStrList).Trim();
         }
 
         public static String SummariseText(string pText)
