@@ -1,6 +1,7 @@
 using DatabaseHandlers;
 using SBase;
 using BelraBex;
+using BelraBex.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -1019,7 +1020,7 @@ namespace POSSlipBuilder.Formatted
 					tranComments = tranComments.Substring(0, tranComments.LastIndexOf('('));
 				}
 
-				if (!((T.ExpenseTypeID > 0 && (T.ExpenseTypeID == 5 || T.ExpenseTypeID == 26)) || T.PaymentTypeID > 0))
+				if (!((T.ExpenseTypeID > 0 && (T.ExpenseTypeID == (int)ExpenseTypes.Discount || T.ExpenseTypeID == 26)) || T.PaymentTypeID > 0))
 				{
 					lPosTransList.Add(new PosTrans { Qty = lQty, Name = tranComments + (!String.IsNullOrEmpty(T.TaxLabel) ? " (" + T.TaxLabel + ")" : ""), UnitPrice = T.UnitPrice, TotalPrice = lAmount });
 				}
@@ -1036,7 +1037,7 @@ namespace POSSlipBuilder.Formatted
 
 				inv += lAmount;
 				invTax += lTax;
-				if (T.PaymentTypeID > 0 || (T.ExpenseTypeID > 0 && T.ProductID != 2 && T.ExpenseTypeID != 26 && T.ExpenseTypeID != 5))
+				if (T.PaymentTypeID > 0 || (T.ExpenseTypeID > 0 && T.ProductID != 2 && T.ExpenseTypeID != 26 && T.ExpenseTypeID != (int)ExpenseTypes.Discount))
 				{
 					if (T.PaymentTypeID == 20)
 						invPayouts += lAmount;
@@ -1053,7 +1054,7 @@ namespace POSSlipBuilder.Formatted
 						invPay += lAmount;
 					}
 				}
-				if (T.ExpenseTypeID == 5)
+				if (T.ExpenseTypeID == (int)ExpenseTypes.Discount)
 				{
 					totDiscount += lAmount;//Already stored as -ve
 				}

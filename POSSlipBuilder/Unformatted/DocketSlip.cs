@@ -331,7 +331,7 @@ namespace POSSlipBuilder.Unformatted
                         }
 
 
-                        if (!(tran.ExpenseTypeID > 0 && (tran.ExpenseTypeID == 5 || tran.ExpenseTypeID == 26) ||
+                        if (!(tran.ExpenseTypeID > 0 && (tran.ExpenseTypeID == (int)ExpenseTypes.Discount || tran.ExpenseTypeID == 26) ||
                             tran.PaymentTypeID > 0))
                         {
                             if (qty.ToString().Trim().Length > 3)
@@ -345,9 +345,9 @@ namespace POSSlipBuilder.Unformatted
 
                             sReprintStr += " ";
 
-                            if (tran.ExpenseTypeID == 5)
+                            if (tran.ExpenseTypeID == (int)ExpenseTypes.Discount)
                             {
-                                tran.Comments = SdlExpenseTypes.GetExpenseTypeName(5);
+                                tran.Comments = SdlExpenseTypes.GetExpenseTypeName((int)ExpenseTypes.Discount);
                             }
 
                             string printComments = tran.Comments.Trim();
@@ -396,7 +396,7 @@ namespace POSSlipBuilder.Unformatted
         
                         totalVatCharges += tax1;
 
-                        if (tran.PaymentTypeID > 0 || (tran.ExpenseTypeID > 0 && tran.ProductID != 2 && tran.ExpenseTypeID != 26 && tran.ExpenseTypeID != 5))
+                        if (tran.PaymentTypeID > 0 || (tran.ExpenseTypeID > 0 && tran.ProductID != 2 && tran.ExpenseTypeID != 26 && tran.ExpenseTypeID != (int)ExpenseTypes.Discount))
                         {
                             if (tran.PaymentTypeID == 20)
                             {
@@ -416,7 +416,7 @@ namespace POSSlipBuilder.Unformatted
                             }
                         }
 
-                        if (tran.ExpenseTypeID == 5)
+                        if (tran.ExpenseTypeID == (int)ExpenseTypes.Discount)
                         {
                             discountAmount += lineAmount;
                         }

@@ -354,7 +354,7 @@ namespace POSSlipBuilder.Unformatted
                                         p = pTransactions[j + 1];
                                         if ((p.TransactionID == -2) && (p.Comments == mSeparatorText))
                                         {
-                                            tPrintText += "\n" + "--------------------";
+                                            tPrintText += "\n" + mSeparatorText;
                                         }
                                     }
                                     continue;
@@ -395,7 +395,7 @@ namespace POSSlipBuilder.Unformatted
                                     }
                                     if ((p.TransactionID == -2) && (p.Comments == mSeparatorText))
                                     {
-                                        tPrintText += "\n" + "--------------------";
+                                        tPrintText += "\n" + mSeparatorText;
                                         break;
                                     }
                                     break;
