@@ -1,6 +1,7 @@
 using DatabaseHandlers;
 using SBase;
 using BelraBex;
+using BelraBex.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -58,7 +59,6 @@ namespace POSSlipBuilder.Formatted
 			DocketConstructionData lData = new DocketConstructionData();
 			if (pTrans == null || pTrans.Count <= 0)
 			{
-				lData = null;
 				return null;
 			}
 
@@ -109,7 +109,7 @@ namespace POSSlipBuilder.Formatted
 				DefaultTaxName = SdlCache.GetDefaultTaxName()
 			};
 
-			List<SdhTransaction> trans = lData.Transactions.Cast<SdhTransaction>().ToList();
+			List<SdhTransaction> trans = lData.Transactions.ToList();
 			TranTotals totals;
 			List<PosTrans> posTrans = getPosTrans(trans, lData.TranDetail, out totals);
 
@@ -205,7 +205,7 @@ namespace POSSlipBuilder.Formatted
 
 					if (!printedLines.Header)
 					{
-						getHeadderImage(g, ref y);
+						getHeaderImage(g, ref y);
 						y += lineSpace;
 						printHeader(g, ref y, pData);
 						y += lineSpace;
@@ -825,11 +825,11 @@ namespace POSSlipBuilder.Formatted
 						{
 							try
 							{
-								Image pQRCode = pData.ZapperQRCode != null ? (Image)new ImageConverter().ConvertFrom(pData.ZapperQRCode) : null;
-								if (pQRCode != null)
+								Image lQRCode = pData.ZapperQRCode != null ? (Image)new ImageConverter().ConvertFrom(pData.ZapperQRCode) : null;
+								if (lQRCode != null)
 								{
-									DrawPosImage(g, pQRCode, ref y);
-									pQRCode.Dispose();
+									DrawPosImage(g, lQRCode, ref y);
+									lQRCode.Dispose();
 									y += lineSpace;
 								}
 							}
@@ -849,16 +849,16 @@ namespace POSSlipBuilder.Formatted
 					
 					if (printedLines.QRCode && pData.SiteID > 0 && pData.FooterBalDue > 0 && !printedLines.ZapperBanner)
 					{
-						string pZapperBanner = AppDomain.CurrentDomain.BaseDirectory + "\\ZapperBanner.bmp";
-						if (System.IO.File.Exists(pZapperBanner))
+						string lZapperBannerFile = AppDomain.CurrentDomain.BaseDirectory + "\\ZapperBanner.bmp";
+						if (System.IO.File.Exists(lZapperBannerFile))
 						{
-							Image pbmpCompLogo = Image.FromFile(pZapperBanner);
-							if (pbmpCompLogo != null)
+							Image lBannerImage = Image.FromFile(lZapperBannerFile);
+							if (lBannerImage != null)
 							{
-								Image lBanner = SdlCache.ResizeImage(pbmpCompLogo, 100, 100);
+								Image lBanner = SdlCache.ResizeImage(lBannerImage, 100, 100);
 								DrawPosImage(g, lBanner, ref y);
 								lBanner.Dispose();
-								pbmpCompLogo.Dispose();
+								lBannerImage.Dispose();
 								y += lineSpace;
 							}
 						}
@@ -896,8 +896,8 @@ namespace POSSlipBuilder.Formatted
 			List<PosTrans> lPosTransList = new List<PosTrans>();
 			pOutTranTotals = new TranTotals();
 
-			decimal invChg = 0, inv = 0, invTax = 0, invPay = 0, invChange = 0, totGratituity = 0, totDiscount = 0, invPayouts = 0;
-			List<int> pIDsDone = new List<int>();
+			decimal invChg = 0, inv = 0, invTax = 0, invPay = 0, invChange = 0, totGratuity = 0, totDiscount = 0, invPayouts = 0;
+			List<int> lIDsDone = new List<int>();
 			for (int i = 0; i < pInTran.Count; i++)
 			{
 				if (pInTran[i].PaymentTypeID > 0 && pInTran[i].CashChangeAmount > 0)
@@ -931,7 +931,7 @@ namespace POSSlipBuilder.Formatted
             }
 			#endregion
 
-			List<SdhTransaction> pSortedInTran = new List<SdhTransaction>();
+			List<SdhTransaction> lSortedInTran = new List<SdhTransaction>();
 			for (int j = 0; j < 5; j++)
 			{
 				foreach (SdhTransaction LTran in pInTran)
@@ -944,42 +944,42 @@ namespace POSSlipBuilder.Formatted
 					{
 						case 0:
 							if ((LTran.ProductID > 0 && LTran.ProductID != 2) || LTran.PackageID > 0)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 						case 1:
 							if (lIsSummarise)
 							{
 								foreach (var LSummarisedLevyTran in lLevyList)
 								{
-									pSortedInTran.Add(LSummarisedLevyTran);
+									lSortedInTran.Add(LSummarisedLevyTran);
 								}
 								lIsSummarise = false;
 							}
 							break;
 						case 2:
 							if (LTran.ExpenseTypeID > 0)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 						case 3:
 							if (LTran.ProductID == 2)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 						case 4:
 							if (LTran.PaymentTypeID > 0)
-								pSortedInTran.Add(LTran);
+								lSortedInTran.Add(LTran);
 							break;
 					}
 				}
 			}
-			pInTran = pSortedInTran;
+			pInTran = lSortedInTran;
 			Dictionary<int, decimal> paymentsDictionary = new Dictionary<int, decimal>();
 			foreach (SdhTransaction T in pInTran)
 			{
-				if (T.LevyID <= 0 && pIDsDone.Contains(T.TransactionID))
+				if (T.LevyID <= 0 && lIDsDone.Contains(T.TransactionID))
 				{
 					continue;
 				}
-				if (T.LevyID > 0 && pIDsDone.Contains(T.LevyID))
+				if (T.LevyID > 0 && lIDsDone.Contains(T.LevyID))
 				{
 					continue;
 				}
@@ -999,7 +999,7 @@ namespace POSSlipBuilder.Formatted
 							lQty += TT.Quantity;
 							lAmount += TT.Amount;
 							lTax += TT.Tax1;
-							pIDsDone.Add(TT.TransactionID);
+							lIDsDone.Add(TT.TransactionID);
 						}
 					}
 				}
@@ -1020,7 +1020,7 @@ namespace POSSlipBuilder.Formatted
 					tranComments = tranComments.Substring(0, tranComments.LastIndexOf('('));
 				}
 
-				if (!((T.ExpenseTypeID > 0 && (T.ExpenseTypeID == 5 || T.ExpenseTypeID == 26)) || T.PaymentTypeID > 0))
+				if (!((T.ExpenseTypeID > 0 && (T.ExpenseTypeID == (int)ExpenseTypes.Discount || T.ExpenseTypeID == 26)) || T.PaymentTypeID > 0))
 				{
 					lPosTransList.Add(new PosTrans { Qty = lQty, Name = tranComments + (!String.IsNullOrEmpty(T.TaxLabel) ? " (" + T.TaxLabel + ")" : ""), UnitPrice = T.UnitPrice, TotalPrice = lAmount });
 				}
@@ -1037,7 +1037,7 @@ namespace POSSlipBuilder.Formatted
 
 				inv += lAmount;
 				invTax += lTax;
-				if (T.PaymentTypeID > 0 || (T.ExpenseTypeID > 0 && T.ProductID != 2 && T.ExpenseTypeID != 26 && T.ExpenseTypeID != 5))
+				if (T.PaymentTypeID > 0 || (T.ExpenseTypeID > 0 && T.ProductID != 2 && T.ExpenseTypeID != 26 && T.ExpenseTypeID != (int)ExpenseTypes.Discount))
 				{
 					if (T.PaymentTypeID == 20)
 						invPayouts += lAmount;
@@ -1054,13 +1054,13 @@ namespace POSSlipBuilder.Formatted
 						invPay += lAmount;
 					}
 				}
-				if (T.ExpenseTypeID == 5)
+				if (T.ExpenseTypeID == (int)ExpenseTypes.Discount)
 				{
 					totDiscount += lAmount;//Already stored as -ve
 				}
 				if (T.ProductID == 2 || T.ExpenseTypeID == 26)
 				{
-					totGratituity += lAmount;
+					totGratuity += lAmount;
 				}
 			}
 			pOutTranTotals = new TranTotals {
@@ -1070,7 +1070,7 @@ namespace POSSlipBuilder.Formatted
 				InvPay = invPay,
 				InvPayOuts = invPayouts,
 				InvChange = invChange,
-				Gratuity = totGratituity,
+				Gratuity = totGratuity,
 				Discount = totDiscount,
 				PaymentsDictionary = paymentsDictionary,
 				SummarisedLevyList = lLevyList
@@ -1079,53 +1079,53 @@ namespace POSSlipBuilder.Formatted
 			return lPosTransList;
 		}
 
-		private void getHeadderImage(Graphics pCanvas, ref float pNextLineStart)
+		private void getHeaderImage(Graphics pCanvas, ref float pNextLineStart)
 		{
-			Image pbmpCompLogo = null;
+			Image lCompLogo = null;
 			try
 			{
-				string pPOSLogo = AppDomain.CurrentDomain.BaseDirectory + "\\POSImg.png";
-				if (System.IO.File.Exists(pPOSLogo))
+				string lPOSLogoFile = AppDomain.CurrentDomain.BaseDirectory + "\\POSImg.png";
+				if (System.IO.File.Exists(lPOSLogoFile))
 				{
-					pbmpCompLogo = Image.FromFile(pPOSLogo);
+					lCompLogo = Image.FromFile(lPOSLogoFile);
 				}
 			}
 			catch (Exception) { }
-			DrawPosImage(pCanvas, pbmpCompLogo, ref pNextLineStart);
-			if (pbmpCompLogo != null)
-				pbmpCompLogo.Dispose();
+			DrawPosImage(pCanvas, lCompLogo, ref pNextLineStart);
+			if (lCompLogo != null)
+				lCompLogo.Dispose();
 		}
 
 		private void printHeader(Graphics pCanvas, ref float pNextLineStart, DocketConstructionData pData)
 		{
-			SdlVenueInfo pActiveVenue = pData.ActiveVenue;
-			SdhPosTab pPosTab = pData.PosTab;
+			SdlVenueInfo lActiveVenue = pData.ActiveVenue;
+			SdhPosTab lPosTab = pData.PosTab;
 
-			string lString = pActiveVenue.Name;
+			string lString = lActiveVenue.Name;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			lString = "Reg# : " + pActiveVenue.CompanyRegNumber;
+			lString = "Reg# : " + lActiveVenue.CompanyRegNumber;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			lString = pData.TaxName + "# : " + pActiveVenue.VATRegNo;
+			lString = pData.TaxName + "# : " + lActiveVenue.VATRegNo;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			if (!String.IsNullOrEmpty(pActiveVenue.TelBusiness))
+			if (!String.IsNullOrEmpty(lActiveVenue.TelBusiness))
 			{
-				lString = "Tel : " + pActiveVenue.TelBusiness;
+				lString = "Tel : " + lActiveVenue.TelBusiness;
 				PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 			}
 
-			if (!String.IsNullOrEmpty(pActiveVenue.TelFax))
+			if (!String.IsNullOrEmpty(lActiveVenue.TelFax))
 			{
-				lString = "Fax : " + pActiveVenue.TelFax;
+				lString = "Fax : " + lActiveVenue.TelFax;
 				PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 			}
 
-			lString = "Email : " + pActiveVenue.EmailManager;
+			lString = "Email : " + lActiveVenue.EmailManager;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-			lString =  "Website : " + pActiveVenue.WebSite;
+			lString =  "Website : " + lActiveVenue.WebSite;
 			PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart, 1);
 
 			lString =  "Date : " + DateTime.Now.ToString("dddd dd MMMM yyyy HH:mm:ss");
@@ -1145,21 +1145,21 @@ namespace POSSlipBuilder.Formatted
 
 			if (pData.InvoiceID <= 0 || (pData.InvoiceID > 0 && pData.ShowDeleted))
 			{
-				if (pPosTab != null && pPosTab.DocketPrintCount > 0)
+				if (lPosTab != null && lPosTab.DocketPrintCount > 0)
 				{
-					PrintLine("REPRINT" + (pPosTab.DocketPrintCount > 1 ? " # " + pPosTab.DocketPrintCount.ToString() : ""), mFormatCenter, pCanvas, ref pNextLineStart);
+					PrintLine("REPRINT" + (lPosTab.DocketPrintCount > 1 ? " # " + lPosTab.DocketPrintCount.ToString() : ""), mFormatCenter, pCanvas, ref pNextLineStart);
 					if (pData.SupervisorID != -1)
 						PrintLine("Supervisor : " + pData.SupervisorName, mFormatNear, pCanvas, ref pNextLineStart);
 				}
 			}
 
-			if (pPosTab.Name.EndsWith("(CN)"))
+			if (lPosTab.Name.EndsWith("(CN)"))
 			{
 				PrintLine("Credit Note", mFormatNear, pCanvas, ref pNextLineStart, 1);
 			}
 			else if (pData.InvoiceID > 0)
 			{
-				PrintLine(pActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart);
+				PrintLine(lActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart);
 				PrintLine("Invoice# : " + pData.InvoiceID.ToString(), mFormatNear, pCanvas, ref pNextLineStart, 1);
 			}
 			else
@@ -1170,7 +1170,7 @@ namespace POSSlipBuilder.Formatted
 				}
 				else
 				{
-					PrintLine(pActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart, 1);
+					PrintLine(lActiveVenue.InvoiceHeader, mFormatNear, pCanvas, ref pNextLineStart, 1);
 				}
 			}
 
@@ -1190,7 +1190,7 @@ namespace POSSlipBuilder.Formatted
 					pData.TableName = pData.TableName.Substring(0, pData.TableName.LastIndexOf("Covers"));
 				}
 			}
-			else if (pPosTab.TableTypeID == 4)
+			else if (lPosTab.TableTypeID == 4)
 			{
 				pData.TableName = pData.TableName.Replace("Table :", "").Replace("Delivery", "Delivery :").Trim();
 				if (pData.TableName.Contains(","))
@@ -1231,7 +1231,7 @@ namespace POSSlipBuilder.Formatted
 				PrintLine(lString, mFormatNear, pCanvas, ref pNextLineStart);
 			}
 
-			lString = "Opened On : " + pPosTab.DateCreated.ToString("ddd dd/MM/yyyy HH:mm:ss");
+			lString = "Opened On : " + lPosTab.DateCreated.ToString("ddd dd/MM/yyyy HH:mm:ss");
 			PrintLine(lString, mFormatNear, pCanvas, ref pNextLineStart);
 
 			if (!pData.Closed_Date.Equals(DateTime.MinValue))
@@ -1240,7 +1240,7 @@ namespace POSSlipBuilder.Formatted
 				PrintLine(lString, mFormatNear, pCanvas, ref pNextLineStart);
 			}
 
-			if (pPosTab.TableTypeID == 4)
+			if (lPosTab.TableTypeID == 4)
 			{
 				PosDelivery lPosDelivery = pData.PosDelivery;
 				SdlContact lPosContact = pData.PosDeliveryContact;
@@ -1254,7 +1254,7 @@ namespace POSSlipBuilder.Formatted
 				lString = CleanString(pData.PosDeliveryContactAddress);
 				PrintLine(lString, mFormatCenter, pCanvas, ref pNextLineStart);
 
-				if (pPosTab.OnlineOrderID > 0)
+				if (lPosTab.OnlineOrderID > 0)
 				{
 					OnlineOrder.OnlineOrderPaymentOption paymentOption = pData.OnlineOrderPaymentOption;
 

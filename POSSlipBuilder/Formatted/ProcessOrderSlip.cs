@@ -26,7 +26,7 @@ namespace POSSlipBuilder.Formatted
                 return false;
             }
 
-            var lSlipsToLocalPrint = lSlips.Where(S => !string.IsNullOrEmpty(S.PrinterName)).ToList();
+            var lPrintableSlips = lSlips.Where(S => !string.IsNullOrEmpty(S.PrinterName)).ToList();
             foreach (var lSlip in lSlips.Where(S => string.IsNullOrEmpty(S.PrinterName)).ToList())
             {
                 outSlipsForLocalPrinting.Add(lSlip.SlipText);
@@ -34,9 +34,9 @@ namespace POSSlipBuilder.Formatted
 
             if (!pPrintDetails.PosTerminal.PrintRaw)
             {
-                foreach (var lSlip in lSlipsToLocalPrint)
+                foreach (var lSlip in lPrintableSlips)
                 {
-                    var lPrintUnit = getformatedSlip(lSlip);
+                    var lPrintUnit = getFormattedSlip(lSlip);
                     mPrintingService.Print(lPrintUnit);
                 }
             }
@@ -46,13 +46,8 @@ namespace POSSlipBuilder.Formatted
         private List<SlipData> getPOSOrderSlips(POSPrintDetails pPrintDetails, List<string> pInstalledPrinters,
             out bool pPrintError, out bool pCombinedPrinterNotFound)
         {
-            var lToPrint = Unformatted.ProcessOrderSlip.GetPOSOrderSlips(pPrintDetails, pInstalledPrinters, out pPrintError,
+            return Unformatted.ProcessOrderSlip.GetPOSOrderSlips(pPrintDetails, pInstalledPrinters, out pPrintError,
                 out pCombinedPrinterNotFound);
-            if (lToPrint == null)
-            {
-                return null;
-            }
-            return lToPrint;
         }
 
         public List<PrintDocument> GetPOSOrderSlips(POSPrintDetails pPrintDetails, List<string> pInstalledPrinters,
@@ -64,14 +59,14 @@ namespace POSSlipBuilder.Formatted
 
             foreach (var lSlip in lSlips)
             {
-                var lPrintUnit = getformatedSlip(lSlip);
+                var lPrintUnit = getFormattedSlip(lSlip);
 
                 lToPrint.Add(lPrintUnit);
             }
             return lToPrint;
         }
 
-        private PrintDocument getformatedSlip(SlipData pSlipData)
+        private PrintDocument getFormattedSlip(SlipData pSlipData)
         {
             if (string.IsNullOrEmpty(pSlipData.PrinterName) || string.IsNullOrEmpty(pSlipData.SlipText))
             {

@@ -84,11 +84,10 @@ namespace POSSlipBuilder.Unformatted
             decimal dCashupTotalPostedGratuities = 0.0M;
             decimal dTotalPayout = 0.0M;
             string sText = "";
-            string sCashupType = "";
+            string sCashupNr = "";
             DateTime dtCashupDate;
             int icashupNr = pData.CashupNumberID;
-            sCashupType = "";
-            sCashupType = icashupNr.ToString();
+            sCashupNr = icashupNr.ToString();
             dtCashupDate = Cashup.GetCashUpDate(icashupNr, pIsConsolidated);
             sText = SdlCache.ActiveVenue.Name + " " + SdlCache.ActiveVenue.VATRegNo;
             sCashupSlip.Add(WrapText(sText, 40));
@@ -100,7 +99,7 @@ namespace POSSlipBuilder.Unformatted
 
             cashUpContent = Cashup.LoadCashUpTransNew(pData.UserID, pData.CashupNumberID, false);
             sCashupSlip.Add(WrapText("ID:" + SdlCache.UserDisplayName(pUserID), 40));
-            sCashupSlip.Add(WrapText("Nr:" + sCashupType, 40));
+            sCashupSlip.Add(WrapText("Nr:" + sCashupNr, 40));
             sCashupSlip.Add(WrapText("Time:" + dtCashupDate.ToString("HH:mm:ss"), 40));
 
             List<string> addedList = new List<string>();
@@ -216,8 +215,7 @@ namespace POSSlipBuilder.Unformatted
 
             if (Convert.ToDecimal(pData.OtherTotalPayment.Trim()) != decimal.Zero)
             {              
-                List<OtherPayments> otherPayments = new List<OtherPayments>();
-                otherPayments = getAllOtherPayments(icashupNr, pIsConsolidated);
+                List<OtherPayments> otherPayments = getAllOtherPayments(icashupNr, pIsConsolidated);
                 if (otherPayments != null)
                 {
                     foreach (OtherPayments payment in otherPayments)
@@ -354,13 +352,13 @@ namespace POSSlipBuilder.Unformatted
 
             if (SdlCache.GetUserFromUserID(pUserID).FloatControl)
             {                       
-                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupType), pIsConsolidated);
+                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupNr), pIsConsolidated);
                 if (payments != null && !pIsConsolidated)
                 {
                     sCashupSlip.Add("\n");
                     decimal tot = 0;
-                    decimal pTotalComp = 0; ;
-                    decimal pAmountComp;
+                    decimal lTotalComp = 0;
+                    decimal lAmountComp;
                     sCashupSlip.Add(getPOSFloatCashupLine("Float Declared", "User Entered", "Computer"));
                     foreach (var p in payments)
                     {
@@ -372,30 +370,30 @@ namespace POSSlipBuilder.Unformatted
                                 {
                                     if (p.PaymentTypeID == paymentType.PaymentTypeID)
                                     {
-                                        pAmountComp = getPaymentAmount(paymentType.PaymentTypeID, Convert.ToInt32(sCashupType), pIsConsolidated);
-                                        if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                        lAmountComp = getPaymentAmount(paymentType.PaymentTypeID, Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                        if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                         {
-                                            sCashupSlip.Add(getPOSFloatCashupLine(p.Name,p.Amount.ToString("0.00"), pAmountComp.ToString("0.00")));
-                                            pTotalComp += pAmountComp;
+                                            sCashupSlip.Add(getPOSFloatCashupLine(p.Name,p.Amount.ToString("0.00"), lAmountComp.ToString("0.00")));
+                                            lTotalComp += lAmountComp;
                                         }
                                     }
                                 }
                             }
                             if (p.PaymentTypeID < 0)
                             {
-                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupType), pIsConsolidated);
-                                if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                lAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                 {
                                     sCashupSlip.Add(getPOSFloatCashupLine(p.Name,  p.Amount.ToString("0.00"),
-                                        pAmountComp.ToString("0.00")));
-                                    pTotalComp += pAmountComp;
+                                        lAmountComp.ToString("0.00")));
+                                    lTotalComp += lAmountComp;
                                 }
                             }
                             tot += p.Amount;
                         }
                     }
-                    sCashupSlip.Add(getPOSFloatCashupLine("Total",  tot.ToString("0.00"), pTotalComp.ToString("0.00")));
-                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - pTotalComp).ToString("0.00"), ""));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Total",  tot.ToString("0.00"), lTotalComp.ToString("0.00")));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - lTotalComp).ToString("0.00"), ""));
                     sCashupSlip.Add("\n\n");
                 }
             }
@@ -484,13 +482,13 @@ namespace POSSlipBuilder.Unformatted
                     sCashupSlip.Add(getPOSTotalCashupLine("Total Commission Due", dTotalPayout));
                 }
 
-                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupType), pIsConsolidated);
+                payments = CashupPayments.LoadUserCashPayments(Convert.ToInt32(sCashupNr), pIsConsolidated);
                 if (payments != null)
                 {
                     sCashupSlip.Add("\n");
                     decimal tot = 0;
-                    decimal pTotalComp = 0; ;
-                    decimal pAmountComp;
+                    decimal lTotalComp = 0;
+                    decimal lAmountComp;
                     sCashupSlip.Add(getPOSFloatCashupLine("Float Declared", "User Entered", "Computer"));
                     foreach (var p in payments)
                     {
@@ -502,32 +500,32 @@ namespace POSSlipBuilder.Unformatted
                                 {
                                     if (p.PaymentTypeID == paymentType.PaymentTypeID)
                                     {
-                                        pAmountComp = getPaymentAmount(paymentType.PaymentTypeID,
-                                            Convert.ToInt32(sCashupType), pIsConsolidated);
-                                        if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                        lAmountComp = getPaymentAmount(paymentType.PaymentTypeID,
+                                            Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                        if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                         {
                                             sCashupSlip.Add(getPOSFloatCashupLine(p.Name, p.Amount.ToString("0.00"),
-                                                pAmountComp.ToString("0.00")));
-                                            pTotalComp += pAmountComp;
+                                                lAmountComp.ToString("0.00")));
+                                            lTotalComp += lAmountComp;
                                         }
                                     }
                                 }
                             }
                             if (p.PaymentTypeID < 0)
                             {
-                                pAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupType), pIsConsolidated);
-                                if (!SdlCache.IsZero(pAmountComp) || !SdlCache.IsZero(p.Amount))
+                                lAmountComp = getClosedToAmount(p.Name, Convert.ToInt32(sCashupNr), pIsConsolidated);
+                                if (!SdlCache.IsZero(lAmountComp) || !SdlCache.IsZero(p.Amount))
                                 {
                                     sCashupSlip.Add(getPOSFloatCashupLine(p.Name, p.Amount.ToString("0.00"),
-                                        pAmountComp.ToString("0.00")));
-                                    pTotalComp += pAmountComp;
+                                        lAmountComp.ToString("0.00")));
+                                    lTotalComp += lAmountComp;
                                 }
                             }
                             tot += p.Amount;
                         }
                     }
-                    sCashupSlip.Add(getPOSFloatCashupLine("Total", tot.ToString("0.00"), pTotalComp.ToString("0.00")));
-                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - pTotalComp).ToString("0.00"), ""));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Total", tot.ToString("0.00"), lTotalComp.ToString("0.00")));
+                    sCashupSlip.Add(getPOSFloatCashupLine("Difference", (tot - lTotalComp).ToString("0.00"), ""));
                 }
 
                 sCashupSlip.Add("\n\n");
@@ -554,8 +552,8 @@ namespace POSSlipBuilder.Unformatted
                 userPayoutAmount = payments.Sum(p => (p.PaymentTypeID > 0 && p.PaymentTypeID == 20) ?
                              p.Amount : 0);
 
-                computerCashAmount = getPaymentAmount(1, Convert.ToInt32(pCashUpID));
-                computerPayoutAmount = getPaymentAmount(20, Convert.ToInt32(pCashUpID));
+                computerCashAmount = getPaymentAmount(1, pCashUpID);
+                computerPayoutAmount = getPaymentAmount(20, pCashUpID);
             }
 		}
 
@@ -584,7 +582,7 @@ namespace POSSlipBuilder.Unformatted
                 sql = sql + " CashUpNumber = " + pCashupID.ToString();
             }
 
-            sql = sql + " AND PaymentTypeID NOT IN (" + 1.ToString() + "," + 2.ToString() + "," + 17.ToString() + "," + 4.ToString() + "," + 8.ToString() + "," + 9.ToString() + "," + 20.ToString() + ") GROUP BY PaymentTypeID ORDER BY PaymentTypeID";
+            sql = sql + " AND PaymentTypeID NOT IN (1,2,17,4,8,9,20) GROUP BY PaymentTypeID ORDER BY PaymentTypeID";
             using (IDatabase db = DatabaseHandler.GetDatabaseHandler())
             {
                 db.CreateCommand(sql);
@@ -667,7 +665,7 @@ namespace POSSlipBuilder.Unformatted
 					{
 						while (dr.Read())
 						{
-							lIDs.Add(Convert.ToInt32(db.SQLGetId(dr, 0)));
+							lIDs.Add(db.SQLGetId(dr, 0));
 						}
 					}
 				}

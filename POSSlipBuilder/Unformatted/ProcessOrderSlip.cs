@@ -23,9 +23,7 @@ namespace POSSlipBuilder.Unformatted
             outSlipsForLocalPrinting = new List<String>();
             List<String> tInstalledPrinters = PrinterSettings.InstalledPrinters.Cast<String>().ToList();
 
-            List<SlipData> tOrderSlips = null;
-
-            tOrderSlips = GetPOSOrderSlips(pPrintDetails, tInstalledPrinters, out pPrintError, out pCombinedPrinterNotFound); 
+            List<SlipData> tOrderSlips = GetPOSOrderSlips(pPrintDetails, tInstalledPrinters, out pPrintError, out pCombinedPrinterNotFound); 
             if (tOrderSlips == null) { return false; }
 
             List<SlipData> _tmpPrintableSlips = tOrderSlips.Where(S => !String.IsNullOrEmpty(S.PrinterName)).ToList();
@@ -74,15 +72,15 @@ namespace POSSlipBuilder.Unformatted
                 #region Printer 1
 
                 List<PosProcessStruct> tTrans = getPosProcessStruct(pPrintDetails);
-                List<SlipData> _tmpTempSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, true, pInstalledPrinters);
-                tOrderSlips.AddRange(_tmpTempSlips);
+                List<SlipData> tSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, true, pInstalledPrinters);
+                tOrderSlips.AddRange(tSlips);
 
                 #endregion
 
                 #region Printer 2
 
-                _tmpTempSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, false, pInstalledPrinters);
-                tOrderSlips.AddRange(_tmpTempSlips);
+                tSlips = getProcessSlip(pPrintDetails, tTrans, tCovers, false, pInstalledPrinters);
+                tOrderSlips.AddRange(tSlips);
 
                 #endregion
 
@@ -262,8 +260,8 @@ namespace POSSlipBuilder.Unformatted
                     tPosProcessStruct.POSComments = new List<string>();
                     if (!string.IsNullOrEmpty(sdhTransaction.POSComment))
                     {
-                        string[] chArray = sdhTransaction.POSComment.Split('\n');
-                        tPosProcessStruct.POSComments.AddRange(chArray.ToList<string>());
+                        string[] tCommentLines = sdhTransaction.POSComment.Split('\n');
+                        tPosProcessStruct.POSComments.AddRange(tCommentLines);
                     }
 
                     tTrans.Add(tPosProcessStruct);
@@ -356,7 +354,7 @@ namespace POSSlipBuilder.Unformatted
                                         p = pTransactions[j + 1];
                                         if ((p.TransactionID == -2) && (p.Comments == mSeparatorText))
                                         {
-                                            tPrintText += "\n" + "--------------------";
+                                            tPrintText += "\n" + mSeparatorText;
                                         }
                                     }
                                     continue;
@@ -397,7 +395,7 @@ namespace POSSlipBuilder.Unformatted
                                     }
                                     if ((p.TransactionID == -2) && (p.Comments == mSeparatorText))
                                     {
-                                        tPrintText += "\n" + "--------------------";
+                                        tPrintText += "\n" + mSeparatorText;
                                         break;
                                     }
                                     break;
@@ -558,8 +556,7 @@ namespace POSSlipBuilder.Unformatted
                         break;
                     foreach (int tempProdID in tempTrans.RecipeExclusions)
                     {
-                        var prodID = tempProdID;
-                        string tempExcludeText = SdlCache.Products.FirstOrDefault(p => p.ProductID == prodID).Name;
+                        string tempExcludeText = SdlCache.Products.FirstOrDefault(p => p.ProductID == tempProdID).Name;
 
                         if (!String.IsNullOrEmpty(tempExcludeText))
                         {
