@@ -22,7 +22,7 @@ namespace TorteBex.Debtors
             public debtorType mType;
         }
 
-        private ClosedXML mExcelView;
+        private ExcelView mExcelView;
         private int col, mRow;
         private decimal mTotalUnInvTax;
         private decimal mTotalUnInvAmount;
@@ -34,7 +34,7 @@ namespace TorteBex.Debtors
             List<string> selectionCriteria = new List<string>();
             selectionCriteria.Add("Analysis of patron accounts. Includes ageing for current, 7 Days, 30 Days, 60 Days, 90 Days, 120 Days.");
 
-            mExcelView = new ClosedXML("DebtorCreditBalanceReport");
+            mExcelView = new ExcelView("DebtorCreditBalanceReport");
 
             mRow = 1;
             col = 1;

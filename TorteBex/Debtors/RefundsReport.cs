@@ -11,7 +11,7 @@ namespace TorteBex.Debtors
 {
     public class RefundsReport
     {
-        private ClosedXML mExcelView;
+        private ExcelView mExcelView;
         private int mCol;
         private int mRow;
         private DateTime mStartDate;
@@ -40,7 +40,7 @@ namespace TorteBex.Debtors
             selectionCriteria.Add("Refunds - " + (pUnprocessed ? "Unprocessed" : "Processed"));
             selectionCriteria.Add("This report displays all unprocessed refunds based off current information that need to be processed or all refunds processed between the user selected period depending on the display option selected.");
 
-            mExcelView = new ClosedXML("Refunds");
+            mExcelView = new ExcelView("Refunds");
 
             mExcelView.setColAlignment(1, HorizontalAlignment.Left);
             mExcelView.setColAlignment(2, HorizontalAlignment.Right);

@@ -8,7 +8,7 @@ namespace TorteBex.Other
     /// <summary>Utilities to export standing list objects.</summary> 
     public class ExportGLCodes
     {
-        public ClosedXML mExcelView;
+        public ExcelView mExcelView;
         int mRow = 1;
         int mCol = 1;
  
@@ -16,7 +16,7 @@ namespace TorteBex.Other
         /// <summary>Exports GL Codes.</summary>
         public ExportGLCodes(GarletorGLCodesWeb pData)
         {
-            mExcelView = new ClosedXML("GlCodes");
+            mExcelView = new ExcelView("GlCodes");
             mRow = 1; mCol = 1;
 
             exportGLCodesToExcel(pData);

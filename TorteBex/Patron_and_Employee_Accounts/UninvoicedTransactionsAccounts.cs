@@ -13,7 +13,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
     public class UninvoicedTransactionsAccounts
     {
 
-         private ClosedXML mExcelView;
+         private ExcelView mExcelView;
          private int mCol;
          private int mRow;
 
@@ -48,7 +48,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
             lTitle = "Uninvoiced Transactions";
             lParams.Add("This report generates a list of all uninvoiced Transactions that are linked to either patron or employee accounts");
 
-            mExcelView = new ClosedXML("Uninvoiced Transactions");
+            mExcelView = new ExcelView("Uninvoiced Transactions");
             mCol = 1;
             mRow = 1;
 

@@ -9,7 +9,7 @@ namespace TorteBex.ReportConverter
     public static class Converter
     {
         // each column-header row starts a section and gives its columns; the other rows that hold a value are the rows of the section above them
-        public static Report ConvertFromExcel(ClosedXML pExcel, string pTitle, List<string> pSelectionCriteria, DateTime pStartDate, DateTime pEndDate)
+        public static Report ConvertFromExcel(ExcelView pExcel, string pTitle, List<string> pSelectionCriteria, DateTime pStartDate, DateTime pEndDate)
         {
             IXLWorksheet lSheet = pExcel.Worksheet;
             ReportBuilder lBuilder = new ReportBuilder();

@@ -6,7 +6,7 @@ namespace TorteBex.Revenue
 {
     public partial class DailyRevenueVSBudget
     {
-        private ClosedXML mExcelView;
+        private ExcelView mExcelView;
         private List<DayEndDetails> mDayEnds; 
 
 

@@ -8,13 +8,13 @@ using ClosedXML.Excel;
 
 namespace TorteBex
 {
-    public class ClosedXML
+    public class ExcelView
     {
         private XLWorkbook mWorkbook;
         private IXLWorksheet mSheet;
         private List<int> mColumnHeaderRows = new List<int>();
 
-        public ClosedXML(string pSheetName)
+        public ExcelView(string pSheetName)
         {
             mWorkbook = new XLWorkbook();
             mSheet = mWorkbook.AddWorksheet(pSheetName);
