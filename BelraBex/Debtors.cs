@@ -124,7 +124,7 @@ namespace BelraBex
 
         public static List<AppSecurityInfo> AppSecurities
         {
-            get { return cachedList(ref mAppSecurities, "SELECT AppSecurityID, Name, Description FROM SdlAppSecurities WITH (NOLOCK) ORDER BY AppSecurityID", R => new AppSecurityInfo { mAppSecuretyID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mDescription = Utils.SQLObjectGetString(R[2]) }); }
+            get { return cachedList(ref mAppSecurities, "SELECT AppSecurityID, Name, Description FROM SdlAppSecurities WITH (NOLOCK) ORDER BY AppSecurityID", R => new AppSecurityInfo { mAppSecurityID = Utils.SQLObjectGetId(R[0]), mName = Utils.SQLObjectGetString(R[1]), mDescription = Utils.SQLObjectGetString(R[2]) }); }
         }
 
         public static GarletorLookup LuLookupPOSRevenueIDs
@@ -175,7 +175,7 @@ namespace BelraBex.Structs
 
     public struct AppSecurityInfo
     {
-        public int mAppSecuretyID;
+        public int mAppSecurityID;
         public string mName;
         public string mDescription;
     }

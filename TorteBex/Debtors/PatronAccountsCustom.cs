@@ -103,8 +103,8 @@ namespace TorteBex.Debtors
             int i;
             bool isCompany = false;
 
-            List<BelraBex.Structs.DebtorAgeing> d = BelraBex.BrameviaDebtor.GetDebtorAgeingAnalysis(true, pStartDate, false, false, true, true);
-            foreach (BelraBex.Structs.DebtorAgeing r in d)
+            List<BelraBex.Structs.DebtorAgeing> debtors = BelraBex.BrameviaDebtor.GetDebtorAgeingAnalysis(true, pStartDate, false, false, true, true);
+            foreach (BelraBex.Structs.DebtorAgeing r in debtors)
             {
                 isCompany = false;
                 if (!GarletorCache.IsZero(r.balance))

@@ -27,13 +27,13 @@ namespace TorteBex.Other
             lHeaderSection.Columns.Add(mBuilder.NewColumn("S-ID", true, false, "", "", 0, 0, 0, 0, ReportBuilder.HorizontalAlignment.left));
             lHeaderSection.Columns.Add(mBuilder.NewColumn("Name", true, false, "", "", 0, 0, 0, 0, ReportBuilder.HorizontalAlignment.left));
             lHeaderSection.Columns.Add(mBuilder.NewColumn("Description", true, false, "", "", 0, 0, 0, 0, ReportBuilder.HorizontalAlignment.left));
-            lHeaderSection.Rows.AddRange(getReportDate(pUserID, pSecurities));
+            lHeaderSection.Rows.AddRange(getReportData(pUserID, pSecurities));
             lReport.AddSection(lHeaderSection);
             
             return lReport;
         }
 
-        private List<Report.Row> getReportDate(int pUserID, List<int> pSecurities)
+        private List<Report.Row> getReportData(int pUserID, List<int> pSecurities)
         {
             string lGrant = "";
             List<Report.Row> lReportRows = new List<Report.Row>();
@@ -42,12 +42,12 @@ namespace TorteBex.Other
             {
                 Report.Row lRow = mBuilder.NewRow(-1, Report.EntityTypeEnum.None, false, false, "", "", 0, 30);
                 
-                if (pSecurities.Find(delegate(int S){ return S == Info.mAppSecuretyID; }) > 0)
+                if (pSecurities.Find(delegate(int S){ return S == Info.mAppSecurityID; }) > 0)
                     lGrant = "Yes";
                 else lGrant = "No";
 
                 lRow.Cells.Add(mBuilder.NewCell(lGrant.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
-                lRow.Cells.Add(mBuilder.NewCell(Info.mAppSecuretyID.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
+                lRow.Cells.Add(mBuilder.NewCell(Info.mAppSecurityID.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
                 lRow.Cells.Add(mBuilder.NewCell(Info.mName.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
                 lRow.Cells.Add(mBuilder.NewCell(Info.mDescription.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
 

@@ -65,8 +65,8 @@ namespace TorteBex.Other
                     //Revenue Centre
                     if (pData.TableData[i].PosRevenueID > 0)
                     {
-                        BelraBex.GarletorLookupElement g = BelraBex.GarletorCache.LuLookupPOSRevenueIDs.list.Find(delegate(GarletorLookupElement R) { return R.ID == pData.TableData[i].PosRevenueID; });
-                        mExcelView.setCellValue(mRow, mCol++, g != null ? g.name : "");
+                        BelraBex.GarletorLookupElement lRevenueCentre = BelraBex.GarletorCache.LuLookupPOSRevenueIDs.list.Find(delegate(GarletorLookupElement R) { return R.ID == pData.TableData[i].PosRevenueID; });
+                        mExcelView.setCellValue(mRow, mCol++, lRevenueCentre != null ? lRevenueCentre.name : "");
                     }
                     else mCol++;
 
