@@ -46,7 +46,7 @@ namespace TorteBex.Other
                     lGrant = "Yes";
                 else lGrant = "No";
 
-                lRow.Cells.Add(mBuilder.NewCell(lGrant.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
+                lRow.Cells.Add(mBuilder.NewCell(lGrant, -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
                 lRow.Cells.Add(mBuilder.NewCell(Info.mAppSecurityID.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
                 lRow.Cells.Add(mBuilder.NewCell(Info.mName.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));
                 lRow.Cells.Add(mBuilder.NewCell(Info.mDescription.ToString(), -1, Report.EntityTypeEnum.None, false, false, "", "", 0, 0, ReportBuilder.HorizontalAlignment.left, "General"));

@@ -72,7 +72,7 @@ namespace TorteBex.Patron_and_Employee_Accounts
 
             lWhereStr = " AND SdTransactions.AccountID IS NOT NULL " +
                         " AND ( " + GarletorCache.GetSharedTableName("SdAccounts") 
-                        + ".AccountTypeID = " + 2 
+                        + ".AccountTypeID = " + (int)GarletorAccount.accountType.Company 
                         + " OR " + GarletorCache.GetSharedTableName("SdAccounts") 
                         + ".AccountTypeID =" + 7 + " ) ";
 
