@@ -8,7 +8,7 @@ namespace TorteBex.Other
     /// <summary>Utilities to export standing list objects.</summary> 
     public class ExportGLCodes
     {
-        public ClosedXML mExcelView;
+        public ExcelView mExcelView;
         int mRow = 1;
         int mCol = 1;
  
@@ -16,7 +16,7 @@ namespace TorteBex.Other
         /// <summary>Exports GL Codes.</summary>
         public ExportGLCodes(GarletorGLCodesWeb pData)
         {
-            mExcelView = new ClosedXML("GlCodes");
+            mExcelView = new ExcelView("GlCodes");
             mRow = 1; mCol = 1;
 
             exportGLCodesToExcel(pData);
@@ -65,8 +65,8 @@ namespace TorteBex.Other
                     //Revenue Centre
                     if (pData.TableData[i].PosRevenueID > 0)
                     {
-                        BelraBex.GarletorLookupElement g = BelraBex.GarletorCache.LuLookupPOSRevenueIDs.list.Find(delegate(GarletorLookupElement R) { return R.ID == pData.TableData[i].PosRevenueID; });
-                        mExcelView.setCellValue(mRow, mCol++, g != null ? g.name : "");
+                        BelraBex.GarletorLookupElement lRevenueCentre = BelraBex.GarletorCache.LuLookupPOSRevenueIDs.list.Find(delegate(GarletorLookupElement R) { return R.ID == pData.TableData[i].PosRevenueID; });
+                        mExcelView.setCellValue(mRow, mCol++, lRevenueCentre != null ? lRevenueCentre.name : "");
                     }
                     else mCol++;
 
