@@ -483,7 +483,7 @@ namespace BelraBex
             foreach (Structs.AccountingTransStruct lTran in pBalanceStruct.Transactions)
             {
                 if ((pBalanceStruct.AccountingType == Enums.ReportAccountingType.CloseAndPost || lTran.ReconID == pBalanceStruct.ReconID || lTran.IsReversal) &&
-                    lTran.PaymentTypeID > 0 && lTran.GLCode == pBalanceStruct.GLCode && (lTran.PaymentTypeID != 20 || lTran.InvoiceID > 0) &&
+                    lTran.PaymentTypeID > 0 && lTran.GLCode == pBalanceStruct.GLCode && (lTran.PaymentTypeID != (int)Enums.PaymentTypes.SalesInvoice || lTran.InvoiceID > 0) &&
                     lTran.EffectiveDate > pBalanceStruct.CloseDate)
                 {
                     balance = balance + lTran.Amount;

@@ -338,7 +338,7 @@ namespace BelraBex
                         {
                             if (reportdata.Transactions[i].ReconID == pReconID || reportdata.Transactions[i].IsReversal)
                             {
-                                if (reportdata.Transactions[i].ExpenseTypeID == 24 &&
+                                if (reportdata.Transactions[i].ExpenseTypeID == (int)Enums.ExpenseTypes.CreditNote &&
                                     !glcodesEvaluated.Contains(reportdata.Transactions[i].GLCode))
                                 {
                                     glcodesEvaluated.Add(reportdata.Transactions[i].GLCode);

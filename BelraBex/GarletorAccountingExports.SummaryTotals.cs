@@ -223,7 +223,7 @@ namespace BelraBex
                                 pReportData.Transactions[I].ReconID == pReconID ||
                                 pReportData.Transactions[I].IsReversal)
                             {
-                                if (pReportData.Transactions[I].ExpenseTypeID == 24 &&
+                                if (pReportData.Transactions[I].ExpenseTypeID == (int)Enums.ExpenseTypes.CreditNote &&
                                     !GlCodeList.Contains(pReportData.Transactions[I].GLCode))
                                 {
                                     GlCodeList.Add(pReportData.Transactions[I].GLCode);
@@ -281,7 +281,7 @@ namespace BelraBex
                         {
                             if (pReportData.Transactions[I].PaymentTypeID > 0)
                             {
-                                if (pReportData.Transactions[I].PaymentTypeID != 20 || //Is not a payment made
+                                if (pReportData.Transactions[I].PaymentTypeID != (int)Enums.PaymentTypes.SalesInvoice || //Is not a payment made
                                     pReportData.Transactions[I].InvoiceID > 0)
                                 {
                                     if (pReportData.Transactions[I].EffectiveDate > pReportData.Balances.CloseDate &&
@@ -316,7 +316,7 @@ namespace BelraBex
                                                 CredNoteTransIds = new List<int>(),
                                                 Amount = Amount,
                                                 IsDepositPayment = true,
-                                                IsPaymentMade = (pReportData.Transactions[I].PaymentTypeID == 20),
+                                                IsPaymentMade = (pReportData.Transactions[I].PaymentTypeID == (int)Enums.PaymentTypes.SalesInvoice),
                                                 IsPayment = true
                                             });
                                         }
@@ -339,7 +339,7 @@ namespace BelraBex
                             if (pReportData.Transactions[I].PaymentTypeID > 0)
                             {
                                 if (pAccountingType != Enums.ReportAccountingType.CloseAndPost ||
-                                    pReportData.Transactions[I].PaymentTypeID != 20 || //Is not a payment made
+                                    pReportData.Transactions[I].PaymentTypeID != (int)Enums.PaymentTypes.SalesInvoice || //Is not a payment made
                                     pReportData.Transactions[I].InvoiceID > 0)
                                 {
                                     if (pReportData.Transactions[I].EffectiveDate <= pReportData.Balances.CloseDate &&
@@ -376,7 +376,7 @@ namespace BelraBex
                                                 IsCreditNote = false,
                                                 CredNoteTransIds = new List<int>(),
                                                 Amount = Amount,
-                                                IsPaymentMade = (pReportData.Transactions[I].PaymentTypeID == 20),
+                                                IsPaymentMade = (pReportData.Transactions[I].PaymentTypeID == (int)Enums.PaymentTypes.SalesInvoice),
                                                 IsPayment = true
                                             });
                                         }
@@ -394,7 +394,7 @@ namespace BelraBex
                     {
                         for (int I = 0; I < pReportData.Transactions.Count; I++)
                         {
-                            if (pReportData.Transactions[I].PaymentTypeID == 20 && //Is a payment made
+                            if (pReportData.Transactions[I].PaymentTypeID == (int)Enums.PaymentTypes.SalesInvoice && //Is a payment made
                                     pReportData.Transactions[I].InvoiceID <= 0 &&
                                     !GlCodeList.Contains(pReportData.Transactions[I].GLCode))
                             {
@@ -452,7 +452,7 @@ namespace BelraBex
                             if (pReportData.Transactions[I].ReconID == pReconID ||
                                 pReportData.Transactions[I].IsReversal)
                             {
-                                if (pReportData.Transactions[I].PaymentTypeID == 20 && //Is a payment made
+                                if (pReportData.Transactions[I].PaymentTypeID == (int)Enums.PaymentTypes.SalesInvoice && //Is a payment made
                                     pReportData.Transactions[I].InvoiceID <= 0 &&
                                     !GlCodeList.Contains(pReportData.Transactions[I].GLCode))
                                 {
@@ -544,7 +544,7 @@ namespace BelraBex
                                                 Debtor = pReportData.Balances.Debtor,
                                                 IsWriteOff = false,
                                                 IsRefund = pReportData.Transactions[I].IsReFund,
-                                                IsCreditNote = (pReportData.Transactions[I].ExpenseTypeID == 24 || pReportData.Transactions[I].GLCode.Contains(" (Credit Note)")),
+                                                IsCreditNote = (pReportData.Transactions[I].ExpenseTypeID == (int)Enums.ExpenseTypes.CreditNote || pReportData.Transactions[I].GLCode.Contains(" (Credit Note)")),
                                                 CredNoteTransIds = new List<int>(),
                                                 Amount = Amount,
                                                 AmountExl = Amount - taxBalance,
@@ -554,7 +554,7 @@ namespace BelraBex
                                                 TaxID = Taxes[J].Key,
                                                 IsAllocation=false
                                             };
-                                            if ((pReportData.Transactions[I].ExpenseTypeID == 24 || pReportData.Transactions[I].GLCode.Contains(" (Credit Note)")))
+                                            if ((pReportData.Transactions[I].ExpenseTypeID == (int)Enums.ExpenseTypes.CreditNote || pReportData.Transactions[I].GLCode.Contains(" (Credit Note)")))
                                             {
                                                 pLineItem.CredNoteTransIds.AddRange(getCreditNoteTransactions(pBalStruct, pLineItem));
                                             }
@@ -642,7 +642,7 @@ namespace BelraBex
                     return false;
                 }
             }
-            if (pTran.ExpenseTypeID == 24)
+            if (pTran.ExpenseTypeID == (int)Enums.ExpenseTypes.CreditNote)
             {
                 return false;
             }
@@ -737,14 +737,14 @@ namespace BelraBex
                                         {
                                             continue;
                                         }
-                                        if (pBalanceStruct.Transactions[I].PaymentTypeID != 20) //Is not a payment made
+                                        if (pBalanceStruct.Transactions[I].PaymentTypeID != (int)Enums.PaymentTypes.SalesInvoice) //Is not a payment made
                                         {
                                             continue;
                                         }
                                     }
                                     else
                                     {
-                                        if (pBalanceStruct.Transactions[I].PaymentTypeID == 20 &&
+                                        if (pBalanceStruct.Transactions[I].PaymentTypeID == (int)Enums.PaymentTypes.SalesInvoice &&
                                             pBalanceStruct.Transactions[I].InvoiceID <= 0)
                                         {
                                             continue;

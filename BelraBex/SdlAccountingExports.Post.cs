@@ -309,7 +309,7 @@ namespace BelraBex
                     }
                 }
 
-                List<Structs.AccountingLineItem> lData = pData.LineItems.Where(L => pMappings.Any(M => M.GLAccount == L.GLCode && M.PaymentTypeID <= 0 && (M.ExpenseTypeID <= 0 || (M.ExpenseTypeID != 24 && M.ExpenseTypeID != 19 && M.ExpenseTypeID != 17 && M.ExpenseTypeID != 18 && M.ExpenseTypeID != 6 && !GarletorCache.IsRefund(M.ExpenseTypeID))))).ToList();
+                List<Structs.AccountingLineItem> lData = pData.LineItems.Where(L => pMappings.Any(M => M.GLAccount == L.GLCode && M.PaymentTypeID <= 0 && (M.ExpenseTypeID <= 0 || (M.ExpenseTypeID != (int)Enums.ExpenseTypes.CreditNote && M.ExpenseTypeID != 19 && M.ExpenseTypeID != 17 && M.ExpenseTypeID != 18 && M.ExpenseTypeID != 6 && !GarletorCache.IsRefund(M.ExpenseTypeID))))).ToList();
 
                 JArray lLines = new JArray();
                 for(int i = 0; i < lData.Count; i++)

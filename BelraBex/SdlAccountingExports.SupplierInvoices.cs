@@ -300,7 +300,7 @@ namespace BelraBex
                 }
                 if (pDoPost)
                 {
-                    if (SdlCache.ActiveVenue.AccountingSystem != 2)
+                    if (SdlCache.ActiveVenue.AccountingSystem != ConstantsManager.AccountingType_Sage300)
                     {
                         foreach (JObject lSInvoice in pObjList)
                         {
