@@ -298,7 +298,7 @@ namespace BelraBex
                                         GLCode = reportdata.Transactions[i].GLCode,
                                         ExcludeOthers = true,
                                         IsExpense =
-                                            (reportdata.Transactions[i].ExpenseTypeID > 0 ? true : false),
+                                            (reportdata.Transactions[i].ExpenseTypeID > 0),
                                         TaxPercentage = TaxPercentages[i_tax]
                                     };
                                     row.GLCode = reportdata.Transactions[i].GLCode;

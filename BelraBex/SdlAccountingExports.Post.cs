@@ -111,8 +111,7 @@ namespace BelraBex
 
             JArray lArr = new JArray();
             JObject lObj = new JObject();
-            
-            bool lRetVal = true;
+
             try
             {
                 if(!setTaxTypeID(ref pData, true, ref lArr, ref pMessage))
@@ -252,7 +251,7 @@ namespace BelraBex
             pAccData["ExportID"] = pData.ExportID;
             pAccData["AccountingType"] = (int)pData.ReportAccountingType;
 
-            return lRetVal;
+            return true;
         }
 
         public static bool CheckIsRepost(Enums.ReportAccountingType pReportAccountingType, int pExportID)
@@ -342,7 +341,7 @@ namespace BelraBex
 
                     lLine["Tax"] = Math.Round(lData[i].TaxAmount, 2, MidpointRounding.AwayFromZero);
                 
-                    lLine["TaxPercentageNonDivided"] = Convert.ToDouble(lData[i].TaxPerc);
+                    lLine["TaxPercentageNonDivided"] = lData[i].TaxPerc;
                     lLine["TaxPercentage"] = lData[i].TaxPerc / 100;
                     lLine["TaxTypeId"] = getTaxTypeID(lData[i].TaxTypeID, Convert.ToDouble(lLine["TaxPercentageNonDivided"]));
 

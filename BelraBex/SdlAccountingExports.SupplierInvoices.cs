@@ -105,7 +105,7 @@ namespace BelraBex
                             lS.GLAccount = lDb.SQLGetString(lRdr, 1);               //SdlGLCodes
                             lS.TaxPerc = SBase.Utils.SQLGetDouble(lRdr[2]);         //SdlGoodsReceivedDetail
                             lS.AmountExcl = Convert.ToDecimal(SBase.Utils.SQLGetDouble(lRdr[3]));     //Sum of SdlGoodsReceivedDetail
-                            lS.Amount = Convert.ToDecimal(lS.AmountExcl * (Decimal)((100 + lS.TaxPerc) / 100.00));
+                            lS.Amount = lS.AmountExcl * (Decimal)((100 + lS.TaxPerc) / 100.00);
                             lS.InternalGuid = lDb.SQLGetGuid(lRdr, 4);              //SdlPastelMappings
                             lS.Pastel_InternalID = lDb.SQLGetId(lRdr, 5);           //SdlPastelMappings
                             lS.TaxID = lDb.SQLGetId(lRdr, 6);                       //SdlPastelMappings

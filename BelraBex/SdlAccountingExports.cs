@@ -109,9 +109,7 @@ namespace BelraBex
         {
             pMessage = "";
             JObject l_unit = new JObject();
-            JObject l_data = new JObject();
             pObjList = new List<JObject>();
-            List<JObject> tmpUnits = new List<JObject>();
             try
             {
                 List<Structs.AccountingLineItem> creditNotesInitial = pData.LineItems.Where(c => c.CredNoteTransIds != null && c.CredNoteTransIds.Count > 0).ToList();
@@ -287,7 +285,7 @@ namespace BelraBex
 
                         l_unit["Tax"] = creditNotes[i].TaxAmount;
 
-                        l_unit["TaxPercentageNonDivided"] = Convert.ToDouble(creditNotes[i].TaxPerc);
+                        l_unit["TaxPercentageNonDivided"] = creditNotes[i].TaxPerc;
                         l_unit["TaxPercentage"] = Convert.ToDouble(l_unit["TaxPercentageNonDivided"]) / 100;
 
                         l_unit["TaxTypeId"] = getTaxTypeID(taxid, Convert.ToDouble(l_unit["TaxPercentageNonDivided"]));
