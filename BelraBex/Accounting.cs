@@ -450,7 +450,7 @@ namespace BelraBex
             return lName.Length > 100 ? lName.Substring(0, 100) : lName;
         }
 
-        static string exludeUploaded(string pMapColumn, string pLocalColumn)
+        static string excludeUploaded(string pMapColumn, string pLocalColumn)
         {
             return " AND " + pLocalColumn + " NOT IN (SELECT " + pMapColumn + " FROM SdlPastelMappings WHERE " + pMapColumn + " IS NOT NULL AND Pastel_InternalID IS NOT NULL)";
         }

@@ -155,7 +155,7 @@ namespace BelraBex
                             break;
                     }
 
-                    lSql += exludeUploaded("OrderNumber", "SdlGoodsReceivedHeader.OrderNumber");
+                    lSql += excludeUploaded("OrderNumber", "SdlGoodsReceivedHeader.OrderNumber");
 
                     lDb.CreateCommand(lSql);
                     lDb.SetCommandTimeout(0);
