@@ -46,10 +46,10 @@ namespace BelraBex
                 }
 
                 var salesTotal = new decimal(0);
-                var salesDebTotal = new decimal(0);
-                var paymentDuringPeriod = new decimal(0);
-                var paymentDeposits = new decimal(0);
-                var levyTotal = new decimal(0);
+                var salesTaxTotal = new decimal(0);
+                var totalDR = new decimal(0);
+                var totalCR = new decimal(0);
+                var grandTotal = new decimal(0);
 
                 List<double> TaxPercentages = new List<double>();
                 List<int> InvoiceNumbers = new List<int>();
@@ -91,7 +91,7 @@ namespace BelraBex
 
                 var glcodesEvaluated = new List<string>();
 
-                decimal finvalue_bal = 0, finvalue_2 = 0, finvalue_deb = 0;
+                decimal finvalue_bal = 0, sectionDR = 0, sectionCR = 0;
 
                 if (reportdata.Transactions != null && reportdata.Transactions.Count > 0)
                 {
@@ -107,14 +107,14 @@ namespace BelraBex
                                 var sales_transactions = getProductTransactions(reportdata.Transactions[i].GLCode,
                                     TaxPercentages[i_tax], reportdata, pReconID);
 
-                                decimal inhv = 0, exclinh = 0, inhd = 0, debbal = 0;
+                                decimal credit = 0, amount = 0, debit = 0, taxAmount = 0;
 
-                                getBalances(sales_transactions, out exclinh, out debbal, out inhv, out inhd);
+                                getBalances(sales_transactions, out amount, out taxAmount, out credit, out debit);
 
-                                if (exclinh != 0 || inhv != 0 || inhd != 0)
+                                if (amount != 0 || credit != 0 || debit != 0)
                                 {
-                                    invalue_bal += exclinh;
-                                    taxvalue_bal += debbal;
+                                    invalue_bal += amount;
+                                    taxvalue_bal += taxAmount;
                                     row = new TrailBalanceRow();
                                     row.Debtor = reportdata.Balances.Debtor;
                                     row.Tag = new TagStruct()
@@ -131,15 +131,15 @@ namespace BelraBex
                                     row.EffectiveDate = string.Empty;
                                     row.BankDate = string.Empty;
                                     row.CaptureDate = string.Empty;
-                                    row.ExclTax = formatStringForDayEnd(exclinh - debbal);
-                                    row.Tax = formatStringForDayEnd(debbal);
-                                    row.InclTax = formatStringForDayEnd(exclinh);
+                                    row.ExclTax = formatStringForDayEnd(amount - taxAmount);
+                                    row.Tax = formatStringForDayEnd(taxAmount);
+                                    row.InclTax = formatStringForDayEnd(amount);
                                     row.TaxPercentage =
                                         formatStringForDayEnd(Convert.ToDecimal(TaxPercentages[i_tax]));
-                                    row.TrailBalanceDR = formatStringForDayEnd(inhd);
-                                    row.TrailBalanceCR = formatStringForDayEnd(inhv);
-                                    finvalue_deb += inhv;
-                                    finvalue_2 += inhd;
+                                    row.TrailBalanceDR = formatStringForDayEnd(debit);
+                                    row.TrailBalanceCR = formatStringForDayEnd(credit);
+                                    sectionCR += credit;
+                                    sectionDR += debit;
                                     TrailBalanceRows.Add(row);
                                 }
                             }
@@ -175,14 +175,14 @@ namespace BelraBex
                                 var levies_transactions = getLevyTransactions(reportdata.Transactions[i].GLCode,
                                     TaxPercentages[i_tax], reportdata, pReconID);
 
-                                decimal inhv = 0, exclinh = 0, inhd = 0, debbal = 0;
+                                decimal credit = 0, amount = 0, debit = 0, taxAmount = 0;
 
-                                getBalances(levies_transactions, out exclinh, out debbal, out inhv, out inhd);
+                                getBalances(levies_transactions, out amount, out taxAmount, out credit, out debit);
 
-                                if (exclinh != 0)
+                                if (amount != 0)
                                 {
-                                    invalue_bal += exclinh;
-                                    taxvalue_bal += debbal;
+                                    invalue_bal += amount;
+                                    taxvalue_bal += taxAmount;
                                     row = new TrailBalanceRow();
                                     row.Debtor = reportdata.Balances.Debtor;
                                     row.Tag = new TagStruct()
@@ -199,15 +199,15 @@ namespace BelraBex
                                     row.EffectiveDate = string.Empty;
                                     row.BankDate = string.Empty;
                                     row.CaptureDate = string.Empty;
-                                    row.ExclTax = formatStringForDayEnd(exclinh - debbal);
-                                    row.Tax = formatStringForDayEnd(debbal);
-                                    row.InclTax = formatStringForDayEnd(exclinh);
+                                    row.ExclTax = formatStringForDayEnd(amount - taxAmount);
+                                    row.Tax = formatStringForDayEnd(taxAmount);
+                                    row.InclTax = formatStringForDayEnd(amount);
                                     row.TaxPercentage =
                                         formatStringForDayEnd(Convert.ToDecimal(TaxPercentages[i_tax]));
-                                    row.TrailBalanceDR = formatStringForDayEnd(inhd);
-                                    row.TrailBalanceCR = formatStringForDayEnd(inhv);
-                                    finvalue_deb += inhv;
-                                    finvalue_2 += inhd;
+                                    row.TrailBalanceDR = formatStringForDayEnd(debit);
+                                    row.TrailBalanceCR = formatStringForDayEnd(credit);
+                                    sectionCR += credit;
+                                    sectionDR += debit;
                                     TrailBalanceRows.Add(row);
                                 }
                             }
@@ -216,7 +216,7 @@ namespace BelraBex
                 }
 
                 salesTotal += invalue_bal;
-                salesDebTotal += taxvalue_bal;
+                salesTaxTotal += taxvalue_bal;
 
                 if (incTotalCurrentRow.Count > 1)
                     foreach (var t in incTotalCurrentRow)
@@ -225,7 +225,7 @@ namespace BelraBex
                 incTotalCurrentRow.Clear();
 
                 // Insert total row.
-                if (invalue_bal != 0 || finvalue_2 != 0 || finvalue_deb != 0)
+                if (invalue_bal != 0 || sectionDR != 0 || sectionCR != 0)
                 {
                     row = new TrailBalanceRow();
                     row.Debtor = "Total";
@@ -241,16 +241,16 @@ namespace BelraBex
                     row.Tax = formatStringForDayEnd(taxvalue_bal);
                     row.InclTax = formatStringForDayEnd(invalue_bal);
                     row.TaxPercentage = string.Empty;
-                    row.TrailBalanceDR = formatStringForDayEnd(finvalue_2);
-                    row.TrailBalanceCR = formatStringForDayEnd((finvalue_deb));
+                    row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
+                    row.TrailBalanceCR = formatStringForDayEnd((sectionCR));
                     TrailBalanceRows.Add(row);
                 }
 
-                paymentDuringPeriod += finvalue_2;
-                paymentDeposits += finvalue_deb; 
+                totalDR += sectionDR;
+                totalCR += sectionCR; 
 
-                finvalue_deb = 0;
-                finvalue_2 = 0;
+                sectionCR = 0;
+                sectionDR = 0;
 
                 //Blank.
                 row = new TrailBalanceRow();
@@ -282,14 +282,14 @@ namespace BelraBex
                                 var expense_transactions = getExpenseTransactions(
                                     reportdata.Transactions[i].GLCode, TaxPercentages[i_tax], reportdata, pReconID);
 
-                                decimal inhv = 0, exclinh = 0, inhd = 0, debbal = 0;
+                                decimal credit = 0, amount = 0, debit = 0, taxAmount = 0;
 
-                                getBalances(expense_transactions, out exclinh, out debbal, out inhv, out inhd);
+                                getBalances(expense_transactions, out amount, out taxAmount, out credit, out debit);
 
-                                if (exclinh != 0 || inhv != 0 || inhd != 0)
+                                if (amount != 0 || credit != 0 || debit != 0)
                                 {
-                                    invalue_bal += exclinh;
-                                    taxvalue_bal += debbal;
+                                    invalue_bal += amount;
+                                    taxvalue_bal += taxAmount;
                                     row = new TrailBalanceRow();
                                     row.Debtor = reportdata.Balances.Debtor;
                                     row.FontBold = false;
@@ -307,15 +307,15 @@ namespace BelraBex
                                     row.EffectiveDate = string.Empty;
                                     row.BankDate = string.Empty;
                                     row.CaptureDate = string.Empty;
-                                    row.ExclTax = formatStringForDayEnd(exclinh - debbal);
-                                    row.Tax = formatStringForDayEnd(debbal);
-                                    row.InclTax = formatStringForDayEnd(exclinh);
+                                    row.ExclTax = formatStringForDayEnd(amount - taxAmount);
+                                    row.Tax = formatStringForDayEnd(taxAmount);
+                                    row.InclTax = formatStringForDayEnd(amount);
                                     row.TaxPercentage =
                                         formatStringForDayEnd(Convert.ToDecimal(TaxPercentages[i_tax]));
-                                    row.TrailBalanceDR = formatStringForDayEnd(inhd);
-                                    row.TrailBalanceCR = formatStringForDayEnd(inhv);
-                                    finvalue_2 += inhd;
-                                    finvalue_deb += inhv;
+                                    row.TrailBalanceDR = formatStringForDayEnd(debit);
+                                    row.TrailBalanceCR = formatStringForDayEnd(credit);
+                                    sectionDR += debit;
+                                    sectionCR += credit;
                                     TrailBalanceRows.Add(row);
                                 }
                             }
@@ -344,16 +344,16 @@ namespace BelraBex
                                     glcodesEvaluated.Add(reportdata.Transactions[i].GLCode);
                                     for (var i_tax = 0; i_tax < TaxPercentages.Count; i_tax++)
                                     {
-                                        decimal inhv = 0, exclinh = 0, inhd = 0, debbal = 0;
+                                        decimal credit = 0, debit = 0, amount = 0, taxAmount = 0;
 
                                         getBalances(reportdata.Transactions[i].GLCode, TaxPercentages[i_tax],
-                                            out inhd, out debbal, true, true, out inhv, out exclinh,
+                                            out amount, out taxAmount, true, true, out credit, out debit,
                                             reportdata, pReconID);
 
-                                        if (inhd != 0 || inhv != 0 || exclinh != 0)
+                                        if (amount != 0 || credit != 0 || debit != 0)
                                         {
-                                            invalue_bal += inhd;
-                                            taxvalue_bal += debbal;
+                                            invalue_bal += amount;
+                                            taxvalue_bal += taxAmount;
 
                                             row = new TrailBalanceRow();
                                             row.Debtor = reportdata.Balances.Debtor;
@@ -369,15 +369,15 @@ namespace BelraBex
                                             row.EffectiveDate = string.Empty;
                                             row.BankDate = string.Empty;
                                             row.CaptureDate = string.Empty;
-                                            row.ExclTax = formatStringForDayEnd(inhd - debbal);
-                                            row.Tax = formatStringForDayEnd(debbal);
-                                            row.InclTax = formatStringForDayEnd(inhd);
+                                            row.ExclTax = formatStringForDayEnd(amount - taxAmount);
+                                            row.Tax = formatStringForDayEnd(taxAmount);
+                                            row.InclTax = formatStringForDayEnd(amount);
                                             row.TaxPercentage =
                                                 formatStringForDayEnd(Convert.ToDecimal(TaxPercentages[i_tax]));
-                                            row.TrailBalanceDR = formatStringForDayEnd(exclinh);
-                                            row.TrailBalanceCR = formatStringForDayEnd(inhv);
-                                            finvalue_2 += exclinh;
-                                            finvalue_deb += inhv;
+                                            row.TrailBalanceDR = formatStringForDayEnd(debit);
+                                            row.TrailBalanceCR = formatStringForDayEnd(credit);
+                                            sectionDR += debit;
+                                            sectionCR += credit;
                                             salesAccountsCreditNote.Add(row);
                                         }
                                     }
@@ -400,9 +400,9 @@ namespace BelraBex
                 incTotalCurrentRow.Clear();
 
                 salesTotal += invalue_bal;
-                salesDebTotal += taxvalue_bal;
+                salesTaxTotal += taxvalue_bal;
 
-                if (invalue_bal != 0 || finvalue_2 != 0 || finvalue_deb != 0)
+                if (invalue_bal != 0 || sectionDR != 0 || sectionCR != 0)
                 {
                     row = new TrailBalanceRow();
                     row.Debtor = "Total";
@@ -418,16 +418,16 @@ namespace BelraBex
                     row.Tax = formatStringForDayEnd(taxvalue_bal);
                     row.InclTax = formatStringForDayEnd(invalue_bal);
                     row.TaxPercentage = string.Empty; //Master Total no tax %.
-                    row.TrailBalanceDR = formatStringForDayEnd(finvalue_2);
-                    row.TrailBalanceCR = formatStringForDayEnd(finvalue_deb);
+                    row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
+                    row.TrailBalanceCR = formatStringForDayEnd(sectionCR);
                     TrailBalanceRows.Add(row);
                 }
 
-                paymentDuringPeriod += finvalue_2;
-                paymentDeposits += finvalue_deb;
+                totalDR += sectionDR;
+                totalCR += sectionCR;
 
-                finvalue_deb = 0;
-                finvalue_2 = 0;
+                sectionCR = 0;
+                sectionDR = 0;
 
                 //Blank.
                 row = new TrailBalanceRow();
@@ -446,15 +446,15 @@ namespace BelraBex
                 row.EffectiveDate = string.Empty;
                 row.BankDate = string.Empty;
                 row.CaptureDate = string.Empty;
-                row.ExclTax = formatStringForDayEnd(salesTotal - salesDebTotal);
-                row.Tax = formatStringForDayEnd(salesDebTotal);
+                row.ExclTax = formatStringForDayEnd(salesTotal - salesTaxTotal);
+                row.Tax = formatStringForDayEnd(salesTaxTotal);
                 row.InclTax = formatStringForDayEnd(salesTotal);
                 row.TaxPercentage = string.Empty;
-                row.TrailBalanceDR = formatStringForDayEnd(paymentDuringPeriod);
-                row.TrailBalanceCR = formatStringForDayEnd(paymentDeposits);
+                row.TrailBalanceDR = formatStringForDayEnd(totalDR);
+                row.TrailBalanceCR = formatStringForDayEnd(totalCR);
                 TrailBalanceRows.Add(row);
 
-                levyTotal += salesTotal;
+                grandTotal += salesTotal;
 
                 //Blank.
                 row = new TrailBalanceRow();
@@ -471,7 +471,7 @@ namespace BelraBex
                 row.Tag = new TagStruct() { GLCode = "Payments" };
                 TrailBalanceRows.Add(row);
 
-                decimal pay_value_2 = 0, pay_value_deb = 0;
+                decimal paymentsDR = 0, paymentsCR = 0;
 
                 row = new TrailBalanceRow();
                 row.Debtor = "Deposits";
@@ -500,20 +500,20 @@ namespace BelraBex
                                 reportdata.Transactions[i].GLCode, true,
                                 new KeyValuePair<int, double>(0, 0), reportdata, pReconID);
 
-                            decimal inhv = 0,
-                                exclinh = 0,
-                                inhd = 0,
-                                debbal = 0;
-                            getBalances(payment_transactions, out debbal, out inhd, out inhv, out exclinh);
+                            decimal credit = 0,
+                                debit = 0,
+                                taxAmount = 0,
+                                amount = 0;
+                            getBalances(payment_transactions, out amount, out taxAmount, out credit, out debit);
 
-                            if (debbal != 0 || inhv != 0 || exclinh != 0)
+                            if (amount != 0 || credit != 0 || debit != 0)
                             {
                                 if(AccountingType == Enums.ReportAccountingType.CloseAndPost)
                                     if(reportdata.Transactions[i].AdjustNegativeAmount){
-                                        debbal = debbal * -1;
+                                        amount = amount * -1;
                                     }
 
-                                finvalue_bal += debbal;
+                                finvalue_bal += amount;
                                 row = new TrailBalanceRow();
                                 row.Debtor = debtor;
                                 row.FontBold = false;
@@ -535,10 +535,10 @@ namespace BelraBex
                                 row.Tax = string.Empty;
                                 row.InclTax = string.Empty;
                                 row.TaxPercentage = string.Empty;
-                                row.TrailBalanceDR = formatStringForDayEnd(exclinh);
-                                row.TrailBalanceCR = formatStringForDayEnd(inhv);
-                                finvalue_2 += exclinh;
-                                finvalue_deb += inhv;
+                                row.TrailBalanceDR = formatStringForDayEnd(debit);
+                                row.TrailBalanceCR = formatStringForDayEnd(credit);
+                                sectionDR += debit;
+                                sectionCR += credit;
                                 salesAccountsCreditNote.Add(row);
                             }
                         }
@@ -559,18 +559,18 @@ namespace BelraBex
                 row.Tax = string.Empty;
                 row.InclTax = string.Empty;
                 row.TaxPercentage = string.Empty;
-                row.TrailBalanceDR = formatStringForDayEnd(finvalue_2);
-                row.TrailBalanceCR = formatStringForDayEnd(finvalue_deb);
+                row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
+                row.TrailBalanceCR = formatStringForDayEnd(sectionCR);
                 salesAccountsCreditNote.Add(row);
 
-                paymentDuringPeriod += finvalue_2;
-                paymentDeposits += finvalue_deb;
+                totalDR += sectionDR;
+                totalCR += sectionCR;
 
-                pay_value_2 += finvalue_2;
-                pay_value_deb += finvalue_deb;
+                paymentsDR += sectionDR;
+                paymentsCR += sectionCR;
 
-                finvalue_deb = 0;
-                finvalue_2 = 0;
+                sectionCR = 0;
+                sectionDR = 0;
                 pay_bal += finvalue_bal;
 
                 if (salesAccountsCreditNote.Count > 2)
@@ -600,21 +600,21 @@ namespace BelraBex
                                 getPaymentTransactions(reportdata.Transactions[i].GLCode, false, new KeyValuePair<int, double>(0, 0),
                                 reportdata, pReconID);
 
-                            decimal inhv = 0,
-                                exclinh = 0,
-                                inhd = 0,
-                                debbal = 0;
-                            getBalances(payment_transactions, out debbal, out inhd, out inhv, out exclinh);
+                            decimal credit = 0,
+                                debit = 0,
+                                taxAmount = 0,
+                                amount = 0;
+                            getBalances(payment_transactions, out amount, out taxAmount, out credit, out debit);
 
-                            if (debbal != 0 || inhv != 0 || exclinh != 0)
+                            if (amount != 0 || credit != 0 || debit != 0)
                             {
                                 if (AccountingType == Enums.ReportAccountingType.CloseAndPost)
                                     if (reportdata.Transactions[i].AdjustNegativeAmount)
                                     {
-                                        debbal = debbal * -1;
+                                        amount = amount * -1;
                                     }
 
-                                finvalue_bal += debbal;
+                                finvalue_bal += amount;
                                 row = new TrailBalanceRow();
                                 row.Debtor = reportdata.Balances.Debtor;
                                 row.FontBold = false;
@@ -634,10 +634,10 @@ namespace BelraBex
                                 row.Tax = string.Empty;
                                 row.InclTax = string.Empty;
                                 row.TaxPercentage = string.Empty;
-                                row.TrailBalanceDR = formatStringForDayEnd(exclinh);
-                                row.TrailBalanceCR = formatStringForDayEnd(inhv);
-                                finvalue_2 += exclinh;
-                                finvalue_deb += inhv;
+                                row.TrailBalanceDR = formatStringForDayEnd(debit);
+                                row.TrailBalanceCR = formatStringForDayEnd(credit);
+                                sectionDR += debit;
+                                sectionCR += credit;
                                 salesAccountsCreditNote.Add(row);
                             }
                         }
@@ -658,18 +658,18 @@ namespace BelraBex
                 row.Tax = string.Empty;
                 row.InclTax = string.Empty;
                 row.TaxPercentage = string.Empty;
-                row.TrailBalanceDR = formatStringForDayEnd(finvalue_2);
-                row.TrailBalanceCR = formatStringForDayEnd(finvalue_deb);
+                row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
+                row.TrailBalanceCR = formatStringForDayEnd(sectionCR);
                 salesAccountsCreditNote.Add(row);
 
-                paymentDuringPeriod += finvalue_2;
-                paymentDeposits += finvalue_deb;
+                totalDR += sectionDR;
+                totalCR += sectionCR;
 
-                pay_value_2 += finvalue_2;
-                pay_value_deb += finvalue_deb;
+                paymentsDR += sectionDR;
+                paymentsCR += sectionCR;
 
-                finvalue_deb = 0;
-                finvalue_2 = 0;
+                sectionCR = 0;
+                sectionDR = 0;
 
                 pay_bal += finvalue_bal;
                 if (salesAccountsCreditNote.Count > 2)
@@ -702,11 +702,11 @@ namespace BelraBex
                 row.Tax = string.Empty;
                 row.InclTax = string.Empty;
                 row.TaxPercentage = string.Empty;
-                row.TrailBalanceDR = formatStringForDayEnd(pay_value_2);
-                row.TrailBalanceCR = formatStringForDayEnd(pay_value_deb);
+                row.TrailBalanceDR = formatStringForDayEnd(paymentsDR);
+                row.TrailBalanceCR = formatStringForDayEnd(paymentsCR);
                 TrailBalanceRows.Add(row);
 
-                levyTotal += pay_bal;
+                grandTotal += pay_bal;
 
                 if (incTotalCurrentRow.Count > 2)
                     foreach (TrailBalanceRow t in incTotalCurrentRow)
@@ -730,12 +730,12 @@ namespace BelraBex
                 row.EffectiveDate = string.Empty;
                 row.BankDate = string.Empty;
                 row.CaptureDate = string.Empty;
-                row.ExclTax = formatStringForDayEnd(salesTotal - salesDebTotal);
-                row.Tax = formatStringForDayEnd(salesDebTotal);
+                row.ExclTax = formatStringForDayEnd(salesTotal - salesTaxTotal);
+                row.Tax = formatStringForDayEnd(salesTaxTotal);
                 row.InclTax = formatStringForDayEnd(salesTotal);
                 row.TaxPercentage = string.Empty; //Master Total no tax %.
-                row.TrailBalanceDR = formatStringForDayEnd(paymentDuringPeriod);
-                row.TrailBalanceCR = formatStringForDayEnd(paymentDeposits);
+                row.TrailBalanceDR = formatStringForDayEnd(totalDR);
+                row.TrailBalanceCR = formatStringForDayEnd(totalCR);
                 TrailBalanceRows.Add(row);
 
                 row = new TrailBalanceRow();
@@ -744,8 +744,8 @@ namespace BelraBex
                 TrailBalanceRows.Add(row);
 
                 //Ledger Movement.
-                finvalue_deb = 0;
-                finvalue_2 = 0;
+                sectionCR = 0;
+                sectionDR = 0;
 
                 row = new TrailBalanceRow();
                 row.Debtor = "Ledger Movement";
@@ -754,7 +754,7 @@ namespace BelraBex
                 TrailBalanceRows.Add(row);
 
                 //Deposit ledger.
-                decimal depvalue_3 = 0, depvalue_deb2 = 0;
+                decimal ledgerAmount = 0, ledgerTax = 0;
 
                 for (int i = 0; i < reportdata.Transactions.Count; i++)
                 {
@@ -763,13 +763,13 @@ namespace BelraBex
                     {
                         if (TransIsDepositApplied(reportdata.Transactions[i], pReconID, reportdata.Balances.CloseDate, reportdata.Balances.PrevCloseDate))
                         {
-                            depvalue_3 += ((!reportdata.Transactions[i].IsReversal) ? (decimal)-1 : 1) * reportdata.Transactions[i].Amount;
-                            depvalue_deb2 += ((!reportdata.Transactions[i].IsReversal) ? (decimal)-1 : 1) * reportdata.Transactions[i].TaxAmount;
+                            ledgerAmount += ((!reportdata.Transactions[i].IsReversal) ? (decimal)-1 : 1) * reportdata.Transactions[i].Amount;
+                            ledgerTax += ((!reportdata.Transactions[i].IsReversal) ? (decimal)-1 : 1) * reportdata.Transactions[i].TaxAmount;
                         }
                         else if (TransIsDepositReceived(reportdata.Transactions[i], pReconID, reportdata.Balances.CloseDate, reportdata.Balances.PrevCloseDate))
                         {
-                            depvalue_3 += reportdata.Transactions[i].Amount;
-                            depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                            ledgerAmount += reportdata.Transactions[i].Amount;
+                            ledgerTax += reportdata.Transactions[i].TaxAmount;
                         }
                     }
                 }
@@ -784,30 +784,30 @@ namespace BelraBex
                 row.EffectiveDate = string.Empty;
                 row.BankDate = string.Empty;
                 row.CaptureDate = string.Empty;
-                row.ExclTax = formatStringForDayEnd(depvalue_3 - depvalue_deb2);
-                row.Tax = formatStringForDayEnd(depvalue_deb2);
-                row.InclTax = formatStringForDayEnd(depvalue_3);
+                row.ExclTax = formatStringForDayEnd(ledgerAmount - ledgerTax);
+                row.Tax = formatStringForDayEnd(ledgerTax);
+                row.InclTax = formatStringForDayEnd(ledgerAmount);
                 row.TaxPercentage = string.Empty;
 
-                if (depvalue_3 <= 0)
+                if (ledgerAmount <= 0)
                 {
                     row.TrailBalanceDR = string.Empty;
-                    depvalue_3 = -1 * depvalue_3;
-                    finvalue_deb += depvalue_3;
-                    row.TrailBalanceCR = formatStringForDayEnd(depvalue_3);
+                    ledgerAmount = -1 * ledgerAmount;
+                    sectionCR += ledgerAmount;
+                    row.TrailBalanceCR = formatStringForDayEnd(ledgerAmount);
                 }
                 else
                 {
-                    depvalue_3 = -1 * depvalue_3;
-                    finvalue_2 += depvalue_3;
-                    row.TrailBalanceDR = formatStringForDayEnd(depvalue_3);
+                    ledgerAmount = -1 * ledgerAmount;
+                    sectionDR += ledgerAmount;
+                    row.TrailBalanceDR = formatStringForDayEnd(ledgerAmount);
                 }
 
                 TrailBalanceRows.Add(row);
-                depMovement = depvalue_3; 
+                depMovement = ledgerAmount; 
 
-                depvalue_3 = 0;
-                depvalue_deb2 = 0;
+                ledgerAmount = 0;
+                ledgerTax = 0;
 
                 //Inhouse Ledger.
                 for (int i = 0; i < reportdata.Transactions.Count; i++)
@@ -821,37 +821,37 @@ namespace BelraBex
 
                     if (transTransfToDebtorsAR(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate))
                     {
-                        depvalue_3 += (-1 * reportdata.Transactions[i].Amount);
-                        depvalue_deb2 += (-1 * reportdata.Transactions[i].TaxAmount);
+                        ledgerAmount += (-1 * reportdata.Transactions[i].Amount);
+                        ledgerTax += (-1 * reportdata.Transactions[i].TaxAmount);
                     }
                     else if (transIsSales(reportdata.Transactions[i]) && TransIsInHouse(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if(isExpenses(reportdata.Transactions[i]) && !TransIsRefund(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate) && 
                         TransIsInHouse(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if (TransIsDepositApplied(reportdata.Transactions[i], pReconID, reportdata.Balances.CloseDate, reportdata.Balances.PrevCloseDate) &&
                             !IsFromDepositsLedger(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate) &&
                             !transTransfToDebtorsAR(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate) &&
                             !reportdata.Transactions[i].IsReversal)
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount; 
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount; 
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if (CheckPayment(reportdata.Transactions[i], false, pReconID, reportdata.Balances.CloseDate, reportdata.Balances.PrevCloseDate))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if(TransIsRefund(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                 }
 
@@ -865,30 +865,30 @@ namespace BelraBex
                 row.EffectiveDate = string.Empty;
                 row.BankDate = string.Empty;
                 row.CaptureDate = string.Empty;
-                row.ExclTax = formatStringForDayEnd(depvalue_3 - depvalue_deb2);
-                row.Tax = formatStringForDayEnd(depvalue_deb2);
-                row.InclTax = formatStringForDayEnd(depvalue_3);
+                row.ExclTax = formatStringForDayEnd(ledgerAmount - ledgerTax);
+                row.Tax = formatStringForDayEnd(ledgerTax);
+                row.InclTax = formatStringForDayEnd(ledgerAmount);
                 row.TaxPercentage = string.Empty;
 
-                if (depvalue_3 <= 0)
+                if (ledgerAmount <= 0)
                 {
                     row.TrailBalanceDR = string.Empty;
-                    depvalue_3 = depvalue_3 * -1;
-                    finvalue_deb += depvalue_3;
-                    row.TrailBalanceCR = formatStringForDayEnd(depvalue_3);
+                    ledgerAmount = ledgerAmount * -1;
+                    sectionCR += ledgerAmount;
+                    row.TrailBalanceCR = formatStringForDayEnd(ledgerAmount);
                 }
                 else
                 {
-                    depvalue_3 = -1 * depvalue_3;
-                    finvalue_2 += depvalue_3;
-                    row.TrailBalanceDR = formatStringForDayEnd(depvalue_3);
+                    ledgerAmount = -1 * ledgerAmount;
+                    sectionDR += ledgerAmount;
+                    row.TrailBalanceDR = formatStringForDayEnd(ledgerAmount);
                 }
 
                 TrailBalanceRows.Add(row);
-                inhMovement = depvalue_3;
+                inhMovement = ledgerAmount;
 
-                depvalue_3 = 0;
-                depvalue_deb2 = 0;
+                ledgerAmount = 0;
+                ledgerTax = 0;
 
                 //Debtor Ledger.
                 for (int i = 0; i < reportdata.Transactions.Count; i++)
@@ -898,25 +898,25 @@ namespace BelraBex
 
                     if (TransIsDebtor(reportdata.Transactions[i], false, pReconID))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if (TransIsDebtor(reportdata.Transactions[i], true, pReconID) && !TransIsDepositReceived(reportdata.Transactions[i], pReconID, reportdata.Balances.CloseDate, reportdata.Balances.PrevCloseDate))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if (IsFromDepositsLedger(reportdata.Transactions[i], pReconID, reportdata.Balances.PrevCloseDate, reportdata.Balances.CloseDate))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                     else if (reportdata.Transactions[i].PaymentTypeID > 0 &&
                          reportdata.Transactions[i].IsReversal && !TransIsDepositApplied(reportdata.Transactions[i], pReconID, reportdata.Balances.CloseDate, reportdata.Balances.PrevCloseDate) &&
                          TransIsDebtor(reportdata.Transactions[i], false, pReconID))
                     {
-                        depvalue_3 += reportdata.Transactions[i].Amount;
-                        depvalue_deb2 += reportdata.Transactions[i].TaxAmount;
+                        ledgerAmount += reportdata.Transactions[i].Amount;
+                        ledgerTax += reportdata.Transactions[i].TaxAmount;
                     }
                 }
 
@@ -930,27 +930,27 @@ namespace BelraBex
                 row.EffectiveDate = string.Empty;
                 row.BankDate = string.Empty;
                 row.CaptureDate = string.Empty;
-                row.ExclTax = formatStringForDayEnd(depvalue_3 - depvalue_deb2);
-                row.Tax = formatStringForDayEnd(depvalue_deb2);
-                row.InclTax = formatStringForDayEnd(depvalue_3);
+                row.ExclTax = formatStringForDayEnd(ledgerAmount - ledgerTax);
+                row.Tax = formatStringForDayEnd(ledgerTax);
+                row.InclTax = formatStringForDayEnd(ledgerAmount);
                 row.TaxPercentage = string.Empty;
 
-                if (depvalue_3 <= 0)
+                if (ledgerAmount <= 0)
                 {
                     row.TrailBalanceDR = string.Empty;
-                    depvalue_3 = depvalue_3 * -1;
-                    finvalue_deb += depvalue_3;
-                    row.TrailBalanceCR = formatStringForDayEnd(depvalue_3);
+                    ledgerAmount = ledgerAmount * -1;
+                    sectionCR += ledgerAmount;
+                    row.TrailBalanceCR = formatStringForDayEnd(ledgerAmount);
                 }
                 else
                 {
-                    depvalue_3 = -1 * depvalue_3;
-                    finvalue_2 += depvalue_3;
-                    row.TrailBalanceDR = formatStringForDayEnd(depvalue_3);
+                    ledgerAmount = -1 * ledgerAmount;
+                    sectionDR += ledgerAmount;
+                    row.TrailBalanceDR = formatStringForDayEnd(ledgerAmount);
                 }
 
                 TrailBalanceRows.Add(row);
-                debMovement = depvalue_3;
+                debMovement = ledgerAmount;
 
                 row = new TrailBalanceRow();
                 row.Debtor = "Total";
@@ -966,8 +966,8 @@ namespace BelraBex
                 row.Tax = string.Empty;
                 row.InclTax = string.Empty;
                 row.TaxPercentage = string.Empty;
-                row.TrailBalanceDR = formatStringForDayEnd(finvalue_2);
-                row.TrailBalanceCR = formatStringForDayEnd(finvalue_deb);
+                row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
+                row.TrailBalanceCR = formatStringForDayEnd(sectionCR);
                 TrailBalanceRows.Add(row);
 
                 //Blank.
@@ -989,13 +989,13 @@ namespace BelraBex
                 row.CaptureDate = string.Empty;
                 row.ExclTax = string.Empty;
                 row.Tax = string.Empty;
-                row.InclTax = formatStringForDayEnd(levyTotal);
+                row.InclTax = formatStringForDayEnd(grandTotal);
                 row.TaxPercentage = string.Empty; //Grand Total no tax %.
-                row.TrailBalanceDR = formatStringForDayEnd(finvalue_2 + paymentDuringPeriod);
-                row.TrailBalanceCR = formatStringForDayEnd(finvalue_deb + paymentDeposits);
+                row.TrailBalanceDR = formatStringForDayEnd(sectionDR + totalDR);
+                row.TrailBalanceCR = formatStringForDayEnd(sectionCR + totalCR);
                 TrailBalanceRows.Add(row);
 
-                pBalancing = (finvalue_deb + paymentDeposits) == (-1 * (finvalue_2 + paymentDuringPeriod));
+                pBalancing = (sectionCR + totalCR) == (-1 * (sectionDR + totalDR));
 
             }
             catch (Exception ex)
