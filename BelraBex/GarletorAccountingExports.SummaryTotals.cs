@@ -231,7 +231,7 @@ namespace BelraBex
                                     {
                                         decimal Amount = new decimal();
                                         decimal taxBalance = new decimal();
-                                        BalanceStruct pBalStruct=new BalanceStruct()
+                                        BalanceStruct lBalStruct=new BalanceStruct()
                                         {
                                             Transactions = pReportData.Transactions,
                                             GLCode = pReportData.Transactions[I].GLCode,
@@ -242,10 +242,10 @@ namespace BelraBex
                                             Tax = Taxes[J],
                                             IsLevies = false
                                         };
-                                        getBalances(pBalStruct, out Amount, out taxBalance);
+                                        getBalances(lBalStruct, out Amount, out taxBalance);
                                         if (Amount != 0)
                                         {
-                                            Structs.AccountingLineItem pLineItem = new Structs.AccountingLineItem()
+                                            Structs.AccountingLineItem lLineItem = new Structs.AccountingLineItem()
                                             {
                                                 GLCode = pReportData.Transactions[I].GLCode,
                                                 GLDescription = pReportData.Transactions[I].GLDescription,
@@ -260,8 +260,8 @@ namespace BelraBex
                                                 TaxPerc = Taxes[J].Value,
                                                 TaxID = Taxes[J].Key
                                             };
-                                            pLineItem.CredNoteTransIds.AddRange(getCreditNoteTransactions(pBalStruct, pLineItem));
-                                            Balances.Add(pLineItem);
+                                            lLineItem.CredNoteTransIds.AddRange(getCreditNoteTransactions(lBalStruct, lLineItem));
+                                            Balances.Add(lLineItem);
                                         }
                                     }
                                 }
@@ -524,7 +524,7 @@ namespace BelraBex
                                     {
                                         decimal Amount = new decimal();
                                         decimal taxBalance = new decimal();
-                                        BalanceStruct pBalStruct = new BalanceStruct()
+                                        BalanceStruct lBalStruct = new BalanceStruct()
                                         {
                                             Transactions = pReportData.Transactions,
                                             GLCode = pReportData.Transactions[I].GLCode,
@@ -534,10 +534,10 @@ namespace BelraBex
                                             AccountingType = pAccountingType,
                                             Tax = Taxes[J]
                                         };
-                                        getBalances(pBalStruct, out Amount, out taxBalance);
+                                        getBalances(lBalStruct, out Amount, out taxBalance);
                                         if (Amount != 0)
                                         {
-                                            Structs.AccountingLineItem pLineItem = new Structs.AccountingLineItem()
+                                            Structs.AccountingLineItem lLineItem = new Structs.AccountingLineItem()
                                             {
                                                 GLCode = pReportData.Transactions[I].GLCode,
                                                 GLDescription = pReportData.Transactions[I].GLDescription,
@@ -556,10 +556,10 @@ namespace BelraBex
                                             };
                                             if ((pReportData.Transactions[I].ExpenseTypeID == (int)Enums.ExpenseTypes.CreditNote || pReportData.Transactions[I].GLCode.Contains(" (Credit Note)")))
                                             {
-                                                pLineItem.CredNoteTransIds.AddRange(getCreditNoteTransactions(pBalStruct, pLineItem));
+                                                lLineItem.CredNoteTransIds.AddRange(getCreditNoteTransactions(lBalStruct, lLineItem));
                                             }
-                                            pLineItem = adjustAmountNegative(pAccountingType, pLineItem);
-                                            pLineItem.IsPayment = ((pReportData.Transactions[I].IsReFund) | //Is Payment Made
+                                            lLineItem = adjustAmountNegative(pAccountingType, lLineItem);
+                                            lLineItem.IsPayment = ((pReportData.Transactions[I].IsReFund) | //Is Payment Made
                                                     (pReportData.Transactions[I].ExpenseTypeID == 17) | //Invoice Payment
                                                     (pReportData.Transactions[I].ExpenseTypeID == 19) | //Apartment Deposit
                                                     (pReportData.Transactions[I].ExpenseTypeID == 18) | //Cash up to Bank Account Deposit
@@ -568,7 +568,7 @@ namespace BelraBex
                                                     ||
                                                     GarletorCache.IsRefund(pReportData.Transactions[I].ExpenseTypeID)
                                                 );
-                                            Balances.Add(pLineItem);
+                                            Balances.Add(lLineItem);
                                         }
                                     }
                                 }

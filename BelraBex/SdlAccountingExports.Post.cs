@@ -163,12 +163,12 @@ namespace BelraBex
                     return false;
                 }
 
-                JObject pObjClass = new JObject();
-                if(!TaxInvoicesNew(pData, lMappings, ref pObjClass, out pMessage, true))
+                JObject lObjClass = new JObject();
+                if(!TaxInvoicesNew(pData, lMappings, ref lObjClass, out pMessage, true))
                     return false;
 
                 lArr = new JArray();
-                lArr.Add(pObjClass);
+                lArr.Add(lObjClass);
                 lObj["TaxInvoices"] = lArr;
 
                 lObj["IsRepost"] = mRePost;
