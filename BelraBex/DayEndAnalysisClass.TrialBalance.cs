@@ -75,7 +75,7 @@ namespace BelraBex
 
                 //Sales.
                 var incTotalCurrentRow = new List<TrailBalanceRow>();
-                var salesAccountsCreditNote = new List<TrailBalanceRow>();
+                var sectionRows = new List<TrailBalanceRow>();
                 row = new TrailBalanceRow();
                 row.GLCode = string.Empty;
                 row.Tag = new TagStruct();
@@ -330,7 +330,7 @@ namespace BelraBex
                     row.Debtor = "C/N";
                     row.Tag = new TagStruct() { GLCode = "Credit Notes" };
                     row.FontBold = true;
-                    salesAccountsCreditNote.Add(row);
+                    sectionRows.Add(row);
                     glcodesEvaluated = new List<string>();
                     if (reportdata.Transactions != null && reportdata.Transactions.Count > 0)
                     {
@@ -378,7 +378,7 @@ namespace BelraBex
                                             row.TrailBalanceCR = formatStringForDayEnd(credit);
                                             sectionDR += debit;
                                             sectionCR += credit;
-                                            salesAccountsCreditNote.Add(row);
+                                            sectionRows.Add(row);
                                         }
                                     }
                                 }
@@ -386,11 +386,11 @@ namespace BelraBex
                         }
                     }
 
-                    if (salesAccountsCreditNote.Count > 1)
-                        foreach (var t in salesAccountsCreditNote)
+                    if (sectionRows.Count > 1)
+                        foreach (var t in sectionRows)
                             TrailBalanceRows.Add(t);
 
-                    salesAccountsCreditNote.Clear();
+                    sectionRows.Clear();
                 }
 
                 if (incTotalCurrentRow.Count > 2)
@@ -477,7 +477,7 @@ namespace BelraBex
                 row.Debtor = "Deposits";
                 row.Tag = new TagStruct() { GLCode = "Deposits Received" };
                 row.FontBold = true;
-                salesAccountsCreditNote.Add(row);
+                sectionRows.Add(row);
                 invalue_bal = 0;
 
                 glcodesEvaluated = new List<string>();
@@ -539,7 +539,7 @@ namespace BelraBex
                                 row.TrailBalanceCR = formatStringForDayEnd(credit);
                                 sectionDR += debit;
                                 sectionCR += credit;
-                                salesAccountsCreditNote.Add(row);
+                                sectionRows.Add(row);
                             }
                         }
                     }
@@ -561,7 +561,7 @@ namespace BelraBex
                 row.TaxPercentage = string.Empty;
                 row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
                 row.TrailBalanceCR = formatStringForDayEnd(sectionCR);
-                salesAccountsCreditNote.Add(row);
+                sectionRows.Add(row);
 
                 totalDR += sectionDR;
                 totalCR += sectionCR;
@@ -573,17 +573,17 @@ namespace BelraBex
                 sectionDR = 0;
                 pay_bal += finvalue_bal;
 
-                if (salesAccountsCreditNote.Count > 2)
-                    for (int i = 0; i < salesAccountsCreditNote.Count; i++)
-                        TrailBalanceRows.Add(salesAccountsCreditNote[i]);
+                if (sectionRows.Count > 2)
+                    for (int i = 0; i < sectionRows.Count; i++)
+                        TrailBalanceRows.Add(sectionRows[i]);
 
-                salesAccountsCreditNote.Clear();
+                sectionRows.Clear();
 
                 row = new TrailBalanceRow();
                 row.Debtor = "Other Payments";
                 row.Tag = new TagStruct() { GLCode = "Other Payments Received" };
                 row.FontBold = true;
-                salesAccountsCreditNote.Add(row);
+                sectionRows.Add(row);
                 glcodesEvaluated = new List<string>();
 
                 invalue_bal = 0;
@@ -638,7 +638,7 @@ namespace BelraBex
                                 row.TrailBalanceCR = formatStringForDayEnd(credit);
                                 sectionDR += debit;
                                 sectionCR += credit;
-                                salesAccountsCreditNote.Add(row);
+                                sectionRows.Add(row);
                             }
                         }
                     }
@@ -660,7 +660,7 @@ namespace BelraBex
                 row.TaxPercentage = string.Empty;
                 row.TrailBalanceDR = formatStringForDayEnd(sectionDR);
                 row.TrailBalanceCR = formatStringForDayEnd(sectionCR);
-                salesAccountsCreditNote.Add(row);
+                sectionRows.Add(row);
 
                 totalDR += sectionDR;
                 totalCR += sectionCR;
@@ -672,7 +672,7 @@ namespace BelraBex
                 sectionDR = 0;
 
                 pay_bal += finvalue_bal;
-                if (salesAccountsCreditNote.Count > 2)
+                if (sectionRows.Count > 2)
                 {
                     if (incTotalCurrentRow.Count > 1)
                     {
@@ -682,11 +682,11 @@ namespace BelraBex
                         TrailBalanceRows.Add(row);
                     }
 
-                    foreach (TrailBalanceRow t in salesAccountsCreditNote)
+                    foreach (TrailBalanceRow t in sectionRows)
                         TrailBalanceRows.Add(t);
                 }
 
-                salesAccountsCreditNote.Clear();
+                sectionRows.Clear();
 
                 row = new TrailBalanceRow();
                 row.Debtor = "Total Payments";
