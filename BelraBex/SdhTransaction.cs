@@ -64,33 +64,33 @@ namespace BelraBex
             return GarletorCache.GetDataTable(GarletorCache.GetDataSet(lSql)).Rows.Cast<DataRow>().Select(R => { SdhTransaction lTran = new SdhTransaction(); lTran.fill(R); return lTran; }).ToList();
         }
 
-        private void fill(DataRow lRow)
+        private void fill(DataRow pRow)
         {
-            TransactionID = Utils.SQLObjectGetId(lRow[0]);
-            CategoryID = Utils.SQLObjectGetId(lRow[1]);
-            PosTabID = Utils.SQLObjectGetId(lRow[2]);
-            InvoiceID = Utils.SQLObjectGetId(lRow[3]);
-            ProductID = Utils.SQLObjectGetId(lRow[4]);
-            PackageID = Utils.SQLObjectGetId(lRow[5]);
-            ExpenseTypeID = Utils.SQLObjectGetId(lRow[6]);
-            PaymentTypeID = Utils.SQLObjectGetId(lRow[7]);
-            LevyID = Utils.SQLObjectGetId(lRow[8]);
-            LevySource_TransactionID = Utils.SQLObjectGetId(lRow[9]);
-            Modifier_TransactionID = Utils.SQLObjectGetId(lRow[10]);
-            Quantity = Utils.SQLObjectGetId(lRow[11]);
-            UnitPrice = Utils.SQLObjectGetDecimal(lRow[12]);
-            Amount = Utils.SQLObjectGetDecimal(lRow[13]);
-            Tax1 = Utils.SQLObjectGetDecimal(lRow[14]);
-            CashChangeAmount = Utils.SQLObjectGetDecimal(lRow[15]);
-            Comments = Utils.SQLObjectGetString(lRow[16]);
-            POSComment = Utils.SQLObjectGetString(lRow[17]);
-            ProcessMessage = Utils.SQLObjectGetString(lRow[18]);
-            RecipeExclusions = Utils.SQLObjectGetString(lRow[19]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(S => Convert.ToInt32(S.Trim())).ToList();
-            DateCreated = Utils.SQLObjectGetDateTime(lRow[20]);
-            IsPOSDouble = GarletorCache.SQLObjectGetBoolean(lRow[21]);
-            TaxLabel = Utils.SQLObjectGetString(lRow[22]);
-            PayoutReason = Utils.SQLObjectGetString(lRow[23]);
-            Tax1Perc = Utils.SQLGetDouble(lRow[24]);
+            TransactionID = Utils.SQLObjectGetId(pRow[0]);
+            CategoryID = Utils.SQLObjectGetId(pRow[1]);
+            PosTabID = Utils.SQLObjectGetId(pRow[2]);
+            InvoiceID = Utils.SQLObjectGetId(pRow[3]);
+            ProductID = Utils.SQLObjectGetId(pRow[4]);
+            PackageID = Utils.SQLObjectGetId(pRow[5]);
+            ExpenseTypeID = Utils.SQLObjectGetId(pRow[6]);
+            PaymentTypeID = Utils.SQLObjectGetId(pRow[7]);
+            LevyID = Utils.SQLObjectGetId(pRow[8]);
+            LevySource_TransactionID = Utils.SQLObjectGetId(pRow[9]);
+            Modifier_TransactionID = Utils.SQLObjectGetId(pRow[10]);
+            Quantity = Utils.SQLObjectGetId(pRow[11]);
+            UnitPrice = Utils.SQLObjectGetDecimal(pRow[12]);
+            Amount = Utils.SQLObjectGetDecimal(pRow[13]);
+            Tax1 = Utils.SQLObjectGetDecimal(pRow[14]);
+            CashChangeAmount = Utils.SQLObjectGetDecimal(pRow[15]);
+            Comments = Utils.SQLObjectGetString(pRow[16]);
+            POSComment = Utils.SQLObjectGetString(pRow[17]);
+            ProcessMessage = Utils.SQLObjectGetString(pRow[18]);
+            RecipeExclusions = Utils.SQLObjectGetString(pRow[19]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(S => Convert.ToInt32(S.Trim())).ToList();
+            DateCreated = Utils.SQLObjectGetDateTime(pRow[20]);
+            IsPOSDouble = GarletorCache.SQLObjectGetBoolean(pRow[21]);
+            TaxLabel = Utils.SQLObjectGetString(pRow[22]);
+            PayoutReason = Utils.SQLObjectGetString(pRow[23]);
+            Tax1Perc = Utils.SQLGetDouble(pRow[24]);
         }
 
         public static bool UpdatePOSPrinted(int pPosTabID, bool pIsVoid)
