@@ -450,7 +450,7 @@ namespace BelraBex
             return lName.Length > 100 ? lName.Substring(0, 100) : lName;
         }
 
-        static string exludeUploaded(string pMapColumn, string pLocalColumn)
+        static string excludeUploaded(string pMapColumn, string pLocalColumn)
         {
             return " AND " + pLocalColumn + " NOT IN (SELECT " + pMapColumn + " FROM SdlPastelMappings WHERE " + pMapColumn + " IS NOT NULL AND Pastel_InternalID IS NOT NULL)";
         }
@@ -483,7 +483,7 @@ namespace BelraBex
             foreach (Structs.AccountingTransStruct lTran in pBalanceStruct.Transactions)
             {
                 if ((pBalanceStruct.AccountingType == Enums.ReportAccountingType.CloseAndPost || lTran.ReconID == pBalanceStruct.ReconID || lTran.IsReversal) &&
-                    lTran.PaymentTypeID > 0 && lTran.GLCode == pBalanceStruct.GLCode && (lTran.PaymentTypeID != 20 || lTran.InvoiceID > 0) &&
+                    lTran.PaymentTypeID > 0 && lTran.GLCode == pBalanceStruct.GLCode && (lTran.PaymentTypeID != (int)Enums.PaymentTypes.SalesInvoice || lTran.InvoiceID > 0) &&
                     lTran.EffectiveDate > pBalanceStruct.CloseDate)
                 {
                     balance = balance + lTran.Amount;

@@ -111,8 +111,7 @@ namespace BelraBex
 
             JArray lArr = new JArray();
             JObject lObj = new JObject();
-            
-            bool lRetVal = true;
+
             try
             {
                 if(!setTaxTypeID(ref pData, true, ref lArr, ref pMessage))
@@ -164,12 +163,12 @@ namespace BelraBex
                     return false;
                 }
 
-                JObject pObjClass = new JObject();
-                if(!TaxInvoicesNew(pData, lMappings, ref pObjClass, out pMessage, true))
+                JObject lObjClass = new JObject();
+                if(!TaxInvoicesNew(pData, lMappings, ref lObjClass, out pMessage, true))
                     return false;
 
                 lArr = new JArray();
-                lArr.Add(pObjClass);
+                lArr.Add(lObjClass);
                 lObj["TaxInvoices"] = lArr;
 
                 lObj["IsRepost"] = mRePost;
@@ -252,7 +251,7 @@ namespace BelraBex
             pAccData["ExportID"] = pData.ExportID;
             pAccData["AccountingType"] = (int)pData.ReportAccountingType;
 
-            return lRetVal;
+            return true;
         }
 
         public static bool CheckIsRepost(Enums.ReportAccountingType pReportAccountingType, int pExportID)
@@ -309,7 +308,7 @@ namespace BelraBex
                     }
                 }
 
-                List<Structs.AccountingLineItem> lData = pData.LineItems.Where(L => pMappings.Any(M => M.GLAccount == L.GLCode && M.PaymentTypeID <= 0 && (M.ExpenseTypeID <= 0 || (M.ExpenseTypeID != 24 && M.ExpenseTypeID != 19 && M.ExpenseTypeID != 17 && M.ExpenseTypeID != 18 && M.ExpenseTypeID != 6 && !GarletorCache.IsRefund(M.ExpenseTypeID))))).ToList();
+                List<Structs.AccountingLineItem> lData = pData.LineItems.Where(L => pMappings.Any(M => M.GLAccount == L.GLCode && M.PaymentTypeID <= 0 && (M.ExpenseTypeID <= 0 || (M.ExpenseTypeID != (int)Enums.ExpenseTypes.CreditNote && M.ExpenseTypeID != 19 && M.ExpenseTypeID != 17 && M.ExpenseTypeID != 18 && M.ExpenseTypeID != 6 && !GarletorCache.IsRefund(M.ExpenseTypeID))))).ToList();
 
                 JArray lLines = new JArray();
                 for(int i = 0; i < lData.Count; i++)
@@ -342,7 +341,7 @@ namespace BelraBex
 
                     lLine["Tax"] = Math.Round(lData[i].TaxAmount, 2, MidpointRounding.AwayFromZero);
                 
-                    lLine["TaxPercentageNonDivided"] = Convert.ToDouble(lData[i].TaxPerc);
+                    lLine["TaxPercentageNonDivided"] = lData[i].TaxPerc;
                     lLine["TaxPercentage"] = lData[i].TaxPerc / 100;
                     lLine["TaxTypeId"] = getTaxTypeID(lData[i].TaxTypeID, Convert.ToDouble(lLine["TaxPercentageNonDivided"]));
 

@@ -105,7 +105,7 @@ namespace BelraBex
                             lS.GLAccount = lDb.SQLGetString(lRdr, 1);               //SdlGLCodes
                             lS.TaxPerc = SBase.Utils.SQLGetDouble(lRdr[2]);         //SdlGoodsReceivedDetail
                             lS.AmountExcl = Convert.ToDecimal(SBase.Utils.SQLGetDouble(lRdr[3]));     //Sum of SdlGoodsReceivedDetail
-                            lS.Amount = Convert.ToDecimal(lS.AmountExcl * (Decimal)((100 + lS.TaxPerc) / 100.00));
+                            lS.Amount = lS.AmountExcl * (Decimal)((100 + lS.TaxPerc) / 100.00);
                             lS.InternalGuid = lDb.SQLGetGuid(lRdr, 4);              //SdlPastelMappings
                             lS.Pastel_InternalID = lDb.SQLGetId(lRdr, 5);           //SdlPastelMappings
                             lS.TaxID = lDb.SQLGetId(lRdr, 6);                       //SdlPastelMappings
@@ -155,7 +155,7 @@ namespace BelraBex
                             break;
                     }
 
-                    lSql += exludeUploaded("OrderNumber", "SdlGoodsReceivedHeader.OrderNumber");
+                    lSql += excludeUploaded("OrderNumber", "SdlGoodsReceivedHeader.OrderNumber");
 
                     lDb.CreateCommand(lSql);
                     lDb.SetCommandTimeout(0);
@@ -300,7 +300,7 @@ namespace BelraBex
                 }
                 if (pDoPost)
                 {
-                    if (SdlCache.ActiveVenue.AccountingSystem != 2)
+                    if (SdlCache.ActiveVenue.AccountingSystem != ConstantsManager.AccountingType_Sage300)
                     {
                         foreach (JObject lSInvoice in pObjList)
                         {
