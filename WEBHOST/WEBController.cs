@@ -10,7 +10,6 @@ using System.Web.Http;
 using System.Web.Script.Serialization;
 using WEBHOST.Attributes;
 using StandalonePOS.Slips;
-using StandalonePOS.Slips.Interfaces;
 
 namespace WEBHOST
 {
